@@ -1,0 +1,847 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using MELDADEX.APP.Core.Shared;
+using MELDADEX.APP.Core.Shared.Contracts;
+using MELDADEX.POP.DB;
+using MELDADEX.RMS.BO;
+using MELDADEX.RMSPOP.Common;
+using MELDADEX.RMSPOP.DB;
+using System.Data.SqlClient;
+
+namespace MELDADEX.POP.BO
+{
+    public partial class boRmsOrder : boBase
+    {
+
+        #region borRmsOrder
+
+        /// <summary>
+        /// Wraps one header row of the Order table. Items are its child rows through the OrderEntry
+        /// relation. Keys pairs order entry IDs with store lines created during a save.
+        /// </summary>
+        public class borRmsOrder : borBase
+        {
+            private boRmsOrder bo;
+            private bocRmsOrderItems items;
+            private Hashtable keys;
+
+            internal borRmsOrder(DataRow dr, boRmsOrder bo) : base(dr)
+            {
+                this.bo = bo;
+                items = new bocRmsOrderItems(this);
+                keys = new Hashtable();
+            }
+
+            public boRmsOrder BO => this.bo;
+            public bocRmsOrderItems Items => items;
+            public Hashtable Keys => keys;
+            public int ID => (int)Row["ID"];
+            public int StoreID { get => (int)Row["StoreID"]; set => Row["StoreID"] = value; }
+            public DateTime LastUpdated { get => (DateTime)Row["LastUpdated"]; set => Row["LastUpdated"] = value; }
+            public PurchOrderType POType { get => (PurchOrderType)(int)Row["POType"]; set => Row["POType"] = (int)value; }
+            public int WorksheetID { get => (int)Row["WorksheetID"]; set => Row["WorksheetID"] = value; }
+            public string PONumber { get => (string)Row["PONumber"]; set => Row["PONumber"] = value; }
+            public string POTitle { get => (string)Row["POTitle"]; set => Row["POTitle"] = value; }
+            public POAndTransferOrderStatus Status { get => (POAndTransferOrderStatus)(int)Row["Status"]; set => Row["Status"] = (int)value; }
+            public int SupplierID { get => (int)Row["SupplierID"]; set => Row["SupplierID"] = value; }
+            public DateTime DateCreated { get => (DateTime)Row["DateCreated"]; set => Row["DateCreated"] = value; }
+            public bool IsRequiredDateNull() { return Row.IsNull("RequiredDate"); }
+            /// <summary>
+            /// This throws on DBNull, so check IsRequiredDateNull first. The same applies to
+            /// DatePlaced.
+            /// </summary>
+            public DateTime RequiredDate => (DateTime)Row["RequiredDate"];
+            public void SetRequiredDate(DateTime val) { Row["RequiredDate"] = val; }
+            public void SetRequiredDateNull() { Row["RequiredDate"] = System.Convert.DBNull; }
+            public bool IsDatePlacedNull() { return Row.IsNull("DatePlaced"); }
+            public DateTime DatePlaced => (DateTime)Row["DatePlaced"];
+            public void SetDatePlaced(DateTime? val) { Row["DatePlaced"] = val; }
+            public void SetDatePlacedNull() { Row["DatePlaced"] = System.Convert.DBNull; }
+            public bool IsPlaced { get => (bool)Row["IsPlaced"]; set => Row["IsPlaced"] = value; }
+            public string AddrTo { get => (string)Row["AddrTo"]; set => Row["AddrTo"] = value; }
+            public string ShipTo { get => (string)Row["ShipTo"]; set => Row["ShipTo"] = value; }
+            public string ConfirmingTo { get => (string)Row["ConfirmingTo"]; set => Row["ConfirmingTo"] = value; }
+            public string Requisitioner { get => (string)Row["Requisitioner"]; set => Row["Requisitioner"] = value; }
+            public string ShipVia { get => (string)Row["ShipVia"]; set => Row["ShipVia"] = value; }
+            public string FOBPoint { get => (string)Row["FOBPoint"]; set => Row["FOBPoint"] = value; }
+            public string Freight { get => (string)Row["Freight"]; set => Row["Freight"] = value; }
+            public string Terms { get => (string)Row["Terms"]; set => Row["Terms"] = value; }
+            public string Remarks { get => (string)Row["Remarks"]; set => Row["Remarks"] = value; }
+            public int CurrencyID { get => (int)Row["CurrencyID"]; set => Row["CurrencyID"] = value; }
+            public double ExchangeRate { get => (double)Row["ExchangeRate"]; set => Row["ExchangeRate"] = value; }
+            public int OtherStoreID { get => (int)Row["OtherStoreID"]; set => Row["OtherStoreID"] = value; }
+            public int OtherPOID { get => (int)Row["OtherPOID"]; set => Row["OtherPOID"] = value; }
+            public int OriginPOID { get => (int)Row["OriginPOID"]; set => Row["OriginPOID"] = value; }
+            public int InventoryLocation { get => (int)Row["InventoryLocation"]; set => Row["InventoryLocation"] = value; }
+            public int BatchNumber { get => (int)Row["BatchNumber"]; set => Row["BatchNumber"] = value; }
+            public float TaxRate { get => (float)Row["TaxRate"]; set => Row["TaxRate"] = value; }
+            public decimal Shipping { get => (decimal)Row["Shipping"]; set => Row["Shipping"] = value; }
+            /// <summary>
+            /// The int column is unboxed straight to the enum. The schema default of -1 must be
+            /// handled by whoever reads this.
+            /// </summary>
+            public CostDistributionMethod CostDistributionMethod { get => (CostDistributionMethod)Row["CostDistributionMethod"]; set => Row["CostDistributionMethod"] = (int)value; }
+
+        }
+
+        #endregion
+
+        #region borRmsOrder_BO
+
+        internal boRmsOrder(BusinessRule br) : base(br) { }
+        public boRmsOrder.borRmsOrder Current => this.current;
+        private borRmsOrder current = null;
+        public override void Clear()
+        {
+            current = null;
+            base.Clear();
+        }
+
+        /// <summary>
+        /// Returns false and leaves current untouched when the index is out of range.
+        /// </summary>
+        internal bool LoadRow(int index)
+        {
+            bool rv = false;
+            bool inRange = index >= 0 && index < RecordCount;
+            if (inRange)
+            {
+                current = new borRmsOrder(CurrentTable.Rows[index], this);
+                rv = true;
+            }
+            return rv;
+        }
+
+        internal void SaveFromOrder(boOrder.borOrder order, bool forceSave)
+        {
+            DataRow dr = null;
+            // Only the first row of the table is treated as the header. Any further rows are
+            // ignored.
+            if (RecordCount > 0)
+                dr = CurrentTable.Rows[0];
+            
+            bool isNewRow = dr == null;
+            if (isNewRow)
+            {
+                dr = CurrentTable.NewRow();
+                CurrentTable.Rows.Add(dr);
+                // A new header forces a full save, and this flag is passed on to every SaveItem
+                // call below, so all lines are rewritten too.
+                forceSave = true;
+            }
+            borRmsOrder br = new borRmsOrder(dr, this);
+            // The header is rewritten when forced, when the order row has pending changes, or when
+            // tax rate or shipping differ from the stored values, even if the order row itself is
+            // unchanged. Tax rate is compared after the cast to float because the column holds a
+            // float.
+            bool changed = forceSave || order.Row.RowState != DataRowState.Unchanged || br.TaxRate != (float)order.TaxRate || br.Shipping != order.Shipping;
+            if (changed)
+            {
+                br.Row.BeginEdit();
+                br.StoreID = ((SessionRMS)BRule.Session).Store.ID;
+                // AccessoryOrder and Transfer2 both map to TransferIn. Any other DocType leaves
+                // POType as it was, which is 0 on a new row.
+                bool isAccessoryOrder = order.DocType == PurchaseOrderType.AccessoryOrder;
+                if (isAccessoryOrder)
+                    br.POType = PurchOrderType.TransferIn;
+                else
+                {
+                    bool isOrder = order.DocType == PurchaseOrderType.Order;
+                    if (isOrder)
+                        br.POType = PurchOrderType.PurchaseOrder;
+                    else
+                    {
+                        bool isTransfer = order.DocType == PurchaseOrderType.Transfer;
+                        if (isTransfer)
+                            br.POType = PurchOrderType.TransferOut;
+                        else
+                        {
+                            bool isTransfer2 = order.DocType == PurchaseOrderType.Transfer2;
+                            if (isTransfer2)
+                                br.POType = PurchOrderType.TransferIn;
+                        }
+                    }
+                }
+                br.PONumber = order.Number;
+                br.POTitle = order.Reference;
+                br.Status = order.OrderStatus;
+                br.SupplierID = order.SupplierID;
+                br.DateCreated = order.DateCreated;
+                br.SetRequiredDate(order.RequiredDate);
+                bool datePlacedNull = order.IsDatePlacedNull();
+                if (datePlacedNull)
+                    br.SetDatePlacedNull();
+                else
+                    br.SetDatePlaced(order.DatePlaced);
+                // The header counts as placed once a placed date exists or delivery has moved past
+                // Pending, even with no placed date.
+                br.IsPlaced = !order.IsDatePlacedNull() || order.DeliveryStatus != POAndTransferOrderDeliveryStatus.Pending;
+                br.AddrTo = order.AddrTo;
+                br.ShipTo = order.ShipTo;
+                br.ConfirmingTo = order.PurchaserCode;
+                br.Requisitioner = order.Requisitioner;
+                br.FOBPoint = order.FOBPoint;
+                br.Freight = order.Freight;
+                br.Remarks = order.Comment;
+                br.CurrencyID = order.CurrencyID;
+                br.ExchangeRate = order.ExchangeRate;
+                br.TaxRate = (float)order.TaxRate;
+                br.Shipping = order.Shipping;
+                br.OtherStoreID = order.OtherStoreId;
+                br.ShipVia = order.ShipViaName;
+                br.Terms = order.PayTermName;
+                br.CostDistributionMethod = order.CostDistributionMethod;
+                br.Row.EndEdit();
+            }
+            ArrayList savedIds = new ArrayList();
+            // Only RMSItem entries are written to the store table. Other entry types never get a
+            // store line.
+            foreach (boOrder.borOrderItemEntry entry in order.Items)
+                if (entry.EntryType == OrderEntryType.RMSItem)
+                    savedIds.Add(br.Items.SaveItem(entry, forceSave));
+            // Any existing line whose ID was not returned by SaveItem no longer has a matching
+            // order entry, so it is marked deleted. Boxed ints compare by value in
+            // ArrayList.Contains.
+            foreach (RmsPurchaseOrderItem rmsItem in br.Items)
+            {
+                bool removed = !savedIds.Contains(rmsItem.Id);
+                if (removed)
+                    rmsItem.Row.Delete();
+            }
+            current = br;
+        }
+
+
+        internal void SaveFromOrder(boOrder.borOrder order, bool forceSave, SqlTransaction transaction, SqlConnection connection)
+        {
+            DataRow dr = null;
+            if (RecordCount > 0)
+                dr = CurrentTable.Rows[0];
+            if (dr == null)
+            {
+                dr = CurrentTable.NewRow();
+                CurrentTable.Rows.Add(dr);
+                forceSave = true;
+            }
+            borRmsOrder br = new borRmsOrder(dr, this);
+            // Same change test as the overload without a transaction.
+            if (forceSave || order.Row.RowState != DataRowState.Unchanged || !(br.TaxRate == (float) order.TaxRate) || br.Shipping != order.Shipping)
+            {
+                br.Row.BeginEdit();
+                br.StoreID = ((SessionRMS) BRule.Session).Store.ID;
+                if (order.DocType == PurchaseOrderType.AccessoryOrder)
+                    br.POType = PurchOrderType.TransferIn;
+                else if (order.DocType == PurchaseOrderType.Order)
+                    br.POType = PurchOrderType.PurchaseOrder;
+                else if (order.DocType == PurchaseOrderType.Transfer)
+                    br.POType = PurchOrderType.TransferOut;
+                else if (order.DocType == PurchaseOrderType.Transfer2)
+                    br.POType = PurchOrderType.TransferIn;
+                br.PONumber = order.Number;
+                br.POTitle = order.Reference;
+                br.Status = order.OrderStatus;
+                br.SupplierID = order.SupplierID;
+                br.DateCreated = order.DateCreated;
+                br.SetRequiredDate(order.RequiredDate);
+                if (order.IsDatePlacedNull())
+                    br.SetDatePlacedNull();
+                else
+                    br.SetDatePlaced(order.DatePlaced);
+                br.IsPlaced = !order.IsDatePlacedNull() || order.DeliveryStatus != POAndTransferOrderDeliveryStatus.Pending;
+                br.AddrTo = order.AddrTo;
+                br.ShipTo = order.ShipTo;
+                br.ConfirmingTo = order.PurchaserCode;
+                br.Requisitioner = order.Requisitioner;
+                br.FOBPoint = order.FOBPoint;
+                br.Freight = order.Freight;
+                br.Remarks = order.Comment;
+                br.CurrencyID = order.CurrencyID;
+                br.ExchangeRate = order.ExchangeRate;
+                br.TaxRate = (float) order.TaxRate;
+                br.Shipping = order.Shipping;
+                br.OtherStoreID = order.OtherStoreId;
+                br.ShipVia = order.ShipViaName;
+                br.Terms = order.PayTermName;
+                br.CostDistributionMethod = order.CostDistributionMethod;
+                br.Row.EndEdit();
+            }
+            // Same item pass as the overload without a transaction, but the transaction and
+            // connection are handed to each line save.
+            ArrayList keyList1 = new ArrayList();
+            foreach (boOrder.borOrderItemEntry orderItemEntry in order.Items)
+                if (orderItemEntry.EntryType == OrderEntryType.RMSItem)
+                    keyList1.Add(br.Items.SaveItem(orderItemEntry, forceSave, transaction, connection));
+            
+            foreach (RmsPurchaseOrderItem item in br.Items)
+            {
+                if (!keyList1.Contains(item.Id))
+                    item.Row.Delete();
+            }
+            current = br;
+        }
+
+        internal void FillOrder(boOrder.borOrder order)
+        {
+            boRmsOrder.borRmsOrder rmsOrder = current;
+            // Nothing is changed when either the order or the loaded header is missing.
+            bool missing = order == null || rmsOrder == null;
+            if (!missing)
+            {
+                recSupplierPO supplier = BRule.DbRules.Record.GetSupplier((object) rmsOrder.SupplierID, 0);
+                order.Row.BeginEdit();
+                // Store types without a case leave DocTypeRaw unchanged. Issued and POS variants
+                // fold into the same document type as their base type.
+                switch (rmsOrder.POType)
+                {
+                    case PurchOrderType.TransferOut:
+                    case PurchOrderType.TransferOutIssued:
+                    case PurchOrderType.PosTransferOut:
+                        order.DocTypeRaw = PurchaseOrderType.Transfer;
+                        break;
+                    case PurchOrderType.TransferIn:
+                    case PurchOrderType.TransferInIssued:
+                    case PurchOrderType.PosTransferIn:
+                        order.DocTypeRaw = PurchaseOrderType.Transfer2;
+                        break;
+                    case PurchOrderType.PurchaseOrder:
+                    case PurchOrderType.PurchaseOrderIssued:
+                        order.DocTypeRaw = PurchaseOrderType.Order;
+                        break;
+                }
+
+                // The store's Received status is shown as Completed on the order. The switch below
+                // has no Received case, so the delivery status is left as it was.
+                order.OrderStatus = rmsOrder.Status == POAndTransferOrderStatus.Received ? POAndTransferOrderStatus.Completed : rmsOrder.Status;
+                order.iOtherStoreId = rmsOrder.OtherStoreID;
+                // The source is set to IMS only for orders not yet linked to a store header. POS
+                // transfer types then override it whether the order is new or not.
+                bool isNew = order.RmsID == 0;
+                if (isNew)
+                    order.DocSourceRaw = OrderSourceType.IMS;
+                bool fromPos = rmsOrder.POType == PurchOrderType.PosTransferOut || rmsOrder.POType == PurchOrderType.PosTransferIn;
+                if (fromPos)
+                    order.DocSourceRaw = OrderSourceType.POS;
+                order.RmsIDRaw = rmsOrder.ID;
+                order.NumberRaw = rmsOrder.PONumber;
+                order.Reference = rmsOrder.POTitle;
+                order.PurchaserCodeRaw = rmsOrder.SupplierID;
+                order.CurrencyCodeRaw = rmsOrder.CurrencyID;
+                order.ExchangeRateRaw = rmsOrder.ExchangeRate;
+                order.DateCreatedRaw = rmsOrder.DateCreated;
+                order.RmsOrderDateCreatedRaw = rmsOrder.DateCreated;
+                bool requiredDateNull = rmsOrder.IsRequiredDateNull();
+                // A missing required date falls back to the creation date, so the order never ends
+                // up without one.
+                if (requiredDateNull)
+                    order.iRequiredDate = rmsOrder.DateCreated;
+                else
+                    order.iRequiredDate = rmsOrder.RequiredDate;
+                bool datePlacedNull = rmsOrder.IsDatePlacedNull();
+                if (datePlacedNull)
+                    order.SetDatePlacedNull();
+                else
+                    order.SetDatePlaced(rmsOrder.DatePlaced);
+                order.AddrTo = rmsOrder.AddrTo;
+                order.ShipTo = rmsOrder.ShipTo;
+                order.Comment = rmsOrder.Remarks;
+                order.TaxExemptRaw = supplier.TaxExempt;
+                order.Row.EndEdit();
+                // RMSEntries maps each store line ID to the quantity received since the last
+                // refresh. It is rebuilt on every call. Lines with ItemId 0 get no entry.
+                order.RMSEntries = new Dictionary<int, double>(order.Items.Count);
+                foreach (RmsPurchaseOrderItem item in rmsOrder.Items)
+                {
+                    bool hasItem = item.ItemId != 0;
+                    if (hasItem)
+                    {
+                        recItemPO itemRecord = BRule.DbRules.Record.GetItem(item.ItemId, true, false);
+                        // Order entries are matched to store lines through their RMSID column in
+                        // the order's own storage, not this object's storage. Only the first match
+                        // is used.
+                        DataRow[] rows = order.BO.Storage.Tables["OrderEntry"].Select($"RMSID={item.Id}");
+                        boOrder.borOrderItemEntry OrderItem = null;
+                        bool found = rows != null && rows.Length != 0;
+                        if (found)
+                        {
+                            int ID = System.Convert.ToInt32(rows[0]["ID"]);
+                            bool loaded = order.Items.Load(ID);
+                            if (loaded)
+                                OrderItem = order.Items.Current;
+                        }
+                        bool exists = OrderItem != null;
+                        if (exists)
+                        {
+                            // The delta is taken before CopyToOrderItem overwrites the entry, so
+                            // it is measured against the quantity the entry held before this
+                            // refresh. For example, 10 received to date in the store table against
+                            // 6 already on the entry records 4.
+                            order.RMSEntries.Add(item.Id, item.QuantityReceivedToDate - OrderItem.QtyReceived);
+                            OrderItem.Row.BeginEdit();
+                            item.CopyToOrderItem(OrderItem);
+                            // Tax is applied only after something has been received, for
+                            // POOrderType 0, and when there is a quantity to invoice. It is
+                            // applied before RecalculateAmounts so the amounts include it.
+                            bool applyTax = order.BO.Current.DeliveryStatus != POAndTransferOrderDeliveryStatus.NothingReceived
+                                && order.POOrderType == 0
+                                && OrderItem.QtyToInvoiceInternal > 0;
+                            if (applyTax)
+                                OrderItem.ApplyItemTax(itemRecord.TaxID, true);
+                            OrderItem.RecalculateAmounts(false);
+                            OrderItem.Row.EndEdit();
+                        }
+                        else
+                        {
+                            bool added = order.Items.AddNew(0);
+                            if (added)
+                            {
+                                // A line with no matching order entry is new on this side, so its
+                                // whole received-to-date quantity is recorded as the delta.
+                                order.RMSEntries.Add(item.Id, item.QuantityReceivedToDate);
+                                OrderItem = order.Items.Current;
+                                OrderItem.Row.BeginEdit();
+                                item.CopyToOrderItem(OrderItem);
+                                // Unlike existing entries, new entries from POS-sourced orders
+                                // never get item tax. DocSource was already settled above.
+                                bool applyTax = order.DocSource != OrderSourceType.POS
+                                    && order.BO.Current.DeliveryStatus != POAndTransferOrderDeliveryStatus.NothingReceived
+                                    && order.POOrderType == 0
+                                    && OrderItem.QtyToInvoiceInternal > 0;
+                                if (applyTax)
+                                    OrderItem.ApplyItemTax(itemRecord.TaxID, true);
+                                OrderItem.RecalculateAmounts(false);
+                                OrderItem.Row.EndEdit();
+                            }
+                        }
+                    }
+                }
+                POAndTransferOrderStatus status = rmsOrder.Status;
+                switch (status)
+                {
+                    case POAndTransferOrderStatus.PartiallyReceived:
+                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.PartiallyReceived;
+                        order.OrderStatusRaw = POAndTransferOrderStatus.PartiallyReceived;
+                        break;
+                    case POAndTransferOrderStatus.Completed:
+                        // Totals are recalculated and stored only when the store reports the order
+                        // completed.
+                        order.CalcTotal();
+                        order.TotalAmountRaw = order.TotalAmount;
+                        order.TotalTaxRaw = order.TotalTax;
+                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.FullyReceived;
+                        order.OrderStatusRaw = POAndTransferOrderStatus.Completed;
+                        break;
+                    case POAndTransferOrderStatus.Closed:
+                        // A closed order is reported as partially received for delivery, whatever
+                        // was actually received.
+                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.PartiallyReceived;
+                        order.OrderStatusRaw = POAndTransferOrderStatus.Closed;
+                        break;
+                    // For a store Pending status, a PartiallyReceived or Closed order status
+                    // reported by the order at this point is kept. Anything else becomes Pending.
+                    // Delivery always goes back to Pending.
+                    case POAndTransferOrderStatus.Pending:
+                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.Pending;
+                        bool wasPartiallyReceived = order.OrderStatus == POAndTransferOrderStatus.PartiallyReceived;
+                        if (wasPartiallyReceived)
+                        {
+                            order.OrderStatusRaw = POAndTransferOrderStatus.PartiallyReceived;
+                            break;
+                        }
+                        bool wasClosed = order.OrderStatus == POAndTransferOrderStatus.Closed;
+                        if (wasClosed)
+                        {
+                            order.OrderStatusRaw = POAndTransferOrderStatus.Closed;
+                            break;
+                        }
+                        order.OrderStatusRaw = POAndTransferOrderStatus.Pending;
+                        break;
+                }
+            }
+        }
+
+        internal void SyncItemsToOrder(boOrder.borOrder order)
+        {
+            // This assumes current is set, normally by SaveFromOrder. It writes the IDs of newly
+            // added store lines back to the order entries they came from.
+            foreach (DictionaryEntry dictionaryEntry in current.Keys)
+                order.Items.SetRmsID((int)dictionaryEntry.Key, ((RmsPurchaseOrderItem)dictionaryEntry.Value).Id);
+            // The order's RmsID is written only when it differs from the header ID.
+            bool sameId = order.RmsID == current.ID;
+            if (!sameId)
+                order.RmsIDRaw = current.ID;
+        }
+        #endregion
+
+        public override DataSet GetSchema()
+        {
+            DataSet schemaDataSet = new DataSet("PurchOrder");
+            DataTable dataTable1 = new DataTable("Order");
+            DataColumn column1 = new DataColumn("ID", typeof(int));
+            dataTable1.Columns.Add(column1);
+            // The last argument makes ID the primary key, which Rows.Find in SaveItem depends on.
+            dataTable1.Constraints.Add((Constraint) new UniqueConstraint("OrderKey", new DataColumn[1]
+            {
+                column1
+            }, true));
+            column1.AutoIncrement = true;
+            column1.AllowDBNull = false;
+            column1.ReadOnly = true;
+            column1.Unique = true;
+            DataColumn column2 = new DataColumn("StoreID", typeof(int));
+            column2.AllowDBNull = false;
+            column2.DefaultValue = 0;
+            dataTable1.Columns.Add(column2);
+            DataColumn column3 = new DataColumn("LastUpdated", typeof(DateTime));
+            column3.AllowDBNull = false;
+            // DateTime.Now is read once, when the schema is built. Every row created afterwards
+            // gets that same timestamp unless it is set explicitly.
+            column3.DefaultValue = DateTime.Now;
+            dataTable1.Columns.Add(column3);
+            DataColumn column4 = new DataColumn("POType", typeof(int));
+            column4.AllowDBNull = false;
+            column4.DefaultValue = 0;
+            dataTable1.Columns.Add(column4);
+            DataColumn column5 = new DataColumn("WorksheetID", typeof(int));
+            column5.AllowDBNull = false;
+            column5.DefaultValue = 0;
+            dataTable1.Columns.Add(column5);
+            DataColumn column6 = new DataColumn("PONumber", typeof(string));
+            column6.AllowDBNull = false;
+            column6.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column6);
+            DataColumn column7 = new DataColumn("POTitle", typeof(string));
+            column7.AllowDBNull = false;
+            column7.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column7);
+            DataColumn column8 = new DataColumn("Status", typeof(int));
+            column8.AllowDBNull = false;
+            column8.DefaultValue = 0;
+            dataTable1.Columns.Add(column8);
+            DataColumn column9 = new DataColumn("SupplierID", typeof(int));
+            column9.AllowDBNull = false;
+            column9.DefaultValue = 0;
+            dataTable1.Columns.Add(column9);
+            DataColumn column10 = new DataColumn("DateCreated", typeof(DateTime));
+            column10.AllowDBNull = false;
+            column10.DefaultValue = DateTime.Now;
+            dataTable1.Columns.Add(column10);
+            // RequiredDate and DatePlaced may be null, which the Is…Null and Set…Null accessors
+            // rely on.
+            DataColumn column11 = new DataColumn("RequiredDate", typeof(DateTime));
+            dataTable1.Columns.Add(column11);
+            DataColumn column12 = new DataColumn("DatePlaced", typeof(DateTime));
+            dataTable1.Columns.Add(column12);
+            DataColumn column13 = new DataColumn("IsPlaced", typeof(bool));
+            column13.AllowDBNull = false;
+            column13.DefaultValue = false;
+            dataTable1.Columns.Add(column13);
+            DataColumn column14 = new DataColumn("AddrTo", typeof(string));
+            column14.AllowDBNull = false;
+            column14.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column14);
+            DataColumn column15 = new DataColumn("ShipTo", typeof(string));
+            column15.AllowDBNull = false;
+            column15.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column15);
+            DataColumn column16 = new DataColumn("ConfirmingTo", typeof(string));
+            column16.AllowDBNull = false;
+            column16.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column16);
+            DataColumn column17 = new DataColumn("Requisitioner", typeof(string));
+            column17.AllowDBNull = false;
+            column17.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column17);
+            DataColumn column18 = new DataColumn("ShipVia", typeof(string));
+            column18.AllowDBNull = false;
+            column18.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column18);
+            DataColumn column19 = new DataColumn("FOBPoint", typeof(string));
+            column19.AllowDBNull = false;
+            column19.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column19);
+            DataColumn column20 = new DataColumn("Freight", typeof(string));
+            column20.AllowDBNull = false;
+            column20.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column20);
+            DataColumn column21 = new DataColumn("Terms", typeof(string));
+            column21.AllowDBNull = false;
+            column21.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column21);
+            DataColumn column22 = new DataColumn("CurrencyID", typeof(int));
+            column22.AllowDBNull = false;
+            column22.DefaultValue = 0;
+            dataTable1.Columns.Add(column22);
+            // Exchange rate, header tax rate and shipping all default to 1, not 0. The cost
+            // distribution method defaults to -1.
+            DataColumn column23 = new DataColumn("ExchangeRate", typeof(double));
+            column23.AllowDBNull = false;
+            column23.DefaultValue = 1;
+            dataTable1.Columns.Add(column23);
+            DataColumn column24 = new DataColumn("Remarks", typeof(string), null);
+            column24.AllowDBNull = false;
+            column24.DefaultValue = string.Empty;
+            dataTable1.Columns.Add(column24);
+            DataColumn column25 = new DataColumn("OtherStoreID", typeof(int));
+            column25.AllowDBNull = false;
+            column25.DefaultValue = 0;
+            dataTable1.Columns.Add(column25);
+            DataColumn column26 = new DataColumn("OtherPOID", typeof(int));
+            column26.AllowDBNull = false;
+            column26.DefaultValue = 0;
+            dataTable1.Columns.Add(column26);
+            DataColumn column27 = new DataColumn("OriginPOID", typeof(int));
+            column27.AllowDBNull = false;
+            column27.DefaultValue = 0;
+            dataTable1.Columns.Add(column27);
+            DataColumn column28 = new DataColumn("InventoryLocation", typeof(int));
+            column28.AllowDBNull = false;
+            column28.DefaultValue = 0;
+            dataTable1.Columns.Add(column28);
+            DataColumn column29 = new DataColumn("BatchNumber", typeof(int));
+            column29.AllowDBNull = false;
+            column29.DefaultValue = 0;
+            dataTable1.Columns.Add(column29);
+            DataColumn column30 = new DataColumn("TaxRate", typeof(float));
+            column30.AllowDBNull = false;
+            column30.DefaultValue = 1;
+            dataTable1.Columns.Add(column30);
+            DataColumn column31 = new DataColumn("Shipping", typeof(Decimal));
+            column31.AllowDBNull = false;
+            column31.DefaultValue = 1;
+            dataTable1.Columns.Add(column31);
+            DataColumn column32 = new DataColumn("CostDistributionMethod", typeof(int));
+            column32.AllowDBNull = false;
+            column32.DefaultValue = -1;
+            dataTable1.Columns.Add(column32);
+            DataTable dataTable2 = new DataTable("OrderEntry");
+            DataColumn column33 = new DataColumn("ID", typeof(int));
+            dataTable2.Columns.Add(column33);
+            dataTable2.Constraints.Add((Constraint) new UniqueConstraint("OrderEntryKey", new DataColumn[1]
+            {
+                column33
+            }, true));
+            column33.AutoIncrement = true;
+            // Lines added locally get IDs -1, -2, -3 and so on, which cannot collide with positive
+            // IDs loaded from the store.
+            column33.AutoIncrementSeed = (long) -1;
+            column33.AutoIncrementStep = (long) -1;
+            column33.AllowDBNull = false;
+            column33.ReadOnly = true;
+            column33.Unique = true;
+            var column34 = new DataColumn("PurchaseOrderID", typeof(int));
+            column34.AllowDBNull = false;
+            dataTable2.Columns.Add(column34);
+            DataColumn column35 = new DataColumn("LastUpdated", typeof(DateTime));
+            column35.AllowDBNull = false;
+            column35.DefaultValue = DateTime.Now;
+            dataTable2.Columns.Add(column35);
+            DataColumn column36 = new DataColumn("StoreID", typeof(int));
+            column36.AllowDBNull = false;
+            column36.DefaultValue = 0;
+            dataTable2.Columns.Add(column36);
+            DataColumn column37 = new DataColumn("ItemID", typeof(int));
+            column37.AllowDBNull = false;
+            column37.DefaultValue = 0;
+            dataTable2.Columns.Add(column37);
+            DataColumn column38 = new DataColumn("ItemDescription", typeof(string));
+            column38.AllowDBNull = false;
+            column38.DefaultValue = string.Empty;
+            dataTable2.Columns.Add(column38);
+            DataColumn column39 = new DataColumn("OrderNumber", typeof(string));
+            dataTable2.Columns.Add(column39);
+            DataColumn column40 = new DataColumn("QuantityOrdered", typeof(double));
+            column40.AllowDBNull = false;
+            column40.DefaultValue = 0;
+            dataTable2.Columns.Add(column40);
+            DataColumn column41 = new DataColumn("QuantityReceived", typeof(double));
+            column41.AllowDBNull = false;
+            column41.DefaultValue = 0;
+            dataTable2.Columns.Add(column41);
+            DataColumn column42 = new DataColumn("QuantityReceivedToDate", typeof(double));
+            column42.AllowDBNull = false;
+            column42.DefaultValue = 0;
+            dataTable2.Columns.Add(column42);
+            DataColumn column43 = new DataColumn("LastQuantityReceived", typeof(double));
+            column43.AllowDBNull = false;
+            column43.DefaultValue = 0;
+            dataTable2.Columns.Add(column43);
+            DataColumn column44 = new DataColumn("LastReceivedDate", typeof(DateTime));
+            column44.AllowDBNull = true;
+            dataTable2.Columns.Add(column44);
+            DataColumn column45 = new DataColumn("Price", typeof(Decimal));
+            column45.AllowDBNull = false;
+            column45.DefaultValue = 0;
+            dataTable2.Columns.Add(column45);
+            DataColumn column46 = new DataColumn("TaxRate", typeof(double));
+            column46.AllowDBNull = false;
+            column46.DefaultValue = 0;
+            dataTable2.Columns.Add(column46);
+            DataColumn column47 = new DataColumn("InventoryOfflineID", typeof(int));
+            column47.AllowDBNull = false;
+            column47.DefaultValue = 0;
+            dataTable2.Columns.Add(column47);
+            schemaDataSet.Tables.Add(dataTable1);
+            schemaDataSet.Tables.Add(dataTable2);
+            ForeignKeyConstraint foreignKeyConstraint = new ForeignKeyConstraint("OrderOrderEntry", new DataColumn[1]
+            {
+                column1
+            }, new DataColumn[1] {column34})
+            {
+                // With AcceptRejectRule.None, AcceptChanges or RejectChanges on a header does not
+                // cascade to its lines. Delete and key updates still cascade.
+                AcceptRejectRule = AcceptRejectRule.None,
+                DeleteRule = Rule.Cascade,
+                UpdateRule = Rule.Cascade
+            };
+            dataTable2.Constraints.Add((Constraint) foreignKeyConstraint);
+            // createConstraints is false because the foreign key above is added by hand. The
+            // relation name is what bocRmsOrderItems.Rows passes to GetChildRows.
+            schemaDataSet.Relations.Add(new DataRelation("OrderEntry", new DataColumn[1]
+            {
+                column1
+            }, new DataColumn[1] {column34}, false));
+            return schemaDataSet;
+        }
+
+
+        #region RmsPurchaseOrderItem
+
+        internal partial class RmsPurchaseOrderItem : borBase
+        {
+            
+            private borRmsOrder parentOrder;
+            internal RmsPurchaseOrderItem(DataRow row, borRmsOrder order) : base(row) => parentOrder = order;
+            public int Id => (int)Row["ID"];
+            public int PurchaseOrderId { get => (int)Row["PurchaseOrderID"]; set => Row["PurchaseOrderID"] = value; }
+            public int StoreId { get => (int)Row["StoreID"]; set => Row["StoreID"] = value; }
+            public DateTime LastUpdated { get => (DateTime)Row["LastUpdated"]; set => Row["LastUpdated"] = value; }
+            public int ItemId { get => (int)Row["ItemID"]; set => Row["ItemID"] = value; }
+            public string ItemDescription { get => (string)Row["ItemDescription"]; set => Row["ItemDescription"] = value; }
+            /// <summary>
+            /// Null is stored as DBNull and read back as an empty string. This column alone among
+            /// the line strings allows null.
+            /// </summary>
+            public string OrderNumber { get => !Row.IsNull("OrderNumber") ? (string)Row["OrderNumber"] : string.Empty; set => Row["OrderNumber"] = value != null ? value : System.Convert.DBNull; }
+            public double QuantityOrdered { get => (double)Row["QuantityOrdered"]; set => Row["QuantityOrdered"] = value; }
+            public double QuantityReceived { get => (double)Row["QuantityReceived"]; set => Row["QuantityReceived"] = value; }
+            public double QuantityReceivedToDate { get => (double)Row["QuantityReceivedToDate"]; set => Row["QuantityReceivedToDate"] = value; }
+            /// <summary>
+            /// Column lookup by name is case-insensitive here, so this resolves to the
+            /// LastReceivedDate column.
+            /// </summary>
+            public DateTime? LastReceivedDate { get => Row.IsNull("lastreceivedDate") ? (DateTime?)null : (DateTime)Row["lastreceivedDate"]; set => Row["lastreceivedDate"] = value; }
+            public double LastQuantityReceived { get => (double)Row["LastQuantityReceived"]; set => Row["LastQuantityReceived"] = value; }
+            public decimal Price { get => (decimal)Row["Price"]; set => Row["Price"] = value; }
+            public double TaxRate { get => (double)Row["TaxRate"]; set => Row["TaxRate"] = value; }
+            public int InventoryOfflineId { get => (int)Row["InventoryOfflineID"]; set => Row["InventoryOfflineID"] = value; }
+
+            internal void CopyToOrderItem(boOrder.borOrderItemEntry item)
+            {
+                item.RmsID = Id;
+                item.iEntryType = OrderEntryType.RMSItem;
+                item.EntryIDInternal = ItemId;
+                item.Description = ItemDescription;
+                item.OrderNumber = OrderNumber;
+                item.RmsQtyOrdered = QuantityOrdered;
+                item.StoreID = StoreId;
+                // The price is rounded to the configured currency digits on the way to the order.
+                // The stored value is not changed.
+                item.Price = System.Math.Round(Price, RoundingSettings.CurrencyDigits);
+                item.InventoryOfflineIDInternal = InventoryOfflineId;
+                // The quantity to receive comes from QuantityReceived, not QuantityReceivedToDate.
+                // The to-date total feeds RMSEntries instead.
+                item.iQtyToReceive = QuantityReceived;
+            }
+        }
+
+        #endregion
+
+        #region bocRmsOrderItems
+
+        public class bocRmsOrderItems : bocBase
+        {
+            private boRmsOrder.borRmsOrder parent;
+            internal bocRmsOrderItems(borRmsOrder parent) => this.parent = parent;
+            /// <summary>
+            /// Table covers the lines of every header and is used for lookup and insert. Rows is
+            /// limited to this header's lines.
+            /// </summary>
+            private DataTable Table => parent.BO.Storage.Tables["OrderEntry"];
+            internal override DataRow[] Rows => parent.Row.GetChildRows("OrderEntry");
+            internal override borBase CreateItem(DataRow row) => new RmsPurchaseOrderItem(row, parent);
+
+            internal int SaveItem(boOrder.borOrderItemEntry item, bool forceSave)
+            {
+                int rv = 0;
+                bool hasRmsId = item.RmsID != 0;
+                DataRow dr = null;
+                if (hasRmsId)
+                    dr = Table.Rows.Find((object)item.RmsID);
+                    
+                bool notFound = dr == null;
+                if (notFound)
+                {
+                    dr = Table.NewRow();
+                    forceSave = true;
+                }
+                RmsPurchaseOrderItem rmsItem = new RmsPurchaseOrderItem(dr, parent);
+                bool changed = forceSave || item.Row.RowState != DataRowState.Unchanged;
+                if (changed)
+                {
+                    // BeginEdit and EndEdit hold column-change validation until every field from
+                    // the order entry is copied.
+                    rmsItem.Row.BeginEdit();
+                    rmsItem.CopyFromOrderItem(item);
+                    rmsItem.Row.EndEdit();
+                    bool detached = rmsItem.Row.RowState == DataRowState.Detached;
+                    if (detached)
+                    {
+                        Table.Rows.Add(rmsItem.Row);
+                        // Keys only gets lines added in this call, keyed by order entry ID. A
+                        // second add for the same entry ID without a Clear throws, because
+                        // Hashtable rejects duplicate keys.
+                        parent.Keys.Add((object) item.ID, (object) rmsItem);
+                    }
+                }
+                // A new row is always added, since notFound forces the change branch. An unchanged
+                // existing line just returns its current ID.
+                return rv = rmsItem.Id;
+            }
+            internal int SaveItem(boOrder.borOrderItemEntry item, bool forceSave, SqlTransaction transaction, SqlConnection connection)
+            {
+                int rv = 0;
+                bool hasRmsId = item.RmsID != 0;
+                DataRow dr = null;
+                if (hasRmsId)
+                    dr = Table.Rows.Find((object) item.RmsID);
+                    
+                bool notFound = dr == null;
+                if (notFound)
+                {
+                    dr = Table.NewRow();
+                    forceSave = true;
+                }
+                RmsPurchaseOrderItem rmsItem = new RmsPurchaseOrderItem(dr, parent);
+                bool changed = forceSave || item.Row.RowState != DataRowState.Unchanged;
+                if (changed)
+                {
+                    rmsItem.Row.BeginEdit();
+                    rmsItem.CopyFromOrderItem(item, transaction, connection);
+                    rmsItem.Row.EndEdit();
+                    // A detached row is new and is only added to the table after it has been
+                    // filled, so it is never in the table half-populated.
+                    bool detached = rmsItem.Row.RowState == DataRowState.Detached;
+                    if (detached)
+                    {
+                        Table.Rows.Add(rmsItem.Row);
+                        parent.Keys.Add((object) item.ID, (object) rmsItem);
+                    }
+                }
+                return rv = rmsItem.Id;
+            }
+        }
+        #endregion
+    }
+}

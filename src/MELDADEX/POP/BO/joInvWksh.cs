@@ -1,0 +1,459 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using MELDADEX.APP.Core.Shared;
+using MELDADEX.APP.Core.Shared.Contracts;
+using MELDADEX.POP.DB;
+using MELDADEX.RMSPOP.Common;
+using MELDADEX.RMSPOP.DB;
+using MELDADEX.RMSPOP.Forms;
+
+namespace MELDADEX.POP.BO
+{
+  public class joInvWksh : joBaseOne
+  {
+    boInvoiceWksh INT;
+    private ApplicationSession AppSession;
+
+    /// <summary>
+    /// Uses the given worksheet when one is passed, otherwise creates a new one on the same rule.
+    /// </summary>
+    internal joInvWksh(BusinessRule br, boInvoiceWksh bo) : base(br)
+    {
+      if (bo != null)
+      {
+        this.INT = bo;
+        return;
+      }
+      this.INT = new boInvoiceWksh(br);
+    }
+
+    public void CopyTo(boInvoiceWksh bo)
+    {
+      bo.Batch(this.INT);
+    }
+
+    public override int MyRun()
+    {
+      return 0;
+    }
+
+    /// <summary>
+    /// Only the three listed tasks do work. Any other task just opens and closes the connection.
+    /// </summary>
+    public void Calulate(bohInvWkshBatch batch)
+    {
+      this.INT.Init(batch);
+      try
+      {
+        this.INT.BRule.OpenConnection();
+        this.DoProgress(0, string.Empty);
+        switch (batch.Task)
+        {
+          case boInvoiceWkshTask.OrderCost:
+            this.calcPOCost();
+            break;
+          case boInvoiceWkshTask.OrderCostWithoutInvoice:
+            this.CalcPOCostNew();
+            break;
+          case boInvoiceWkshTask.ItemCost:
+            this.calcInvCost();
+            break;
+        }
+      }
+      finally
+      {
+        this.INT.BRule.CloseConnection();
+      }
+    }
+
+    /// <summary>
+    /// Loads items for receipt costing, then fills each item's receipt entries. Items that end up
+    /// not accepted are removed.
+    /// </summary>
+    private void calcInvCost()
+    {
+      DataSet v_InvTable = this.INT.IsqlInvoiceWkshSql.LoadInvForReceipt(this.INT.IsqlInvoiceWkshSql.InvQuery, this.INT.BRule.Connection);
+      int length = v_InvTable.Tables.Count > 0 ? v_InvTable.Tables[0].Rows.Count : 0;
+      for (int rowIdx = 0; rowIdx < length; ++rowIdx)
+      {
+        // Row 1 of 4 reports 25%. The loop body runs only when length is above zero, so the
+        // division is never by zero.
+        this.DoProgress((rowIdx + 1) * 100 / length, Convert.ToString(v_InvTable.Tables[0].Rows[rowIdx]["ItemLookupCode"]));
+        InvoiceWorksheetLoader.LoadItems(this.INT, v_InvTable.Tables[0].Rows[rowIdx]);
+      }
+      this.DoProgress(0, string.Empty);
+      boInvoiceWksh.borInvWkshItem borInvWkshItem = new boInvoiceWksh.borInvWkshItem(null, this.INT);
+      DataRow[] tableAccept = ((bocBase) this.INT.Items).RowArray;
+      // The loaded table is no longer needed, and a fresh set is used as the buffer for each
+      // item's receipts.
+      v_InvTable = new DataSet();
+      length = tableAccept.Length;
+      this.INT.IsqlInvoiceWkshSql.BuildReceipt(this.INT.IsqlInvoiceWkshSql.DocQuery);
+      for (int index1 = 0; index1 < length; ++index1)
+      {
+        borInvWkshItem.ReplaceRow(tableAccept[index1]);
+        borInvWkshItem.RoundAvgCost();
+        this.DoProgress((index1 + 1) * 100 / length, borInvWkshItem.ItemLookupCode);
+        int num1 = this.INT.IsqlInvoiceWkshSql.LoadReceipt(v_InvTable, borInvWkshItem.ItemID, borInvWkshItem.SupplierID, this.INT.BRule.Connection);
+        for (int index2 = 0; index2 < num1; ++index2)
+          InvoiceWorksheetLoader.LoadEntry(borInvWkshItem, v_InvTable.Tables[0].Rows[index2]);
+        borInvWkshItem.ToggleAccepted();
+        bool flag = !borInvWkshItem.Accepted;
+        if (flag)
+          borInvWkshItem.Row.Delete();
+      }
+    }
+
+    private void CalcPOCostNew()
+    {
+      // Same flow as calcPOCost, but the loads take the store's HQ-controlled flag.
+      DataSet v_InvTable = this.INT.IsqlInvoiceWkshSql.LoadInvForOrderNew(this.INT.IsqlInvoiceWkshSql.InvQuery, this.INT.BRule.Connection, ((SessionRMS) this.BRule.Session).Store.IsHQControlled);
+      var v_TableRows = v_InvTable.Tables.Count > 0 ? v_InvTable.Tables[0].Rows.Count : 0;
+      if (v_TableRows <= 0) return;
+      hoItemSupplier v_ItemSupplier = new hoItemSupplier(this.INT.BRule);
+      DataRow v_Item;
+      DataRow v_Order;
+      decimal v_OrderCost;
+      int v_ItemOrders;
+      Decimal v_IncGST;
+      DataSet v_OrderTable = new DataSet();
+      this.INT.IsqlInvoiceWkshSql.BuildOrder(this.INT.IsqlInvoiceWkshSql.DocQuery);
+      for (int v_RowIdx_1 = 0; v_RowIdx_1 < v_TableRows; v_RowIdx_1++)
+      {
+        v_Item = v_InvTable.Tables[0].Rows[v_RowIdx_1];
+        this.DoProgress((v_RowIdx_1 + 1) * 100 / v_TableRows, Convert.ToString(v_Item["ItemLookupCode"]));
+        recSupplierItemPO v_RecSupplierItemPO = new recSupplierItemPO();
+        v_RecSupplierItemPO.ItemID = Convert.ToInt32(v_Item["ItemID"]);
+        v_RecSupplierItemPO.SupplierID = Convert.ToInt32(v_Item["SupplierID"]);
+        v_RecSupplierItemPO.CurrencyID = Convert.ToInt32(v_Item["CurrencyID"]);
+        v_RecSupplierItemPO.Cost = Convert.ToDecimal(v_Item["Cost"]);
+        this.INT.Items.yn();
+
+        v_ItemOrders = this.INT.IsqlInvoiceWkshSql.LoadOrderNew(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.Connection, ((SessionRMS)this.INT.BRule.Session).Store.IsHQControlled);
+        for (int v_RowIdx_2 = 0; v_RowIdx_2 < v_ItemOrders; v_RowIdx_2++)
+        {
+          v_Order = v_OrderTable.Tables[0].Rows[v_RowIdx_2];
+          // The supplier item is set again for each order with that order's currency, rate and
+          // date, so each cost is evaluated for its own order.
+          v_ItemSupplier.SetSupplierItem(v_RecSupplierItemPO, Convert.ToInt32(v_Order["CurrencyID"]), Convert.ToDouble(v_Order["ExchangeRate"]), Convert.ToDateTime(v_Order["OrderDate"]));
+          bool v_UOMPrice = v_ItemSupplier.HasPriceForQuantity(Convert.ToInt32(v_Order["UOMID"]), Convert.ToDouble(v_Order["Quantity"]), Convert.ToDouble(v_Order["QtyPerUOM"]));
+          // Orders with no supplier price for their unit and quantity are left out of the
+          // worksheet.
+          if (!v_UOMPrice) continue;
+          v_IncGST = v_ItemSupplier.GetCostForQuantity(Convert.ToDouble(v_Order["QtyPerUOM"]));
+          v_OrderCost = Convert.ToDecimal(v_Order["UnitCost"]);
+          if (v_OrderCost != v_IncGST)
+          {
+            // Item fields are loaded only when the first order with a different cost is found, so
+            // items whose orders all match add no worksheet row.
+            if (this.INT.Items.Current == null)
+              InvoiceWorksheetLoader.LoadItemFields(this.INT, v_Item);
+            InvoiceWorksheetLoader.LoadEntryWithCost(this.INT.Items.Current, v_Order, v_IncGST);
+          }
+        }
+        if (this.INT.Items.Current != null)
+        {
+          this.INT.Items.Current.ToggleAccepted();
+        }
+      }
+    }
+
+    /// <summary>
+    /// Proposes order line costs from current supplier costs and adds an entry only where the
+    /// order's UnitCost differs.
+    /// </summary>
+    private void calcPOCost()
+    {
+      DataSet v_InvTable = this.INT.IsqlInvoiceWkshSql.LoadInvForOrder(this.INT.IsqlInvoiceWkshSql.InvQuery, this.INT.BRule.Connection);
+      var v_TableRows = v_InvTable.Tables.Count > 0 ? v_InvTable.Tables[0].Rows.Count : 0;
+      if (v_TableRows <= 0) return;
+      hoItemSupplier v_ItemSupplier = new hoItemSupplier(this.INT.BRule);
+      DataRow v_Item;
+      DataRow v_Order;
+      decimal v_OrderCost;
+      int v_ItemOrders;
+      Decimal v_IncGST;
+      DataSet v_OrderTable = new DataSet();
+      this.INT.IsqlInvoiceWkshSql.BuildOrder(this.INT.IsqlInvoiceWkshSql.DocQuery);
+      for (int v_RowIdx_1 = 0; v_RowIdx_1 < v_TableRows; v_RowIdx_1++)
+      {
+        v_Item = v_InvTable.Tables[0].Rows[v_RowIdx_1];
+        this.DoProgress((v_RowIdx_1 + 1) * 100 / v_TableRows, Convert.ToString(v_Item["ItemLookupCode"]));
+        recSupplierItemPO v_RecSupplierItemPO = new recSupplierItemPO();
+        v_RecSupplierItemPO.ItemID = Convert.ToInt32(v_Item["ItemID"]);
+        v_RecSupplierItemPO.SupplierID = Convert.ToInt32(v_Item["SupplierID"]);
+        v_RecSupplierItemPO.CurrencyID = Convert.ToInt32(v_Item["CurrencyID"]);
+        v_RecSupplierItemPO.Cost = Convert.ToDecimal(v_Item["Cost"]);
+        this.INT.Items.yn();
+
+        v_ItemOrders = this.INT.IsqlInvoiceWkshSql.LoadOrder(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.Connection);
+        for (int v_RowIdx_2 = 0; v_RowIdx_2 < v_ItemOrders; v_RowIdx_2++)
+        {
+          v_Order = v_OrderTable.Tables[0].Rows[v_RowIdx_2];
+          v_ItemSupplier.SetSupplierItem(v_RecSupplierItemPO, Convert.ToInt32(v_Order["CurrencyID"]), Convert.ToDouble(v_Order["ExchangeRate"]), Convert.ToDateTime(v_Order["OrderDate"]));
+          bool v_UOMPrice = v_ItemSupplier.HasPriceForQuantity(Convert.ToInt32(v_Order["UOMID"]), Convert.ToDouble(v_Order["Quantity"]), Convert.ToDouble(v_Order["QtyPerUOM"]));
+          if (!v_UOMPrice) continue;
+          v_IncGST = v_ItemSupplier.GetCostForQuantity(Convert.ToDouble(v_Order["QtyPerUOM"]));
+          v_OrderCost = Convert.ToDecimal(v_Order["UnitCost"]);
+          if (v_OrderCost != v_IncGST)
+          {
+            if (this.INT.Items.Current == null)
+              InvoiceWorksheetLoader.LoadItemFields(this.INT, v_Item);
+            InvoiceWorksheetLoader.LoadEntryWithCost(this.INT.Items.Current, v_Order, v_IncGST);
+          }
+        }
+        if (this.INT.Items.Current != null)
+        {
+          this.INT.Items.Current.ToggleAccepted();
+        }
+      }
+    }
+
+    /// <summary>
+    /// Writes accepted adjustments and then raises the change event for the task. The return value
+    /// counts the items that were written.
+    /// </summary>
+    public override int Run()
+    {
+      List<boUpdateCostExt> mListUpdated = new List<boUpdateCostExt>();
+      List<boUpdateCostExt>  v_ListUpdatedItem = new List<boUpdateCostExt>();
+      List<boUpdateCostExt> v_ListUpdatedOrder = new List<boUpdateCostExt>();
+      this.AppSession = (ApplicationSession) ServiceProvider.Instance.GetObject(typeof (ApplicationSession));
+
+      int num1 = 0;
+      double num2 = 0.0;
+      if (this.INT.Task == boInvoiceWkshTask.None)
+        return num1;
+      int items = this.INT.Items.Count;
+      if (items == 0)
+        return num1;
+      bool flag1 = false;
+      int num3 = 0;
+      int num4 = 1;
+      int num5 = 0;
+      int num6 = items / 10;
+      DateTime now = DateTime.Now;
+      this.DoProgress(0, string.Empty);
+      try
+      {
+        this.INT.BRule.OpenConnection();
+        foreach (boInvoiceWksh.borInvWkshItem borInvWkshItem in this.INT.Items)
+        {
+          if (borInvWkshItem.Accepted)
+          {
+            // Each accepted item gets its own transaction, so a failure stops the run and leaves
+            // the items before it committed.
+            SqlTransaction sqlTransaction = this.INT.BRule.Connection.BeginTransaction();
+            try
+            {
+              try
+              {
+                boInvoiceWkshTask task = this.INT.Task;
+                switch (task)
+                {
+                  case boInvoiceWkshTask.OrderCost:
+                  case boInvoiceWkshTask.OrderCostWithoutInvoice:
+                    foreach (boInvoiceWksh.borInvWkshEntry borInvWkshEntry in borInvWkshItem.Entries)
+                    {
+                      if (borInvWkshEntry.Accepted)
+                      {
+                        this.BRule.DbApp.DO.Order.UpdateUnitCost(borInvWkshEntry.ID, borInvWkshEntry.AdjCost, now, sqlTransaction);
+                        v_ListUpdatedOrder.Add(new boUpdateCostExt() { ID = borInvWkshEntry.ID, Cost = borInvWkshEntry.AdjCost, LastUpdated = now });
+                      }
+                    }
+                    ++num5;
+                    break;
+                  case boInvoiceWkshTask.ItemCost:
+                    recInventoryCost recInventoryCost = this.BRule.DbApp.DO.RmsInventory.GetItemCost(borInvWkshItem.ItemID, sqlTransaction);
+                    // The average-cost step divides by Quantity, so the item is skipped when it
+                    // has no cost row, a different ID, or no stock on hand. The break comes before
+                    // ++num5, so a skipped item is not counted in the result, but its empty
+                    // transaction still commits and its row is still deleted.
+                    bool flag2 = recInventoryCost != null && recInventoryCost.ID == borInvWkshItem.ItemID && recInventoryCost.Quantity > 0.0;
+                    if (!flag2)
+                      break;
+                    double num7 = 0.0;
+                    Decimal num8 = new Decimal();
+                    foreach (boInvoiceWksh.borInvWkshEntry borInvWkshEntry in borInvWkshItem.Entries)
+                    {
+                      if (borInvWkshEntry.Accepted)
+                      {
+                        // The absolute value keeps negative receipt quantities from reducing the
+                        // weight or making the divisor zero.
+                        double absQty = Math.Abs(borInvWkshEntry.Quantity);
+                        Decimal costNew = borInvWkshItem.Cost - borInvWkshEntry.UnitCost;
+                        if (num7 > 0.0)
+                          num8 = (costNew * (Decimal) absQty + num8 * (Decimal) num7) / (Decimal) (absQty + num7);
+                        else
+                          num8 = costNew;
+                        num7 += absQty;
+                        // A false result means the receipt line could not be updated as expected.
+                        // Throwing rolls back this item's transaction only, because earlier items
+                        // are already committed.
+                        if (!this.BRule.DbApp.DO.Receipt.SetInvoicedCost(borInvWkshEntry.ID, borInvWkshItem.Cost, borInvWkshEntry.UnitCost, sqlTransaction))
+                          throw new ValidationException(((SessionRMS) this.BRule.Session).TextRms["ERR_CONCURRENCY"]);
+                        // Receipt and item entries carry the LastUpdated read before this update,
+                        // while order entries carry now.
+                        mListUpdated.Add(new boUpdateCostExt() { ID = borInvWkshEntry.ID, Cost = borInvWkshItem.Cost, LastUpdated = recInventoryCost.LastUpdated });
+                      }
+                    }
+                    if (num7 > 0.0)
+                    {
+                      num2 = num7;
+                      // The new average adds the weighted cost difference to the on-hand value and
+                      // divides by the on-hand quantity. With Cost 10.00, Quantity 20, num8 1.60
+                      // and num7 5, the result is (200 + 8) / 20 = 10.40, rounded to CostDigits.
+                      recInventoryCost.Cost = Math.Round((recInventoryCost.Cost * (Decimal) recInventoryCost.Quantity + num8 * (Decimal) num7) / (Decimal) recInventoryCost.Quantity, CurrencyDecimals.CostDigits);
+                      this.BRule.DbApp.DO.RmsInventory.SetItemAvgCost(recInventoryCost.ID, recInventoryCost.Cost, recInventoryCost.Cost, now, sqlTransaction);
+                      v_ListUpdatedItem.Add(new boUpdateCostExt() { ID = recInventoryCost.ID, Cost = recInventoryCost.Cost, LastUpdated = recInventoryCost.LastUpdated });
+                    }
+                    ++num5;
+                    break;
+                }
+                sqlTransaction.Commit();
+              }
+              catch (Exception ex)
+              {
+                sqlTransaction.Rollback();
+                throw ex;
+              }
+            }
+            finally
+            {
+              if (sqlTransaction != null)
+                sqlTransaction.Dispose();
+            }
+          }
+          // Every visited row is deleted, accepted or not, so the worksheet shrinks as the run
+          // goes on.
+          borInvWkshItem.Row.Delete();
+          ++num3;
+          // Progress moves in steps of ten. With 50 items, num6 starts at 5, so 10% is reported at
+          // the 4th item, then num6 becomes 10 and 20% is reported at the 9th.
+          if (num3 > num6 - 2)
+          {
+            this.DoProgress(num4 * 10);
+            ++num4;
+            num6 = items * num4 / 10;
+          }
+        }
+        switch (this.INT.Task)
+        {
+          case boInvoiceWkshTask.OrderCost:
+          case boInvoiceWkshTask.OrderCostWithoutInvoice:
+            this.AppSession.RaiseEvent_onPOD_OrderEntryCostAdjustmentEditedAfter(v_ListUpdatedOrder);
+            break;
+          case boInvoiceWkshTask.ItemCost:
+            this.AppSession.RaiseEvent_onPOD_ReceiptEntryCostAdjustmentEditedAfter(mListUpdated);
+            // num2 is never reset, so it is above zero once any item's average cost was written.
+            // The item event fires only in that case.
+            bool diff = num2 > 0.0;
+            if (diff)
+            {
+              this.AppSession.RaiseEvent_onItemCostAdjustmentEditedAfter(v_ListUpdatedItem, GlobalRMS.DbRms.Session.Store.StoreID);
+            }
+            break;
+          default:
+            break;
+        }
+        flag1 = true;
+      }
+      finally
+      {
+        this.INT.BRule.CloseConnection();
+        // The worksheet is cleared only when the whole loop and the events have finished. After a
+        // failure its storage is left as is, so unprocessed items remain.
+        if (flag1)
+        {
+          this.INT.Clear();
+          this.INT.Items.yn();
+          this.INT.Entries.yq();
+          this.INT.Storage.AcceptChanges();
+        }
+      }
+      return num5;
+    }
+
+    public override int RunReq()
+    {
+      return 0;
+    }
+
+    public override int MyRunReq()
+    {
+      return 0;
+    }
+
+    public override int MyRunReqTO()
+    {
+      return 0;
+    }
+
+    /// <summary>
+    /// Carries one changed cost in the lists passed to the session events. SyncGuid is never set
+    /// here.
+    /// </summary>
+    public class boUpdateCostExt : ICostAdjustment
+    {
+      private int fID;
+      private Decimal fCost;
+      private DateTime fLastUpdated;
+      [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+      private string fSyncGuid;
+
+      public int ID
+      {
+        get
+        {
+          return this.fID;
+        }
+        set
+        {
+          this.fID = value;
+        }
+      }
+
+      public Decimal Cost
+      {
+        get
+        {
+          return this.fCost;
+        }
+        set
+        {
+          this.fCost = value;
+        }
+      }
+
+      public DateTime LastUpdated
+      {
+        get
+        {
+          return this.fLastUpdated;
+        }
+        set
+        {
+          this.fLastUpdated = value;
+        }
+      }
+
+      public string SyncGuid
+      {
+        get
+        {
+          return this.fSyncGuid;
+        }
+        set
+        {
+          this.fSyncGuid = value;
+        }
+      }
+
+      public boUpdateCostExt()
+      {
+      }
+    }
+  }
+}
