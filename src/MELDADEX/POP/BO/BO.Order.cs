@@ -185,12 +185,12 @@ namespace MELDADEX.POP.BO
             /// </summary>
             private DataTable dt { get { return parentOrder.BO.Storage.Tables["OrderEntry"]; } }
 
-            internal override DataRow[] drs
+            internal override DataRow[] Rows
             {
                 get { return parentOrder.Row.GetChildRows("ChargeEntry"); }
             }
 
-            internal override borBase CreateEntry(DataRow dr)
+            internal override borBase CreateRecord(DataRow dr)
             {
                 return new borOrderChargeEntry(dr, parentOrder);
             }

@@ -857,7 +857,7 @@ namespace MELDADEX.POP.BO
       /// </summary>
       /// <param name="row"></param>
       /// <returns></returns>
-      internal override borBase CreateItem(DataRow row)
+      internal override borBase CreateRecord(DataRow row)
       {
         return new borInvtItem(row, owner);
       }

@@ -7,7 +7,6 @@ using System.ComponentModel.Composition;
 using System.Windows.Forms;
 using MELDADEX.RMSPOP.BO;
 using MELDADEX.APP.Core.Shared.Infastructure.Util;
-using SelneRia.POS.Core.Shared.Domain;
 namespace MELDADEX.POP.BO
 {
     public partial class boOrder : boBase

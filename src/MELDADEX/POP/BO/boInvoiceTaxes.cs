@@ -30,12 +30,12 @@ namespace MELDADEX.POP.BO
                 get { return _par.Business.Storage.Tables["TaxEntry"]; }
             }
 
-            internal override DataRow[] childRows
+            internal override DataRow[] Rows
             {
                 get { return _par.Row.GetChildRows("TaxEntry"); }
             }
 
-            internal override borBase createInstance(DataRow dr)
+            internal override borBase CreateRecord(DataRow dr)
             {
                 return new boInvoice.borInvoiceTaxEntry(dr, _par);
             }

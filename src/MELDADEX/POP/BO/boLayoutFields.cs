@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MELDADEX.POP.BO
 {
-	public class boLayoutFields : System.Collections.Generic.IEnumerable<boLayoutField>
+	public partial class boLayoutFields : System.Collections.Generic.IEnumerable<boLayoutField>
 	{
 		System.Collections.Generic.List<boLayoutField> items;
 		int position;

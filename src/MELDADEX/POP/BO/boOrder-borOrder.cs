@@ -12,7 +12,6 @@ using MELDADEX.APP.Resources;
 using MELDADEX.RMSPOP.Common;
 using MELDADEX.RMSPOP.DB;
 using SelneRia.POS.Core.Shared;
-using SelneRia.POS.Core.Shared.Contracts;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.APP.Core.Shared;
 #endregion using directives

@@ -891,7 +891,7 @@ namespace MELDADEX.POP.BO
             /// Only the listed fields are copied. ID, OrderID, StoreID, RmsID, LineNumber and the
             /// received and invoiced quantities keep this row's values.
             /// </summary>
-            internal void CopyFrom(borOrder.borOrderEntry entry)
+            internal void CopyFrom(borOrderEntry entry)
             {
                 this.EntryTypeInternal = entry.EntryType;
                 this.EntryIDInternal = entry.EntryID;

@@ -377,12 +377,12 @@ namespace MELDADEX.POP.BO
 
             #region Implementation
 
-            internal override DataRow[] ItemEntryRows
+            internal override DataRow[] Rows
             {
                 get { return order.Row.GetChildRows("ItemEntry"); }
             }
 
-            internal override borBase CreateItem(DataRow r)
+            internal override borBase CreateRecord(DataRow r)
             {
                 return new borOrderItemEntry(r, order);
             }

@@ -149,12 +149,12 @@ namespace MELDADEX.POP.BO
 			#endregion
 			#region Overrides
 
-			internal override DataRow[] SerialRows
+			internal override DataRow[] Rows
 			{
 				get	{return this.orderItemEntry.Row.GetChildRows("SerialNumber");}
 			}
 
-			internal override borBase CreateSerialNumber(DataRow	record)
+			internal override borBase CreateRecord(DataRow	record)
 			{
 				return new	boSerialNumber.borSerialNumber(record, this.orderItemEntry.Parent.BO, this.orderItemEntry.Item.SerialNumberCount);
 			}
@@ -189,7 +189,7 @@ namespace MELDADEX.POP.BO
 
 			public bool LoadSerial(DataTable tbl)
 			{
-				DataRow[]	serials	= this.SerialRows;
+				DataRow[]	serials	= this.Rows;
 
 				for	(int i = 0; i < serials.Length; i++)
 				{
@@ -277,14 +277,14 @@ namespace MELDADEX.POP.BO
 				}
 
 				// The quantity to receive is taken from the child rows as they stand after saving.
-				this.orderItemEntry.StoreQtyToReceive(this.SerialRows.Length / this.orderItemEntry.QtyPerUOM);
+				this.orderItemEntry.StoreQtyToReceive(this.Rows.Length / this.orderItemEntry.QtyPerUOM);
 
 				return true;
 			}
 
 			public void	DeleteAll()
 			{
-				DataRow[]	serials = this.SerialRows;
+				DataRow[]	serials = this.Rows;
 				for	(int i = 0; i < serials.Length; i++)
 					serials[i].Delete();
 			}

@@ -12,7 +12,7 @@ using MELDADEX.APP.Core.Shared.Contracts;
 
 namespace MELDADEX.POP.BO
 {
-    public class boOrder : boBase
+    public partial class boOrder : boBase
     {
         private boOrderEditMode orderEditMode;
 

@@ -969,8 +969,8 @@ namespace MELDADEX.POP.BO
 
 			private DataTable EntryTable{get{return ux.BO.Storage.Tables["ReceiptEntry"];}}
 
-			internal override DataRow[] a{get{return ux.Row.GetChildRows("ReceiptEntry");}}
-			internal override borBase a(DataRow row) { return new borReceiptItemEntry(row, ux); }
+			internal override DataRow[] Rows{get{return ux.Row.GetChildRows("ReceiptEntry");}}
+			internal override borBase CreateRecord(DataRow row) { return new borReceiptItemEntry(row, ux); }
 
 			public borReceiptItemEntry Current
 			{
@@ -1063,7 +1063,7 @@ namespace MELDADEX.POP.BO
 		/// Serial numbers for one receipt line, used by the serial number editor.
 		/// </summary>
 		public class bocItemSerials :
-			bocBase, RMSPOP.Forms.Forms.biSerialNumberEdit
+			bocBase, biSerialNumberEdit
 		{
 			private borReceiptItemEntry uz;
 
@@ -1071,12 +1071,12 @@ namespace MELDADEX.POP.BO
 
 			private DataTable SerialTable{get{return uz.Parent.BO.Storage.Tables["SerialEntry"];}}
 
-			internal override DataRow[] a{get{return uz.Row.GetChildRows("SerialNumber");}}
+			internal override DataRow[] Rows{get{return uz.Row.GetChildRows("SerialNumber");}}
 			/// <summary>
 			/// The serial wrapper needs the item's serial number count. This requires an item entry
 			/// whose record loads; otherwise Item is null and this throws.
 			/// </summary>
-			internal override borBase a(DataRow row) { return new boSerialNumber.borSerialNumber(row, uz.Parent.BO, ((RMSPOP.DB.recItem)uz.Item).SerialNumberCount); }
+			internal override borBase CreateRecord(DataRow row) { return new boSerialNumber.borSerialNumber(row, uz.Parent.BO, ((RMSPOP.DB.recItem)uz.Item).SerialNumberCount); }
 
 			public bool Positive
 			{
@@ -1098,7 +1098,7 @@ namespace MELDADEX.POP.BO
 			public bool LoadSerial(DataTable tbl)
 			{
 				object[] l;
-				DataRow[] m = a;
+				DataRow[] m = Rows;
 
 				// The second value of each row is blanked before the row is copied into the target
 				// table.

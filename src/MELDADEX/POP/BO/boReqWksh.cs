@@ -1902,13 +1902,13 @@ namespace MELDADEX.POP.BO
 				get { return owner.Storage.Tables["ReqHeader"]; }
 			}
 
-			internal override DataRow[] GetRows
+			internal override DataRow[] Rows
 			{
 				// CurrentRows leaves out deleted rows.
 				get { return HeaderTable.Select("", "", DataViewRowState.CurrentRows); }
 			}
 
-			internal override borBase New(DataRow dr)
+			internal override borBase CreateRecord(DataRow dr)
 			{
 				return new borReqHeader(dr, owner);
 			}
@@ -2076,7 +2076,7 @@ namespace MELDADEX.POP.BO
 				get { return owner.Storage.Tables["ReqEntry"]; }
 			}
 
-			internal override DataRow[] GetRows
+			internal override DataRow[] Rows
 			{
 				get
 				{
@@ -2094,7 +2094,7 @@ namespace MELDADEX.POP.BO
 				}
 			}
 
-			internal override borBase New(DataRow dr)
+			internal override borBase CreateRecord(DataRow dr)
 			{
 				return new borReqEntry(dr, owner);
 			}
@@ -2217,12 +2217,12 @@ namespace MELDADEX.POP.BO
 				get { return owner.Storage.Tables["ReqItem"]; }
 			}
 
-			internal override DataRow[] GetRows
+			internal override DataRow[] Rows
 			{
 				get { return ItemTable.Select("", "", DataViewRowState.CurrentRows); }
 			}
 
-			internal override borBase New(DataRow dr)
+			internal override borBase CreateRecord(DataRow dr)
 			{
 				return new borReqItem(dr, owner);
 			}

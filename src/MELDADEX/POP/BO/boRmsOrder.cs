@@ -770,7 +770,7 @@ namespace MELDADEX.POP.BO
             /// </summary>
             private DataTable Table => parent.BO.Storage.Tables["OrderEntry"];
             internal override DataRow[] Rows => parent.Row.GetChildRows("OrderEntry");
-            internal override borBase CreateItem(DataRow row) => new RmsPurchaseOrderItem(row, parent);
+            internal override borBase CreateRecord(DataRow row) => new RmsPurchaseOrderItem(row, parent);
 
             internal int SaveItem(boOrder.borOrderItemEntry item, bool forceSave)
             {

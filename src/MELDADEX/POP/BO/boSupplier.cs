@@ -521,7 +521,7 @@ namespace MELDADEX.POP.BO
             }
 
             // createConstraints is false because the foreign keys above already exist.
-            // LoadChildRows and bocSupplierDiscounts.r_Rows look these relation names up.
+            // LoadChildRows and bocSupplierDiscounts.Rows look these relation names up.
             aSet.Relations.Add(new DataRelation("SupplierPurchase",
                 new DataColumn[]{tb.Columns["ID"]},
                 new DataColumn[]{pTb.Columns["ID"]},
@@ -957,14 +957,14 @@ namespace MELDADEX.POP.BO
             }
 
             /// <summary>
-            /// Discounts of all suppliers share this table. r_Rows narrows them to this supplier
+            /// Discounts of all suppliers share this table. Rows narrows them to this supplier
             /// through the relation.
             /// </summary>
             private DataTable		r_Table{get{return _Parent.BO.Storage.Tables["SupplierDiscount"];}}
 
             public borSupplierDiscount	Current{get{return _Current;}}
 
-            internal override DataRow[]	r_Rows{get{return _Parent.Row.GetChildRows("SupplierDiscount");}}
+            internal override DataRow[]	Rows{get{return _Parent.Row.GetChildRows("SupplierDiscount");}}
         
             internal override borBase	CreateRecord(DataRow r)
             {

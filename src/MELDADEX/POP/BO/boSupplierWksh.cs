@@ -204,7 +204,7 @@ namespace MELDADEX.POP.BO
 			col.DefaultValue = 0.0m;
 			tab.Columns.Add(col);
 
-			// Only views made through the DefaultViewManager sort by Code. FilteredRows does not
+			// Only views made through the DefaultViewManager sort by Code. Rows does not
 			// use this setting.
 			ds.DefaultViewManager.DataViewSettings["Supplier"].Sort = "Code";
 
@@ -410,12 +410,12 @@ namespace MELDADEX.POP.BO
 			{
 				get { return mBO.Storage.Tables["Supplier"]; }
 			}
-			internal override DataRow[] FilteredRows
+			internal override DataRow[] Rows
 			{
 				// CurrentRows leaves out rows marked deleted, so Delete hides them from the list.
 				get { return SuppliersTable.Select("", "", DataViewRowState.CurrentRows); }
 			}
-			internal override borBase Rows(DataRow dr)
+			internal override borBase CreateRecord(DataRow dr)
 			{
 				return new boSupplierWksh.borWkshSupplier(dr, mBO);
 			}

@@ -3,6 +3,9 @@ using System.Data;
 
 namespace MELDADEX.POP.BO {
 public abstract partial class bocBase : IEnumerable {
+	internal abstract DataRow[] Rows { get; }
+	internal abstract borBase CreateRecord(DataRow row);
+
 	public int Count { get { return Rows.Length; } }
 
 	public IEnumerator GetEnumerator() { return new RecordEnumerator(this); }

@@ -27,12 +27,12 @@ namespace MELDADEX.POP.BO
                 get { return _br.Business.Storage.Tables["InvoiceEntry"]; }
             }
 
-            internal override DataRow[] childRows
+            internal override DataRow[] Rows
             {
                 get { return _br.Row.GetChildRows("ChargeEntry"); }
             }
 
-            internal override borBase createInstance(DataRow dr)
+            internal override borBase CreateRecord(DataRow dr)
             {
                 return new boInvoice.borInvoiceChargeEntry(dr, this._br);
             }

@@ -32,12 +32,12 @@ namespace MELDADEX.POP.BO
                 get { return _par.Business.Storage.Tables["InvoiceEntry"]; }
             }
 
-            internal override DataRow[] childRows
+            internal override DataRow[] Rows
             {
                 get { return _par.Row.GetChildRows("ItemEntry"); }
             }
             
-            internal override borBase createInstance(DataRow dr)
+            internal override borBase CreateRecord(DataRow dr)
             {
                 return new boInvoice.borInvoiceItemEntry(dr, _par);
             }

@@ -11,7 +11,6 @@ using MELDADEX.RMSPOP.Common;
 using MELDADEX.POP.DB;
 using MELDADEX.RMSPOP.DB;
 using MELDADEX.RMSPOP.Forms;
-using Infragistics.Win.UltraWinStatusBar;
 using MELDADEX.RMS.BO;
 using MELDADEX.APP.Core.Shared;
 

@@ -1,0 +1,4 @@
+namespace MELDADEX.RMSPOP.Forms {
+    public enum TransactionType {
+    }
+}
