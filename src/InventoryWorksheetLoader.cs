@@ -30,7 +30,7 @@ internal class InventoryWorksheetLoader
             {
                 cn.Open();
 
-                DataSet ds = bo.Batch.LoadItem(itemID, cn);
+                DataSet ds = bo.doInvtWksh.LoadItem(itemID, cn);
 
                 bool flag2 = ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0;
                 if (flag2)
@@ -166,7 +166,7 @@ internal class InventoryWorksheetLoader
             }
             // All task changes land inside the same edit, before EndNew adds the row.
             item.Row.EndEdit();
-            result = bo.Items.EndNew();
+            result = bo.Items.Save();
         }
         return result;
     }

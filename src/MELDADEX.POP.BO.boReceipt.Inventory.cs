@@ -76,10 +76,10 @@ internal class OrderReceiptProcessor : BusinessRuleHost
 
         foreach (boOrder.borOrderItemEntry orderItemEntry in order.Items)
         {
-            // Lines with nothing to receive, non-POS entries and service charges are skipped
+            // Lines with nothing to receive, non-item entries and service charges are skipped
             // entirely.
             itemIsAvailableForReceiving = (orderItemEntry.QtyToReceive != 0) && 
-                (orderItemEntry.EntryType == OrderEntryType.POS) && 
+                (orderItemEntry.EntryType == OrderEntryType.Item) && 
                 orderItemEntry.ItemType != ItemType.ServiceCharge;
 
             if (!itemIsAvailableForReceiving)
@@ -92,7 +92,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
             qtyPerUOM = orderItemEntry.QtyPerUOM;
             serialsQuantity = 0;
 
-            unitBaseCost = orderItemEntry.BIDPriceInternal;
+            unitBaseCost = orderItemEntry.UnitCostRMS;
             newPrice = orderItemEntry.NewPrice;
             price = orderItemEntry.Price;
             timeStamp = orderItemEntry.DBTimeStamp;
@@ -138,7 +138,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
                     inventoryDetail.SerialEntryID = Serial.ID;
                     inventoryDetail.SerialNumber = Serial.SerialNumber1;
                     inventoryDetail.SerialNumber2 = Serial.SerialNumber2;
-                    inventoryDetail.SerialNumber3 = Serial.InventoryOfflineIdWriter;
+                    inventoryDetail.SerialNumber3 = Serial.SerialNumber3;
                     if (order.DocType == PurchaseOrderType.CreditInvoice)
                         inventoryDetail.SerialStatus = SerialNumberStatus.POCredited;
                     else
@@ -252,7 +252,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
                 {
                     receiptItemModel = new CostEntry();
                     receiptItemModel.ItemId = entryID;
-                    receiptItemModel.TaxGroupId = orderItemEntry.QtyToInvoiceInternal;
+                    receiptItemModel.TaxGroupId = orderItemEntry.ItemTaxID;
                     receiptItemModel.LandedCost = orderItemEntry.LandedCost;
                     receiptItemModel.UpdateCost(((SessionRMS)BusinessRule.Session).Store.CostUpdateMethod, quantityFactor, baseUnitCost);
                     _mapSuppliersCost.Add(receiptItemModel.ItemId, receiptItemModel);
@@ -420,9 +420,9 @@ internal class OrderReceiptProcessor : BusinessRuleHost
 
                         if (receipt.CurrencyID != 0)
                         {
-                            if (receipt.Currency.Rate != decimal.Zero)
+                            if ((decimal)receipt.Currency.ExchangeRate != decimal.Zero)
                             {
-                                supplierModel.AverageCost *= receipt.Currency.Rate;
+                                supplierModel.AverageCost *= (decimal)receipt.Currency.ExchangeRate;
                             }
                         }
 

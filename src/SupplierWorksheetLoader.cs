@@ -31,7 +31,7 @@ internal class SupplierWorksheetLoader
         using (SqlConnection cn = new SqlConnection(((SessionRMS) bo.BRule.Session).ConnectionString))
         {
             cn.Open();
-            DataSet ds = bo.Batch.LoadSupplier(id, cn);
+            DataSet ds = bo.DB.LoadSupplier(id, cn);
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 result = ApplyWorksheetSupplier(bo, ds.Tables[0].Rows[0]);
         }
@@ -81,7 +81,7 @@ internal class SupplierWorksheetLoader
             dr.Row["MinOrderValueNew"] = row["MinOrderValue"];
         }
 
-        bohSupplierBatch batch = bo.Batch;
+        bohSupplierBatch batch = bo.CurrentBatch;
         // Unless the batch is manual, the batch task overwrites only its own New column. This runs
         // even when ID2 was null.
         if (!batch.ManualUpdate)
@@ -103,6 +103,6 @@ internal class SupplierWorksheetLoader
         }
 
         dr.Row.EndEdit();
-        return bo.Suppliers.Accept();
+        return bo.Suppliers.Save();
     }
 }

@@ -23,7 +23,7 @@ namespace MELDADEX.POP.BO
                 if (!IsItemEntry) return;
 
                 recItemPO item = Parent.BO.BRule.DbRul.Record.GetItem(EntryID, true, false);
-                ItemSupplier.UpdateOrderItem(EntryID, Parent.SupplierID, Parent.CurrencyID, 
+                ItemSupplier.Initialize(EntryID, Parent.SupplierID, Parent.CurrencyID, 
                     Parent.ExchangeRate, Parent.OrderDate, item);
 
                 Row.BeginEdit();
@@ -66,7 +66,7 @@ namespace MELDADEX.POP.BO
 
                 // This uses cachedItem instead of fetching the item again. It sets cost and
                 // discount without BeginEdit/EndEdit or a recalculation.
-                ItemSupplier.UpdateOrderItem(EntryID, Parent.SupplierID, Parent.CurrencyID, Parent.ExchangeRate, Parent.OrderDate, cachedItem);
+                ItemSupplier.Initialize(EntryID, Parent.SupplierID, Parent.CurrencyID, Parent.ExchangeRate, Parent.OrderDate, cachedItem);
                 UnitCostInternal = ItemSupplier.FindCost(UOMID, Quantity, QtyPerUOM, Parent.BO.ViewInLocalCurrency);
                 LineDiscRateInternal = ItemSupplier.FindDiscount(UOMID, Quantity, QtyPerUOM);
             }
@@ -197,6 +197,17 @@ namespace MELDADEX.POP.BO
 
             public borOrderChargeEntry Current { get { return currentEntry; } }
 
+            /// <summary>
+            /// Makes the charge line of this order with the given line number current; false when there is none.
+            /// </summary>
+            internal bool FindByLineNumber(int lineNumber)
+            {
+                foreach (DataRow row in Rows)
+                    if ((int)row["LineNumber"] == lineNumber)
+                        return Load((int)row["ID"]);
+                return false;
+            }
+
             internal bool TryAddEntry(int lineNumber)
             {
                 if (!Init(lineNumber))
@@ -321,7 +332,7 @@ namespace MELDADEX.POP.BO
 
                 currentEntry.Row.Delete();
                 currentEntry = null;
-                parentOrder.TaxCalc.DisableEntry(ID);
+                parentOrder.TaxCalc.RemoveLine(ID);
                 parentOrder.RefreshFields(new string[] { "ExtAmount" });
 
                 return true;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using MELDADEX.RMSPOP.Common;
+using MELDADEX.POP.Common;
 using System.ComponentModel.Composition;
 using System.Windows.Forms;
 using MELDADEX.RMSPOP.BO;
@@ -18,7 +19,7 @@ namespace MELDADEX.POP.BO
         /// </summary>
         public Tuple<Guid, Guid, IEnumerable<Guid>, IEnumerable<Guid>> ReadOrderSyncGuid(int orderId)
         {
-            return BRule.DbApp.DO.Order.GetOrderSyncGuid(((MELDADEX.RMSPOP.Common.SessionRMS)MELDADEX.POP.BO.BRule.Session).ConnectionString, orderId);
+            return BRule.DbApp.DO.Order.GetOrderSyncGuid(((MELDADEX.RMSPOP.Common.SessionRMS)BRule.Session).ConnectionString, orderId);
         }
         /// <summary>
         /// Per-line received values. Quantities are double and money values are decimal, so mixing
@@ -32,6 +33,8 @@ namespace MELDADEX.POP.BO
             public decimal UnitCost { get; set; }
             public double LineDiscRate { get; set; }
             public decimal LineDiscount { get; set; }
+            /// <summary>Received quantity at the net unit cost (UnitCost less LineDiscount).</summary>
+            public decimal ReceivedAmount { get { return (UnitCost - LineDiscount) * (decimal)QtyReceived; } }
         }
         #endregion
         #region Memorize If Converting View to Currency
@@ -42,7 +45,7 @@ namespace MELDADEX.POP.BO
         /// </summary>
         public void MemorizeViewLocalCurrency(System.Data.SqlClient.SqlConnection con, int orderId, bool viewLocalCurrency)
         {
-            MELDADEX.POP.BO.BRule.DbApp.DO.Order.MemorizeViewLocalCurrency(con, orderId, viewLocalCurrency);
+            BRule.DbApp.DO.Order.MemorizeViewLocalCurrency(con, orderId, viewLocalCurrency);
         }
         #endregion
         /// <summary>

@@ -69,14 +69,14 @@ public class boCharge : boBase {
 	}
 	public bool InitCopy(int id) {
 		Clear();
-        ChargeOperations.Load(this, id);
+        aoCharge.Load(this, id);
 		// Marks the loaded row as new so saving inserts a copy; throws if nothing was loaded.
 		CurrentTable.Rows[0].SetAdded();
 		return this.MoveTo(RecordCount-1);
 	}
 	public bool Load(int ID) {
 		Clear();
-        ChargeOperations.Load(this, ID);
+        aoCharge.Load(this, ID);
 		// If no row loads, MoveTo(-1) fails and Current stays null.
 		return this.MoveTo(RecordCount-1);
 	}
@@ -84,13 +84,13 @@ public class boCharge : boBase {
 		if(oCur==null) return false;
 		// Validation runs first, so a blank Code throws before anything is written.
 		oCur.CheckModify();
-        ChargeOperations.Save(this);
+        aoCharge.Update(this);
 		return true;
 	}
 	public bool Delete() {
 		if(oCur==null) return false;
 		oCur.CheckDelete();
-        ChargeOperations.Delete(this);
+        aoCharge.Delete(this);
 		// Current is null after a delete.
 		this.Clear();
 		return true;

@@ -211,7 +211,7 @@ namespace MELDADEX.POP.BO {
             if (container ==null) {
                 var catalog = new AggregateCatalog();
                 var appPath = Assembly.GetEntryAssembly().Location;
-                string localRepo = Path.Combine(appPath.Substring(0, appPath.LastIndexOf('\\')), "Extensions");
+                string localRepo = Path.Combine(Path.GetDirectoryName(appPath), "Extensions");
                 if (Directory.Exists(localRepo)) {
                     var assembliesList = new List<AssemblyCatalog>();
                     foreach (var dllFile in GetFiles(localRepo, "*.dll")) {

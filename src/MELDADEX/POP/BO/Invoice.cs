@@ -50,16 +50,16 @@ namespace MELDADEX.POP.BO
                         }
                         else
                         {
-                            // Supplier invoices draw from the Supplier_Invoice mask. Every other
-                            // DocType draws from the Credit mask.
-                            bool flag5 = bo.Current.DocType == InvoiceType.Supplier;
+                            // Supplier invoices draw from the Invoice mask. Every other
+                            // DocType draws from the CreditInvoice mask.
+                            bool flag5 = bo.Current.DocType == InvoiceType.Invoice;
                             if (flag5) {
                                 // A generated number is written to the row before saving. If the
                                 // save fails, the row keeps it, so a retry goes through the
                                 // duplicate check instead.
-                                bo.Current.Number = bo.BRule.Configuration.GetNewOrderNumber(MaskOrderType.Supplier_Invoice, cn, tran, true);
+                                bo.Current.number = bo.BRule.Configuration.GetNewOrderNumber(MaskOrderType.Invoice, cn, tran, true);
                             } else {
-                                bo.Current.Number = bo.BRule.Configuration.GetNewOrderNumber(MaskOrderType.Credit, cn, tran, true);
+                                bo.Current.number = bo.BRule.Configuration.GetNewOrderNumber(MaskOrderType.CreditInvoice, cn, tran, true);
                             }
                         }
                     }                    
@@ -78,6 +78,14 @@ namespace MELDADEX.POP.BO
             bo.Storage.AcceptChanges();
         }
 
+        /// <summary>
+        /// Removes the current invoice with its lines and taxes.
+        /// </summary>
+        public static void Delete(boInvoice bo)
+        {
+            throw new NotImplementedException();
+        }
+
         //Post
         public static void Post(boInvoice bo)
         {
@@ -93,14 +101,14 @@ namespace MELDADEX.POP.BO
                 {
                     cn.Open();
                     //Cost Price to RMS price
-                    InvoiceCostUpdater utils = new InvoiceCostUpdater(bo.BRule);
-                    utils.Prepare(header, cn);
+                    ioInvoicePostBuffer utils = new ioInvoicePostBuffer(bo.BRule);
+                    utils.CopyInvoice(header, cn);
                     //set status
-                    header.PostedBy = bo.BRule.Login.User.ID;
+                    header.userID = bo.BRule.Login.User.ID;
                     // The computed totals are stored as fixed amounts on the posted invoice.
-                    header.AmountChg= header.TotalAmount ;
-                    header.TaxAmount = header.TotalTax;
-                    header.Status = InvoiceStatus.Posted;
+                    header.totalAmount= header.TotalAmount ;
+                    header.totalTax = header.TotalTax;
+                    header.status = InvoiceStatus.Posted;
 
                     using (SqlTransaction tran = cn.BeginTransaction())
                     {
@@ -109,12 +117,12 @@ namespace MELDADEX.POP.BO
                         {
                             // Taxes are applied before the invoice is saved, inside the same
                             // transaction.
-                            header.Taxes.Apply(true);
+                            header.Taxes.SyncTaxEntries(true);
                             //save invoice
                             bo.BRule.DbApp.DO.Invoice.Update(bo.Storage, cn, tran);
                             // The cost update shares the invoice's transaction, so both commit or
                             // both roll back.
-                            utils.Post(tran);
+                            utils.PostBuffer(tran);
                             tran.Commit();
                         }
                         catch (Exception ex)
@@ -148,7 +156,7 @@ internal class InvoiceWorksheetLoader
     /// </summary>
     internal static bool LoadItems(boInvoiceWksh bo, DataRow r)
     {
-        bool flag = bo.Items.Locate((int)r["ItemID"], (int)r["SupplierID"]);
+        bool flag = bo.Items.LoadByItemAndSupplier((int)r["ItemID"], (int)r["SupplierID"]);
         bool result;
         if (flag)
         {
@@ -191,7 +199,7 @@ internal class InvoiceWorksheetLoader
                 // The average cost is set inside the edit, before EndNew adds the row.
                 i2.UpdateAverageCost(Math.Abs((double)r["Quantity"] * (double)r["QtyPerUOM"]), (decimal)r["UnitCostRMS"]);
                 i2.Row.EndEdit();
-                result = bo.Items.EndNew();
+                result = bo.Items.Save();
             }
         }
         return result;
@@ -236,7 +244,7 @@ internal class InvoiceWorksheetLoader
                 bool flag3 = e.UnitCost != p.AvgCost;
                 if (flag3)
                 {
-                    result = p.Entries.EndNew();
+                    result = p.Entries.Save();
                 }
                 else
                 {
@@ -281,7 +289,7 @@ internal class InvoiceWorksheetLoader
             i.Row["Cost"] = r["Cost"];
             i.Row["Price"] = r["Price"];
             i.Row.EndEdit();
-            result = bo.Items.EndNew();
+            result = bo.Items.Save();
         }
         return result;
     }
@@ -325,7 +333,7 @@ internal class InvoiceWorksheetLoader
                 e.Row["UnitCost"] = r["UnitCost"];
                 e.Row["AdjCost"] = d;
                 e.Row.EndEdit();
-                result = p.Entries.EndNew();
+                result = p.Entries.Save();
             }
         }
         return result;

@@ -93,30 +93,35 @@ namespace MELDADEX.POP.BO {
         public string Column { get; private set; }
     }
 
-    public class hoBaseUOM {
-    }
-
-    public class hoCurrency {
-    }
-
-    public class horCurrency {
-    }
-
-    public class JobBroker {
-    }
-
-    public class boItem {
-    }
-
     public class boTransactionOperations {
+        private BusinessRule br;
+
+        internal boTransactionOperations(BusinessRule br) {
+            this.br = br;
+        }
     }
 
     public class boDeleteTransactions {
+        private BusinessRule br;
+
+        internal boDeleteTransactions(BusinessRule br) {
+            this.br = br;
+        }
     }
 
     public class boDeleteAuditLogs {
+        private BusinessRule br;
+
+        internal boDeleteAuditLogs(BusinessRule br) {
+            this.br = br;
+        }
     }
 
     public class boReindex {
+        private BusinessRule br;
+
+        internal boReindex(BusinessRule br) {
+            this.br = br;
+        }
     }
 }

@@ -19,6 +19,10 @@ namespace MELDADEX.POP.BO {
         public DbRecord Record {
             get { return this.dbRecord; }
         }
+
+        public static bool IsColumnExists(SqlTransaction tran, string column, string table) {
+            throw new NotImplementedException();
+        }
     }
 
     public class DbRecord {

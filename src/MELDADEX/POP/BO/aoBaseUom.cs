@@ -28,7 +28,7 @@ namespace MELDADEX.POP.BO
 				cn.Open();
 				try 
 				{
-					DataSet ds = bo.DO.SelectUOMData(cn);
+					DataSet ds = bo.DataAccess.SelectUOMData(cn);
 					cn.Close();
 					bo.dsSelectUOM = ds;
 				} 
@@ -53,8 +53,8 @@ namespace MELDADEX.POP.BO
 					for(int i = 0; i < dsUOM.Tables[0].Rows.Count;i++)
 					{
 						AssignUOM(dsUOM.Tables[0].Rows[i]);					
-						if(bo.DO.UpdateUOM(tran, hsUOM) == 0)
-							bo.DO.InsertUOM(tran, hsUOM);					
+						if(bo.DataAccess.UpdateUOM(tran, hsUOM) == 0)
+							bo.DataAccess.InsertUOM(tran, hsUOM);					
 					}				
 				}
 				ret = true;
@@ -84,7 +84,7 @@ namespace MELDADEX.POP.BO
 			using(SqlConnection cn = new SqlConnection(((SessionRMS)bo.BRule.Session).ConnectionString))
 			{
 				cn.Open();
-				ds = bo.DO.SelectTenderData(cn);
+				ds = bo.DataAccess.SelectTenderData(cn);
 				cn.Close();
 			}
 			return ds;
@@ -96,7 +96,7 @@ namespace MELDADEX.POP.BO
 			{ 
 				cn.Open();
 
-				bo.DO.Load(bo.Storage, ID, cn);
+				bo.DataAccess.Load(bo.Storage, ID, cn);
 			}
 		}
 		public static void Update(boBaseUom bo)
@@ -109,14 +109,14 @@ namespace MELDADEX.POP.BO
 					try 
 					{
 						// The duplicate code check runs only for added or modified rows.
-						if(bo.Current.Rec.RowState == DataRowState.Added ||	bo.Current.Rec.RowState == DataRowState.Modified)
+						if(bo.Current.Row.RowState == DataRowState.Added ||	bo.Current.Row.RowState == DataRowState.Modified)
 						{
 							if(bo.BRule.DbRms.CheckTableCode("POA_UOM", "Code", bo.Current.Code, cn, tran, bo.Current.ID) != 0)
 							{
 								throw new ValidationException(((SessionRMS)bo.BRule.Session).TextRms["MSG_VAL_DUPLICATE"], null);
 							}
 						}
-						bo.DO.Update(bo.Storage, cn, tran);
+						bo.DataAccess.Update(bo.Storage, cn, tran);
 						tran.Commit();
 						// Changes are accepted only after commit, so a rolled back save leaves the
 						// rows pending for another try.
@@ -155,7 +155,7 @@ namespace MELDADEX.POP.BO
 				for(int i = 0; i < dt.Rows.Count;i++)
 				{	
 					// Each delete runs by ID inside the caller's transaction.
-					bo.DO.Delete(Convert.ToInt32(dt.Rows[i]["ID"]), tran);
+					bo.DataAccess.Delete(Convert.ToInt32(dt.Rows[i]["ID"]), tran);
 				}
 
 				bo.Storage.AcceptChanges();

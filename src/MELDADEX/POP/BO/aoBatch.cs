@@ -45,7 +45,7 @@ namespace MELDADEX.POP.BO
                     {
                         // Unchanged rows and rows marked deleted skip the duplicate-code check
                         // against POH_ReqBatch.
-                        if (bo.Current.Rec.RowState == DataRowState.Added || bo.Current.Rec.RowState == DataRowState.Modified)
+                        if (bo.Current.Row.RowState == DataRowState.Added || bo.Current.Row.RowState == DataRowState.Modified)
                         {
                             // Any non-zero result from CheckTableCode rejects the save. The
                             // current ID is passed alongside the code.

@@ -29,7 +29,7 @@ namespace MELDADEX.POP.BO
 				{
 					try
 					{
-                        if(bo.Current.Rec.RowState == DataRowState.Added || bo.Current.Rec.RowState == DataRowState.Modified)
+                        if(bo.Current.Row.RowState == DataRowState.Added || bo.Current.Row.RowState == DataRowState.Modified)
                         {                           
                             // The code uniqueness check runs only for added or modified rows. It
                             // uses the save's own connection and transaction, so the check and the

@@ -22,7 +22,7 @@ namespace MELDADEX.POP.BO
 			using(SqlConnection cn = new SqlConnection(((SessionRMS)bo.BRule.Session).ConnectionString))
 			{ 
 				cn.Open();
-				bo.DO.Load(bo.Storage, ID, cn);
+				bo.DataAccess.Load(bo.Storage, ID, cn);
 			}
 		}
 		#endregion
@@ -35,7 +35,7 @@ namespace MELDADEX.POP.BO
 				cn.Open();
 				try 
 				{
-                    var ds = bo.DO.SelectGLAccata(cn);
+                    var ds = bo.DataAccess.SelectGLAccata(cn);
 					cn.Close();
                     bo.dsSelectGLAcc = ds;
 				} 
@@ -55,8 +55,8 @@ namespace MELDADEX.POP.BO
 		{
 			try
 			{
-				if(bo.DO.UpdateGLAccount(tran, bo.Storage) == 0)
-					bo.DO.InsertGLAccount(tran, bo.Storage);
+				if(bo.DataAccess.UpdateGLAccount(tran, bo.Storage) == 0)
+					bo.DataAccess.InsertGLAccount(tran, bo.Storage);
 
 				bo.Storage.AcceptChanges();
 			}
@@ -79,14 +79,14 @@ namespace MELDADEX.POP.BO
 					{
 						// Account type must be unique in POE_Accounting. It is checked only for
 						// added or modified rows, inside the same transaction as the save.
-						if(bo.Current.Rec.RowState == DataRowState.Added ||	bo.Current.Rec.RowState == DataRowState.Modified)
+						if(bo.Current.Row.RowState == DataRowState.Added ||	bo.Current.Row.RowState == DataRowState.Modified)
 						{
 							if(bo.BRule.DbRms.CheckTableCode("POE_Accounting", "AccountType", bo.Current.AccountType, cn, tran, bo.Current.ID) != 0)
 							{
 								throw new ValidationException(((SessionRMS)bo.BRule.Session).TextRms["MSG_VAL_DUPLICATE"], null);
 							}
 						}
-						bo.DO.Update(bo.Storage, cn, tran);
+						bo.DataAccess.Update(bo.Storage, cn, tran);
 						tran.Commit();
 						// Changes are accepted only after commit, so a rollback leaves them
 						// pending for a retry.
@@ -111,7 +111,7 @@ namespace MELDADEX.POP.BO
 					try 
 					{
 						// Runs in its own transaction and deletes the current record's ID.
-						bo.DO.Delete(bo.Current.ID, cn, tran);
+						bo.DataAccess.Delete(bo.Current.ID, cn, tran);
 						tran.Commit();
 						bo.Storage.AcceptChanges();
 					} 

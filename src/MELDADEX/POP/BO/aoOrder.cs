@@ -43,7 +43,7 @@ namespace MELDADEX.POP.BO
         {
             SqlConnection sqlConnection2;
             // The RMS order is loaded only on this path, where no shared connection is set.
-            if (order.BRule.Connection == null)
+            if (order.BRule.CN == null)
             {
                 using (sqlConnection2 = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
                 {
@@ -60,10 +60,10 @@ namespace MELDADEX.POP.BO
                     return;
                 }
             }
-            aoOrder.LoadOrder(order, orderId, order.BRule.Connection);
+            aoOrder.LoadOrder(order, orderId, order.BRule.CN);
             int RmsOrderID = Convert.ToInt32(order.Storage.Tables[0].Rows[0]["RmsID"]);
-            aoOrder.CheckPurchaseIdExists(order, RmsOrderID, order.BRule.Connection);
-            bool? option_ViewLocalCurrency = order.BRule.DbApp.DO.Order.GetOption_ViewLocalCurrency(order.BRule.Connection, orderId);
+            aoOrder.CheckPurchaseIdExists(order, RmsOrderID, order.BRule.CN);
+            bool? option_ViewLocalCurrency = order.BRule.DbApp.DO.Order.GetOption_ViewLocalCurrency(order.BRule.CN, orderId);
             if (option_ViewLocalCurrency.HasValue)
                 ViewLocalCurrency = option_ViewLocalCurrency.Value;
         }
@@ -93,7 +93,7 @@ namespace MELDADEX.POP.BO
 
         public static void LoadOrderByNumber(boOrder order, string orderNumber) {
             SqlConnection sqlConnection2;
-            if (order.BRule.Connection == null)
+            if (order.BRule.CN == null)
             {
                 using (sqlConnection2 = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
                 {
@@ -102,12 +102,12 @@ namespace MELDADEX.POP.BO
                     return;
                 }
             }
-            aoOrder.LoadOrderIfNumberExists(order, orderNumber, order.BRule.Connection);
+            aoOrder.LoadOrderIfNumberExists(order, orderNumber, order.BRule.CN);
         }
 
         public static void LoadRmsOrder(boRmsOrder rmsOrder, int rmsOrderId) {
             SqlConnection sqlConnection2;
-            if (rmsOrder.BRule.Connection == null)
+            if (rmsOrder.BRule.CN == null)
             {
                 using (sqlConnection2 = new SqlConnection(((SessionRMS)rmsOrder.BRule.Session).ConnectionString))
                 {
@@ -116,7 +116,7 @@ namespace MELDADEX.POP.BO
                     return;
                 }
             }
-            aoOrder.LoadRmsOrderRecord(rmsOrder, rmsOrderId, rmsOrder.BRule.Connection);
+            aoOrder.LoadRmsOrderRecord(rmsOrder, rmsOrderId, rmsOrder.BRule.CN);
         }
 
         public static void LoadOrderIfNumberExists(boOrder order, string orderNumber, SqlConnection connection) {
@@ -138,7 +138,7 @@ namespace MELDADEX.POP.BO
         /// </summary>
         public static void LoadOrderByMode(boOrder order, ResultKind mode) {
             SqlConnection sqlConnection2;
-            if (order.BRule.Connection == null)
+            if (order.BRule.CN == null)
             {
                 using (sqlConnection2 = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
                 {
@@ -147,7 +147,7 @@ namespace MELDADEX.POP.BO
                     return;
                 }
             }
-            aoOrder.SaveOrder(order, mode, order.BRule.Connection);
+            aoOrder.SaveOrder(order, mode, order.BRule.CN);
         }
 
         public static void SaveOrder(boOrder order, ResultKind mode, SqlConnection connection)
@@ -185,13 +185,13 @@ namespace MELDADEX.POP.BO
                                     break;
                             }
 
-                            ((boOrder.borOrderBase)order.Current).NumberRaw = order.BRule.Configuration.GetNewOrderNumber(maskOrderType, connection, sqlTransaction, false);
+                            ((boOrder.borOrderBase)order.Current).Number_ = order.BRule.Configuration.GetNewOrderNumber(maskOrderType, connection, sqlTransaction, false);
 
-                            // Inter-store returns are limited to 14 characters. NumberRaw is
+                            // Inter-store returns are limited to 14 characters. Number_ is
                             // cleared before throwing so that the next save attempt generates a
                             // fresh number.
                             if (order.Current.DocType == PurchaseOrderType.Return && order.Current.OtherStoreId > 0 && order.Current.Number.Length > 14) {
-                                ((boOrder.borOrderBase)order.Current).NumberRaw = "";
+                                ((boOrder.borOrderBase)order.Current).Number_ = "";
                                 throw new ValidationException("Order number length can not be greater than 14 for inter store transfers!!");
                             }
                         }
@@ -211,10 +211,10 @@ namespace MELDADEX.POP.BO
                             throw new ValidationException("Duplicate Order Number.");
                     }
 
-                    // This 20-character limit applies to both new and modified orders. NumberRaw
+                    // This 20-character limit applies to both new and modified orders. Number_
                     // is cleared so the rejected value is not kept.
                     if (order.Current.Number.Length > 20) {
-                        ((boOrder.borOrderBase)order.Current).NumberRaw = "";
+                        ((boOrder.borOrderBase)order.Current).Number_ = "";
                         throw new ValidationException("Order number length can not be greater than 20 !!");
                     }
 
@@ -230,7 +230,7 @@ namespace MELDADEX.POP.BO
                     // Log entries are written only for new internal transfers, and only for lines
                     // that have a positive InventoryOfflineID.
                     if (createInvOff && order.Current.DocType == PurchaseOrderType.InternalTransfer) {
-                        foreach (DataRow drOrderItem in order.Current.ItemRows) {
+                        foreach (DataRow drOrderItem in order.Current.EntryRows) {
                             if (Convert.ToInt32(drOrderItem["InventoryOfflineID"]) <= 0)
                                 continue;
                             
@@ -558,7 +558,7 @@ namespace MELDADEX.POP.BO
                 {
                     sqlConnection1.Open();
                     receiptProcessor.ProcessReceipt(Current, sqlConnection1);
-                    ((boOrder.borOrderBase)Current).DeliveryStatusRaw = deliveryStatus;
+                    ((boOrder.borOrderBase)Current).DeliveryStatus_ = deliveryStatus;
                     // These posting fields are cleared so the next delivery starts blank.
                     Current.PostingComment = string.Empty;
                     Current.SupplierDelNo = string.Empty;
@@ -566,29 +566,29 @@ namespace MELDADEX.POP.BO
                  
                     if (Current.DeliveryStatus == POAndTransferOrderDeliveryStatus.Closed)
                     {
-                        ((boOrder.borOrderBase)Current).OrderStatusRaw = POAndTransferOrderStatus.Closed;
+                        ((boOrder.borOrderBase)Current).OrderStatus_ = POAndTransferOrderStatus.Closed;
                         // The invoice closes only when every counted line's received quantity
                         // equals its invoiced quantity.
                         if (invoicedCount == lineCount)
-                            ((boOrder.borOrderBase)Current).InvoiceStatusRaw = InvoiceStatus.Closed;
+                            ((boOrder.borOrderBase)Current).InvoiceStatus_ = InvoiceStatus.Closed;
                         hoeTaxCalcMode mode = Current.TaxCalc.CalcMode;
                         // The tax mode is switched to Order for a moment to snapshot TotalAmount
-                        // and TotalTax into AmountApplied and InvDiscValue, then put back.
+                        // and TotalTax into TotalAmount_ and TotalTax_, then put back.
                         // Delivery mode is left as it is.
                         if (mode != hoeTaxCalcMode.Delivery)
                             Current.TaxCalc.SetCalcMode(hoeTaxCalcMode.Order);
 
-                        ((boOrder.borOrderBase)Current).AmountAppliedRaw = Current.TotalAmount;
-                        ((boOrder.borOrderBase)Current).InvDiscValueRaw = Current.TotalTax;
+                        ((boOrder.borOrderBase)Current).TotalAmount_ = Current.TotalAmount;
+                        ((boOrder.borOrderBase)Current).TotalTax_ = Current.TotalTax;
 
                         if (Current.TaxCalc.CalcMode != mode)
                             Current.TaxCalc.SetCalcMode(mode);
                         // In Delivery mode, unapplied charges and their tax are added whenever the
                         // snapshot is below TotalAmount.
-                        if (Current.TaxCalc.CalcMode == hoeTaxCalcMode.Delivery && ((boOrder.borOrderBase)Current).AmountAppliedRaw < Current.TotalAmount)
+                        if (Current.TaxCalc.CalcMode == hoeTaxCalcMode.Delivery && ((boOrder.borOrderBase)Current).TotalAmount_ < Current.TotalAmount)
                         {
-                            ((boOrder.borOrderBase)Current).AmountAppliedRaw = Current.TotalAmount + Current.ChargesUnAppliedAmount;
-                            ((boOrder.borOrderBase)Current).InvDiscValueRaw = Current.TotalTax + Current.ChargesTaxUnAppliedAmount;
+                            ((boOrder.borOrderBase)Current).TotalAmount_ = Current.TotalAmount + Current.ChargesUnAppliedAmount;
+                            ((boOrder.borOrderBase)Current).TotalTax_ = Current.TotalTax + Current.ChargesTaxUnAppliedAmount;
                         }
                     }
                     double totalReceived = 0.0;
@@ -616,9 +616,9 @@ namespace MELDADEX.POP.BO
                     }
 
                     if (Current.DeliveryStatus == POAndTransferOrderDeliveryStatus.Closed && totalReceived > totalOrdered)
-                        ((boOrder.borOrderBase)Current).InvDiscValueRaw = Current.TotalTax + Current.ChargesTaxUnAppliedAmount;
-                    if (Current.DeliveryStatus == POAndTransferOrderDeliveryStatus.Closed && totalReceived > totalOrdered && Current.TotalTax > ((boOrder.borOrderBase)Current).InvDiscValueRaw)
-                        ((boOrder.borOrderBase)Current).InvDiscValueRaw = Current.TotalTax;
+                        ((boOrder.borOrderBase)Current).TotalTax_ = Current.TotalTax + Current.ChargesTaxUnAppliedAmount;
+                    if (Current.DeliveryStatus == POAndTransferOrderDeliveryStatus.Closed && totalReceived > totalOrdered && Current.TotalTax > ((boOrder.borOrderBase)Current).TotalTax_)
+                        ((boOrder.borOrderBase)Current).TotalTax_ = Current.TotalTax;
 
                     bool isLandedCost = ((MELDADEX.RMSPOP.Common.SessionRMS)order.BRule.Session).Store.UseLandedCost && (Current.Header.DocType == PurchaseOrderType.Normal || Current.Header.DocType == PurchaseOrderType.Return);
 
@@ -663,8 +663,8 @@ namespace MELDADEX.POP.BO
                             {
                                 var borReceipt = boReceipt.Current;
                                 int nextOrderNo = Convert.ToInt32(obj) + 1;
-                                borReceipt.OrderNoRaw = nextOrderNo;
-                                borReceipt.NumberRaw = string.Format("{0}-{1}", (object)borReceipt.Number, (object)borReceipt.OrderNo);
+                                borReceipt.OrderNo = nextOrderNo;
+                                borReceipt.Number = string.Format("{0}-{1}", (object)borReceipt.Number, (object)borReceipt.OrderNo);
                             }
                             aoOrder.SyncRmsOrder(order, ResultKind.Primary, sqlConnection1, sqlTransaction);
                             order.BRule.DbApp.DO.Order.Update(order.Storage, sqlConnection1, sqlTransaction);
@@ -759,7 +759,7 @@ namespace MELDADEX.POP.BO
 
             try
             {
-               ((boOrder.borOrderBase)Current).DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.Closed;
+               ((boOrder.borOrderBase)Current).DeliveryStatus_ = POAndTransferOrderDeliveryStatus.Closed;
                 if (flag)
                 {
                     // With Yes, every line whose received quantity differs gets its ordered
@@ -770,14 +770,14 @@ namespace MELDADEX.POP.BO
                             ((boOrder.borOrderEntry)Entry).QuantityInternal = Entry.QtyReceived;
                     }
                 }
-                ((boOrder.borOrderBase)Current).OrderStatusRaw = POAndTransferOrderStatus.Closed;
+                ((boOrder.borOrderBase)Current).OrderStatus_ = POAndTransferOrderStatus.Closed;
                 if (invoicedCount == lineCount)
-                    ((boOrder.borOrderBase)Current).InvoiceStatusRaw = InvoiceStatus.Closed;
+                    ((boOrder.borOrderBase)Current).InvoiceStatus_ = InvoiceStatus.Closed;
                 hoeTaxCalcMode mode = Current.TaxCalc.CalcMode;
                 if (mode != hoeTaxCalcMode.Delivery)
                     Current.TaxCalc.SetCalcMode(hoeTaxCalcMode.Order);
-                ((boOrder.borOrderBase)Current).AmountAppliedRaw = Current.TotalAmount;
-                ((boOrder.borOrderBase)Current).InvDiscValueRaw = Current.TotalTax;
+                ((boOrder.borOrderBase)Current).TotalAmount_ = Current.TotalAmount;
+                ((boOrder.borOrderBase)Current).TotalTax_ = Current.TotalTax;
                 if (Current.TaxCalc.CalcMode != mode)
                     Current.TaxCalc.SetCalcMode(mode);
                 using (SqlConnection sqlConnection = new SqlConnection(((MELDADEX.RMSPOP.Common.SessionRMS)order.BRule.Session).ConnectionString))
@@ -811,20 +811,20 @@ namespace MELDADEX.POP.BO
         public static void SetOrderStatus(boOrder order, POAndTransferOrderStatus status)
         {
             SqlConnection cn = (SqlConnection)null;
-            bool flag = order.BRule.Connection == null;
+            bool flag = order.BRule.CN == null;
             try
             {
                 boOrder.borOrder Current = order.Current;
                 // The other store id is refreshed before the sync, which reads the order.
                 order.Current.iOtherStoreId = order.GetOtherStoreId();
-                ((boOrder.borOrderBase)Current).OrderStatusRaw = status;
+                ((boOrder.borOrderBase)Current).OrderStatus_ = status;
                 // Moving to Pending stamps today's date only if no date placed exists yet.
                 if (status == POAndTransferOrderStatus.Pending && Current.IsDatePlacedNull())
                     Current.SetDatePlaced(DateTime.Today);
                 if (flag)
                     cn = new SqlConnection(((MELDADEX.RMSPOP.Common.SessionRMS)order.BRule.Session).ConnectionString);
                 else
-                    cn = order.BRule.Connection;
+                    cn = order.BRule.CN;
                 if (flag)
                     cn.Open();
                 using (SqlTransaction sqlTransaction = cn.BeginTransaction())
@@ -1004,7 +1004,7 @@ namespace MELDADEX.POP.BO
                     }
                     else if (flag && quantity > 0)
                     {
-                        recItemPO item = order.BRule.DbRules.Record.GetItem(particularItem.ID, false, false);
+                        recItemPO item = order.BRule.DbRul.Record.GetItem(particularItem.ID, false, false);
                         if (item != null && item.ID != 0)
                         {
                             if (Current.Items.Init(matrix.LineNumber))
@@ -1031,7 +1031,7 @@ namespace MELDADEX.POP.BO
                         Entry = Current.Items.Current;
                         ((boOrder.borOrderEntry)Entry).EntryTypeInternal = OrderEntryType.Matrix;
                         Entry.EntryIDInternal = matrix.ID;
-                        Entry.ItemLookupCodeInternal = matrix.ItemLookupCode;
+                        Entry.EntryCodeInternal = matrix.ItemLookupCode;
                         ((boOrder.borOrderEntry)Entry).ClassTypeInternal = matrix.ClassType;
                         Entry.Description = matrix.Description;
                         Current.Items.Save(true);

@@ -36,7 +36,7 @@ namespace MELDADEX.POP.BO
 					{
                         // Only added or changed rows are checked for a duplicate code. A pending
                         // delete is saved without the check.
-                        if (bo.Current.Rec.RowState == DataRowState.Added || bo.Current.Rec.RowState == DataRowState.Modified)
+                        if (bo.Current.Row.RowState == DataRowState.Added || bo.Current.Row.RowState == DataRowState.Modified)
                         {
                             if (bo.BRule.DbRms.CheckTableCode("POA_PayTerm", "Code", bo.Current.Code, cn, tr, bo.Current.ID) != 0)
                             {

@@ -34,7 +34,7 @@ namespace MELDADEX.POP.BO
 				{
 					try
 					{
-                        if (bo.Current.Rec.RowState == DataRowState.Added || bo.Current.Rec.RowState == DataRowState.Modified)
+                        if (bo.Current.Row.RowState == DataRowState.Added || bo.Current.Row.RowState == DataRowState.Modified)
                         {
                             // A non-zero result from CheckTableCode counts as a duplicate code.
                             // The record's own ID is passed along with the code.

@@ -35,7 +35,7 @@ namespace MELDADEX.POP.BO
 					{
                         // Uniqueness is tested inside the save transaction, on the same connection
                         // that writes the rows.
-                        if (bo.Current.Rec.RowState == DataRowState.Added || bo.Current.Rec.RowState == DataRowState.Modified)
+                        if (bo.Current.Row.RowState == DataRowState.Added || bo.Current.Row.RowState == DataRowState.Modified)
                         {
                             if (bo.BRule.DbRms.CheckTableCode("POA_ShipVia", "Code", bo.Current.Code, cn, tr, bo.Current.ID) != 0)
                             {

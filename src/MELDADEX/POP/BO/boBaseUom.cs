@@ -107,7 +107,7 @@ namespace MELDADEX.POP.BO
         public bool Load(int ID)
     {
       this.Clear();
-      UomPersistence.LoadUom(this, ID);
+      aoBaseUom.Load(this, ID);
       // Positions on the last loaded row. If no record matches the ID, the table stays empty, this
       // returns false and Current stays null.
       return (this.SetCurrentRow(this.RecordCount - 1));

@@ -71,7 +71,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
 
-            BatchPersistence.Load(this, id);
+            aoBatch.Load(this, id);
 
             // Throws when the load returned no row.
             DataRow dr = CurrentTable.Rows[0];
@@ -89,7 +89,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
 
-            BatchPersistence.Load(this, ID);
+            aoBatch.Load(this, ID);
 
             return this.Goto(this.RecordCount - 1);
         }
@@ -104,7 +104,7 @@ namespace MELDADEX.POP.BO
             // An empty code throws here, before anything is written.
             borItem.CheckModify();
 
-            BatchPersistence.Save(this);
+            aoBatch.Update(this);
 
             return true;
         }
@@ -118,7 +118,7 @@ namespace MELDADEX.POP.BO
 
             borItem.CheckDelete();
 
-            BatchPersistence.Delete(this);
+            aoBatch.Delete(this);
 
             // Leaves no current record after a delete.
             this.Clear();

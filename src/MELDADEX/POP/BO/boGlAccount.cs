@@ -104,7 +104,7 @@ namespace MELDADEX.POP.BO
         public bool Load(int ID)
         {
             this.Clear();
-            GlAccountPersistence.LoadGlAccount(this, ID);
+            aoGlAccount.Load(this, ID);
             // Positions on the last loaded row. If no record matches the ID, this returns false
             // and Current stays null.
             return (this.SetCurrentRow(this.RecordCount - 1));

@@ -121,10 +121,10 @@ namespace MELDADEX.POP.BO
 
 			// Supplier costs are updated only when the invoice is in the supplier's currency and
 			// the store allows cost updates.
-			bool updatevendcost = (BRule.DbRms.Record.GetSupplier(supplierID, 0, (SqlConnection)cn).CurrencyID == invoice.CurrencyID && BRule.Session.Store.PurchaseUpdateCost);
+			bool updatevendcost = (BRule.DbRms.Record.GetSupplier(supplierID, 0, (SqlConnection)cn).CurrencyID == invoice.CurrencyID && BRule.Session.Store.PurchaseOrder_UpdateSupplierCostAndTaxRateFromPurchaseOrder);
 
 
-			finvoice = invoice.BO.Finance.CreateInvoice();
+			finvoice = invoice.Business.GLAccount.CreateInvoice();
 			
 			if (finvoice != null)
 				finvoice.Copy(invoice);
@@ -137,9 +137,9 @@ namespace MELDADEX.POP.BO
 				if(iitem.Quantity == 0 || iitem.ReceiptEntryID == 0)
 					continue;
 
-				int itemid = iitem.EntryID;
-				double pack = iitem.QtyPerUOM;
-				decimal itemrunitcost = iitem.iUnitCostRMS;
+				int itemid = iitem.entryID;
+				double pack = iitem.qtyPerUOM;
+				decimal itemrunitcost = iitem.unitRMSCost;
 				// Per-base-unit cost, rounded to COST digits. A QtyPerUOM of 0 throws
 				// DivideByZeroException.
 				decimal originalUnitCost = Math.Round(iitem.UnitCost / (decimal)pack, Rounding.COST);
@@ -159,10 +159,10 @@ namespace MELDADEX.POP.BO
 				{
                     // Entry type, item and pack size must match the receipt line exactly.
                     if (iitem.EntryType != OrderEntryType.Item || itemid != en.ItemID || pack != en.QtyPerUOM)
-						throw new ValidationException(string.Format("Order/Del. No.: {0}, Item Code: {1} does not match to receipt.", iitem.ReceiptNumberCode, iitem.EntryCode));
+						throw new ValidationException(string.Format("Order/Del. No.: {0}, Item Code: {1} does not match to receipt.", iitem.receiptNumber, iitem.EntryCode));
 			
 					if (qty * en.Quantity < 0)
-						throw new ValidationException(string.Format("Order/Del. No.: {0}, Item Code: {1}, Quantity: {2} must have the same sign.", iitem.ReceiptNumberCode, iitem.EntryCode, qty));
+						throw new ValidationException(string.Format("Order/Del. No.: {0}, Item Code: {1}, Quantity: {2} must have the same sign.", iitem.receiptNumber, iitem.EntryCode, qty));
 				
 					en.QtyToInvoice += qty;
 
@@ -170,11 +170,11 @@ namespace MELDADEX.POP.BO
 					// entry share its remaining quantity. With 10 received and 6 invoiced, lines
 					// of 3 and 2 fail on the second.
 					if(Math.Abs(en.QtyToInvoice) > Math.Abs(en.Quantity-en.QtyInvoiced))
-						throw new ValidationException(string.Format("Order/Del. No.: {0}, Item Code: {1}, Quantity: {2} is greater than received quantity.", iitem.ReceiptNumberCode, iitem.EntryCode, qty));
+						throw new ValidationException(string.Format("Order/Del. No.: {0}, Item Code: {1}, Quantity: {2} is greater than received quantity.", iitem.receiptNumber, iitem.EntryCode, qty));
 
 					// Difference between the invoiced cost and the receipt cost. It stays zero
 					// when the receipt entry is not in the buffer.
-					costdiff = iitem.iUnitCostRMS - en.UnitCostInv;
+					costdiff = iitem.unitRMSCost - en.UnitCostInv;
 
 				}
 				else
@@ -182,13 +182,13 @@ namespace MELDADEX.POP.BO
 					costdiff = 0;
 				}
 
-				iitem.iUnitCostInv = costdiff;
+				iitem.unitInvCost = costdiff;
 
 				bool stockup;
 
 				// For purchases a positive quantity adds stock; for other order types a negative
 				// one does.
-				if (iitem.OrderType == PurchaseOrderType.Purchase)
+				if (iitem.OrderType == PurchaseOrderType.PO)
 					stockup = qty > 0;
 				else
 					stockup = qty < 0;

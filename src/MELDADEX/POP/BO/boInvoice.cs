@@ -127,7 +127,7 @@ namespace MELDADEX.POP.BO
         public bool InitCopy(int id)
         {
             Clear();
-            aoInvoice.Load(this, id);
+            aoInvoice.Load(this, id, BRule.CN);
             DataRow newRow = base.CurrentTable.Rows[0];
             newRow.SetAdded();
             return MoveTo(this.RecordCount - 1);
@@ -139,7 +139,7 @@ namespace MELDADEX.POP.BO
         public bool Load(int ID)
         {
             Clear();
-            aoInvoice.Load(this, ID);
+            aoInvoice.Load(this, ID, BRule.CN);
             return MoveTo(this.RecordCount - 1);
         }
         #endregion
@@ -159,7 +159,7 @@ namespace MELDADEX.POP.BO
             else
             {
                 this._current.CheckModify();
-                aoInvoice.Update(this);
+                aoInvoice.Update(this, BRule.CN);
                 result = true;
             }
             return result;
@@ -184,7 +184,7 @@ namespace MELDADEX.POP.BO
                 if (update)
                 {
                     this._current.CheckModify();
-                    aoInvoice.Update(this);
+                    aoInvoice.Update(this, BRule.CN);
                     // After saving, the calculator is rebuilt from the current rows. With update
                     // false, only the in-memory totals are recomputed.
                     this._current.RecalculateTaxes();

@@ -101,7 +101,7 @@ namespace MELDADEX.POP.BO
                     else
                         bor.ReplaceRow(null);
 
-                    if (total.Manual || (includeAll && !total.IsZero))
+                    if (total.Manual || (includeAll && !total.Empty))
                     {
                         if (!bor.Loaded)
                         {

@@ -337,13 +337,13 @@ namespace MELDADEX.POP.BO
 		}
 
         /// <summary>
-        /// Reports Unknown until Init supplies a header.
+        /// Reports None until Init supplies a header.
         /// </summary>
         public boInvoiceWkshTask Task
 		{
 			get
 			{
-				return (_Header == null ? boInvoiceWkshTask.Unknown : (boInvoiceWkshTask)_Header.Task);
+				return (_Header == null ? boInvoiceWkshTask.None : (boInvoiceWkshTask)_Header.Task);
 			}
 		}
 		/// <summary>

@@ -207,10 +207,10 @@ namespace MELDADEX.POP.BO
                 supplierRecord = supplier;
 
                 base.Row.BeginEdit();
-                SupplierIdRaw = supplier.ID;
-                SupplierCodeRaw = supplier.Code;
-                SupplierNameRaw = supplier.Name;
-                TaxExemptRaw = supplier.TaxExempt;
+                SupplierID_ = supplier.ID;
+                SupplierCode_ = supplier.Code;
+                SupplierName_ = supplier.Name;
+                SupplierTaxExempt_ = supplier.TaxExempt;
 
                 // On a return the goods go to the supplier, so its address becomes ShipTo.
                 // Otherwise it becomes AddrTo and ShipTo is left alone.
@@ -224,9 +224,9 @@ namespace MELDADEX.POP.BO
                 if (recalcMode == 0)
                 {
                     currencyInfo = null;
-                    CurrencyIdRaw = 0;
+                    CurrencyID_ = 0;
                     CurrencyCodeRaw = null;
-                    ExchangeRateRaw = 1d;
+                    ExchangeRate_ = 1d;
 
                     if (supplier.CurrencyID != 0)
                     {
@@ -235,9 +235,9 @@ namespace MELDADEX.POP.BO
                         if (currency != null && currency.Valid)
                         {
                             currencyInfo = currency;
-                            CurrencyIdRaw = currencyInfo.ID;
+                            CurrencyID_ = currencyInfo.ID;
                             CurrencyCodeRaw = currencyInfo.Code;
-                            ExchangeRateRaw = currencyInfo.ExchangeRate;
+                            ExchangeRate_ = currencyInfo.ExchangeRate;
                         }
                     }
                 }
@@ -258,7 +258,7 @@ namespace MELDADEX.POP.BO
                         base.Row.BeginEdit();
                         PayTermIdRaw = 0;
                         PayTermCodeRaw = null;
-                        PayTermNameRaw = supplier.Terms;
+                        PayTermName_ = supplier.Terms;
                         base.Row.EndEdit();
                         RefreshFields(new string[] { "PayTermCode", "PayTermName" });
                     }
@@ -290,10 +290,10 @@ namespace MELDADEX.POP.BO
                 supplierRecord = null;
 
                 base.Row.BeginEdit();
-                SupplierIdRaw = 0;
-                SupplierCodeRaw = null;
-                SupplierNameRaw = null;
-                TaxExemptRaw = false;
+                SupplierID_ = 0;
+                SupplierCode_ = null;
+                SupplierName_ = null;
+                SupplierTaxExempt_ = false;
                 AddrTo = String.Empty;
                 base.Row.EndEdit();
 
@@ -337,7 +337,7 @@ namespace MELDADEX.POP.BO
             {
                 RequireOpenStatus("LocationType");
 
-                LocationTypeRaw = val;
+                LocationType_ = val;
 
                 withLocationChanged();
 
@@ -443,7 +443,7 @@ namespace MELDADEX.POP.BO
             {
                 base.Row.BeginEdit();
                 LocationIdRaw = customer.ID;
-                LocationCodeRaw = customer.Code;
+                LocationCode_ = customer.Code;
                 ShipTo = GetAddress(customer);
                 base.Row.EndEdit();
                 RefreshFields(new string[] { "ShipTo" });
@@ -490,7 +490,7 @@ namespace MELDADEX.POP.BO
             {
                 base.Row.BeginEdit();
                 LocationIdRaw = 0;
-                LocationCodeRaw = String.Empty;
+                LocationCode_ = String.Empty;
 
                 if (LocationType != OrderLocationType.Office)
                 {
@@ -534,7 +534,7 @@ namespace MELDADEX.POP.BO
 
                 // The date is stored before any recalculation so the recalc sees the new date.
                 // Cancel throws earlier and leaves the old date.
-                OrderDateRaw = val;
+                OrderDate_ = val;
 
                 if (doRecalcOrder)
                     RemoveEntry(1);
@@ -549,7 +549,7 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public void SetNumber(string val)
             {
-                NumberRaw = val.ToUpper();
+                Number_ = val.ToUpper();
             }
 
             #region Purchaser
@@ -566,7 +566,7 @@ namespace MELDADEX.POP.BO
                     base.Row.BeginEdit();
                     PurchaserIdRaw = 0;
                     PurchaserCodeRaw = null;
-                    PurchaserNameRaw = null;
+                    PurchaserName_ = null;
                     base.Row.EndEdit();
                 }
                 else
@@ -580,7 +580,7 @@ namespace MELDADEX.POP.BO
                     base.Row.BeginEdit();
                     PurchaserIdRaw = rec.ID;
                     PurchaserCodeRaw = rec.Code;
-                    PurchaserNameRaw = rec.Name;
+                    PurchaserName_ = rec.Name;
                     base.Row.EndEdit();
                 }
                 RefreshFields(new string[] { "PurchaserName" });
@@ -598,7 +598,7 @@ namespace MELDADEX.POP.BO
                 base.Row.BeginEdit();
                 PurchaserIdRaw = rec.ID;
                 PurchaserCodeRaw = rec.Code;
-                PurchaserNameRaw = rec.Name;
+                PurchaserName_ = rec.Name;
                 base.Row.EndEdit();
 
                 RefreshFields(new string[] { "PurchaserCode", "PurchaserName" });
@@ -621,7 +621,7 @@ namespace MELDADEX.POP.BO
                     base.Row.BeginEdit();
                     PayTermIdRaw = 0;
                     PayTermCodeRaw = null;
-                    PayTermNameRaw = null;
+                    PayTermName_ = null;
                     base.Row.EndEdit();
                 }
                 else
@@ -635,7 +635,7 @@ namespace MELDADEX.POP.BO
                     base.Row.BeginEdit();
                     PayTermIdRaw = rec.ID;
                     PayTermCodeRaw = rec.Code;
-                    PayTermNameRaw = rec.Name;
+                    PayTermName_ = rec.Name;
                     base.Row.EndEdit();
                 }
                 RefreshFields(new string[] { "PayTermName" });
@@ -653,7 +653,7 @@ namespace MELDADEX.POP.BO
                 base.Row.BeginEdit();
                 PayTermIdRaw = rec.ID;
                 PayTermCodeRaw = rec.Code;
-                PayTermNameRaw = rec.Name;
+                PayTermName_ = rec.Name;
                 base.Row.EndEdit();
 
                 RefreshFields(new string[] { "PayTermCode", "PayTermName" });

@@ -31,8 +31,8 @@ namespace MELDADEX.POP.BO
             {
                 // DBNull is returned as null. A non-null value must be a boxed int for the cast to
                 // succeed.
-                get { return e_["IsSerialNumber"] != DBNull.Value ? (int?)e_["IsSerialNumber"] : null; }
-                set { e_["IsSerialNumber"] = value; }
+                get { return Row["IsSerialNumber"] != DBNull.Value ? (int?)Row["IsSerialNumber"] : null; }
+                set { Row["IsSerialNumber"] = value; }
             }
 
             /// <summary>
@@ -40,8 +40,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int? SNCellButtonClicked
             {
-                get { return e_["IsSNCellButtonClicked"] != DBNull.Value ? (int?)e_["IsSNCellButtonClicked"] : null; }
-                set { e_["IsSNCellButtonClicked"] = value; }
+                get { return Row["IsSNCellButtonClicked"] != DBNull.Value ? (int?)Row["IsSNCellButtonClicked"] : null; }
+                set { Row["IsSNCellButtonClicked"] = value; }
             }
 
             /// <summary>
@@ -49,8 +49,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public double? LTQtyRecvNow
             {
-                get { return e_["LTQtyReceivingNow"] != DBNull.Value ? (double?)e_["LTQtyReceivingNow"] : null; }
-                set { e_["LTQtyReceivingNow"] = value; }
+                get { return Row["LTQtyReceivingNow"] != DBNull.Value ? (double?)Row["LTQtyReceivingNow"] : null; }
+                set { Row["LTQtyReceivingNow"] = value; }
             }
 
             #endregion
@@ -88,8 +88,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int ID
             {
-                get { return (int)this.e_["ID"]; }
-                set { this.e_["ID"] = value; }
+                get { return (int)this.Row["ID"]; }
+                set { this.Row["ID"] = value; }
             }
 
             /// <summary>
@@ -97,10 +97,10 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int OrderID
             {
-                get { return (int)this.e_["OrderID"]; }
-                set { this.e_["OrderID"] = value; }
+                get { return (int)this.Row["OrderID"]; }
+                set { this.Row["OrderID"] = value; }
             }
-            internal int OrderIDInternal { set { this.e_["OrderID"] = value; } }
+            internal int OrderIDInternal { set { this.Row["OrderID"] = value; } }
 
             /// <summary>
             /// RMS OrderID linking with POP
@@ -118,18 +118,18 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int StoreID
             {
-                get { return (int)this.e_["StoreID"]; }
-                set { this.e_["StoreID"] = value; }
+                get { return (int)this.Row["StoreID"]; }
+                set { this.Row["StoreID"] = value; }
             }
-            internal int StoreIDInternal { set { this.e_["StoreID"] = value; } }
+            internal int StoreIDInternal { set { this.Row["StoreID"] = value; } }
 
             /// <summary>
             /// LinkID (for the host entry line for charge)
             /// </summary>
             public int LinkID
             {
-                get { return (int)this.e_["LinkID"]; }
-                set { this.e_["LinkID"] = value; }
+                get { return (int)this.Row["LinkID"]; }
+                set { this.Row["LinkID"] = value; }
             }
 
 
@@ -138,18 +138,18 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int RmsID
             {
-                get { return (int)this.e_["RmsID"]; }
-                set { this.e_["RmsID"] = value; }
+                get { return (int)this.Row["RmsID"]; }
+                set { this.Row["RmsID"] = value; }
             }
-            internal int RmsIDInternal { set { this.e_["RmsID"] = value; } }
+            internal int RmsIDInternal { set { this.Row["RmsID"] = value; } }
 
             /// <summary>
             /// Last update time in POP for this row
             /// </summary>
             public DateTime LastUpdated
             {
-                get { return (DateTime)this.e_["LastUpdated"]; }
-                set { this.e_["LastUpdated"] = value; }
+                get { return (DateTime)this.Row["LastUpdated"]; }
+                set { this.Row["LastUpdated"] = value; }
             }
 
             /// <summary>
@@ -157,18 +157,18 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public OrderLineType LineType
             {
-                get { return (OrderLineType)(int)this.e_["LineType"]; }
-                set { this.e_["LineType"] = (int)value; }
+                get { return (OrderLineType)(int)this.Row["LineType"]; }
+                set { this.Row["LineType"] = (int)value; }
             }
-            internal OrderLineType LineTypeInternal { set { this.e_["LineType"] = (int)value; } }
+            internal OrderLineType LineTypeInternal { set { this.Row["LineType"] = (int)value; } }
 
             /// <summary>
             /// Line number for the row
             /// </summary>
             public int LineNumber
             {
-                get { return (int)this.e_["LineNumber"]; }
-                set { this.e_["LineNumber"] = value; }
+                get { return (int)this.Row["LineNumber"]; }
+                set { this.Row["LineNumber"] = value; }
             }
 
             /// <summary>
@@ -176,104 +176,104 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int DepartmentID
             {
-                get { return (int)this.e_["DepartmentID"]; }
-                set { this.e_["DepartmentID"] = value; }
+                get { return (int)this.Row["DepartmentID"]; }
+                set { this.Row["DepartmentID"] = value; }
             }
-            internal int DepartmentIDInternal { set { this.e_["DepartmentID"] = value; } }
+            internal int DepartmentIDInternal { set { this.Row["DepartmentID"] = value; } }
 
             /// <summary>
             /// indicates whether Qty of items with "Whole number" property proper states 
             /// </summary>
             public bool IsWholeNumber
             {
-                get { return (bool)this.e_["WholeNumber"]; }
-                set { this.e_["WholeNumber"] = value; }
+                get { return (bool)this.Row["WholeNumber"]; }
+                set { this.Row["WholeNumber"] = value; }
             }
-            internal bool IsWholeNumberInternal { set { this.e_["WholeNumber"] = value; } }
+            internal bool IsWholeNumberInternal { set { this.Row["WholeNumber"] = value; } }
 
             /// <summary>
             ///  Department Code
             /// </summary>
             public string DepartmentCode
             {
-                get { return e_.IsNull("DepartmentCode") ? string.Empty : (string)this.e_["DepartmentCode"]; }
-                set { this.e_["DepartmentCode"] = value; }
+                get { return Row.IsNull("DepartmentCode") ? string.Empty : (string)this.Row["DepartmentCode"]; }
+                set { this.Row["DepartmentCode"] = value; }
             }
             /// <summary>
             /// The internal setters map null to DBNull, while the public setters store the given
             /// value as is. The getters turn DBNull back into an empty string.
             /// </summary>
-            internal string DepartmentCodeInternal { set { this.e_["DepartmentCode"] = value ?? (object)DBNull.Value; } }
+            internal string DepartmentCodeInternal { set { this.Row["DepartmentCode"] = value ?? (object)DBNull.Value; } }
 
             /// <summary>
             ///  Department Name
             /// </summary>
             public string DepartmentName
             {
-                get { return e_.IsNull("DepartmentName") ? string.Empty : (string)this.e_["DepartmentName"]; }
-                set { this.e_["DepartmentName"] = value; }
+                get { return Row.IsNull("DepartmentName") ? string.Empty : (string)this.Row["DepartmentName"]; }
+                set { this.Row["DepartmentName"] = value; }
             }
-            internal string DepartmentNameInternal { set { this.e_["DepartmentName"] = value ?? (object)DBNull.Value; } }
+            internal string DepartmentNameInternal { set { this.Row["DepartmentName"] = value ?? (object)DBNull.Value; } }
 
             /// <summary>
             ///  Category ID
             /// </summary>
             public int CategoryID
             {
-                get { return (int)this.e_["CategoryID"]; }
-                set { this.e_["CategoryID"] = value; }
+                get { return (int)this.Row["CategoryID"]; }
+                set { this.Row["CategoryID"] = value; }
             }
-            internal int CategoryIDInternal { set { this.e_["CategoryID"] = value; } }
+            internal int CategoryIDInternal { set { this.Row["CategoryID"] = value; } }
 
             /// <summary>
             ///  Category Code
             /// </summary>
             public string CategoryCode
             {
-                get { return e_.IsNull("CategoryCode") ? string.Empty : (string)this.e_["CategoryCode"]; }
-                set { this.e_["CategoryCode"] = value; }
+                get { return Row.IsNull("CategoryCode") ? string.Empty : (string)this.Row["CategoryCode"]; }
+                set { this.Row["CategoryCode"] = value; }
             }
-            internal string CategoryCodeInternal { set { this.e_["CategoryCode"] = value ?? (object)DBNull.Value; } }
+            internal string CategoryCodeInternal { set { this.Row["CategoryCode"] = value ?? (object)DBNull.Value; } }
 
             /// <summary>
             ///  Category Name
             /// </summary>
             public string CategoryName
             {
-                get { return e_.IsNull("CategoryName") ? string.Empty : (string)this.e_["CategoryName"]; }
-                set { this.e_["CategoryName"] = value; }
+                get { return Row.IsNull("CategoryName") ? string.Empty : (string)this.Row["CategoryName"]; }
+                set { this.Row["CategoryName"] = value; }
             }
-            internal string CategoryNameInternal { set { this.e_["CategoryName"] = value ?? (object)DBNull.Value; } }
+            internal string CategoryNameInternal { set { this.Row["CategoryName"] = value ?? (object)DBNull.Value; } }
 
             /// <summary>
             /// Entry type - Item or class
             /// </summary>
             public OrderEntryType EntryType
             {
-                get { return (OrderEntryType)(int)this.e_["EntryType"]; }
-                set { this.e_["EntryType"] = (int)value; }
+                get { return (OrderEntryType)(int)this.Row["EntryType"]; }
+                set { this.Row["EntryType"] = (int)value; }
             }
-            internal OrderEntryType EntryTypeInternal { set { this.e_["EntryType"] = (int)value; } }
+            internal OrderEntryType EntryTypeInternal { set { this.Row["EntryType"] = (int)value; } }
 
             /// <summary>
             /// ID of the associated entry in RMS
             /// </summary>
             public int EntryID
             {
-                get { return (int)this.e_["EntryID"]; }
-                set { this.e_["EntryID"] = value; }
+                get { return (int)this.Row["EntryID"]; }
+                set { this.Row["EntryID"] = value; }
             }
-            internal int EntryIDInternal { set { this.e_["EntryID"] = value; } }
+            internal int EntryIDInternal { set { this.Row["EntryID"] = value; } }
 
             /// <summary>
             /// Code for the associated entry in RMS
             /// </summary>
             public string EntryCode
             {
-                get { return e_.IsNull("EntryCode") ? string.Empty : (string)this.e_["EntryCode"]; }
-                set { this.e_["EntryCode"] = value; }
+                get { return Row.IsNull("EntryCode") ? string.Empty : (string)this.Row["EntryCode"]; }
+                set { this.Row["EntryCode"] = value; }
             }
-            internal string EntryCodeInternal { set { this.e_["EntryCode"] = value ?? (object)DBNull.Value; } }
+            internal string EntryCodeInternal { set { this.Row["EntryCode"] = value ?? (object)DBNull.Value; } }
 
             /// <summary>
             /// ItemType and ClassType share the single ItemType column. EntryType decides which
@@ -281,8 +281,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             internal ItemType ItemTypeInternal
             {
-                get { return (ItemType)(short)this.e_["ItemType"]; }
-                set { this.e_["ItemType"] = (short)(int)value; }
+                get { return (ItemType)(short)this.Row["ItemType"]; }
+                set { this.Row["ItemType"] = (short)(int)value; }
             }
 
             /// <summary>
@@ -296,8 +296,8 @@ namespace MELDADEX.POP.BO
             }
             internal ItemClassType ClassTypeInternal
             {
-                get { return (ItemClassType)(short)this.e_["ItemType"]; }
-                set { this.e_["ItemType"] = (short)(int)value; }
+                get { return (ItemClassType)(short)this.Row["ItemType"]; }
+                set { this.Row["ItemType"] = (short)(int)value; }
             }
             /// <summary>
             /// Class type of the associated item in RMS
@@ -311,8 +311,8 @@ namespace MELDADEX.POP.BO
 
             internal int ItemTaxIDInternal
             {
-                get { return (int)this.e_["ItemTaxID"]; }
-                set { this.e_["ItemTaxID"] = value; }
+                get { return (int)this.Row["ItemTaxID"]; }
+                set { this.Row["ItemTaxID"] = value; }
             }
             /// <summary>
             /// Item Tax ID
@@ -324,8 +324,8 @@ namespace MELDADEX.POP.BO
             }
             internal string ItemTaxCodeInternal
             {
-                get { return this.e_.IsNull("ItemTaxCode") ? string.Empty : (string)this.e_["ItemTaxCode"]; }
-                set { this.e_["ItemTaxCode"] = value ?? (object)DBNull.Value; }
+                get { return this.Row.IsNull("ItemTaxCode") ? string.Empty : (string)this.Row["ItemTaxCode"]; }
+                set { this.Row["ItemTaxCode"] = value ?? (object)DBNull.Value; }
             }
             /// <summary>
             /// Item Tax code 
@@ -337,8 +337,8 @@ namespace MELDADEX.POP.BO
             }
             internal double TaxRateInternal
             {
-                get { return (double)this.e_["TaxRate"]; }
-                set { this.e_["TaxRate"] = value; }
+                get { return (double)this.Row["TaxRate"]; }
+                set { this.Row["TaxRate"] = value; }
             }
             /// <summary>
             /// Item Tax rate
@@ -353,80 +353,80 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public string OrderNumber
             {
-                get { return (string)this.e_["OrderNumber"]; }
-                set { this.e_["OrderNumber"] = value; }
+                get { return (string)this.Row["OrderNumber"]; }
+                set { this.Row["OrderNumber"] = value; }
             }
             /// <summary>
             /// New entry price change option - default is No change
             /// </summary>
             public double? NewPrice
             {
-                get { return this.e_["NewPrice"] == DBNull.Value ? null : (double?)Convert.ToDouble(this.e_["NewPrice"]); }
-                set { this.e_["NewPrice"] = value; }
+                get { return this.Row["NewPrice"] == DBNull.Value ? null : (double?)Convert.ToDouble(this.Row["NewPrice"]); }
+                set { this.Row["NewPrice"] = value; }
             }
-            internal double NewPriceInternal { set { this.e_["NewPrice"] = value; } }
+            internal double NewPriceInternal { set { this.Row["NewPrice"] = value; } }
             /// <summary>
             /// Price for the entry
             /// </summary>
             public double Price
             {
                 // A missing price reads as 0.0 rather than throwing.
-                get { return this.e_["Price"] == DBNull.Value ? 0.0 : Convert.ToDouble(this.e_["Price"]); }
-                set { this.e_["Price"] = value; }
+                get { return this.Row["Price"] == DBNull.Value ? 0.0 : Convert.ToDouble(this.Row["Price"]); }
+                set { this.Row["Price"] = value; }
             }
-            internal double PriceInternal { set { this.e_["Price"] = value; } }
+            internal double PriceInternal { set { this.Row["Price"] = value; } }
             /// <summary>
             /// Timestamp from database
             /// </summary>
             public Byte[] DBTimeStamp
             {
-                get { return (byte[])this.e_["DBTimeStamp"]; }
-                set { this.e_["DBTimeStamp"] = value; }
+                get { return (byte[])this.Row["DBTimeStamp"]; }
+                set { this.Row["DBTimeStamp"] = value; }
             }
-            internal byte[] DBTimeStampInternal { set { this.e_["DBTimeStamp"] = value; } }
+            internal byte[] DBTimeStampInternal { set { this.Row["DBTimeStamp"] = value; } }
             /// <summary>
             /// Line description
             /// </summary>
             public string Description
             {
-                get { return (string)e_["Description"]; }
-                set { this.e_["Description"] = value; }
+                get { return (string)Row["Description"]; }
+                set { this.Row["Description"] = value; }
             }
             /// <summary> 
             /// Unit of measure ID
             /// </summary>
             public int UOMID
             {
-                get { return (int)this.e_["UOMID"]; }
-                set { this.e_["UOMID"] = value; }
+                get { return (int)this.Row["UOMID"]; }
+                set { this.Row["UOMID"] = value; }
             }
-            internal int UOMIDInternal { set { this.e_["UOMID"] = value; } }
+            internal int UOMIDInternal { set { this.Row["UOMID"] = value; } }
             /// <summary>
             ///  Unit of measure code
             /// </summary>
             public string UOMCode
             {
-                get { return e_.IsNull("UOMCode") ? string.Empty : (string)this.e_["UOMCode"]; }
-                set { this.e_["UOMCode"] = value; }
+                get { return Row.IsNull("UOMCode") ? string.Empty : (string)this.Row["UOMCode"]; }
+                set { this.Row["UOMCode"] = value; }
             }
-            internal string UOMCodeInternal { set { this.e_["UOMCode"] = value ?? (object)DBNull.Value; } }
+            internal string UOMCodeInternal { set { this.Row["UOMCode"] = value ?? (object)DBNull.Value; } }
             /// <summary>
             /// Ordered quantity
             /// </summary>
             public double Quantity
             {
-                get { return (double)this.e_["Quantity"]; }
-                set { this.e_["Quantity"] = value; }
+                get { return (double)this.Row["Quantity"]; }
+                set { this.Row["Quantity"] = value; }
             }
-            internal double QuantityInternal { set { this.e_["Quantity"] = value; } }
+            internal double QuantityInternal { set { this.Row["Quantity"] = value; } }
 
             /// <summary>
             /// MPQ of this item
             /// </summary>
             public double? MPQ
             {
-                get { return this.e_["MPQ"] != DBNull.Value ? (double?)this.e_["MPQ"] : null; }
-                set { this.e_["MPQ"] = value; }
+                get { return this.Row["MPQ"] != DBNull.Value ? (double?)this.Row["MPQ"] : null; }
+                set { this.Row["MPQ"] = value; }
             }
 
             /// <summary>
@@ -434,19 +434,19 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public double QtyReceived
             {
-                get { return (double)this.e_["QtyReceived"]; }
-                set { this.e_["QtyReceived"] = value; }
+                get { return (double)this.Row["QtyReceived"]; }
+                set { this.Row["QtyReceived"] = value; }
             }
 
-            internal double QtyReceivedInternal { set { this.e_["QtyReceived"] = value; } }
+            internal double QtyReceivedInternal { set { this.Row["QtyReceived"] = value; } }
 
             /// <summary>
             /// To be received quantity = Ordered + ExeededQty - Received Qty
             /// </summary>
             public double QtyToReceive
             {
-                get { return (double)this.e_["QtyToReceive"]; }
-                set { this.e_["QtyToReceive"] = value; }
+                get { return (double)this.Row["QtyToReceive"]; }
+                set { this.Row["QtyToReceive"] = value; }
             }
 
             /// <summary>
@@ -456,8 +456,8 @@ namespace MELDADEX.POP.BO
             {
                 // This property uses the same QtyToReceive column as QtyToReceive, so writing
                 // either one changes both.
-                get { return (double) this.e_["QtyToReceive"]; }
-                set { this.e_["QtyToReceive"] = value; }
+                get { return (double) this.Row["QtyToReceive"]; }
+                set { this.Row["QtyToReceive"] = value; }
             }
 
             /// <summary>
@@ -465,27 +465,27 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public double QtyCurrentReceived
             {
-                get { return (double)this.e_["QtyCurrentReceived"]; }
-                set { this.e_["QtyCurrentReceived"] = value; }
+                get { return (double)this.Row["QtyCurrentReceived"]; }
+                set { this.Row["QtyCurrentReceived"] = value; }
             }
             /// <summary>
             /// Invoiced quantity
             /// </summary>
             public double QtyInvoiced
             {
-                get { return (double)this.e_["QtyInvoiced"]; }
-                set { this.e_["QtyInvoiced"] = value; }
+                get { return (double)this.Row["QtyInvoiced"]; }
+                set { this.Row["QtyInvoiced"] = value; }
             }
-            internal double QtyInvoicedInternal { set { this.e_["QtyInvoiced"] = value; } }
+            internal double QtyInvoicedInternal { set { this.Row["QtyInvoiced"] = value; } }
             /// <summary>
             /// To be invoiced quantity = Received Qty - Invoiced Qty
             /// </summary>
             public double QtyToInvoice
             {
-                get { return (double)this.e_["QtyToInvoice"]; }
-                set { this.e_["QtyToInvoice"] = value; }
+                get { return (double)this.Row["QtyToInvoice"]; }
+                set { this.Row["QtyToInvoice"] = value; }
             }
-            internal double QtyToInvoiceInternal { set { this.e_["QtyToInvoice"] = value; } }
+            internal double QtyToInvoiceInternal { set { this.Row["QtyToInvoice"] = value; } }
             /// <summary>
             /// Quantity per unit of measure
             /// </summary>
@@ -493,61 +493,61 @@ namespace MELDADEX.POP.BO
             {
                 // A stored 0 is reported as 1 so conversions by units per measure never multiply
                 // or divide by zero. A DBNull value still fails the cast.
-                get { return (double)this.e_["QtyPerUOM"] != 0.0 ? (double)this.e_["QtyPerUOM"] : 1.0; }
-                set { this.e_["QtyPerUOM"] = value; }
+                get { return (double)this.Row["QtyPerUOM"] != 0.0 ? (double)this.Row["QtyPerUOM"] : 1.0; }
+                set { this.Row["QtyPerUOM"] = value; }
             }
-            internal double QtyPerUOMInternal { set { this.e_["QtyPerUOM"] = value; } }
+            internal double QtyPerUOMInternal { set { this.Row["QtyPerUOM"] = value; } }
             /// <summary>
             /// Line unit cost in item's currency
             /// </summary>
             public decimal UnitCost
             {
-                get { return (decimal)this.e_["UnitCost"]; }
+                get { return (decimal)this.Row["UnitCost"]; }
                 set
                 {
-                    this.e_["UnitCost"] = value;
+                    this.Row["UnitCost"] = value;
                     // The cost is written before UnitAmount is read back, because the getter
                     // computes from the stored UnitCost. Swapping these two lines would store the
                     // amount for the old cost.
-                    this.e_["UnitAmount"] = UnitAmount;
+                    this.Row["UnitAmount"] = UnitAmount;
                 }
             }
             /// <summary>
             /// Unlike the public setter, this leaves the UnitAmount column as it was.
             /// </summary>
-            internal decimal UnitCostInternal { set { this.e_["UnitCost"] = value; } }
+            internal decimal UnitCostInternal { set { this.Row["UnitCost"] = value; } }
             /// <summary>
             /// Discount rate for the line
             /// </summary>
             public double LineDiscRate
             {
-                get { return (double)this.e_["LineDiscRate"]; }
+                get { return (double)this.Row["LineDiscRate"]; }
                 set
                 {
-                    this.e_["LineDiscRate"] = value;
+                    this.Row["LineDiscRate"] = value;
                     // The rate must be stored first so the recomputed UnitAmount reflects the new
                     // discount.
-                    this.e_["UnitAmount"] = UnitAmount;
+                    this.Row["UnitAmount"] = UnitAmount;
                 }
             }
-            internal double LineDiscRateInternal { set { this.e_["LineDiscRate"] = value; } }
+            internal double LineDiscRateInternal { set { this.Row["LineDiscRate"] = value; } }
             /// <summary>
             /// Line unit cost in store's currency (RMS Level)
             /// </summary>
             internal decimal UnitCostRMS
             {
-                get { return (decimal)this.e_["UnitCostRMS"]; }
-                set { this.e_["UnitCostRMS"] = value; }
+                get { return (decimal)this.Row["UnitCostRMS"]; }
+                set { this.Row["UnitCostRMS"] = value; }
             }
             internal decimal ExtendedCostInternal
             {
-                get { return (decimal)this.e_["ExtendedCost"]; }
+                get { return (decimal)this.Row["ExtendedCost"]; }
                 set
                 {
-                    this.e_["ExtendedCost"] = value;
+                    this.Row["ExtendedCost"] = value;
                     // Setting the extended cost also refreshes the stored UnitAmount column from
                     // the current cost and discount.
-                    this.e_["UnitAmount"] = UnitAmount;
+                    this.Row["UnitAmount"] = UnitAmount;
                 }
             }
 
@@ -564,77 +564,77 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public int LinkedEntryID
             {
-                get { return (int)this.e_["LinkedEntryID"]; }
-                set { this.e_["LinkedEntryID"] = value; }
+                get { return (int)this.Row["LinkedEntryID"]; }
+                set { this.Row["LinkedEntryID"] = value; }
             }
-            internal int LinkedEntryIDInternal { set { this.e_["LinkedEntryID"] = value; } }
+            internal int LinkedEntryIDInternal { set { this.Row["LinkedEntryID"] = value; } }
             /// <summary>
             /// POP order entry ID
             /// </summary>
             public int InventoryOfflineID
             {
-                get { return (int)this.e_["InventoryOfflineID"]; }
-                set { this.e_["InventoryOfflineID"] = value; }
+                get { return (int)this.Row["InventoryOfflineID"]; }
+                set { this.Row["InventoryOfflineID"] = value; }
             }
-            internal int InventoryOfflineIDInternal { set { this.e_["InventoryOfflineID"] = value; } }
+            internal int InventoryOfflineIDInternal { set { this.Row["InventoryOfflineID"] = value; } }
             /// <summary>
             /// Comment associated with the line entry
             /// </summary>
             public string Comment
             {
-                get { return (string)this.e_["Comment"]; }
-                set { this.e_["Comment"] = value; }
+                get { return (string)this.Row["Comment"]; }
+                set { this.Row["Comment"] = value; }
             }
             public bool BIDPrice
             {
-                get { return (bool)this.e_["BIDPrice"]; }
-                set { this.e_["BIDPrice"] = value; }
+                get { return (bool)this.Row["BIDPrice"]; }
+                set { this.Row["BIDPrice"] = value; }
             }
-            internal bool BIDPriceInternal { set { this.e_["BIDPrice"] = value; } }
+            internal bool BIDPriceInternal { set { this.Row["BIDPrice"] = value; } }
             /// <summary>
             /// Item restock level in store inventory
             /// </summary>
             public double ItemRestockLevel
             {
-                get { return (double)this.e_["ItemRestockLevel"]; }
-                set { this.e_["ItemRestockLevel"] = value; }
+                get { return (double)this.Row["ItemRestockLevel"]; }
+                set { this.Row["ItemRestockLevel"] = value; }
             }
-            internal double ItemRestockLevelInternal { set { this.e_["ItemRestockLevel"] = value; } }
+            internal double ItemRestockLevelInternal { set { this.Row["ItemRestockLevel"] = value; } }
             /// <summary>
             /// Item reorder point in store inventory
             /// </summary>
             public double ItemReorderPoint
             {
-                get { return (double)this.e_["ItemReorderPoint"]; }
-                set { this.e_["ItemReorderPoint"] = value; }
+                get { return (double)this.Row["ItemReorderPoint"]; }
+                set { this.Row["ItemReorderPoint"] = value; }
             }
-            internal double ItemReorderPointInternal { set { this.e_["ItemReorderPoint"] = value; } }
+            internal double ItemReorderPointInternal { set { this.Row["ItemReorderPoint"] = value; } }
             /// <summary>
             /// Item qty on hand in store inventory
             /// </summary>
             public double ItemQtyOnHand
             {
-                get { return (double)this.e_["ItemQtyOnHand"]; }
-                set { this.e_["ItemQtyOnHand"] = value; }
+                get { return (double)this.Row["ItemQtyOnHand"]; }
+                set { this.Row["ItemQtyOnHand"] = value; }
             }
-            internal double ItemQtyOnHandInternal { set { this.e_["ItemQtyOnHand"] = value; } }
+            internal double ItemQtyOnHandInternal { set { this.Row["ItemQtyOnHand"] = value; } }
             /// <summary>
             /// Item qty on order with vendor in store inventory
             /// </summary>
             public double OnOrder
             {
-                get { return (double)this.e_["OnOrder"]; }
-                set { this.e_["OnOrder"] = value; }
+                get { return (double)this.Row["OnOrder"]; }
+                set { this.Row["OnOrder"] = value; }
             }
             /// <summary>
             /// ItemQtyCommitted
             /// </summary>
             public double ItemQtyCommitted
             {
-                get { return (double)this.e_["ItemQtyCommitted"]; }
-                set { this.e_["ItemQtyCommitted"] = value; }
+                get { return (double)this.Row["ItemQtyCommitted"]; }
+                set { this.Row["ItemQtyCommitted"] = value; }
             }
-            internal double ItemQtyCommittedInternal { set { this.e_["ItemQtyCommitted"] = value; } }
+            internal double ItemQtyCommittedInternal { set { this.Row["ItemQtyCommitted"] = value; } }
             /// <summary>
             /// Retrieved from Items DB Table, item's caption
             /// </summary>
@@ -642,16 +642,16 @@ namespace MELDADEX.POP.BO
             {
                 // Unlike the code and name properties, the item description getters return null
                 // for DBNull, not an empty string.
-                get { return e_.IsNull("ExtendedDescription") ? null : (string)this.e_["ExtendedDescription"]; }
-                set { this.e_["ExtendedDescription"] = value; }
+                get { return Row.IsNull("ExtendedDescription") ? null : (string)this.Row["ExtendedDescription"]; }
+                set { this.Row["ExtendedDescription"] = value; }
             }
             /// <summary>
             /// Retried from Items DB Table, item's description 1
             /// </summary>
             public string SubDescription1
             {
-                get { return e_.IsNull("SubDescription1") ? null : (string)this.e_["SubDescription1"]; }
-                set { this.e_["SubDescription1"] = value; }
+                get { return Row.IsNull("SubDescription1") ? null : (string)this.Row["SubDescription1"]; }
+                set { this.Row["SubDescription1"] = value; }
             }
 
             /// <summary>
@@ -659,8 +659,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public string SubDescription2
             {
-                get { return e_.IsNull("SubDescription2") ? null : (string)this.e_["SubDescription2"]; }
-                set { this.e_["SubDescription2"] = value; }
+                get { return Row.IsNull("SubDescription2") ? null : (string)this.Row["SubDescription2"]; }
+                set { this.Row["SubDescription2"] = value; }
             }
 
             /// <summary>
@@ -668,8 +668,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public String SubDescription3
             {
-                get { return (e_.IsNull("SubDescription3") ? null : (string)this.e_["SubDescription3"]); }
-                set { this.e_["SubDescription3"] = value; }
+                get { return (Row.IsNull("SubDescription3") ? null : (string)this.Row["SubDescription3"]); }
+                set { this.Row["SubDescription3"] = value; }
             }
 
             /// <summary>
@@ -677,8 +677,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public Int16 Inactive
             {
-                get { return (Int16)e_["Inactive"]; }
-                set { this.e_["Inactive"] = value; }
+                get { return (Int16)Row["Inactive"]; }
+                set { this.Row["Inactive"] = value; }
             }
 
 
@@ -687,8 +687,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public decimal Charges
             {
-                get { return (decimal)this.e_["Charges"]; }
-                set { this.e_["Charges"] = value; }
+                get { return (decimal)this.Row["Charges"]; }
+                set { this.Row["Charges"] = value; }
             }
 
             /// <summary>
@@ -696,8 +696,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public decimal ExtCharges
             {
-                get { return (decimal)this.e_["Ext.Charges"]; }
-                set { this.e_["Ext.Charges"] = value; }
+                get { return (decimal)this.Row["Ext.Charges"]; }
+                set { this.Row["Ext.Charges"] = value; }
             }
 
             /// <summary>
@@ -705,8 +705,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public decimal LandedCost
             {
-                get { return (decimal)this.e_["LandedCost"]; }
-                set { this.e_["LandedCost"] = value; }
+                get { return (decimal)this.Row["LandedCost"]; }
+                set { this.Row["LandedCost"] = value; }
             }
 
             /// <summary>
@@ -714,8 +714,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public decimal ExtLandedCost
             {
-                get { return (decimal)this.e_["Ext.LandedCost"]; }
-                set { this.e_["Ext.LandedCost"] = value; }
+                get { return (decimal)this.Row["Ext.LandedCost"]; }
+                set { this.Row["Ext.LandedCost"] = value; }
             }
 
             /// <summary>
@@ -780,7 +780,7 @@ namespace MELDADEX.POP.BO
                 this.ExtendedCostInternal = Math.Round(UnitAmt * (decimal)BaseQty, RoundingSettings.CostDigits);
                 // Detached rows and lines of a closed order get their extended cost but are never
                 // pushed to the tax calculator.
-                bool v =e_.RowState == DataRowState.Detached || (Parent.OrderStatus == POAndTransferOrderStatus.Closed);
+                bool v =Row.RowState == DataRowState.Detached || (Parent.OrderStatus == POAndTransferOrderStatus.Closed);
                 if (v) { return; }
                 int TaxID = ItemTaxID;
                 // Only item entries on merchandise lines are flagged to the tax calculator with
@@ -821,8 +821,8 @@ namespace MELDADEX.POP.BO
             {
                 int ID = taxID;
                 // A non-zero tax ID is discarded in favour of 0 when the order setting is
-                // requested and the parent's DateCreatedRaw is true.
-                if (ID != 0 && useOrderSetting && ((boOrder.borOrderBase)(this.Parent)).DateCreatedRaw) { ID = 0; }
+                // requested and the parent's SupplierTaxExempt_ is true.
+                if (ID != 0 && useOrderSetting && ((boOrder.borOrderBase)(this.Parent)).SupplierTaxExempt_) { ID = 0; }
                 this.ItemTaxIDInternal = ID;
                 // A tax ID of 0 clears the code to DBNull and skips the ItemTax lookup. The lookup
                 // is only done for non-zero IDs.

@@ -24,9 +24,9 @@ namespace MELDADEX.POP.BO
 				{
 					Row.BeginEdit();
 
-					ShipViaIdRaw = 0;
-					ShipViaCodeRaw = null;
-					ShipViaNameRaw = null;
+					ShipViaID_ = 0;
+					ShipViaCode_ = null;
+					ShipViaName_ = null;
 				}
 				else
 				{
@@ -37,9 +37,9 @@ namespace MELDADEX.POP.BO
 
 					Row.BeginEdit();
 
-					ShipViaIdRaw = rec.ID;
-					ShipViaCodeRaw = rec.Code;
-					ShipViaNameRaw = rec.Name;
+					ShipViaID_ = rec.ID;
+					ShipViaCode_ = rec.Code;
+					ShipViaName_ = rec.Name;
 
 					Row.EndEdit();
 				}
@@ -55,9 +55,9 @@ namespace MELDADEX.POP.BO
 				bool ret = false;
 				Row.BeginEdit();
 
-				ShipViaIdRaw = rec.ID;
-				ShipViaCodeRaw = rec.Code;
-				ShipViaNameRaw = rec.Name;
+				ShipViaID_ = rec.ID;
+				ShipViaCode_ = rec.Code;
+				ShipViaName_ = rec.Name;
 				Row.EndEdit();
 
 				RefreshFields("ShipViaCode", "ShipViaName");
@@ -75,7 +75,7 @@ namespace MELDADEX.POP.BO
 			{
 				// Changing the mode zeroes the value so an amount is never read as a rate, or a
 				// rate as an amount.
-				InvDiscModeRaw = val;
+				InvDiscMode_ = val;
 				InvDiscValueRaw = 0;
 				TaxCalc.SetDiscountAndRecalculate(InvDiscMode, InvDiscValue);
 
@@ -266,7 +266,7 @@ namespace MELDADEX.POP.BO
 
 				// The shared currency data is refreshed before the new rate is read.
 				BO.BRule.Shared.Currency.Refresh(false);
-				ExchangeRateRaw = currencyInfo.ExchangeRate;
+				ExchangeRate_ = currencyInfo.ExchangeRate;
 				TaxCalc.SetScaleFactorAndRecalculate(ExchangeRate, true);
 			}
 
@@ -317,7 +317,7 @@ namespace MELDADEX.POP.BO
 					TaxCalc.SetDiscountAndRecalculate(InvDiscMode, InvDiscValue);
 				}
 				else
-					TaxCalc.SetTotals(TaxAmountRaw, TotalAmountRaw, InvDiscMode, InvDiscValue, ExchangeRate);
+					TaxCalc.SetTotals(TotalTax_, TotalAmount_, InvDiscMode, InvDiscValue, ExchangeRate);
 
 				decimal chargesAmount = 0, chargesTaxAmount = 0, chargesAmountNoSendBill = 0, chargesTaxAmontNoSendBill = 0;
 
@@ -340,10 +340,10 @@ namespace MELDADEX.POP.BO
 					}
 				}
 
-				// TotalAmountRaw includes the charges, so they are subtracted to leave the
+				// TotalAmount_ includes the charges, so they are subtracted to leave the
 				// items-only subtotal.
-				SubTotalAmount = TotalAmountRaw - chargesAmount;
-				TaxAmount = TaxAmountRaw;
+				SubTotalAmount = TotalAmount_ - chargesAmount;
+				TaxAmount = TotalTax_;
 				ChargesAmount = chargesAmount;
 				ChargesTaxAmount = chargesTaxAmount;
 				ChargesUnAppliedAmount = chargesAmountNoSendBill;
@@ -387,7 +387,7 @@ namespace MELDADEX.POP.BO
 					return;
 				}
 
-				double totalReceivedQty = ReceivedEntries.Sum(r => r.ReceivedQTY);
+				double totalReceivedQty = ReceivedEntries.Sum(r => r.QtyReceived);
 				decimal totalReceivedAmount = ReceivedEntries.Sum(r => r.ReceivedAmount);
 				// Nothing is changed when no quantity was received. This keeps the per-unit
 				// divisions in GetEntryCharges and GetLandedCost from dividing by zero.
@@ -515,7 +515,7 @@ namespace MELDADEX.POP.BO
 			{
 				if (currencyInfo == null) return;
 				BO.BRule.Shared.Currency.Refresh(false);
-				ExchangeRateRaw = currencyInfo.ExchangeRate;
+				ExchangeRate_ = currencyInfo.ExchangeRate;
 				TaxCalc.SetScaleFactorAndRecalculate(ExchangeRate, false);
 				RefreshFields("ExchangeRate");
 			}
@@ -537,10 +537,10 @@ namespace MELDADEX.POP.BO
 						// The per-UOM amount is converted to a per-unit cost. For example, 12 for
 						// a pack of 6 gives 2. Entries without a tax entry get 0.
 						amount /= (decimal)entry.QtyPerUOM;
-						entry.BIDPriceInternal = System.Math.Round(amount, RoundingSettings.CostDigits);
+						entry.UnitCostRMS = System.Math.Round(amount, RoundingSettings.CostDigits);
 					}
 					else
-						entry.BIDPriceInternal = Decimal.Zero;
+						entry.UnitCostRMS = Decimal.Zero;
 				}
 			}
 			#endregion

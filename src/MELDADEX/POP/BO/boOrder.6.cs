@@ -311,11 +311,11 @@ namespace MELDADEX.POP.BO
                             // use the converted cost.
                             z.UnitCost = cost;
                             z.RecalculateAmounts(false);
-                            z.BIDPriceInternal = Math.Round(amt, CurrencyDecimals.CostDigits);
+                            z.UnitCostRMS = Math.Round(amt, CurrencyDecimals.CostDigits);
                         }
                         else
                         {
-                            z.BIDPriceInternal = decimal.Zero;
+                            z.UnitCostRMS = decimal.Zero;
                         }
                     };
 
@@ -408,6 +408,17 @@ namespace MELDADEX.POP.BO
             {
                 _source.Rows.Add(record.Row);
                 return true;
+            }
+
+            /// <summary>
+            /// Makes the line of this order with the given line number current; false when there is none.
+            /// </summary>
+            internal bool FindByLineNumber(int lineNumber)
+            {
+                foreach (DataRow row in Rows)
+                    if ((int)row["LineNumber"] == lineNumber)
+                        return Load((int)row["ID"]);
+                return false;
             }
 
             #region Initialize

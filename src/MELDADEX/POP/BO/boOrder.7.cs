@@ -21,7 +21,7 @@ namespace MELDADEX.POP.BO {
         #region MaxLineNumber
         public int MaxLineNumber {
             get {
-                object val = ItemEntryRows.Compute("MAX(LineNumber)", string.Format("OrderID = {0} AND LineType = {1}", order.ID, (int)eLineType.Entry));
+                object val = _source.Compute("MAX(LineNumber)", string.Format("OrderID = {0} AND LineType = {1}", order.ID, (int)eLineType.Entry));
                 // With no entry lines on the order, MAX returns DBNull and the result is 0.
                 if (Convert.IsDBNull(val)) return 0;
                 else return Convert.ToInt32(val);
@@ -60,7 +60,7 @@ namespace MELDADEX.POP.BO {
 
         #region SetRmsID
         internal void SetRmsID(int lineID, int poId) {
-            DataRow dr = ItemEntryRows.Rows.Find(lineID);
+            DataRow dr = _source.Rows.Find(lineID);
             // An unknown line ID is ignored.
             if (dr != null)
                 dr["RmsID"] = poId;
@@ -157,7 +157,7 @@ namespace MELDADEX.POP.BO {
         public int BatchAdd(int mode, recItemPO item, double qty, int lineno, int warning) {
             // A non-positive quantity adds nothing and returns 0.
             if (qty <= 0) return 0;
-            DataRow[] drs = ItemEntryRows.Select(string.Format("OrderID = {0} AND EntryType = {1} AND EntryID = {2} AND LineType = {3}",
+            DataRow[] drs = _source.Select(string.Format("OrderID = {0} AND EntryType = {1} AND EntryID = {2} AND LineType = {3}",
                                                   order.ID, (int)OrderEntryType.Item, item.ID, (int)eLineType.Entry));
             if (drs != null && drs.Length > 0) {
                 // Only the first matching entry line is topped up, and a failed bind adds nothing.
@@ -297,7 +297,7 @@ namespace MELDADEX.POP.BO {
                     return;
                 case OrderEntryType.Matrix:
                     recItemClass mclass = Parent.BO.BRule.DbRms.Record.GetItemClass(val, 1, null);
-                    if (mclass == null || mclass.ID == 0 || mclass.ClassType != eItemClass.Matrix) throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Matrix", "Code", val), "EntryCode");
+                    if (mclass == null || mclass.ID == 0 || (mclass.ClassType != ItemClassType.InvItemMatrix && mclass.ClassType != ItemClassType.InvLotMatrix)) throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Matrix", "Code", val), "EntryCode");
                     this.ApplyItemClass(mclass);
                     return;
                 default:
@@ -355,7 +355,7 @@ namespace MELDADEX.POP.BO {
             ItemSupplier.Initialize(item.ID, Parent.SupplierID, Parent.CurrencyID, Parent.ExchangeRate, Parent.OrderDate, item);
 
             // Line Dup->
-            DataRow[] drs = EntryRows.Select(string.Format("OrderID = {0} AND EntryType = {1} AND EntryID = {2} AND LineType = {3}",
+            DataRow[] drs = EntryTable.Select(string.Format("OrderID = {0} AND EntryType = {1} AND EntryID = {2} AND LineType = {3}",
                                                       Parent.ID, (int)EntryType, item.ID, (int)eLineType.Entry));
             // On Yes a second line for the same item is created. allowDuplicate skips the prompt.
             if (drs != null && drs.Length > 0 && (!allowDuplicate)) {
@@ -399,7 +399,7 @@ namespace MELDADEX.POP.BO {
                 EntryCode = item.ItemLookupCode;
                 ItemType = item.ItemType;
                 Description = item.Description;
-                PriceRequired = item.IsWholeNumber;
+                IsWholeNumber = item.IsWholeNumber;
                 Price = Convert.ToDouble(item.Price);
                 Inactive = Convert.ToInt16(item.Inactive);
                 SetUOMDetails(item.PurchaseUOM);
@@ -422,14 +422,14 @@ namespace MELDADEX.POP.BO {
                     // default quantity is 1.
                     Quantity = _quantityInvOff != null && !double.IsNaN(Convert.ToDouble(_quantityInvOff)) ? (double)_quantityInvOff : 1;
                 }
-                ReorderPoint = item.RestockLevel;
+                ItemRestockLevel = item.RestockLevel;
                 ItemReorderPoint = item.ReorderPoint;
                 ItemQtyOnHandInternal = item.Quantity;
                 // Cost and discount are looked up only after Quantity and UOM are final, because
                 // both depend on them. A passed cost overrides the supplier lookup.
                 UnitCost = cost != null ? (decimal)cost.Value : ItemSupplier.FindCost(UOMID, Quantity, QtyPerUOM, Parent.BO.ViewInLocalCurrency);
                 LineDiscRateInternal = ItemSupplier.FindDiscount(UOMID, Quantity, QtyPerUOM);
-            taxObsolete = false;
+            BIDPriceInternal = false;
             // Amounts are recalculated after cost, discount and tax are set.
             RecalculateAmounts(true);
             Row.EndEdit();

@@ -19,28 +19,28 @@ namespace MELDADEX.POP.BO
 		{
 			internal void LoadItem(recItemPO Item, double UOMQty, bool ByBaseUOM, int UnitOfMeasure)
 			{
-				this.ItemSupplier.Load(Item.ID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, Item);
+				this.ItemSupplier.Initialize(Item.ID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, Item);
 				this.cachedItem = Item;
 				// Field changes go in one row edit, and UpdateTableFields runs only after EndEdit
 				// commits them.
 				base.Row.BeginEdit();
-				base.DeptID = Item.DepartmentID;
-				base.DeptCode = Item.DepartmentCode;
-				base.DeptName = Item.DepartmentName;
+				base.DepartmentID = Item.DepartmentID;
+				base.DepartmentCode = Item.DepartmentCode;
+				base.DepartmentName = Item.DepartmentName;
 				this.CategoryIDInternal = Item.CategoryID;
-				base.CatCode = Item.CategoryCode;
+				base.CategoryCode = Item.CategoryCode;
 				base.CategoryNameInternal = Item.CategoryName;
-				base.EntryType = OrderEntryType.ITEM;
+				base.EntryType = OrderEntryType.Item;
 				this.EntryIDInternal = Item.ID;
-				this.iEntryCode = Item.ItemLookupCode;
-				base.LineType = Item.ItemType;
+				this.EntryCodeInternal = Item.ItemLookupCode;
+				base.ItemType = Item.ItemType;
 				this.Description = Item.Description;
 				this.IsWholeNumber = Item.IsWholeNumber;
 				this.ItemQtyOnHandInternal = Item.Quantity;
-				base.ItemPrice = Convert.ToDouble(Item.Price);
+				base.Price = Convert.ToDouble(Item.Price);
 				this.Inactive = Convert.ToInt16(Item.Inactive);
 				this.ItemReorderPointInternal = Item.ReorderPoint;
-				this._RestockLevel = Item.RestockLevel;
+				this.ItemRestockLevel = Item.RestockLevel;
 				this.SetUOMDetails(Item.PurchaseUOM);
 				base.ApplyItemTax(Item.TaxID, true);
 				if (UnitOfMeasure == 0)
@@ -89,7 +89,7 @@ namespace MELDADEX.POP.BO
 
 			public bool SetMatrixID(int ID)
 			{
-				if (this.EntryType != OrderEntryType.MatrixItem)
+				if (this.EntryType != OrderEntryType.Matrix)
 				{
 					return false;
 				}
@@ -124,8 +124,8 @@ namespace MELDADEX.POP.BO
 				}
 				base.Row.BeginEdit();
 				this.EntryIDInternal = itemClass.ID;
-				this.iEntryCode = itemClass.ItemLookupCode;
-				this.LineType = itemClass.ClassType;
+				this.EntryCodeInternal = itemClass.ItemLookupCode;
+				this.ClassType = itemClass.ClassType;
 				this.Description = itemClass.Description;
 				base.Row.EndEdit();
 				this.UpdateTableFields(new string[]
@@ -140,10 +140,10 @@ namespace MELDADEX.POP.BO
 				this.cachedItem = null;
 				base.Row.BeginEdit();
 				this.EntryIDInternal = 0;
-				this.iEntryCode = null;
-				this.LineType = ItemType.Item;
-				this.iUOMID = 0;
-				this.iUOMCode = null;
+				this.EntryCodeInternal = null;
+				this.ItemType = ItemType.Item;
+				this.UOMIDInternal = 0;
+				this.UOMCodeInternal = null;
 				// Resets QtyPerUOM to 1 so later quantity divisions stay defined on an empty line.
 				this.QtyPerUOMInternal = 1.0;
 				this.Quantity = 0.0;
@@ -246,7 +246,7 @@ namespace MELDADEX.POP.BO
 				}
 				// Reloaded so cost and discount use the order's current supplier, currency, rate
 				// and date before the new UOM is priced.
-				this.ItemSupplier.Load(this.EntryID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, this.cachedItem);
+				this.ItemSupplier.Initialize(this.EntryID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, this.cachedItem);
 				base.Row.BeginEdit();
 				this.SetUOMDetails(newUOMID);
 				base.UnitCost = this.ItemSupplier.FindCost(this.UOMID, base.Quantity, this.QtyPerUOM, this.Parent.BO.ViewInLocalCurrency);
@@ -273,13 +273,13 @@ namespace MELDADEX.POP.BO
 				if (num != 0)
 				{
 					horBaseUOM horBaseUOM = this.Parent.BO.baseUom[num];
-					this.iUOMID = horBaseUOM.ID;
-					this.iUOMCode = horBaseUOM.Code;
+					this.UOMIDInternal = horBaseUOM.ID;
+					this.UOMCodeInternal = horBaseUOM.Code;
 					this.QtyPerUOMInternal = num2;
 					return;
 				}
-				this.iUOMID = 0;
-				this.iUOMCode = null;
+				this.UOMIDInternal = 0;
+				this.UOMCodeInternal = null;
 				this.QtyPerUOMInternal = 1.0;
 			}
 
@@ -300,7 +300,7 @@ namespace MELDADEX.POP.BO
 				// against the pack.
 				if (state != 1 && quantity != 0.0 && this.Parent.BO.BRule.Session.Config.ItemCheckMPQ && this.IsItemEntry)
 				{
-					this.ItemSupplier.Load(this.EntryID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, this.cachedItem);
+					this.ItemSupplier.Initialize(this.EntryID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, this.cachedItem);
 					if (this.ItemSupplier.SupplierItem != null && this.ItemSupplier.SupplierItem.MasterPackQuantity != 0)
 					{
 						// Purchase units that make up one master pack, rounded up. With
@@ -357,7 +357,7 @@ namespace MELDADEX.POP.BO
 
 			internal void ApplyQtyToReceive(double quantity)
 			{
-				this.ItemSupplier.Load(this.EntryID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, this.cachedItem);
+				this.ItemSupplier.Initialize(this.EntryID, this.Parent.SupplierID, this.Parent.CurrencyID, this.Parent.ExchangeRate, this.Parent.OrderDate, this.cachedItem);
 				base.Row.BeginEdit();
 				// Quantity to receive and to invoice are only ever lowered to fit the new
 				// quantity, never raised.
@@ -617,7 +617,7 @@ namespace MELDADEX.POP.BO
 				{
 					// A line with EntryID 0 is not an item entry, so every RequireItemEntry setter
 					// rejects it until an item is loaded.
-					return this.EntryType == OrderEntryType.ITEM && this.EntryID != 0;
+					return this.EntryType == OrderEntryType.Item && this.EntryID != 0;
 				}
 			}
 
@@ -625,7 +625,7 @@ namespace MELDADEX.POP.BO
 			{
 				get
 				{
-					return this.EntryType == OrderEntryType.MatrixItem && this.EntryID != 0;
+					return this.EntryType == OrderEntryType.Matrix && this.EntryID != 0;
 				}
 			}
             public DataTable OrderingGuidance

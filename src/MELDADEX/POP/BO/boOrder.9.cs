@@ -266,7 +266,7 @@ namespace MELDADEX.POP.BO
 					{
 						bo.ReplaceRow(serials.NewRow());	//Add new serial
 						// A new serial is linked to this entry before its values are copied in.
-						bo.SerialNumber1	= this.orderItemEntry.ID;
+						bo.EntryID	= this.orderItemEntry.ID;
 					}
 					else											bo.ReplaceRow(row);		//Update existing serial
 

@@ -206,12 +206,12 @@ namespace MELDADEX.POP.BO
             DataRow row = tbl.NewRow();
             boOrder.borOrder bororder = new boOrder.borOrder(row, this);
 
-            bororder.StoreIDRaw = ((SessionRMS)BRule.Session).Store.ID;
-            bororder.OrderTypeRaw = orderType;
+            bororder.StoreID_ = ((SessionRMS)BRule.Session).Store.ID;
+            bororder.DocType_ = orderType;
             bororder.DocSource = Is_ItemFrom_Offline ? OrderSourceType.OfflineItemImport : OrderSourceType.Manual;
             bororder.ShipTo = Format.Address(((SessionRMS)this.BRule.Session).Store.Name, null, ((SessionRMS)this.BRule.Session).Store.Address);
             bororder.DateCreatedRaw = System.DateTime.Now;
-            bororder.DateOrderedRaw = System.DateTime.Today;
+            bororder.OrderDate_ = System.DateTime.Today;
             bororder.iRequiredDate = DateTime.Today;
 
             tbl.Rows.Add(bororder.Row);
@@ -335,8 +335,8 @@ namespace MELDADEX.POP.BO
             {
                 currentRecord.TaxCalc.SetCalcMode(hoeTaxCalcMode.Order);
 
-                currentRecord.TotalAmountRaw = currentRecord.TotalAmount;
-                currentRecord.TotalTaxRaw = currentRecord.TotalTax;
+                currentRecord.TotalAmount_ = currentRecord.TotalAmount;
+                currentRecord.TotalTax_ = currentRecord.TotalTax;
 
                 //Restore previous TaxCalc mode
                 if (currentRecord.TaxCalc.CalcMode != orderTaxCalcMode)
@@ -346,8 +346,8 @@ namespace MELDADEX.POP.BO
             }
             else
             {
-                currentRecord.TotalAmountRaw = currentRecord.TotalAmount;
-                currentRecord.TotalTaxRaw = currentRecord.TotalTax;
+                currentRecord.TotalAmount_ = currentRecord.TotalAmount;
+                currentRecord.TotalTax_ = currentRecord.TotalTax;
             }
 
             aoOrder.LoadOrderByMode(this, ResultKind.Unspecified);
@@ -388,8 +388,8 @@ namespace MELDADEX.POP.BO
             currentRecord.CheckStatus(MELDADEX.APP.Core.Shared.Contracts.POAndTransferOrderStatus.Shipped);
 
             Current.SetDatePlaced(DateTime.Today);
-            this.currentRecord.TotalAmountRaw = this.currentRecord.TotalAmount;
-            this.currentRecord.TotalTaxRaw = this.currentRecord.TotalTax;
+            this.currentRecord.TotalAmount_ = this.currentRecord.TotalAmount;
+            this.currentRecord.TotalTax_ = this.currentRecord.TotalTax;
             bool flag = update;
             if (flag)
             {
@@ -409,8 +409,8 @@ namespace MELDADEX.POP.BO
             // A new order has no stored totals yet, so they are filled even when update is false.
             if (IsNew)
             {
-                this.currentRecord.TotalAmountRaw = this.currentRecord.TotalAmount;
-                this.currentRecord.TotalTaxRaw = this.currentRecord.TotalTax;
+                this.currentRecord.TotalAmount_ = this.currentRecord.TotalAmount;
+                this.currentRecord.TotalTax_ = this.currentRecord.TotalTax;
             }
             bool PerformSaveAfterSerializedItemReceive = update;
             if (PerformSaveAfterSerializedItemReceive)
@@ -420,7 +420,7 @@ namespace MELDADEX.POP.BO
                     Current.ReCalcUnitCost(true, false);
                 }
 
-                this.currentRecord.TotalAmountRaw = this.currentRecord.TotalAmount;
+                this.currentRecord.TotalAmount_ = this.currentRecord.TotalAmount;
                 aoOrder.LoadOrderByMode(this, ResultKind.Unspecified);
 
                 if (Current.CurrencyID != 0 && !ViewInLocalCurrency)

@@ -75,7 +75,7 @@ namespace MELDADEX.POP.BO
     {
       this.Clear();
       // Rows[0] throws IndexOutOfRangeException if no record matches the ID.
-      PayTermPersistence.LoadPayTerm(this, ID);
+      aoPayTerm.Load(this, ID);
       DataRow dr = this.CurrentTable.Rows[0];
       // Marking the loaded row as Added makes a later save insert it as a new record. It still
       // holds the source record's ID and code until they are changed. SetAdded throws unless the
@@ -91,7 +91,7 @@ namespace MELDADEX.POP.BO
         public bool Load(int ID)
         {
             this.Clear();
-            PayTermPersistence.LoadPayTerm(this, ID);
+            aoPayTerm.Load(this, ID);
             return (this.SetCurrentRow(this.RecordCount - 1));
         }
 
@@ -111,7 +111,7 @@ namespace MELDADEX.POP.BO
                 // Validation runs before persistence, so an empty code throws before the data
                 // layer is reached.
                 _current.CheckModify();
-                PayTermPersistence.SavePayTerm(this);
+                aoPayTerm.Update(this);
                 isSaved = true;
             }
             return isSaved;
@@ -130,7 +130,7 @@ namespace MELDADEX.POP.BO
             else
             {
                 _current.CheckDelete();
-                PayTermPersistence.DeletePayTerm(this);
+                aoPayTerm.Delete(this);
                 // Clearing afterwards leaves Current null, so a second Delete returns false
                 // without touching the database.
                 this.Clear();

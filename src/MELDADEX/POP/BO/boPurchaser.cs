@@ -78,7 +78,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
 
-            PurchaserPersistence.LoadPurchaser(this, id);
+            aoPurchaser.Load(this, id);
 
             // The load must have returned a row. An empty table throws here, before anything is
             // selected.
@@ -97,7 +97,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
 
-            PurchaserPersistence.LoadPurchaser(this, ID);
+            aoPurchaser.Load(this, ID);
 
             return this.Goto(this.RecordCount - 1);
         }
@@ -113,7 +113,7 @@ namespace MELDADEX.POP.BO
             // nothing is written.
             borItem.CheckModify();
 
-            PurchaserPersistence.SavePurchaser(this);
+            aoPurchaser.Update(this);
 
             return true;
         }
@@ -127,7 +127,7 @@ namespace MELDADEX.POP.BO
 
             borItem.CheckDelete();
 
-            PurchaserPersistence.DeletePurchaser(this);
+            aoPurchaser.Delete(this);
 
             // Clears the row and the selection, so Current is null after a delete.
             this.Clear();

@@ -75,7 +75,7 @@ namespace MELDADEX.POP.BO
 		public bool Load(int ID)
 		{
 			Clear() ;
-			NonCreatableHolder.a(this, ID) ;
+			aoReceipt.Load(this, ID) ;
 			return ( MoveTo(RecordCount - 1) ) ;
 		}
 
@@ -90,7 +90,7 @@ namespace MELDADEX.POP.BO
 			m = ( jp == null ) ;
 			if ( m )
 				return ( false ) ;
-			NonCreatableHolder.a(this) ;
+			aoReceipt.Complete(this) ;
 			return ( true ) ;
 			#endregion
 		}
@@ -689,7 +689,7 @@ namespace MELDADEX.POP.BO
                     // Only item entries with a nonzero EntryID are looked up; other entries return
                     // null. A lookup that returns null is retried on the next read.
                     if (uv == null && EntryType == OrderEntryType.Item && EntryID != 0)
-                        uv = Parent.BO.BRule.DbRules.Record.GetItem(EntryID, true, false);
+                        uv = Parent.BO.BRule.DbRul.Record.GetItem(EntryID, true, false);
 
                     return uv;
                 }
@@ -928,7 +928,7 @@ namespace MELDADEX.POP.BO
 					if(dis != 0)
 						l -= l * dis / 100;
 
-					return ( Math.Round(l, RoundingSettings.a )) ;
+					return ( Math.Round(l, RoundingSettings.CostDigits )) ;
 				}
 			}
 
@@ -942,14 +942,14 @@ namespace MELDADEX.POP.BO
             public Guid SyncGuid { get { return uw; } set { uw = value; } }
 
             /// <summary>
-            /// Stores ExtendedCost rounded to RoundingSettings.b places. A zero quantity stores 0
+            /// Stores ExtendedCost rounded to RoundingSettings.CostDigits places. A zero quantity stores 0
             /// without computing anything. For example, UnitAmount 11.25 × 2.5 = 28.125, then
-            /// rounded to b places.
+            /// rounded to CostDigits places.
             /// </summary>
             internal void UpdateExtendedCost()
 		    {
 		        if (Quantity != 0)
-		            ExtendedCost = Math.Round(UnitAmount*(decimal) Quantity, RoundingSettings.b);
+		            ExtendedCost = Math.Round(UnitAmount*(decimal) Quantity, RoundingSettings.CostDigits);
 		        else
 		            ExtendedCost = 0;
 		    }
@@ -1028,14 +1028,14 @@ namespace MELDADEX.POP.BO
 					l.QtyPerUOM = n.QtyPerUOM;
 					l.UnitCost = n.UnitCost;
 					l.LineDiscRate = n.LineDiscRate;
-					l.UnitCostRMS = ((boOrder.borOrderEntry)n).BIDPriceInternal;
-					l.UnitCostInv = ((boOrder.borOrderEntry)n).BIDPriceInternal;
-					l.ItemTaxID = ((boOrder.borOrderEntry)n).QtyToInvoiceInternal;
+					l.UnitCostRMS = ((boOrder.borOrderEntry)n).UnitCostRMS;
+					l.UnitCostInv = ((boOrder.borOrderEntry)n).UnitCostRMS;
+					l.ItemTaxID = ((boOrder.borOrderEntry)n).ItemTaxID;
 					l.OrderEntryID = n.ID;
 					l.InventoryOfflineID = n.InventoryOfflineID;
 					l.Comment = n.Comment;
 					l.BIDPrice = n.BIDPrice;
-					l.ItemTaxRate = ((boOrder.borOrderEntry)n).a;
+					l.ItemTaxRate = ((boOrder.borOrderEntry)n).ItemTaxRate;
 					l.Row.EndEdit() ;
 					// Lines are added in the order of the order's items. Display order comes from
 					// the LineNumber sort on the view.

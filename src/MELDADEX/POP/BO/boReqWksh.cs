@@ -1680,7 +1680,7 @@ namespace MELDADEX.POP.BO
 			/// </summary>
 			internal bool IsWithinWindow(DateTime orderDate, DateTime requiredDate)
 			{
-				DateTime current = BO.order.OrderDate;
+				DateTime current = BO.Batch.OrderDate;
 				TimeSpan span_orderDate = current.Subtract(orderDate);
 				TimeSpan span_requiredDate = current.Subtract(requiredDate);
 
@@ -1708,7 +1708,7 @@ namespace MELDADEX.POP.BO
 			internal void ResetDefaults()
 			{
 				Row.BeginEdit();
-				OrderDate = BO.order.OrderDate;
+				OrderDate = BO.Batch.OrderDate;
 				ItemTaxID = 0;
 				UOMID = 0;
 				iQuantity = 0;
@@ -1948,7 +1948,7 @@ namespace MELDADEX.POP.BO
 				// dr stays null, which leads to a new header. Otherwise the filter uses the same
 				// five columns as the header unique constraint; all values are integers, so no
 				// quoting is needed.
-				drs = owner.order.RequsitionType == PurchaseOrderType.DirectPO ?
+				drs = owner.Batch.RequsitionType == PurchaseOrderType.DirectPO ?
 					new DataRow[] { HeaderTable.Rows.Count > 0 ? HeaderTable.Rows[0] : null }:
 					 HeaderTable.Select(
 						string.Format("SupplierID = {0} AND CurrencyID = {1} AND LocationType = {2} AND LocationID = {3} AND ReferenceID = {4}",
@@ -1969,11 +1969,11 @@ namespace MELDADEX.POP.BO
 					entity.Row.BeginEdit();
 
 					// A DirectPO header carries no supplier or currency.
-					entity.SupplierID = owner.order.RequsitionType == PurchaseOrderType.DirectPO ? 0 : entry.SupplierID;
-					entity.SupplierCode = owner.order.RequsitionType == PurchaseOrderType.DirectPO ? String.Empty : entry.SupplierCode;
-					entity.SupplierName = owner.order.RequsitionType == PurchaseOrderType.DirectPO ? String.Empty : entry.SupplierName;
-					entity.CurrencyID = owner.order.RequsitionType == PurchaseOrderType.DirectPO ? 0 : entry.CurrencyID;
-					entity.CurrencyCode = owner.order.RequsitionType == PurchaseOrderType.DirectPO ? String.Empty : entry.CurrencyCode;
+					entity.SupplierID = owner.Batch.RequsitionType == PurchaseOrderType.DirectPO ? 0 : entry.SupplierID;
+					entity.SupplierCode = owner.Batch.RequsitionType == PurchaseOrderType.DirectPO ? String.Empty : entry.SupplierCode;
+					entity.SupplierName = owner.Batch.RequsitionType == PurchaseOrderType.DirectPO ? String.Empty : entry.SupplierName;
+					entity.CurrencyID = owner.Batch.RequsitionType == PurchaseOrderType.DirectPO ? 0 : entry.CurrencyID;
+					entity.CurrencyCode = owner.Batch.RequsitionType == PurchaseOrderType.DirectPO ? String.Empty : entry.CurrencyCode;
 					entity.LocationType = entry.LocationType;
 					entity.LocationID = entry.LocationID;
 					entity.LocationCode = entry.LocationCode;
@@ -1984,7 +1984,7 @@ namespace MELDADEX.POP.BO
 					// copies the entry's order and required dates.
 					if (entity.ReferenceID == 0)
 					{
-						entity.OrderDate = owner.order.OrderDate;
+						entity.OrderDate = owner.Batch.OrderDate;
 						entity.iRequiredDate = entity.OrderDate;
 					}
 					else

@@ -289,25 +289,25 @@ namespace MELDADEX.POP.BO
             bool missing = order == null || rmsOrder == null;
             if (!missing)
             {
-                recSupplierPO supplier = BRule.DbRules.Record.GetSupplier((object) rmsOrder.SupplierID, 0);
+                recSupplierPO supplier = BRule.DbRul.Record.GetSupplier((object) rmsOrder.SupplierID, 0);
                 order.Row.BeginEdit();
-                // Store types without a case leave DocTypeRaw unchanged. Issued and POS variants
+                // Store types without a case leave DocType_ unchanged. Issued and POS variants
                 // fold into the same document type as their base type.
                 switch (rmsOrder.POType)
                 {
                     case PurchOrderType.TransferOut:
                     case PurchOrderType.TransferOutIssued:
                     case PurchOrderType.PosTransferOut:
-                        order.DocTypeRaw = PurchaseOrderType.Transfer;
+                        order.DocType_ = PurchaseOrderType.Transfer;
                         break;
                     case PurchOrderType.TransferIn:
                     case PurchOrderType.TransferInIssued:
                     case PurchOrderType.PosTransferIn:
-                        order.DocTypeRaw = PurchaseOrderType.Transfer2;
+                        order.DocType_ = PurchaseOrderType.Transfer2;
                         break;
                     case PurchOrderType.PurchaseOrder:
                     case PurchOrderType.PurchaseOrderIssued:
-                        order.DocTypeRaw = PurchaseOrderType.Order;
+                        order.DocType_ = PurchaseOrderType.Order;
                         break;
                 }
 
@@ -319,18 +319,18 @@ namespace MELDADEX.POP.BO
                 // transfer types then override it whether the order is new or not.
                 bool isNew = order.RmsID == 0;
                 if (isNew)
-                    order.DocSourceRaw = OrderSourceType.IMS;
+                    order.DocSource_ = OrderSourceType.IMS;
                 bool fromPos = rmsOrder.POType == PurchOrderType.PosTransferOut || rmsOrder.POType == PurchOrderType.PosTransferIn;
                 if (fromPos)
-                    order.DocSourceRaw = OrderSourceType.POS;
-                order.RmsIDRaw = rmsOrder.ID;
-                order.NumberRaw = rmsOrder.PONumber;
+                    order.DocSource_ = OrderSourceType.POS;
+                order.RmsID_ = rmsOrder.ID;
+                order.Number_ = rmsOrder.PONumber;
                 order.Reference = rmsOrder.POTitle;
-                order.PurchaserCodeRaw = rmsOrder.SupplierID;
-                order.CurrencyCodeRaw = rmsOrder.CurrencyID;
-                order.ExchangeRateRaw = rmsOrder.ExchangeRate;
+                order.SupplierID_ = rmsOrder.SupplierID;
+                order.CurrencyID_ = rmsOrder.CurrencyID;
+                order.ExchangeRate_ = rmsOrder.ExchangeRate;
                 order.DateCreatedRaw = rmsOrder.DateCreated;
-                order.RmsOrderDateCreatedRaw = rmsOrder.DateCreated;
+                order.OrderDate_ = rmsOrder.DateCreated;
                 bool requiredDateNull = rmsOrder.IsRequiredDateNull();
                 // A missing required date falls back to the creation date, so the order never ends
                 // up without one.
@@ -346,7 +346,7 @@ namespace MELDADEX.POP.BO
                 order.AddrTo = rmsOrder.AddrTo;
                 order.ShipTo = rmsOrder.ShipTo;
                 order.Comment = rmsOrder.Remarks;
-                order.TaxExemptRaw = supplier.TaxExempt;
+                order.SupplierTaxExempt_ = supplier.TaxExempt;
                 order.Row.EndEdit();
                 // RMSEntries maps each store line ID to the quantity received since the last
                 // refresh. It is rebuilt on every call. Lines with ItemId 0 get no entry.
@@ -356,7 +356,7 @@ namespace MELDADEX.POP.BO
                     bool hasItem = item.ItemId != 0;
                     if (hasItem)
                     {
-                        recItemPO itemRecord = BRule.DbRules.Record.GetItem(item.ItemId, true, false);
+                        recItemPO itemRecord = BRule.DbRul.Record.GetItem(item.ItemId, true, false);
                         // Order entries are matched to store lines through their RMSID column in
                         // the order's own storage, not this object's storage. Only the first match
                         // is used.
@@ -385,7 +385,7 @@ namespace MELDADEX.POP.BO
                             // applied before RecalculateAmounts so the amounts include it.
                             bool applyTax = order.BO.Current.DeliveryStatus != POAndTransferOrderDeliveryStatus.NothingReceived
                                 && order.POOrderType == 0
-                                && OrderItem.QtyToInvoiceInternal > 0;
+                                && OrderItem.QtyToInvoice > 0;
                             if (applyTax)
                                 OrderItem.ApplyItemTax(itemRecord.TaxID, true);
                             OrderItem.RecalculateAmounts(false);
@@ -393,7 +393,7 @@ namespace MELDADEX.POP.BO
                         }
                         else
                         {
-                            bool added = order.Items.AddNew(0);
+                            bool added = order.Items.TryAddRow(0);
                             if (added)
                             {
                                 // A line with no matching order entry is new on this side, so its
@@ -407,7 +407,7 @@ namespace MELDADEX.POP.BO
                                 bool applyTax = order.DocSource != OrderSourceType.POS
                                     && order.BO.Current.DeliveryStatus != POAndTransferOrderDeliveryStatus.NothingReceived
                                     && order.POOrderType == 0
-                                    && OrderItem.QtyToInvoiceInternal > 0;
+                                    && OrderItem.QtyToInvoice > 0;
                                 if (applyTax)
                                     OrderItem.ApplyItemTax(itemRecord.TaxID, true);
                                 OrderItem.RecalculateAmounts(false);
@@ -420,42 +420,42 @@ namespace MELDADEX.POP.BO
                 switch (status)
                 {
                     case POAndTransferOrderStatus.PartiallyReceived:
-                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.PartiallyReceived;
-                        order.OrderStatusRaw = POAndTransferOrderStatus.PartiallyReceived;
+                        order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.PartiallyReceived;
+                        order.OrderStatus_ = POAndTransferOrderStatus.PartiallyReceived;
                         break;
                     case POAndTransferOrderStatus.Completed:
                         // Totals are recalculated and stored only when the store reports the order
                         // completed.
                         order.CalcTotal();
-                        order.TotalAmountRaw = order.TotalAmount;
-                        order.TotalTaxRaw = order.TotalTax;
-                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.FullyReceived;
-                        order.OrderStatusRaw = POAndTransferOrderStatus.Completed;
+                        order.TotalAmount_ = order.TotalAmount;
+                        order.TotalTax_ = order.TotalTax;
+                        order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.FullyReceived;
+                        order.OrderStatus_ = POAndTransferOrderStatus.Completed;
                         break;
                     case POAndTransferOrderStatus.Closed:
                         // A closed order is reported as partially received for delivery, whatever
                         // was actually received.
-                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.PartiallyReceived;
-                        order.OrderStatusRaw = POAndTransferOrderStatus.Closed;
+                        order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.PartiallyReceived;
+                        order.OrderStatus_ = POAndTransferOrderStatus.Closed;
                         break;
                     // For a store Pending status, a PartiallyReceived or Closed order status
                     // reported by the order at this point is kept. Anything else becomes Pending.
                     // Delivery always goes back to Pending.
                     case POAndTransferOrderStatus.Pending:
-                        order.DeliveryStatusRaw = POAndTransferOrderDeliveryStatus.Pending;
+                        order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.Pending;
                         bool wasPartiallyReceived = order.OrderStatus == POAndTransferOrderStatus.PartiallyReceived;
                         if (wasPartiallyReceived)
                         {
-                            order.OrderStatusRaw = POAndTransferOrderStatus.PartiallyReceived;
+                            order.OrderStatus_ = POAndTransferOrderStatus.PartiallyReceived;
                             break;
                         }
                         bool wasClosed = order.OrderStatus == POAndTransferOrderStatus.Closed;
                         if (wasClosed)
                         {
-                            order.OrderStatusRaw = POAndTransferOrderStatus.Closed;
+                            order.OrderStatus_ = POAndTransferOrderStatus.Closed;
                             break;
                         }
-                        order.OrderStatusRaw = POAndTransferOrderStatus.Pending;
+                        order.OrderStatus_ = POAndTransferOrderStatus.Pending;
                         break;
                 }
             }
@@ -470,7 +470,7 @@ namespace MELDADEX.POP.BO
             // The order's RmsID is written only when it differs from the header ID.
             bool sameId = order.RmsID == current.ID;
             if (!sameId)
-                order.RmsIDRaw = current.ID;
+                order.RmsID_ = current.ID;
         }
         #endregion
 
@@ -740,19 +740,35 @@ namespace MELDADEX.POP.BO
             internal void CopyToOrderItem(boOrder.borOrderItemEntry item)
             {
                 item.RmsID = Id;
-                item.iEntryType = OrderEntryType.RMSItem;
+                item.EntryTypeInternal = OrderEntryType.RMSItem;
                 item.EntryIDInternal = ItemId;
                 item.Description = ItemDescription;
                 item.OrderNumber = OrderNumber;
-                item.RmsQtyOrdered = QuantityOrdered;
+                item.Quantity = QuantityOrdered;
                 item.StoreID = StoreId;
                 // The price is rounded to the configured currency digits on the way to the order.
                 // The stored value is not changed.
-                item.Price = System.Math.Round(Price, RoundingSettings.CurrencyDigits);
+                item.Price = (double)System.Math.Round(Price, RoundingSettings.CurrencyDigits);
                 item.InventoryOfflineIDInternal = InventoryOfflineId;
                 // The quantity to receive comes from QuantityReceived, not QuantityReceivedToDate.
                 // The to-date total feeds RMSEntries instead.
                 item.iQtyToReceive = QuantityReceived;
+            }
+
+            /// <summary>
+            /// Fills this store line from an order entry.
+            /// </summary>
+            internal void CopyFromOrderItem(boOrder.borOrderItemEntry item)
+            {
+                throw new NotImplementedException();
+            }
+
+            /// <summary>
+            /// Fills this store line from an order entry within the caller's transaction.
+            /// </summary>
+            internal void CopyFromOrderItem(boOrder.borOrderItemEntry item, SqlTransaction transaction, SqlConnection connection)
+            {
+                throw new NotImplementedException();
             }
         }
 

@@ -73,7 +73,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
 
-            ShipViaPersistence.Load(this, ID);
+            aoShipVia.Load(this, ID);
 
             // Throws when the load returned no row.
             DataRow dr = CurrentTable.Rows[0];
@@ -91,7 +91,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
 
-            ShipViaPersistence.Load(this, ID);
+            aoShipVia.Load(this, ID);
 
             return this.Goto(this.RecordCount - 1);
         }
@@ -107,7 +107,7 @@ namespace MELDADEX.POP.BO
             // written.
             borItem.CheckModify();
 
-            ShipViaPersistence.Save(this);
+            aoShipVia.Update(this);
 
             return true;
         }
@@ -121,7 +121,7 @@ namespace MELDADEX.POP.BO
 
             borItem.CheckDelete();
 
-            ShipViaPersistence.Delete(this);
+            aoShipVia.Delete(this);
 
             // Leaves no current record after a delete.
             this.Clear();

@@ -1175,7 +1175,7 @@ namespace MELDADEX.POP.BO
                 // lookups are stored as given.
                 if(EntryType == SupplierDiscountEntryType.Item)
                 {
-                    recItemPO l = _Parent.BO.BRule.DbRules.Record.GetItem(val.ID, false, false);
+                    recItemPO l = _Parent.BO.BRule.DbRul.Record.GetItem(val.ID, false, false);
                     if(l == null || l.ID == 0)		// Check for not found
                         throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Item", "Code", val), "EntryCode");
                     // The cast picks the ILookupable overload, which writes ID, code and name.
@@ -1218,7 +1218,7 @@ namespace MELDADEX.POP.BO
                         break;
                     case SupplierDiscountEntryType.Item:
                         {
-                            recItemPO l = _Parent.BO.BRule.DbRules.Record.GetItem(val, false, false);
+                            recItemPO l = _Parent.BO.BRule.DbRul.Record.GetItem(val, false, false);
                             if(l == null || l.ID == 0)		// Check for not found
                                 throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Item", "Code", val), "EntryCode");
                             r_setEntry((ILookupable)l);

@@ -442,6 +442,10 @@ namespace MELDADEX.POP.BO
 				mCurrent = new boSupplierWksh.borWkshSupplier(dr, mBO);
 				return (mCurrent != null);
 			}
+			internal void AcceptAll()
+			{
+				SuppliersTable.AcceptChanges();
+			}
 			internal bool Save()
 			{
 				if (mCurrent == null)

@@ -54,7 +54,7 @@ namespace MELDADEX.POP.BO
                     hashTenderTotal.Add("ID", tenderTotal.ID);
                     hashTenderTotal.Add("OPEN", tenderTotal.NewOpeningAmount);
                     hashTenderTotal.Add("OPENFOREIGN", tenderTotal.NewOpenForeignAmount);
-                    hashTenderTotal.Add("STOREID", ((SessionRMS)rule.Session).Store.StoreID);
+                    hashTenderTotal.Add("STOREID", ((SessionRMS)rule.Session).Store.ID);
                     hashTenderTotal.Add("BATCHNUMBER", batchNumber);
                     // The old amounts and timestamp travel with the new ones so the command can
                     // compare against what was loaded.
@@ -106,7 +106,7 @@ namespace MELDADEX.POP.BO
                     hashTenderTotal.Add("ID", tenderTotal.ID);
                     hashTenderTotal.Add("CLOSE", tenderTotal.NewClosingAmount);
                     hashTenderTotal.Add("CLOSEFOREIGN", tenderTotal.NewCloseForeignAmount);
-                    hashTenderTotal.Add("STOREID", ((SessionRMS)rule.Session).Store.StoreID);
+                    hashTenderTotal.Add("STOREID", ((SessionRMS)rule.Session).Store.ID);
                     hashTenderTotal.Add("BATCHNUMBER", batchNumber);
                     hashTenderTotal.Add("OLDCLOSE", tenderTotal.Close);
                     hashTenderTotal.Add("OLDCLOSEFOREIGN", tenderTotal.CloseForeign);
@@ -204,7 +204,7 @@ namespace MELDADEX.POP.BO
             hashOrderHistory.Add("TRANTYPE", transactionTypeId);
             hashOrderHistory.Add("COMMENT", string.Empty);
             hashOrderHistory.Add("REASONCODEID", 0);
-            hashOrderHistory.Add("STOREID", ((SessionRMS)rule.Session).Store.StoreID);
+            hashOrderHistory.Add("STOREID", ((SessionRMS)rule.Session).Store.ID);
             int orderHistoryID = CommandUpdateBatch.CreateNonTenderedTranEntry(sqlTransaction, hashOrderHistory);
             return orderHistoryID;
         }
@@ -213,7 +213,7 @@ namespace MELDADEX.POP.BO
         {
             short transactionTypeId = Convert.ToInt16(tranType);
             Hashtable hashJournalEntry = new Hashtable();
-            hashJournalEntry.Add("STOREID", ((SessionRMS)rule.Session).Store.StoreID);
+            hashJournalEntry.Add("STOREID", ((SessionRMS)rule.Session).Store.ID);
             hashJournalEntry.Add("BATCHNUMBER", batchNumber);
             hashJournalEntry.Add("TRANTYPE", transactionTypeId);
             hashJournalEntry.Add("REFID", refId);

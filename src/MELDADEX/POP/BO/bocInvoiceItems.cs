@@ -96,6 +96,14 @@ namespace MELDADEX.POP.BO
                 return this.Load(this.dt.Rows.Find(ID));
             }
 
+            public bool Load(DataRow dr)
+            {
+                if (dr == null) return false;
+                if (this._current != null && this._current.ID == (int)dr["ID"]) return true;
+                this._current = new boInvoice.borInvoiceItemEntry(dr, _par);
+                return this._current != null;
+            }
+
             public bool Load(DataRowView drv)
             {
                 if (drv == null) return false;
@@ -207,7 +215,7 @@ namespace MELDADEX.POP.BO
                     if (taxEntry == null)
                         continue;
 
-                    if (item.EntryType == OrderEntryType.OrFree && item.ItemType != ItemType.Service)
+                    if (item.EntryType == OrderEntryType.Item && item.ItemType != ItemType.Service)
                         itemTotal += taxEntry.LineAmount;
                     else
                         otherTotal += taxEntry.LineAmount;

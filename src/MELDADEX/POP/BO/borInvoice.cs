@@ -57,7 +57,7 @@ namespace MELDADEX.POP.BO
                 {
                     // Fetched on first use and then cached. With SupplierID 0 the result is null.
                     if (this._supplier == null && SupplierID != 0)
-                        this._supplier = this.Business.BRule.DbRules.Record.GetSupplier(SupplierID, 0);
+                        this._supplier = this.Business.BRule.DbRul.Record.GetSupplier(SupplierID, 0);
                     return this._supplier;
                 }
             }
@@ -152,7 +152,7 @@ namespace MELDADEX.POP.BO
                     SetSupplierID(0);
                     return;
                 }
-                recSupplierPO rec = this.Business.BRule.DbRules.Record.GetSupplier(val, 2);
+                recSupplierPO rec = this.Business.BRule.DbRul.Record.GetSupplier(val, 2);
                 if (rec == null)
                     throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Supplier", "Code", val), "SupplierCode");
                 ApplySupplier(rec);
@@ -161,7 +161,7 @@ namespace MELDADEX.POP.BO
             public bool SetSupplierID(int val)
             {
                 CheckEditable("SupplierCode");
-                recSupplierPO rec = this.Business.BRule.DbRules.Record.GetSupplier(val, 0);
+                recSupplierPO rec = this.Business.BRule.DbRul.Record.GetSupplier(val, 0);
                 if (rec == null)
                     throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Supplier", "ID", val), "SupplierCode");
                 ApplySupplier(rec);
@@ -207,7 +207,7 @@ namespace MELDADEX.POP.BO
                 {
                     // When the terms text yields no pay term, the pay term is cleared instead of
                     // being left from an earlier supplier.
-                    Tuple<int, string, string> term = this.Business.BRule.DbRules.Record.ExtractPaymentTerm(rec.Terms);
+                    Tuple<int, string, string> term = this.Business.BRule.DbRul.Record.ExtractPaymentTerm(rec.Terms);
                     if (term != null)
                         SetPayTermCode(term.Item2);
                     else
@@ -431,6 +431,15 @@ namespace MELDADEX.POP.BO
             {
                 if (Status == InvoiceStatus.Open)
                     TaxCalc.RecalculateAll();
+            }
+
+            /// <summary>
+            /// Sets each item line's UnitCharge and UnitCostRMS (local currency, per base unit, net
+            /// of discounts, with its share of the charges) before posting.
+            /// </summary>
+            internal void PreparePost()
+            {
+                throw new NotImplementedException();
             }
 
             /// <summary>

@@ -50,8 +50,8 @@ namespace MELDADEX.POP.BO
                     switch (EntryType)
                     {
                         // Only service items are allowed. SetItem throws for any other item type.
-                        case OrderEntryType.OrFree:
-                            recItemPO item = Parent.Business.BRule.DbRules.Record.GetItem(val, false, false);
+                        case OrderEntryType.Item:
+                            recItemPO item = Parent.Business.BRule.DbRul.Record.GetItem(val, false, false);
                             if (item == null || item.ID == 0)
                                 throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Item", "Code", val), "EntryCode");
                             SetItem(item);
@@ -74,9 +74,9 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public bool SetItemID(Int32 ID)
             {
-                if (EntryType != OrderEntryType.OrFree) return false;
+                if (EntryType != OrderEntryType.Item) return false;
                 this.EditEntry("EntryCode");
-                recItemPO item = Parent.Business.BRule.DbRules.Record.GetItem(ID, false, false);
+                recItemPO item = Parent.Business.BRule.DbRul.Record.GetItem(ID, false, false);
                 if (item == null || item.ID == 0)
                     throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Item", "ID", ID), "EntryCode");
                 SetItem(item);
@@ -243,10 +243,10 @@ namespace MELDADEX.POP.BO
             public override void CheckModify()
             {
                 base.CheckModify();
-                bool bt1 = EntryType == OrderEntryType.OrFree && EntryID == 0;
+                bool bt1 = EntryType == OrderEntryType.Item && entryID == 0;
                 if (bt1)
                     throw new ValidationException(((SessionRMS)Parent.Business.BRule.Session).TextRms["MSG_NOT_BLANK", "Item Code"], "EntryCode");
-                bool bt2 = EntryType == OrderEntryType.Value && EntryID == 0;
+                bool bt2 = EntryType == OrderEntryType.Value && entryID == 0;
                 if (bt2)
                     throw new ValidationException(((SessionRMS)Parent.Business.BRule.Session).TextRms["MSG_NOT_BLANK", "Charge Code"], "EntryCode");
             }
@@ -260,7 +260,7 @@ namespace MELDADEX.POP.BO
             {
                 get
                 {
-                    return (EntryType == OrderEntryType.OrFree || EntryType == OrderEntryType.Value) && EntryID != 0;
+                    return (EntryType == OrderEntryType.Item || EntryType == OrderEntryType.Value) && entryID != 0;
                 }
             }
             #endregion

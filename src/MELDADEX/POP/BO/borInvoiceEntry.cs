@@ -122,7 +122,7 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public ItemType ItemType
             {
-                get { return (EntryType == OrderEntryType.OrFree) ? itemType : ItemType.Standard; }
+                get { return (EntryType == OrderEntryType.Item) ? itemType : ItemType.Standard; }
             }
 
             internal Int32 itemTaxID
@@ -368,7 +368,7 @@ namespace MELDADEX.POP.BO
                 get
                 {
                     Decimal _unitCost = this.UnitCost;
-                    decimal dec2 = System.Convert.ToDecimal(this.LineDiscRate);
+                    decimal dec2 = System.Convert.ToDecimal(this.lineDiscRate);
                     if (dec2 != decimal.Zero)
                     {
                         _unitCost -= ((_unitCost * dec2) / 100M);
@@ -384,7 +384,7 @@ namespace MELDADEX.POP.BO
             /// </summary>
             internal void RecalculateAmounts(bool withTax)
             {
-                if (this.EntryType >= OrderEntryType.OrFree)
+                if (this.EntryType >= OrderEntryType.Item)
                 {
                     double extnLineQuantity = Quantity;
                     decimal num2 = UnitAmount;
@@ -399,12 +399,12 @@ namespace MELDADEX.POP.BO
                     if (invStatusPosted)
                         return;
 
-                    int num3 = this.ItemTaxID;
+                    int num3 = this.itemTaxID;
 
-                    bool isItemChrg = EntryType == OrderEntryType.OrFree && this.lineType == OrderLineType.Item;
+                    bool isItemChrg = EntryType == OrderEntryType.Item && this.lineType == OrderLineType.Item;
 
                     decimal unitCost = UnitCost;
-                    double lineDiscRate = LineDiscRate;
+                    double lineDiscRate = this.lineDiscRate;
 
                     // When tax is included, the reporting update is used and a true result sets
                     // taxChanged. Otherwise the line is only set, as happens while the calculator

@@ -41,9 +41,17 @@ namespace MELDADEX.POP.BO
                 get
                 {
                     if (_item == null && IsItemEntry)
-                        _item = Parent.Business.BRule.DbRules.Record.GetItem(EntryID, true, false);
+                        _item = Parent.Business.BRule.DbRul.Record.GetItem(entryID, true, false);
                     return _item;
                 }
+            }
+            /// <summary>
+            /// True when the line quantity applies with the sign of its receipt, false when it is
+            /// reversed.
+            /// </summary>
+            internal bool PositiveApplication
+            {
+                get { throw new NotImplementedException(); }
             }
             #endregion
 
@@ -137,7 +145,7 @@ namespace MELDADEX.POP.BO
             public override void CheckModify()
             {
                 base.CheckModify();
-                bool bt1 = (EntryType != OrderEntryType.Text && EntryID == 0);
+                bool bt1 = (EntryType != OrderEntryType.Text && entryID == 0);
 
                 if (bt1)
                     throw new ValidationException(((SessionRMS)Parent.Business.BRule.Session).TextRms["MSG_NOT_BLANK", "Entry Code"], "EntryCode");
@@ -153,7 +161,7 @@ namespace MELDADEX.POP.BO
             {
                 get
                 {
-                    return (EntryType == OrderEntryType.OrFree && EntryID != 0);
+                    return (EntryType == OrderEntryType.Item && entryID != 0);
                 }
             }
 

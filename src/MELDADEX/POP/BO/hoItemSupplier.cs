@@ -65,7 +65,7 @@ namespace MELDADEX.POP.BO
 
 			// With no shared connection a private one is opened and disposed once the load
 			// returns.
-			if ( BRule.Connection == null )
+			if ( BRule.CN == null )
 			{
 				using ( var CN = new SqlConnection( ( ( SessionRMS ) BRule.Session ).ConnectionString ) )
 				{
@@ -75,7 +75,7 @@ namespace MELDADEX.POP.BO
 			}
 			else
 			{
-				LoadSupplierItem( itemRecord, BRule.Connection, calcSet );
+				LoadSupplierItem( itemRecord, BRule.CN, calcSet );
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace MELDADEX.POP.BO
 				return;
 			}
 
-			if ( BRule.Connection == null )
+			if ( BRule.CN == null )
 			{
 				using ( var CN = new SqlConnection( ( ( SessionRMS ) BRule.Session ).ConnectionString ) )
 				{
@@ -157,7 +157,7 @@ namespace MELDADEX.POP.BO
 			}
 			else
 			{
-				LoadSupplierItem( itemRecord, BRule.Connection );
+				LoadSupplierItem( itemRecord, BRule.CN );
 			}
 		}
 
@@ -395,8 +395,8 @@ namespace MELDADEX.POP.BO
             m_EffectiveDate = effectiveDate;
             m_Cost = 0;
 			m_SupplierItem = supplierItem;
-			// Uses the shared BRule.Connection; no private connection is opened here.
-			m_PriceList = BRule.DbApp.DO.Item.GetPrices( m_ItemID, m_SupplierID, m_PricingCurrencyID, m_EffectiveDate, BRule.Connection );
+			// Uses the shared BRule.CN; no private connection is opened here.
+			m_PriceList = BRule.DbApp.DO.Item.GetPrices( m_ItemID, m_SupplierID, m_PricingCurrencyID, m_EffectiveDate, BRule.CN );
 			m_DiscountList = null;
         }
 

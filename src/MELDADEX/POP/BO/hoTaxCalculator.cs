@@ -31,7 +31,7 @@ namespace MELDADEX.POP.BO
       entries = new Hashtable();
       taxes = new Hashtable();
 
-      foreach (horSalesTax s in br.Shared.ItemTax.a)
+      foreach (horSalesTax s in br.Shared.ItemTax.SalesTaxes)
       {
         horTaxTotalEntry t1 = new horTaxTotalEntry(s);
         taxes.Add(t1.ID,t1);

@@ -283,7 +283,7 @@ namespace MELDADEX.POP.BO
 		{
 			entries = new horTaxEditEntries(this);
 
-			foreach (horSalesTax st in br.Shared.ItemTax.Values)
+			foreach (horSalesTax st in br.Shared.ItemTax.SalesTaxes)
 				entries.Add(st);
 		}
 		#endregion

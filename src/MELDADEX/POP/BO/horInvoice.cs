@@ -90,7 +90,7 @@ namespace MELDADEX.POP.BO
                 amt += tax.Amount;
             }
             // check amounts
-            if (amt != invoice.TotalTax) throw new ValidationException(this.bobase.BRule.Session.Text("ERR_INTERNAL"));
+            if (amt != invoice.TotalTax) throw new ValidationException(this.bobase.BRule.Session.TextRms["ERR_INTERNAL"]);
 
             // 2012.07983 calc local currency amounts
             decimal total = lc ? invoice.TotalAmount : this.ToLC(invoice.TotalAmount);
@@ -100,19 +100,19 @@ namespace MELDADEX.POP.BO
             foreach (boInvoice.borInvoiceItemEntry item in invoice.Items)
             {
                 // check existing taxes
-                horTaxTotalEntry tax = invoice.TaxCalc.GetEntry(item.ID);
+                horTaxSourceEntryBase tax = invoice.TaxCalc.GetEntry(item.ID);
                 // valid source of tax calc ?
                 if (tax == null) continue;
 
                 // exclude service based positions -> 2012.071013
-                if ((item.EntryType == MELDADEX.APP.Core.Shared.Contracts.OrderEntryType.Article) || (item.ItemType == MELDADEX.APP.Core.Shared.Contracts.ItemType.ServiceCharge))
+                if ((item.EntryType == MELDADEX.APP.Core.Shared.Contracts.OrderEntryType.Item) || (item.ItemType == MELDADEX.APP.Core.Shared.Contracts.ItemType.ServiceCharge))
                     this.materialPurAmt += (lc ? tax.LineAmount : this.ToLC(tax.LineAmount));
             }
 
             foreach (boInvoice.borInvoiceChargeEntry item in invoice.Charges)
             {
                 // check existing taxes
-                horTaxTotalEntry tax = invoice.TaxCalc.GetEntry(item.ID);
+                horTaxSourceEntryBase tax = invoice.TaxCalc.GetEntry(item.ID);
                 // valid source of tax calc ?
                 if (tax == null) continue;
 
@@ -132,7 +132,7 @@ namespace MELDADEX.POP.BO
         {
             // Each converted amount is rounded on its own, so converted parts may not add up
             // exactly to the converted total.
-            return Math.Round(this.bobase.BRule.Shared.Currency.ExchangeAmtFCtoLC(this.ExchangeRate, ExValue), CurrencyDecimals.DisplayDigits);
+            return Math.Round(this.bobase.BRule.Shared.Currency.ExchangeAmtFCtoLC((decimal)this.ExchangeRate, ExValue), CurrencyDecimals.DisplayDigits);
         }
 
         public void AdjustStock(decimal val)

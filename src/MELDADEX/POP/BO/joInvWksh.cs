@@ -31,7 +31,7 @@ namespace MELDADEX.POP.BO
 
     public void CopyTo(boInvoiceWksh bo)
     {
-      bo.Batch(this.INT);
+      bo.CopyFrom(this.INT);
     }
 
     public override int MyRun()
@@ -74,7 +74,7 @@ namespace MELDADEX.POP.BO
     /// </summary>
     private void calcInvCost()
     {
-      DataSet v_InvTable = this.INT.IsqlInvoiceWkshSql.LoadInvForReceipt(this.INT.IsqlInvoiceWkshSql.InvQuery, this.INT.BRule.Connection);
+      DataSet v_InvTable = this.INT.DataObject.LoadInvForReceipt(this.INT.Batch.InvQuery, this.INT.BRule.CN);
       int length = v_InvTable.Tables.Count > 0 ? v_InvTable.Tables[0].Rows.Count : 0;
       for (int rowIdx = 0; rowIdx < length; ++rowIdx)
       {
@@ -85,18 +85,18 @@ namespace MELDADEX.POP.BO
       }
       this.DoProgress(0, string.Empty);
       boInvoiceWksh.borInvWkshItem borInvWkshItem = new boInvoiceWksh.borInvWkshItem(null, this.INT);
-      DataRow[] tableAccept = ((bocBase) this.INT.Items).RowArray;
+      DataRow[] tableAccept = ((bocBase) this.INT.Items).Rows;
       // The loaded table is no longer needed, and a fresh set is used as the buffer for each
       // item's receipts.
       v_InvTable = new DataSet();
       length = tableAccept.Length;
-      this.INT.IsqlInvoiceWkshSql.BuildReceipt(this.INT.IsqlInvoiceWkshSql.DocQuery);
+      this.INT.DataObject.BuildReceipt(this.INT.Batch.DocQuery);
       for (int index1 = 0; index1 < length; ++index1)
       {
         borInvWkshItem.ReplaceRow(tableAccept[index1]);
         borInvWkshItem.RoundAvgCost();
         this.DoProgress((index1 + 1) * 100 / length, borInvWkshItem.ItemLookupCode);
-        int num1 = this.INT.IsqlInvoiceWkshSql.LoadReceipt(v_InvTable, borInvWkshItem.ItemID, borInvWkshItem.SupplierID, this.INT.BRule.Connection);
+        int num1 = this.INT.DataObject.LoadReceipt(v_InvTable, borInvWkshItem.ItemID, borInvWkshItem.SupplierID, this.INT.BRule.CN);
         for (int index2 = 0; index2 < num1; ++index2)
           InvoiceWorksheetLoader.LoadEntry(borInvWkshItem, v_InvTable.Tables[0].Rows[index2]);
         borInvWkshItem.ToggleAccepted();
@@ -109,7 +109,7 @@ namespace MELDADEX.POP.BO
     private void CalcPOCostNew()
     {
       // Same flow as calcPOCost, but the loads take the store's HQ-controlled flag.
-      DataSet v_InvTable = this.INT.IsqlInvoiceWkshSql.LoadInvForOrderNew(this.INT.IsqlInvoiceWkshSql.InvQuery, this.INT.BRule.Connection, ((SessionRMS) this.BRule.Session).Store.IsHQControlled);
+      DataSet v_InvTable = this.INT.DataObject.LoadInvForOrderNew(this.INT.Batch.InvQuery, this.INT.BRule.CN, ((SessionRMS) this.BRule.Session).Store.IsHQControlled);
       var v_TableRows = v_InvTable.Tables.Count > 0 ? v_InvTable.Tables[0].Rows.Count : 0;
       if (v_TableRows <= 0) return;
       hoItemSupplier v_ItemSupplier = new hoItemSupplier(this.INT.BRule);
@@ -119,7 +119,7 @@ namespace MELDADEX.POP.BO
       int v_ItemOrders;
       Decimal v_IncGST;
       DataSet v_OrderTable = new DataSet();
-      this.INT.IsqlInvoiceWkshSql.BuildOrder(this.INT.IsqlInvoiceWkshSql.DocQuery);
+      this.INT.DataObject.BuildOrder(this.INT.Batch.DocQuery);
       for (int v_RowIdx_1 = 0; v_RowIdx_1 < v_TableRows; v_RowIdx_1++)
       {
         v_Item = v_InvTable.Tables[0].Rows[v_RowIdx_1];
@@ -129,9 +129,9 @@ namespace MELDADEX.POP.BO
         v_RecSupplierItemPO.SupplierID = Convert.ToInt32(v_Item["SupplierID"]);
         v_RecSupplierItemPO.CurrencyID = Convert.ToInt32(v_Item["CurrencyID"]);
         v_RecSupplierItemPO.Cost = Convert.ToDecimal(v_Item["Cost"]);
-        this.INT.Items.yn();
+        this.INT.Items.ClearCurrent();
 
-        v_ItemOrders = this.INT.IsqlInvoiceWkshSql.LoadOrderNew(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.Connection, ((SessionRMS)this.INT.BRule.Session).Store.IsHQControlled);
+        v_ItemOrders = this.INT.DataObject.LoadOrderNew(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.CN, ((SessionRMS)this.INT.BRule.Session).Store.IsHQControlled);
         for (int v_RowIdx_2 = 0; v_RowIdx_2 < v_ItemOrders; v_RowIdx_2++)
         {
           v_Order = v_OrderTable.Tables[0].Rows[v_RowIdx_2];
@@ -166,7 +166,7 @@ namespace MELDADEX.POP.BO
     /// </summary>
     private void calcPOCost()
     {
-      DataSet v_InvTable = this.INT.IsqlInvoiceWkshSql.LoadInvForOrder(this.INT.IsqlInvoiceWkshSql.InvQuery, this.INT.BRule.Connection);
+      DataSet v_InvTable = this.INT.DataObject.LoadInvForOrder(this.INT.Batch.InvQuery, this.INT.BRule.CN);
       var v_TableRows = v_InvTable.Tables.Count > 0 ? v_InvTable.Tables[0].Rows.Count : 0;
       if (v_TableRows <= 0) return;
       hoItemSupplier v_ItemSupplier = new hoItemSupplier(this.INT.BRule);
@@ -176,7 +176,7 @@ namespace MELDADEX.POP.BO
       int v_ItemOrders;
       Decimal v_IncGST;
       DataSet v_OrderTable = new DataSet();
-      this.INT.IsqlInvoiceWkshSql.BuildOrder(this.INT.IsqlInvoiceWkshSql.DocQuery);
+      this.INT.DataObject.BuildOrder(this.INT.Batch.DocQuery);
       for (int v_RowIdx_1 = 0; v_RowIdx_1 < v_TableRows; v_RowIdx_1++)
       {
         v_Item = v_InvTable.Tables[0].Rows[v_RowIdx_1];
@@ -186,9 +186,9 @@ namespace MELDADEX.POP.BO
         v_RecSupplierItemPO.SupplierID = Convert.ToInt32(v_Item["SupplierID"]);
         v_RecSupplierItemPO.CurrencyID = Convert.ToInt32(v_Item["CurrencyID"]);
         v_RecSupplierItemPO.Cost = Convert.ToDecimal(v_Item["Cost"]);
-        this.INT.Items.yn();
+        this.INT.Items.ClearCurrent();
 
-        v_ItemOrders = this.INT.IsqlInvoiceWkshSql.LoadOrder(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.Connection);
+        v_ItemOrders = this.INT.DataObject.LoadOrder(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.CN);
         for (int v_RowIdx_2 = 0; v_RowIdx_2 < v_ItemOrders; v_RowIdx_2++)
         {
           v_Order = v_OrderTable.Tables[0].Rows[v_RowIdx_2];
@@ -245,7 +245,7 @@ namespace MELDADEX.POP.BO
           {
             // Each accepted item gets its own transaction, so a failure stops the run and leaves
             // the items before it committed.
-            SqlTransaction sqlTransaction = this.INT.BRule.Connection.BeginTransaction();
+            SqlTransaction sqlTransaction = this.INT.BRule.CN.BeginTransaction();
             try
             {
               try
@@ -352,7 +352,7 @@ namespace MELDADEX.POP.BO
             bool diff = num2 > 0.0;
             if (diff)
             {
-              this.AppSession.RaiseEvent_onItemCostAdjustmentEditedAfter(v_ListUpdatedItem, GlobalRMS.DbRms.Session.Store.StoreID);
+              this.AppSession.RaiseEvent_onItemCostAdjustmentEditedAfter(v_ListUpdatedItem, this.BRule.DbRms.Session.Store.ID);
             }
             break;
           default:
@@ -368,8 +368,8 @@ namespace MELDADEX.POP.BO
         if (flag1)
         {
           this.INT.Clear();
-          this.INT.Items.yn();
-          this.INT.Entries.yq();
+          this.INT.Items.ClearCurrent();
+          this.INT.Entries.ClearCurrent();
           this.INT.Storage.AcceptChanges();
         }
       }

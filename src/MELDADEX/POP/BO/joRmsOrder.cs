@@ -92,7 +92,7 @@ namespace MELDADEX.POP.BO
                 // Only POD and POR orders are fetched here; everything after the fetch is shared
                 // with Import.
                 var typesToQuery = new int[] { (int)MELDADEX.APP.Core.Shared.Contracts.PurchaseOrderType.POD, (int)MELDADEX.APP.Core.Shared.Contracts.PurchaseOrderType.POR };
-                DataSet ds = BRule.DbApp.GW.RmsOrderImportListForPOTypes(BRule.Connection, typesToQuery);
+                DataSet ds = BRule.DbApp.GW.RmsOrderImportListForPOTypes(BRule.CN, typesToQuery);
 
                 Count = ImportOrdersInternal(ds);
             }
@@ -113,7 +113,7 @@ namespace MELDADEX.POP.BO
 			try
 			{
                 // true imports complete orders, false imports open ones.
-                DataSet ds = BRule.DbApp.GW.RmsOrderImportList(BRule.Connection, complete == true ? ((int)(RecvPOStatus.Complete)) : ((int)(RecvPOStatus.Open)));
+                DataSet ds = BRule.DbApp.GW.RmsOrderImportList(BRule.CN, complete == true ? ((int)(RecvPOStatus.Complete)) : ((int)(RecvPOStatus.Open)));
 
                 Count = ImportOrdersInternal(ds);
 			}
@@ -167,7 +167,7 @@ namespace MELDADEX.POP.BO
                         if (bo.Init(orderType, false, false))
                         {
                             // Import new order in RMS into the POP Order structure.
-                            aoOrder.LoadRmsOrderRecord(rms, rmsID, BRule.Connection);
+                            aoOrder.LoadRmsOrderRecord(rms, rmsID, BRule.CN);
 
                             // Only the first loaded RMS row is used.
                             if (rms.LoadRow(0))
@@ -175,7 +175,7 @@ namespace MELDADEX.POP.BO
                                 // The order is imported only when CheckOrderNo returns 0 for the
                                 // PO number. Any other result skips the row, so existing orders
                                 // are not imported twice.
-                                if (BRule.DbApp.DO.Order.CheckOrderNo(rms.Current.PONumber, BRule.Connection, null) == 0)
+                                if (BRule.DbApp.DO.Order.CheckOrderNo(rms.Current.PONumber, BRule.CN, null) == 0)
                                 {
                                     int popOrderID = rms.Current.ID;
 
@@ -186,11 +186,11 @@ namespace MELDADEX.POP.BO
 
                                     rms.FillOrder(bo.Current);
 
-                                    aoOrder.SaveOrder(bo, ResultKind.Primary, BRule.Connection); // Save the POP Order
+                                    aoOrder.SaveOrder(bo, ResultKind.Primary, BRule.CN); // Save the POP Order
 
                                     if (LastUpdatedLocal != bo.Current.LastUpdated)
                                     {
-                                        BRule.DbApp.DO.RmsOrder.UpdateLatsuPdated(BRule.Connection, popOrderID, LastUpdatedLocal);
+                                        BRule.DbApp.DO.RmsOrder.UpdateLatsuPdated(BRule.CN, popOrderID, LastUpdatedLocal);
                                     }
 
                                     // Books the received quantities of the new order as a goods
@@ -223,7 +223,7 @@ namespace MELDADEX.POP.BO
 			try
 			{
 
-                SqlConnection conn = BRule.Connection;
+                SqlConnection conn = BRule.CN;
 
                 DataSet ds = BRule.DbApp.GW.RmsOrderDeleteList(conn);
 
@@ -246,8 +246,8 @@ namespace MELDADEX.POP.BO
                         }
 
                         // Removes the order and then its entries, both by the same ID.
-                        BRule.DbApp.DO.Order.DeleteOrder(BRule.Connection, popOrderID);
-                        BRule.DbApp.DO.Order.DeleteOrderEntry(BRule.Connection, popOrderID);
+                        BRule.DbApp.DO.Order.DeleteOrder(BRule.CN, popOrderID);
+                        BRule.DbApp.DO.Order.DeleteOrderEntry(BRule.CN, popOrderID);
                     }
 
                 }
@@ -268,10 +268,10 @@ namespace MELDADEX.POP.BO
 			
 			try
 			{
-				// Reads go through BRule.Connection, opened here and closed in the finally.
+				// Reads go through BRule.CN, opened here and closed in the finally.
 				// Exceptions are not caught and reach the caller.
 				BRule.OpenConnection();       
-                DataSet ds = BRule.DbApp.GW.RmsOrderUpdateList(BRule.Connection);
+                DataSet ds = BRule.DbApp.GW.RmsOrderUpdateList(BRule.CN);
 
                 if (ds != null && ds.Tables.Count != 0 && ds.Tables[0].Rows.Count > 0)
 				{
@@ -321,8 +321,8 @@ namespace MELDADEX.POP.BO
                             boOrder bo = new boOrder(BRule);
                             boRmsOrder rms = bo.RmsOrder;
 
-                            aoOrder.LoadOrder(bo, orderID, BRule.Connection);
-                            aoOrder.LoadRmsOrderRecord(rms, rmsOrderID, BRule.Connection);
+                            aoOrder.LoadOrder(bo, orderID, BRule.CN);
+                            aoOrder.LoadRmsOrderRecord(rms, rmsOrderID, BRule.CN);
 
                             // Reload Original Order and RMS Order
                             DataRow rowPOPOrder = bo.Storage.Tables["Order"].Rows[0];
@@ -427,7 +427,7 @@ namespace MELDADEX.POP.BO
 
 			try
 			{			
-				DataSet ds = BRule.DbApp.GW.GetOrdersForUpdate(BRule.Connection);
+				DataSet ds = BRule.DbApp.GW.GetOrdersForUpdate(BRule.CN);
 
 				if (ds != null && ds.Tables.Count != 0 && ds.Tables[0].Rows.Count > 0)
 				{
@@ -464,26 +464,26 @@ namespace MELDADEX.POP.BO
                                 bo.Load(rmsID, boOrderEditMode.Order);
 
                                 // Instantiate and load the RMS record in the POP structure
-                                aoOrder.LoadRmsOrderRecord(rms, orderID, BRule.Connection);
+                                aoOrder.LoadRmsOrderRecord(rms, orderID, BRule.CN);
                                 rms.LoadRow(0);
 
                                 // Update the POP Structure with latest RMS info
                                 rms.FillOrder(bo.Current);
 
                                 // Save back to the database
-                                aoOrder.SaveOrder(bo, ResultKind.Secondary, BRule.Connection);
+                                aoOrder.SaveOrder(bo, ResultKind.Secondary, BRule.CN);
 
                                 // Write a new receipt record if required.
                                 UpdateReceipt(false, bo);
 
                                 // Delete all entries that have no stock code links
-                                BRule.DbApp.GW.DeleteUnLinkedEntries(BRule.Connection, rmsID);
+                                BRule.DbApp.GW.DeleteUnLinkedEntries(BRule.CN, rmsID);
 							}
 
                             // Make sure Order.LastUpdated is matched to orderentry.
-                            BRule.DbApp.GW.MarkOrderLastUpdated(BRule.Connection, orderID);
+                            BRule.DbApp.GW.MarkOrderLastUpdated(BRule.CN, orderID);
 
-                            BRule.DbApp.DO.RmsOrder.UpdatePOD_OrderUpdateHistory(BRule.Connection, orderID, null);
+                            BRule.DbApp.DO.RmsOrder.UpdatePOD_OrderUpdateHistory(BRule.CN, orderID, null);
 						}
 						catch( Exception Err)
 						{
@@ -497,7 +497,7 @@ namespace MELDADEX.POP.BO
 
                 // Runs after the loop even if single orders failed. It is skipped only when
                 // fetching the list throws.
-                BRule.DbApp.GW.PrepareUpdateOrderHistory(BRule.Connection);
+                BRule.DbApp.GW.PrepareUpdateOrderHistory(BRule.CN);
             }
             catch (Exception ex)
             {
@@ -553,7 +553,7 @@ namespace MELDADEX.POP.BO
 
                         // This is queried for each line, but only the value from the first
                         // inserted line names the receipt.
-                        object iMax = bo.BRule.DbApp.DO.Receipt.GetMaxOrderNo((int)rowPOPOrder["ID"], bo.BRule.Connection);
+                        object iMax = bo.BRule.DbApp.DO.Receipt.GetMaxOrderNo((int)rowPOPOrder["ID"], bo.BRule.CN);
                         if (iMax != null && !Convert.IsDBNull(iMax))
                         {
                             string rpoNo = Convert.ToString(rowPOPOrder["Number"]);
@@ -569,13 +569,13 @@ namespace MELDADEX.POP.BO
                         
                         
                         if (iReceiptID == 0)
-                            iReceiptID = bo.BRule.DbApp.DO.Receipt.InsertReceipt(bo.BRule.Connection, hasTableReceipt, iMaxOrderNo, receiptNumber);
+                            iReceiptID = bo.BRule.DbApp.DO.Receipt.InsertReceipt(bo.BRule.CN, hasTableReceipt, iMaxOrderNo, receiptNumber);
 
                         if (iReceiptID != 0)
                         {
                             // Books the full quantity from RMSEntries. UpdateOrder books only the
                             // difference.
-                            bo.BRule.DbApp.DO.Receipt.InsertReceiptEntry(bo.BRule.Connection, hasTableReceiptEntry, iReceiptID, qtyReceived);
+                            bo.BRule.DbApp.DO.Receipt.InsertReceiptEntry(bo.BRule.CN, hasTableReceiptEntry, iReceiptID, qtyReceived);
                         }
 
                     }

@@ -21,7 +21,7 @@ public class joSupplierWksh : joBaseOne {
 
         DoProgress(0, string.Empty);
 		try { worksheet.BRule.OpenConnection();
-        DataSet ds=worksheet.SupplierDas.LoadSupplier(batch.Query, worksheet.BRule.Connection);
+        DataSet ds=worksheet.DB.LoadSupplier(batch.Query, worksheet.BRule.CN);
         int rec=(ds.Tables.Count>0) ? ds.Tables[0].Rows.Count : 0;
         // 50 rows report 10% after row 5 and 20% after row 10; with under 10 rows every row
         // reports.

@@ -186,8 +186,8 @@ namespace MELDADEX.POP.BO
         {
             get
             {
-                // Every InvoiceType value other than CreditNote prints with the invoice template.
-                if (_docType == InvoiceType.CreditNote)
+                // Every InvoiceType value other than Credit prints with the invoice template.
+                if (_docType == InvoiceType.Credit)
                     return "PurchaseCrNote";
                 else
                     return "PurchaseInvoice";

@@ -118,7 +118,7 @@ namespace MELDADEX.POP.BO
             // property reads in the loop therefore refer to the current entry.
             borOrderEntry = new boOrder.borOrderEntry(null, borOrder);
 
-            entries = borOrder.Entries;
+            entries = borOrder.EntryRows;
 
             for (int i = 0; i < entries.Length; i++)
             {

@@ -122,7 +122,7 @@ namespace MELDADEX.POP.BO {
             // One entry wrapper is rebound to each line by ReplaceRow. Its values are valid only
             // until the next ReplaceRow.
             e = new boReceipt.borReceiptItemEntry(null, r);
-            rows = r._e;
+            rows = r.EntryRows;
             for (int i = 0; i < rows.Length; i++) {
                 ((borBase)e).ReplaceRow(rows[i]);
 

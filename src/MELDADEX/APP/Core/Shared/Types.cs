@@ -1,9 +1,0 @@
-using System;
-using System.Data;
-using System.Data.SqlClient;
-
-namespace MELDADEX.APP.Core.Shared {
-    public class ApplicationSession {
-    }
-
-}

@@ -1,0 +1,577 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using MELDADEX.APP.Core.Shared.Contracts;
+using MELDADEX.APP.Core.Shared.Models;
+using MELDADEX.RMSPOP.DB;
+
+namespace MELDADEX.POP.DB {
+
+    /// <summary>Purchase orders: POD_Order, POD_OrderEntry and their serials (DbApp.DO.Order).</summary>
+    public class doOrder {
+
+        public void Load(DataSet ds, int id, SqlConnection cn, bool hideMatrixHeader) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>ID of the order with that number, or 0.</summary>
+        public int CheckOrderNo(string number, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public DataSet CheckPurchaseID(SqlConnection cn, int purchaseId) {
+            throw new NotImplementedException();
+        }
+
+        public bool? GetOption_ViewLocalCurrency(SqlConnection cn, int orderId) {
+            throw new NotImplementedException();
+        }
+
+        public void MemorizeViewLocalCurrency(SqlConnection cn, int orderId, bool viewLocalCurrency) {
+            throw new NotImplementedException();
+        }
+
+        public Tuple<Guid, Guid, IEnumerable<Guid>, IEnumerable<Guid>> GetOrderSyncGuid(string connectionString, int orderId) {
+            throw new NotImplementedException();
+        }
+
+        public void CreateInventoryTransferLogEntry(SqlConnection cn, InventoryTransferLog log, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public int GetOtherPOID(int rmsId, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public bool SelectFromHQMessage(int storeId, int rmsId, int type, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public bool SelectFromHQMessage2(int storeId, int type, int status, int rmsId, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void InsertIntoHQMessage(int status, int type, int storeId, int otherStoreId, int rmsId, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Serials of an order: SerialNumber1..3, serial ID, order entry ID.</summary>
+        public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByOrderID(string connectionString, int orderId) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Serials of an order entry: SerialNumber1..3, serial ID, order entry ID.</summary>
+        public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByID(string connectionString, int orderEntryId) {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteOrder(SqlConnection cn, int orderId) {
+            throw new NotImplementedException();
+        }
+
+        public void DeleteOrderEntry(SqlConnection cn, int orderId) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateOrder(SqlConnection cn, int orderId, int status) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateOrderEntry(SqlConnection cn, int entryId, double qtyReceived) {
+            throw new NotImplementedException();
+        }
+
+        public void SetInvoicedQty(int orderEntryId, double qty, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void TestInvoiceStatus(int orderId, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateUnitCost(int orderEntryId, decimal unitCost, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>RMS PurchaseOrder and PurchaseOrderEntry (DbApp.DO.RmsOrder).</summary>
+    public class doRmsOrder {
+
+        public void Load(DataSet ds, int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdatePOD_OrderUpdateHistory(SqlConnection cn, int rmsId, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateItemQtyCommited(SqlTransaction tr, double delta, int itemId) {
+            throw new NotImplementedException();
+        }
+
+        public int SelectOrderDetails(SqlTransaction tr, int rmsId) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdatePrigianPoid(SqlTransaction tr, int originId, int rmsId) {
+            throw new NotImplementedException();
+        }
+
+        public void AddSerial(recInventoryTransfer rec, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateLatsuPdated(SqlConnection cn, int orderId, DateTime lastUpdated) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>Receipts: POD_Receipt, POD_ReceiptEntry and their serials (DbApp.DO.Receipt).</summary>
+    public class doReceipt {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Highest receipt sequence of an order, or DBNull.</summary>
+        public object GetMaxOrderNo(int orderId, SqlConnection cn, SqlTransaction tr = null) {
+            throw new NotImplementedException();
+        }
+
+        public void SetReceiptStatus(int id, ReceiptStatus status, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void CopyOrderSerial(int serialEntryId, int receiptId, int serialId, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public int InsertReceipt(SqlConnection cn, Hashtable values, int orderNo, string number) {
+            throw new NotImplementedException();
+        }
+
+        public void InsertReceiptEntry(SqlConnection cn, Hashtable values, int receiptId, double quantity) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>False when the row changed since it was read (timestamp).</summary>
+        public bool SetInvoicedQty(int id, double qty, object dbTimeStamp, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public bool SetInvoicedCost(int id, decimal cost, decimal unitCost, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void TestReceiptStatus(int id, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>Invoices: POD_Invoice, POD_InvoiceEntry, POD_InvoiceTax (DbApp.DO.Invoice).</summary>
+    public class doInvoice {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>ID of the invoice with that number, or 0.</summary>
+        public int CheckInvoiceNo(string number, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public Guid GetInvoiceSyncGuid(string connectionString, int invoiceId) {
+            throw new NotImplementedException();
+        }
+
+        public DataSet GetToInvEntries(int invoiceId, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>RMS item stock, cost and price, run in the caller's transaction (DbApp.DO.RmsInventory).</summary>
+    public class doRmsInventory {
+
+        public recInventoryCost GetItemCost(int itemId, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetItemCost(int itemId, decimal cost, decimal lastCost, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetItemAvgCost(int itemId, decimal cost, decimal lastCost, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetChildItemCost(int itemId, decimal cost, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetItemLastCost(int itemId, decimal lastCost, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetItemPrice(int itemId, double? newPrice, double price, DateTime lastUpdated, byte[] dbTimeStamp, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetItemQty(int itemId, double delta, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetItemQty_TO(int itemId, double delta, DateTime lastUpdated, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public bool SetSupplierCost(int itemId, int supplierId, decimal cost, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void SetPurchaseTaxGroupID(SqlTransaction tr, int itemId, int taxGroupId) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Rows changed; 0 when the serial does not exist yet.</summary>
+        public int UpdateSerialStatus(recInventoryTransfer rec, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void AddAddInvTransfer(recInventoryTransfer rec, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
+    public class doSupplier {
+
+        public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public DataSet GetSupplierByReorderNum(SqlConnection cn, string reorderNumber) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Tables[0]: CurrencyID (int), MinOrderValue (decimal).</summary>
+        public DataSet GetOrderParam(int supplierId, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Tables[0]: EntryType, UOMID, MinQuantity, Discount.</summary>
+        public DataSet GetDiscounts(int supplierId, int itemId, DateTime date, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>POA_Purchaser (DbApp.DO.Purchaser).</summary>
+    public class doPurchaser {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>POA_PayTerm (DbApp.DO.PayTerm).</summary>
+    public class doPayTerm {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>POA_ShipVia (DbApp.DO.ShipVia).</summary>
+    public class doShipVia {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>POA_Charge (DbApp.DO.Charge).</summary>
+    public class doCharge {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>POH_ReqBatch (DbApp.DO.Batch).</summary>
+    public class doBatch {
+
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>
+    public class doItem {
+
+        public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public recItemStat CalcStat(int itemId, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID.</summary>
+        public DataSet GetPrices(int itemId, int supplierId, int currencyId, DateTime date, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public string GetBinLocationFromItemId(string connectionString, int itemId) {
+            throw new NotImplementedException();
+        }
+
+        public bool IsUnidoseItem(int itemId, SqlTransaction tr, bool unidoseEnabled) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>Advanced item update wizard (DbApp.DO.ItemUpdatewzd).</summary>
+    public class doItemUpdatewzd {
+
+        public string strdoUpdateItemWzdQuery;
+
+        public int UpdateLayoutField(SqlConnection cn, string xml, int userId) {
+            throw new NotImplementedException();
+        }
+
+        public int InsertLayoutField(SqlConnection cn, string xml, int userId) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>The user's layout XML, "" when none.</summary>
+        public string GetLayoutField(SqlConnection cn, int userId) {
+            throw new NotImplementedException();
+        }
+
+        public DataSet LoadItem(rrFilterQuery query, SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public DataSet UpdateDataset(DataTable dt) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateDetails(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            throw new NotImplementedException();
+        }
+
+        public int GetItemIDBaseOnItemLookupCode(SqlConnection cn, string itemLookupCode) {
+            throw new NotImplementedException();
+        }
+
+        public List<int> GetItemSupplierList(SqlConnection cn, int itemId) {
+            throw new NotImplementedException();
+        }
+
+        public int GetSupplierID(SqlConnection cn, string supplierCode) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Columns ID, Code, SupplierName.</summary>
+        public DataTable GetSupplierBasedOnName(SqlConnection cn, string supplierName) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateDetailsForTask110(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask120(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask130(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask140(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask150(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask160(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask170(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask180(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask200(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask210(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1010(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1030(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1040(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1060(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1070(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1080(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1120(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1130(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1150(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1180(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1190(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1200(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1220(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1230(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1240(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask1260(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5000(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5020(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5030(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5040(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5050(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5070(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5080(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        public void UpdateDetailsForTask5090(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+    }
+
+    /// <summary>BACKUP DATABASE on the server (DbApp.DO.BackupDatabase).</summary>
+    public class doBackupDatabase {
+
+        public int BackupDatabase(SqlConnection cn, string database, string filePath) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>Back-office options, masks, rounding row and unique numbers (DbApp.DO.CommandBBConfig).</summary>
+    public class doCommandBBConfig {
+
+        /// <summary>Three non-null strings of the item, for the number mask.</summary>
+        public SqlDataReader GetItemInfo(SqlConnection cn, int itemId) {
+            throw new NotImplementedException();
+        }
+
+        public object GetUniqueNumberSimple(SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public int GetUniqueNumberWithTr(SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Column Data: the rounding text.</summary>
+        public DataTable GetFBConfig(SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Column Options: the options XML.</summary>
+        public SqlDataReader SelectConfig(SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+
+        public void UpdateMask(SqlTransaction tr, string mask, string separator, long startNo, string constant1, string constant2, string constant3, int type) {
+            throw new NotImplementedException();
+        }
+
+        public void InsertMask(SqlTransaction tr, string mask, string separator, long startNo, string constant1, string constant2, string constant3, int type) {
+            throw new NotImplementedException();
+        }
+
+        public int UpdateCFBConfig(SqlTransaction tr, string data) {
+            throw new NotImplementedException();
+        }
+
+        public void InsertFBConfig(SqlTransaction tr, int type, string data) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>PO-to-invoice options row (DbApp.DO.CommandPOToInvoiceConfig).</summary>
+    public class doCommandPOToInvoiceConfig {
+
+        public int UpdateConfig(SqlConnection cn, string options) {
+            throw new NotImplementedException();
+        }
+
+        public void InsertConfig(SqlConnection cn, string options) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Column Options.</summary>
+        public SqlDataReader SelectConfig(SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>Unit-dose options row (DbApp.DO.UnidoseConfig).</summary>
+    public class doUnidoseConfig {
+
+        public int UpdateConfig(SqlConnection cn, string options) {
+            throw new NotImplementedException();
+        }
+
+        public void InsertConfig(SqlConnection cn, string options) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>Column Options.</summary>
+        public SqlDataReader SelectConfig(SqlConnection cn) {
+            throw new NotImplementedException();
+        }
+    }
+}

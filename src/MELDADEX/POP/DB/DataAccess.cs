@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using MELDADEX.APP.Core.Shared.Contracts;
+
+namespace MELDADEX.POP.DB {
+    /// <summary>Data access of the module's own tables (BRule.DbApp).</summary>
+    public class DataAccess {
+
+        private SessionApp session;
+        private int appNo;
+        private DbConfig config;
+        private DbRecord record;
+        private DbObjects dataObjects;
+        private DbGateway gateway;
+
+        public DataAccess(SessionApp session, int appNo) {
+            this.session = session;
+            this.appNo = appNo;
+            this.config = new DbConfig(this);
+            this.record = new DbRecord(this);
+            this.dataObjects = new DbObjects(this);
+            this.gateway = new DbGateway(this);
+        }
+
+        public DbConfig Config {
+            get { return this.config; }
+        }
+
+        public DbRecord Record {
+            get { return this.record; }
+        }
+
+        public DbObjects DO {
+            get { return this.dataObjects; }
+        }
+
+        public DbGateway GW {
+            get { return this.gateway; }
+        }
+
+        #region "class Const"
+
+        public class Const {
+            public const int DB_VERSION = 1;
+        }
+
+        #endregion
+
+        #region "class DbConfig"
+
+        /// <summary>The module's configuration row.</summary>
+        public class DbConfig {
+            private DataAccess owner;
+
+            internal DbConfig(DataAccess owner) {
+                this.owner = owner;
+            }
+
+            /// <summary>Reads the module's configuration, handed to Session.Config.Copy.</summary>
+            public object ReadConfig() {
+                throw new NotImplementedException();
+            }
+        }
+
+        #endregion
+
+        #region "class DbRecord"
+
+        /// <summary>Single-record lookups.</summary>
+        public class DbRecord {
+            private DataAccess owner;
+
+            internal DbRecord(DataAccess owner) {
+                this.owner = owner;
+            }
+
+            /// <summary>Adds the module's purchase fields (POA_Item) to an RMS item.</summary>
+            public void FillItemPurch(recItemPO rec, SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            /// <summary>Adds the module's purchase fields to an RMS supplier.</summary>
+            public void FillSupplierPurch(recSupplierPO rec, SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public recCharge GetCharge(object key, int mode, bool inactive, SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public recPayTerm GetPayTerm(object key, int mode, bool inactive = false, SqlConnection cn = null) {
+                throw new NotImplementedException();
+            }
+
+            public recPurchaser GetPurchaser(object key, int mode, bool inactive = false, SqlConnection cn = null) {
+                throw new NotImplementedException();
+            }
+
+            public recShipVia GetShipVia(object key, int mode, bool inactive, SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public recSupplierItemPO GetSupplierItem(int itemId, int supplierId, SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+        }
+
+        #endregion
+
+        #region "class DbObjects"
+
+        /// <summary>The data objects that load and save the module's DataSets.</summary>
+        public class DbObjects {
+            private DataAccess owner;
+
+            internal DbObjects(DataAccess owner) {
+                this.owner = owner;
+                this.Order = new doOrder();
+                this.RmsOrder = new doRmsOrder();
+                this.Receipt = new doReceipt();
+                this.Invoice = new doInvoice();
+                this.RmsInventory = new doRmsInventory();
+                this.Supplier = new doSupplier();
+                this.Purchaser = new doPurchaser();
+                this.PayTerm = new doPayTerm();
+                this.ShipVia = new doShipVia();
+                this.Charge = new doCharge();
+                this.Batch = new doBatch();
+                this.Item = new doItem();
+                this.ItemUpdatewzd = new doItemUpdatewzd();
+                this.BackupDatabase = new doBackupDatabase();
+                this.CommandBBConfig = new doCommandBBConfig();
+                this.CommandPOToInvoiceConfig = new doCommandPOToInvoiceConfig();
+                this.UnidoseConfig = new doUnidoseConfig();
+            }
+
+            public doOrder Order { get; private set; }
+            public doRmsOrder RmsOrder { get; private set; }
+            public doReceipt Receipt { get; private set; }
+            public doInvoice Invoice { get; private set; }
+            public doRmsInventory RmsInventory { get; private set; }
+            public doSupplier Supplier { get; private set; }
+            public doPurchaser Purchaser { get; private set; }
+            public doPayTerm PayTerm { get; private set; }
+            public doShipVia ShipVia { get; private set; }
+            public doCharge Charge { get; private set; }
+            public doBatch Batch { get; private set; }
+            public doItem Item { get; private set; }
+            public doItemUpdatewzd ItemUpdatewzd { get; private set; }
+            public doBackupDatabase BackupDatabase { get; private set; }
+            public doCommandBBConfig CommandBBConfig { get; private set; }
+            public doCommandPOToInvoiceConfig CommandPOToInvoiceConfig { get; private set; }
+            public doUnidoseConfig UnidoseConfig { get; private set; }
+        }
+
+        #endregion
+
+        #region "class DbGateway"
+
+        /// <summary>Lists read for jobs, matrices and the GL setup.</summary>
+        public class DbGateway {
+            private DataAccess owner;
+
+            internal DbGateway(DataAccess owner) {
+                this.owner = owner;
+            }
+
+            public DataSet GLAccountList(SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public int MatrixFindClassID(SqlConnection cn, int itemId) {
+                throw new NotImplementedException();
+            }
+
+            public int MatrixFindTitleID(SqlConnection cn, string title) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet MatrixListDetail(SqlConnection cn, int classId, int dimension) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet MatrixListDetail(SqlConnection cn, int classId, int titleId, int dimension) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet MatrixListItem(SqlConnection cn, int classId) {
+                throw new NotImplementedException();
+            }
+
+            public int[] MatrixListOrderClass(int orderId) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet RmsOrderImportList(SqlConnection cn, int status) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet RmsOrderImportListForPOTypes(SqlConnection cn, int[] poTypes) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet RmsOrderUpdateList(SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet RmsOrderDeleteList(SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public DataSet GetOrdersForUpdate(SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+
+            public void DeleteUnLinkedEntries(SqlConnection cn, int rmsId) {
+                throw new NotImplementedException();
+            }
+
+            public void MarkOrderLastUpdated(SqlConnection cn, int orderId) {
+                throw new NotImplementedException();
+            }
+
+            public void PrepareUpdateOrderHistory(SqlConnection cn) {
+                throw new NotImplementedException();
+            }
+        }
+
+        #endregion
+    }
+}
