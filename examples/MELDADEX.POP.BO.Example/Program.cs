@@ -23,6 +23,13 @@ namespace MELDADEX.POP.BO.Example {
             br.ApplyLicence(br.InitLicence());
             Console.WriteLine("User: {0} (ID {1}, administrator: {2})", br.Login.User.Name, br.Login.User.ID, br.Login.IsAdmin);
             Console.WriteLine("Licence: {0}, registered: {1}", br.Licence.Status, br.Licence.Registered);
+
+            if (!br.Init()) {
+                Console.WriteLine("Init failed.");
+                return 1;
+            }
+            Console.WriteLine("Initialised: purchase order mask {0}, price rounding method {1}",
+                br.Configuration.objMaskPurchase.MaskS, br.Configuration.PriceRounding.Method);
             return 0;
         }
     }

@@ -197,6 +197,11 @@ static class Sql
 						break;
 					}
 				case "INSERT" when i + 1 < t.Count && !t[i + 1].W("INTO"): t.Insert(i + 1, W("INTO")); break;
+				case "INFORMATION_SCHEMA" when i + 2 < t.Count && t[i + 1].P("."):
+					Splice(t, i, 3, t[i + 2].W("COLUMNS")
+						? "(SELECT m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME FROM sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type = 'table')"
+						: "(SELECT name COLLATE NOCASE AS TABLE_NAME FROM sqlite_master WHERE type IN ('table', 'view'))");
+					break;
 				case "COLLATE" when i + 1 < t.Count: t[i + 1] = W(t[i + 1].U.Contains("_CI", StringComparison.OrdinalIgnoreCase) || t[i + 1].W("NOCASE") ? "NOCASE" : "BINARY"); break;
 			}
 		}

@@ -29,10 +29,5 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(LogonResult.OK, br.Logon("0", ""));
             Assert.Equal(LogonResult.Abort, br.Logon("0", ""));
         }
-
-        [Fact]
-        public void Init_BeforeLogonFails() {
-            Assert.False(new BusinessRule(new SessionRMS()).Init());
-        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using MELDADEX.RMSPOP.Common;
 using Xunit;
 
 namespace MELDADEX.POP.BO.Tests {
@@ -30,6 +32,23 @@ namespace MELDADEX.POP.BO.Tests {
         /// <summary>The connection string of a fresh database named after the test class.</summary>
         public string ConnectionString(string database) {
             return $"Server=127.0.0.1,{port};Initial Catalog={database};User ID=sa;Password=sa;Encrypt=false";
+        }
+
+        /// <summary>Runs one statement of a test's setup and gives the first value it returns.</summary>
+        public static object Exec(string connectionString, string sql) {
+            using (var cn = new SqlConnection(connectionString)) {
+                cn.Open();
+                return new SqlCommand(sql, cn).ExecuteScalar();
+            }
+        }
+
+        /// <summary>A business rule for store 1, logged on as the built-in administrator, as the host program does it.</summary>
+        public static BusinessRule LogOn(string connectionString, bool init = true) {
+            var br = new BusinessRule(new SessionRMS { ConnectionString = connectionString, Store = new recStore { ID = 1 } });
+            br.LogonRequired();
+            br.Logon();
+            if (init) Assert.True(br.Init());
+            return br;
         }
 
         public void Dispose() {

@@ -210,7 +210,7 @@ namespace MELDADEX.POP.BO {
             
             if (container ==null) {
                 var catalog = new AggregateCatalog();
-                var appPath = Assembly.GetEntryAssembly().Location;
+                var appPath = AppDomain.CurrentDomain.BaseDirectory;
                 string localRepo = Path.Combine(Path.GetDirectoryName(appPath), "Extensions");
                 if (Directory.Exists(localRepo)) {
                     var assembliesList = new List<AssemblyCatalog>();

@@ -1,39 +1,66 @@
 using System;
+using System.Collections;
+using System.Data;
+using MELDADEX.RMSPOP.Common;
+using MELDADEX.RMSPOP.DB;
 
 namespace MELDADEX.POP.BO {
     /// <summary>
-    /// Cache of the RMS currencies (BRule.Shared.Currency) and the exchange between foreign and local amounts.
+    /// Cache of the RMS currencies (BRule.Shared.Currency) and the exchange between foreign and local
+    /// amounts: a foreign amount times the currency's exchange rate gives the local amount.
     /// </summary>
     public class hoCurrency : hoBase {
+        private Hashtable m_Currencies = new Hashtable();
+        private bool m_Loaded;
+
         internal hoCurrency(BusinessRule br) : base(br) {
         }
 
         public void Load() {
-            throw new NotImplementedException();
+            DataSet ds = SqlHelper.ExecuteDataset(((SessionRMS)BRule.Session).ConnectionString, CommandType.Text,
+                "SELECT [ID], [Code], [ExchangeRate] FROM [Currency]");
+            m_Currencies.Clear();
+            foreach (DataRow row in ds.Tables[0].Rows) {
+                horCurrency currency = new horCurrency();
+                currency.ID = (int)row["ID"];
+                currency.Code = (string)row["Code"];
+                currency.ExchangeRate = (double)row["ExchangeRate"];
+                currency.Valid = true;
+                m_Currencies[currency.ID] = currency;
+            }
+            m_Loaded = true;
         }
 
+        /// <summary>Reloads when forced or not loaded yet.</summary>
         public void Refresh(bool force) {
-            throw new NotImplementedException();
+            if (force || !m_Loaded) Load();
         }
 
+        /// <summary>The currency with that ID; null when there is none.</summary>
         public horCurrency this[int id] {
-            get { throw new NotImplementedException(); }
+            get { return m_Currencies[id] as horCurrency; }
+        }
+
+        /// <summary>Currency 0, or one that is not known, is the local currency.</summary>
+        private decimal Rate(int currencyID) {
+            horCurrency currency = this[currencyID];
+            return currency == null ? 1m : (decimal)currency.ExchangeRate;
         }
 
         public decimal ExchangeAmtFCtoLC(int currencyID, decimal amount) {
-            throw new NotImplementedException();
+            return ExchangeAmtFCtoLC(Rate(currencyID), amount);
         }
 
         public decimal ExchangeAmtFCtoLC(decimal exchangeRate, decimal amount) {
-            throw new NotImplementedException();
+            return exchangeRate == 0 ? amount : amount * exchangeRate;
         }
 
         public decimal ExchangeAmtLCtoFC(int currencyID, decimal amount) {
-            throw new NotImplementedException();
+            return ExchangeAmtLCtoFC(Rate(currencyID), amount);
         }
 
         public decimal ExchangeAmtLCtoFC(decimal exchangeRate, decimal amount) {
-            throw new NotImplementedException();
+            return exchangeRate == 0 ? amount : amount / exchangeRate;
         }
     }
 }

@@ -516,7 +516,11 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Column Data: the rounding text.</summary>
         public DataTable GetFBConfig(SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [Data] FROM [POP_FBConfig] WHERE [Type] = @Type", cn);
+            cmd.Parameters.AddWithValue("@Type", 100);
+            DataTable dt = new DataTable("FBConfig");
+            new SqlDataAdapter(cmd).Fill(dt);
+            return dt;
         }
 
         /// <summary>Column Options: the options XML.</summary>

@@ -60,7 +60,8 @@ namespace MELDADEX.POP.DB {
 
             /// <summary>Reads the module's configuration, handed to Session.Config.Copy.</summary>
             public object ReadConfig() {
-                throw new NotImplementedException();
+                DataSet ds = MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(owner.session.ConnectionString, CommandType.Text, "SELECT * FROM [POP_Config]");
+                return ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
             }
         }
 

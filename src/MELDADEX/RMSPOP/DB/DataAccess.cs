@@ -141,7 +141,8 @@ namespace MELDADEX.RMSPOP.DB {
 
             /// <summary>Tables ItemTax and Tax.</summary>
             public DataSet ItemTaxList() {
-                throw new NotImplementedException();
+                return SqlHelper.ExecuteDataset(owner.Session.ConnectionString, CommandType.Text,
+                    "SELECT * FROM [ItemTax]; SELECT * FROM [Tax]");
             }
 
             /// <summary>0 when the serial number is free for the item in that direction.</summary>

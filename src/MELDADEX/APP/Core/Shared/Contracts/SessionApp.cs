@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.Reflection;
 using MELDADEX.APP.Resources;
@@ -43,18 +44,13 @@ namespace MELDADEX.APP.Core.Shared.Contracts {
         public int MatixLayout3 { get; set; }
         public int MatixLayoutCol { get; set; }
 
-        /// <summary>Copies every public property or field of source whose name matches a property here.</summary>
+        /// <summary>Copies the columns of the module's configuration row whose names match a property here.</summary>
         public void Copy(object source) {
-            if (source == null) return;
+            DataRow row = source as DataRow;
+            if (row == null) return;
             foreach (PropertyInfo target in GetType().GetProperties()) {
-                object value;
-                PropertyInfo p = source.GetType().GetProperty(target.Name);
-                FieldInfo f = source.GetType().GetField(target.Name);
-                if (p != null && p.CanRead) value = p.GetValue(source, null);
-                else if (f != null) value = f.GetValue(source);
-                else continue;
-                if (value == null || value is DBNull) continue;
-                target.SetValue(this, Convert.ChangeType(value, target.PropertyType, CultureInfo.InvariantCulture), null);
+                if (!row.Table.Columns.Contains(target.Name) || row[target.Name] is DBNull) continue;
+                target.SetValue(this, Convert.ChangeType(row[target.Name], target.PropertyType, CultureInfo.InvariantCulture), null);
             }
         }
     }
