@@ -1,5 +1,7 @@
 using System;
+using System.Data.SqlClient;
 using MELDADEX.APP.Core.Shared.Contracts;
+using MELDADEX.POP.Common;
 using MELDADEX.POP.BO;
 using MELDADEX.RMSPOP.Common;
 
@@ -30,6 +32,18 @@ namespace MELDADEX.POP.BO.Example {
             }
             Console.WriteLine("Initialised: purchase order mask {0}, price rounding method {1}",
                 br.Configuration.objMaskPurchase.MaskS, br.Configuration.PriceRounding.Method);
+
+            // A new database has no masks yet: store the defaults that Init prepared.
+            using (var cn = new SqlConnection(session.ConnectionString)) {
+                cn.Open();
+                if (Convert.ToInt32(new SqlCommand("SELECT COUNT(*) FROM POP_Mask", cn).ExecuteScalar()) == 0) {
+                    SqlTransaction tran = cn.BeginTransaction();
+                    br.Configuration.SaveMask(tran);
+                    tran.Commit();
+                }
+            }
+            Console.WriteLine("Next purchase order number: {0}",
+                br.Configuration.GetNewOrderNumber(MaskOrderType.PurchaseOrder, null, null, false));
             return 0;
         }
     }

@@ -598,6 +598,7 @@ namespace MELDADEX.POP.BO
                 strMaskP = strMaskP.Remove(0, 2);
 
             }
+            conn.Close();
 
             return (strMask.ToString());
 
@@ -854,6 +855,7 @@ namespace MELDADEX.POP.BO
                 {
                     if (rd.IsClosed == false)
                         rd.Close();
+                    conn.Close();
                     return (false);
                 }
                 rd.Read();
@@ -1380,6 +1382,7 @@ namespace MELDADEX.POP.BO
                 {
                     if (rd.IsClosed == false)
                         rd.Close();
+                    conn.Close();
                     rv = false;
                 }
                 else

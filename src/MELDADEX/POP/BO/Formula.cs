@@ -72,6 +72,10 @@ namespace MELDADEX.POP.BO
 
         public void DeparseFormula()
         {
+            _iRounding = 0;
+            _iOP = 0;
+            _iSign = 0;
+
             // check round and set rounding flag
             bool isRound = _SetFormula.Contains("{");
             // Rounding is stripped first so the fixed offsets below line up: "ROUND{PRICE+(1)}"

@@ -52,14 +52,13 @@ namespace MELDADEX.POP.BO
         }
 
         /// <summary>
-        /// Adds the pair to the current item's list without removing anything. Reads return the
-        /// first pair stored for a view.
+        /// Replaces the view's pair in the current item's list, so a rebuilt table is the one read.
         /// </summary>
         private static void SetData(GMROIViewOption gmroioption, DataTable dt)
         {
             if (DSCache.ContainsKey(cachekey))
             {
-                DSCache[cachekey] = DSCache[cachekey].Concat
+                DSCache[cachekey] = DSCache[cachekey].Where(g => g.Key != gmroioption).ToArray().Concat
                     (new KeyValuePair<GMROIViewOption, DataTable>[]{new KeyValuePair<GMROIViewOption, DataTable>
                         (gmroioption,dt)});
             }
@@ -478,9 +477,8 @@ namespace MELDADEX.POP.BO
                         dr["Value"] = Convert.ToString(drINV[dc]);
                         dt.Rows.Add(dr);
 
-                        // Compares the column caption with the localized COL_LAST_RECEIVED text. A
-                        // blank separator row is added only when the two are equal.
-                        if (dc.Caption == AppResource.COL_LAST_RECEIVED)
+                        // A blank separator row follows each order's last column.
+                        if (dc.Caption == "Last Received Date")
                         {
                             DataRow head = dt.NewRow();
                             dt.Rows.Add(head);

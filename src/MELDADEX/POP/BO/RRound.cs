@@ -125,7 +125,7 @@ namespace MELDADEX.POP.BO
 					// Method 2 rounds down, and an exact multiple drops one step: 12.40 with
 					// MultipleOf 0.05 gives 248, which becomes 247, so the result is 12.35.
 					case 2:
-						Boundary = tVal % oEntry.MultipleOf == 0m;
+						Boundary = tVal % 1 == 0m;
 						if (Boundary) tVal -= 1;
 						tVal = Convert.ToDecimal(Fix(Convert.ToDouble(tVal), 1.0));
 						break;
@@ -166,8 +166,10 @@ namespace MELDADEX.POP.BO
 
 			switch (method)
 			{
+				// Rounding up takes the higher candidate when one lies below the value, else the
+				// lower: 12.37 ending .99 gives 12.99, 1234 ending 99 gives 1299.
 				case 1:
-					if (candidates.Select(x => x < value).Count() > 1)
+					if (candidates.Count(x => x < value) > 0)
 					{
 						returnValue = candidates.OrderBy(x => value - x).Where(x => x != decimal.Zero).First();
 					}

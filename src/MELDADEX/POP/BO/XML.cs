@@ -80,7 +80,7 @@ namespace MELDADEX.POP.BO {
 			if (bISNode) {
 				bISNumeric= ProgReference.IsNumeric(NewNode.InnerText);
 				if (bISNumeric) {
-					val =Convert.ToInt32( NewNode.InnerText);
+					val =Convert.ToInt64( NewNode.InnerText);
 				}
 				else {
 					val = 0;

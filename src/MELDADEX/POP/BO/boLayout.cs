@@ -170,23 +170,22 @@ namespace MELDADEX.POP.BO
             // this order. For example, with 63 fields the new columns get keys 63, 64 and 65.
             boLayoutField newfields = new boLayoutField() { Key = mLayoutFields.Count.ToString(), ColName = "NewBuydownPrice", Visible = false, Width = 0, ColFormat = "", Index = mLayoutFields.Count };
 
-            // Contains uses boLayoutField's default equality, which decides whether a saved column
-            // counts as already present.
-            if (((IEnumerable<boLayoutField>)mLayoutFields).Contains(newfields) == false)
+            // A column already saved under the same ColName is not added again.
+            if (mLayoutFields.Search(newfields.ColName) == null)
             {
                 mLayoutFields.Add(newfields);
             }
    
             boLayoutField newfields1 = new boLayoutField() { Key = mLayoutFields.Count.ToString(), ColName = "NewBuydownQuantity", Visible = false, Width = 0, ColFormat = "", Index = mLayoutFields.Count };
 
-            if (((IEnumerable<boLayoutField>)mLayoutFields).Contains(newfields1) == false)
+            if (mLayoutFields.Search(newfields1.ColName) == null)
             {
                 mLayoutFields.Add(newfields1);
             }
 
             boLayoutField newfields2 = new boLayoutField() { Key = mLayoutFields.Count.ToString(), ColName = "NewSupplierCost", Visible = false, Width = 0, ColFormat = "", Index = mLayoutFields.Count };
 
-            if (((IEnumerable<boLayoutField>)mLayoutFields).Contains(newfields2) == false)
+            if (mLayoutFields.Search(newfields2.ColName) == null)
             {
                 mLayoutFields.Add(newfields2);
             }

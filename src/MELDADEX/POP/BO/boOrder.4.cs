@@ -732,9 +732,9 @@ namespace MELDADEX.POP.BO
                     bool DiscPercentZero = DiscPercent != 0;
                     // The discount is a percentage of the unit cost. For example, cost 10.00 at
                     // rate 15 gives 10.00 - 1.50 = 8.50. The result is then rounded to
-                    // RoundingSettings.CostDigits.
+                    // CurrencyDecimals.CostDigits.
                     if (DiscPercentZero) UnitAmt = UnitAmt - ((UnitAmt * DiscPercent) / 100);
-                    decimal UnitAmtFormated = Math.Round(UnitAmt, RoundingSettings.CostDigits);
+                    decimal UnitAmtFormated = Math.Round(UnitAmt, CurrencyDecimals.CostDigits);
 
                     return UnitAmtFormated;
                 }
@@ -777,7 +777,7 @@ namespace MELDADEX.POP.BO
                 }
                 // For example, UnitAmount 8.50 times BaseQty 3 gives 25.50. This is rounded to
                 // CostDigits and also refreshes the stored UnitAmount.
-                this.ExtendedCostInternal = Math.Round(UnitAmt * (decimal)BaseQty, RoundingSettings.CostDigits);
+                this.ExtendedCostInternal = Math.Round(UnitAmt * (decimal)BaseQty, CurrencyDecimals.CostDigits);
                 // Detached rows and lines of a closed order get their extended cost but are never
                 // pushed to the tax calculator.
                 bool v =Row.RowState == DataRowState.Detached || (Parent.OrderStatus == POAndTransferOrderStatus.Closed);

@@ -537,7 +537,7 @@ namespace MELDADEX.POP.BO
 						// The per-UOM amount is converted to a per-unit cost. For example, 12 for
 						// a pack of 6 gives 2. Entries without a tax entry get 0.
 						amount /= (decimal)entry.QtyPerUOM;
-						entry.UnitCostRMS = System.Math.Round(amount, RoundingSettings.CostDigits);
+						entry.UnitCostRMS = System.Math.Round(amount, CurrencyDecimals.CostDigits);
 					}
 					else
 						entry.UnitCostRMS = Decimal.Zero;

@@ -912,7 +912,7 @@ namespace MELDADEX.POP.BO
 			}
 
 			/// <summary>
-			/// Unit cost after the line discount percentage, rounded to RoundingSettings.a places.
+			/// Unit cost after the line discount percentage, rounded to CurrencyDecimals.CostDigits places.
 			/// For example, 12.50 at 10% gives 12.50 - 1.25 = 11.25. Math.Round on decimal rounds
 			/// midpoints to even.
 			/// </summary>
@@ -928,7 +928,7 @@ namespace MELDADEX.POP.BO
 					if(dis != 0)
 						l -= l * dis / 100;
 
-					return ( Math.Round(l, RoundingSettings.CostDigits )) ;
+					return ( Math.Round(l, CurrencyDecimals.CostDigits )) ;
 				}
 			}
 
@@ -942,14 +942,14 @@ namespace MELDADEX.POP.BO
             public Guid SyncGuid { get { return uw; } set { uw = value; } }
 
             /// <summary>
-            /// Stores ExtendedCost rounded to RoundingSettings.CostDigits places. A zero quantity stores 0
+            /// Stores ExtendedCost rounded to CurrencyDecimals.CostDigits places. A zero quantity stores 0
             /// without computing anything. For example, UnitAmount 11.25 × 2.5 = 28.125, then
             /// rounded to CostDigits places.
             /// </summary>
             internal void UpdateExtendedCost()
 		    {
 		        if (Quantity != 0)
-		            ExtendedCost = Math.Round(UnitAmount*(decimal) Quantity, RoundingSettings.CostDigits);
+		            ExtendedCost = Math.Round(UnitAmount*(decimal) Quantity, CurrencyDecimals.CostDigits);
 		        else
 		            ExtendedCost = 0;
 		    }

@@ -748,7 +748,7 @@ namespace MELDADEX.POP.BO
                 item.StoreID = StoreId;
                 // The price is rounded to the configured currency digits on the way to the order.
                 // The stored value is not changed.
-                item.Price = (double)System.Math.Round(Price, RoundingSettings.CurrencyDigits);
+                item.Price = (double)System.Math.Round(Price, CurrencyDecimals.CurrencyDigits);
                 item.InventoryOfflineIDInternal = InventoryOfflineId;
                 // The quantity to receive comes from QuantityReceived, not QuantityReceivedToDate.
                 // The to-date total feeds RMSEntries instead.

@@ -373,7 +373,7 @@ namespace MELDADEX.POP.BO
                     {
                         _unitCost -= ((_unitCost * dec2) / 100M);
                     }
-                    return Math.Round(_unitCost, RoundingSettings.CostDigits);
+                    return Math.Round(_unitCost, CurrencyDecimals.CostDigits);
                 }
             }
 
@@ -391,7 +391,7 @@ namespace MELDADEX.POP.BO
 
                     // For example, 11.25 × 3 = 33.75, rounded to DisplayDigits. The cast from
                     // double throws OverflowException outside the decimal range.
-                    this.extendCost = Math.Round(num2 * (decimal)extnLineQuantity, RoundingSettings.DisplayDigits);
+                    this.extendCost = Math.Round(num2 * (decimal)extnLineQuantity, CurrencyDecimals.DisplayDigits);
 
                     // A detached row is a line not yet saved. Save adds the row first and then
                     // calls this method again.

@@ -186,7 +186,7 @@ namespace MELDADEX.POP.BO
         /// <summary>
         /// Price breaks win over the supplier item cost, which wins over the item cost. The result
         /// is in the pricing currency unless localCurrency applies, rounded to
-        /// RoundingSettings.CST.
+        /// Rounding.COST.
         /// </summary>
         public decimal FindCost(int UOMID, double Quantity, double QtyPerUOM, bool localCurrency = false) 
 		{
@@ -266,7 +266,7 @@ namespace MELDADEX.POP.BO
                 // When no break reaches the quantity, the supplier item cost or item cost is used
                 // instead.
                 if (found)
-                    return Math.Round(Cost, RoundingSettings.CST);
+                    return Math.Round(Cost, Rounding.COST);
             }
 
             if (m_SupplierItem != null)
@@ -288,25 +288,25 @@ namespace MELDADEX.POP.BO
                 bool amountIsForeign = this.m_PricingCurrencyID != 0;
 
                 if (convertFromForeign)
-                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtFCtoLC(m_SupplierItem.CurrencyID, (decimal)foundCost), RoundingSettings.CST);
+                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtFCtoLC(m_SupplierItem.CurrencyID, (decimal)foundCost), Rounding.COST);
                 else if (sameCurrency)
-                    result = Math.Round((decimal)foundCost, RoundingSettings.CST);
+                    result = Math.Round((decimal)foundCost, Rounding.COST);
                 else if (convertLocalToForean)
-                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, foundCost), RoundingSettings.CST);
+                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, foundCost), Rounding.COST);
                 else if (convertFromeForeignNonLocal)
-                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtFCtoLC(m_SupplierItem.CurrencyID, foundCost), RoundingSettings.CST);
+                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtFCtoLC(m_SupplierItem.CurrencyID, foundCost), Rounding.COST);
                 else if (amountIsForeign)
-                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, (decimal)m_Cost * (decimal)QtyPerUOM), RoundingSettings.CST);
+                    result = Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, (decimal)m_Cost * (decimal)QtyPerUOM), Rounding.COST);
                 else
-                    result = Math.Round((decimal)m_Cost * (decimal)QtyPerUOM, RoundingSettings.CST);
+                    result = Math.Round((decimal)m_Cost * (decimal)QtyPerUOM, Rounding.COST);
 
                 return result;  
 
             }
             else if (this.m_PricingCurrencyID != 0)
-                return Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, (decimal)m_Cost * (decimal)QtyPerUOM), RoundingSettings.CST);
+                return Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, (decimal)m_Cost * (decimal)QtyPerUOM), Rounding.COST);
             else
-                return Math.Round((decimal)m_Cost * (decimal)QtyPerUOM, RoundingSettings.CST);
+                return Math.Round((decimal)m_Cost * (decimal)QtyPerUOM, Rounding.COST);
         }
 
 		/// <summary>
@@ -434,7 +434,7 @@ namespace MELDADEX.POP.BO
 		}
 
 		/// <summary>
-		/// Needs m_SupplierItem set. Rounds to RoundingSettings.CSTPO. 2.00 with QtyPerUOM 6 gives
+		/// Needs m_SupplierItem set. Rounds to Rounding.COST. 2.00 with QtyPerUOM 6 gives
 		/// 12.00 before any conversion.
 		/// </summary>
 		internal decimal GetCostForQuantity( double QtyPerUOM )
@@ -443,11 +443,11 @@ namespace MELDADEX.POP.BO
 			decimal	result;
 
 			if ( m_SupplierItem.CurrencyID == m_PricingCurrencyID )
-				result = Math.Round( foundCost, RoundingSettings.CSTPO );
+				result = Math.Round( foundCost, Rounding.COST );
 			else if ( m_SupplierItem.CurrencyID == 0 && m_PricingCurrencyID != 0 )
-				result = Math.Round( BRule.Shared.Currency.ExchangeAmtLCtoFC( m_ExchangeRate, foundCost ), RoundingSettings.CSTPO );
+				result = Math.Round( BRule.Shared.Currency.ExchangeAmtLCtoFC( m_ExchangeRate, foundCost ), Rounding.COST );
 			else
-				result = Math.Round( BRule.Shared.Currency.ExchangeAmtFCtoLC( m_SupplierItem.CurrencyID, foundCost ), RoundingSettings.CSTPO );
+				result = Math.Round( BRule.Shared.Currency.ExchangeAmtFCtoLC( m_SupplierItem.CurrencyID, foundCost ), Rounding.COST );
 
 			return result;
 		}

@@ -75,7 +75,7 @@ namespace MELDADEX.POP.BO
     public decimal DiscountAmount
     {
       // The stored discount stays unrounded, and only this value is rounded for display.
-      get { return Math.Round(appliedDiscount,RoundingSettings.DisplayDigits); }
+      get { return Math.Round(appliedDiscount,CurrencyDecimals.DisplayDigits); }
     }
     public decimal DiscountRate
     {
@@ -124,9 +124,9 @@ namespace MELDADEX.POP.BO
 
       internal void ComputeBaseAmounts()
       {
-        _linebaseamt = Math.Round(unitcost * (decimal)qtybase, RoundingSettings.DisplayDigits);
+        _linebaseamt = Math.Round(unitcost * (decimal)qtybase, CurrencyDecimals.DisplayDigits);
         // In Order mode both bases use qtybase. Otherwise the second base uses quantity.
-        _linebaseamt2 = calculator.calcMode==hoeTaxCalcMode.Order ? _linebaseamt : Math.Round(unitcost * (decimal)quantity,RoundingSettings.DisplayDigits);
+        _linebaseamt2 = calculator.calcMode==hoeTaxCalcMode.Order ? _linebaseamt : Math.Round(unitcost * (decimal)quantity,CurrencyDecimals.DisplayDigits);
         calculator.AccumulateTotals(inv_disc,_linebaseamt,_linebaseamt2);
       }
       internal void RevertBaseAmounts()
@@ -142,14 +142,14 @@ namespace MELDADEX.POP.BO
         if (inv_disc)
         {
           // discountRate is a fraction: 0.1 turns a unit cost of 20 into 18.
-          _unitamount = Math.Round(unitcost*(1.0m-calculator.discountRate),RoundingSettings.CostDigits);
+          _unitamount = Math.Round(unitcost*(1.0m-calculator.discountRate),CurrencyDecimals.CostDigits);
         }
         else
         {
           _unitamount = unitcost;
         }
         _unitdiscount = unitcost-_unitamount;
-        _lineamount = Math.Round(_unitamount*_qty,RoundingSettings.DisplayDigits);
+        _lineamount = Math.Round(_unitamount*_qty,CurrencyDecimals.DisplayDigits);
 
         // A zero line amount adds nothing to the tax entries.
         if (_lineamount==0) return;
@@ -212,21 +212,21 @@ namespace MELDADEX.POP.BO
         if (_unitamount!=0) _taxrate = Math.Round(Convert.ToDouble((total-_unitamount)/_unitamount),4);
       }
       internal void ReleaseTaxAmounts() { for (int ii=0,istop=amounts.Length; ii<istop; ii++) amounts[ii].Subtract(); }
-      internal void SetInputs(double A, double b, decimal B, bool C) { qtybase = A; quantity = b; unitcost = Math.Round(B,RoundingSettings.CostDigits); inv_disc = C; }
+      internal void SetInputs(double A, double b, decimal B, bool C) { qtybase = A; quantity = b; unitcost = Math.Round(B,CurrencyDecimals.CostDigits); inv_disc = C; }
       internal void SetInputsWithAmount(double A, double b, decimal B, decimal amount, double discRate, bool C)
       {
         qtybase = A;
         quantity = b;
-        unitcost = Math.Round(B,RoundingSettings.CostDigits);
+        unitcost = Math.Round(B,CurrencyDecimals.CostDigits);
         inv_disc = C;
-        _unitamount = Math.Round(amount,RoundingSettings.CostDigits);
+        _unitamount = Math.Round(amount,CurrencyDecimals.CostDigits);
         _lineDiscRate = discRate;
       }
       internal void ComputeBaseAmountsInclusive()
       {
         decimal amount = UnitAmount;
-        _linebaseamt = Math.Round(amount * (decimal)qtybase, RoundingSettings.DisplayDigits);
-        _linebaseamt2 = calculator.calcMode==hoeTaxCalcMode.Order ? _linebaseamt : Math.Round(amount * (decimal)quantity,RoundingSettings.DisplayDigits);
+        _linebaseamt = Math.Round(amount * (decimal)qtybase, CurrencyDecimals.DisplayDigits);
+        _linebaseamt2 = calculator.calcMode==hoeTaxCalcMode.Order ? _linebaseamt : Math.Round(amount * (decimal)quantity,CurrencyDecimals.DisplayDigits);
         calculator.AccumulateTotals(inv_disc,_linebaseamt,_linebaseamt2);
       }
       internal void ComputeTaxesInclusive()
@@ -238,14 +238,14 @@ namespace MELDADEX.POP.BO
         {
           // The inclusive path discounts the amount given to SetInputsWithAmount. The unit
           // discount is still measured from unitcost.
-          unitamount = Math.Round(_unitamount*(1.0m-calculator.discountRate),RoundingSettings.CostDigits);
+          unitamount = Math.Round(_unitamount*(1.0m-calculator.discountRate),CurrencyDecimals.CostDigits);
         }
         else
         {
           unitamount = _unitamount;
         }
         _unitdiscount = unitcost-unitamount;
-        _lineamount = Math.Round(unitamount*_qty,RoundingSettings.DisplayDigits);
+        _lineamount = Math.Round(unitamount*_qty,CurrencyDecimals.DisplayDigits);
 
         if (_lineamount==0) return;
         _taxrate = 0;
@@ -430,7 +430,7 @@ namespace MELDADEX.POP.BO
         }
       }
       // The total follows the quantity chosen by calcMode (base2), not qtybase.
-      totalAmount = Math.Round(lineBaseTotal2-appliedDiscount,RoundingSettings.DisplayDigits);
+      totalAmount = Math.Round(lineBaseTotal2-appliedDiscount,CurrencyDecimals.DisplayDigits);
     }
     private void CalculateTotalTax(bool a)
     {
@@ -444,8 +444,8 @@ namespace MELDADEX.POP.BO
         if (a && discountRate!=0 && !a1.isManual && a1.computedAmount!=0 && a1.computedBaseAmt!=0)
         {
           decimal rr = a1.computedAmount/a1.computedBaseAmt;
-          decimal tt = Math.Round(a1.manualReserve*discountRate,RoundingSettings.CostDigits);
-          totalTax += Math.Round(a1.computedAmount + (a1.computedReserve - tt)* rr,RoundingSettings.DisplayDigits);
+          decimal tt = Math.Round(a1.manualReserve*discountRate,CurrencyDecimals.CostDigits);
+          totalTax += Math.Round(a1.computedAmount + (a1.computedReserve - tt)* rr,CurrencyDecimals.DisplayDigits);
           continue;
         }
         totalTax += a1.Amount;

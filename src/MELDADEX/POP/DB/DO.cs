@@ -287,9 +287,14 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
-        /// <summary>Tables[0]: CurrencyID (int), MinOrderValue (decimal).</summary>
+        /// <summary>Tables[0]: CurrencyID (int), MinOrderValue (decimal): the supplier's minimum order in its own currency.</summary>
         public DataSet GetOrderParam(int supplierId, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT S.[CurrencyID], P.[MinOrderValue] FROM [POA_Supplier] P
+                INNER JOIN [Supplier] S ON S.[ID] = P.[ID] WHERE P.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", supplierId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
         /// <summary>Tables[0]: EntryType, UOMID, MinQuantity, Discount.</summary>
@@ -422,7 +427,11 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>The user's layout XML, "" when none.</summary>
         public string GetLayoutField(SqlConnection cn, int userId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [Layout] FROM [POP_ItemWzdLayout] WHERE [UserID] = @UserID", cn);
+            cmd.Parameters.AddWithValue("@UserID", userId);
+            DataTable dt = new DataTable("ItemWzdLayout");
+            new SqlDataAdapter(cmd).Fill(dt);
+            return dt.Rows.Count > 0 ? dt.Rows[0]["Layout"].ToString() : "";
         }
 
         public DataSet LoadItem(rrFilterQuery query, SqlConnection cn) {
@@ -494,7 +503,10 @@ namespace MELDADEX.POP.DB {
     public class doBackupDatabase {
 
         public int BackupDatabase(SqlConnection cn, string database, string filePath) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("BACKUP DATABASE @Database TO DISK = @Path", cn);
+            cmd.Parameters.AddWithValue("@Database", database);
+            cmd.Parameters.AddWithValue("@Path", filePath);
+            return cmd.ExecuteNonQuery();
         }
     }
 
@@ -503,15 +515,25 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Three non-null strings of the item, for the number mask.</summary>
         public SqlDataReader GetItemInfo(SqlConnection cn, int itemId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT ISNULL([Category].[Code], ''), ISNULL([Department].[Code], ''), [Item].[ItemLookupCode] FROM [Item] " +
+                "LEFT JOIN [Category] ON [Category].[ID] = [Item].[CategoryID] LEFT JOIN [Department] ON [Department].[ID] = [Item].[DepartmentID] " +
+                "WHERE [Item].[ID] = @ItemID", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            return cmd.ExecuteReader();
         }
 
+        /// <summary>A new number from the identity of POP_UniqueNumber (numeric, as SCOPE_IDENTITY gives it).</summary>
         public object GetUniqueNumberSimple(SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_UniqueNumber] DEFAULT VALUES; SELECT SCOPE_IDENTITY()", cn);
+            return cmd.ExecuteScalar();
         }
 
         public int GetUniqueNumberWithTr(SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlTransaction tr = cn.BeginTransaction();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_UniqueNumber] DEFAULT VALUES; SELECT SCOPE_IDENTITY()", cn, tr);
+            int number = Convert.ToInt32(cmd.ExecuteScalar());
+            tr.Commit();
+            return number;
         }
 
         /// <summary>Column Data: the rounding text.</summary>
@@ -525,57 +547,102 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Column Options: the options XML.</summary>
         public SqlDataReader SelectConfig(SqlConnection cn) {
-            throw new NotImplementedException();
+            return new SqlCommand("SELECT [Options] FROM [RRUD_Configuration]", cn).ExecuteReader();
         }
 
         public void UpdateMask(SqlTransaction tr, string mask, string separator, long startNo, string constant1, string constant2, string constant3, int type) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POP_Mask] SET [Mask] = @Mask, [Seperator] = @Seperator, [StartNumber] = @StartNumber, " +
+                "[Constant1] = @Constant1, [Constant2] = @Constant2, [Constant3] = @Constant3 WHERE [Type] = @Type", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Mask", mask);
+            cmd.Parameters.AddWithValue("@Seperator", separator);
+            cmd.Parameters.AddWithValue("@StartNumber", startNo);
+            cmd.Parameters.AddWithValue("@Constant1", constant1);
+            cmd.Parameters.AddWithValue("@Constant2", constant2);
+            cmd.Parameters.AddWithValue("@Constant3", constant3);
+            cmd.Parameters.AddWithValue("@Type", type);
+            cmd.ExecuteNonQuery();
         }
 
         public void InsertMask(SqlTransaction tr, string mask, string separator, long startNo, string constant1, string constant2, string constant3, int type) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_Mask] ([Type], [Mask], [Seperator], [StartNumber], [Constant1], [Constant2], [Constant3]) " +
+                "VALUES (@Type, @Mask, @Seperator, @StartNumber, @Constant1, @Constant2, @Constant3)", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Type", type);
+            cmd.Parameters.AddWithValue("@Mask", mask);
+            cmd.Parameters.AddWithValue("@Seperator", separator);
+            cmd.Parameters.AddWithValue("@StartNumber", startNo);
+            cmd.Parameters.AddWithValue("@Constant1", constant1);
+            cmd.Parameters.AddWithValue("@Constant2", constant2);
+            cmd.Parameters.AddWithValue("@Constant3", constant3);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Rows changed in the rounding row (Type 100).</summary>
         public int UpdateCFBConfig(SqlTransaction tr, string data) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POP_FBConfig] SET [Data] = @Data WHERE [Type] = @Type", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Data", data);
+            cmd.Parameters.AddWithValue("@Type", 100);
+            return cmd.ExecuteNonQuery();
         }
 
         public void InsertFBConfig(SqlTransaction tr, int type, string data) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_FBConfig] ([Type], [Data]) VALUES (@Type, @Data)", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Type", type);
+            cmd.Parameters.AddWithValue("@Data", data);
+            cmd.ExecuteNonQuery();
         }
     }
 
-    /// <summary>PO-to-invoice options row (DbApp.DO.CommandPOToInvoiceConfig).</summary>
+    /// <summary>PO-to-invoice options row: POP_FBConfig Type 101 (DbApp.DO.CommandPOToInvoiceConfig).</summary>
     public class doCommandPOToInvoiceConfig {
 
+        private const int ConfigType = 101;
+
         public int UpdateConfig(SqlConnection cn, string options) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POP_FBConfig] SET [Data] = @Data WHERE [Type] = @Type", cn);
+            cmd.Parameters.AddWithValue("@Data", options);
+            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            return cmd.ExecuteNonQuery();
         }
 
         public void InsertConfig(SqlConnection cn, string options) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_FBConfig] ([Type], [Data]) VALUES (@Type, @Data)", cn);
+            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            cmd.Parameters.AddWithValue("@Data", options);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>Column Options.</summary>
         public SqlDataReader SelectConfig(SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [Data] AS [Options] FROM [POP_FBConfig] WHERE [Type] = @Type", cn);
+            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            return cmd.ExecuteReader();
         }
     }
 
-    /// <summary>Unit-dose options row (DbApp.DO.UnidoseConfig).</summary>
+    /// <summary>Unit-dose options row: POP_FBConfig Type 102 (DbApp.DO.UnidoseConfig).</summary>
     public class doUnidoseConfig {
 
+        private const int ConfigType = 102;
+
         public int UpdateConfig(SqlConnection cn, string options) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POP_FBConfig] SET [Data] = @Data WHERE [Type] = @Type", cn);
+            cmd.Parameters.AddWithValue("@Data", options);
+            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            return cmd.ExecuteNonQuery();
         }
 
         public void InsertConfig(SqlConnection cn, string options) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_FBConfig] ([Type], [Data]) VALUES (@Type, @Data)", cn);
+            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            cmd.Parameters.AddWithValue("@Data", options);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>Column Options.</summary>
         public SqlDataReader SelectConfig(SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [Data] AS [Options] FROM [POP_FBConfig] WHERE [Type] = @Type", cn);
+            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            return cmd.ExecuteReader();
         }
     }
 }

@@ -77,14 +77,30 @@ namespace MELDADEX.POP.DB {
                 this.owner = owner;
             }
 
-            /// <summary>Adds the module's purchase fields (POA_Item) to an RMS item.</summary>
+            /// <summary>Adds the module's purchase fields (POA_Item) to an RMS item; an item without a row keeps the defaults.</summary>
             public void FillItemPurch(recItemPO rec, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand("SELECT * FROM [POA_Item] WHERE [ID] = @ID", cn);
+                cmd.Parameters.AddWithValue("@ID", rec.ID);
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.UnitOfMeasure = (int)row["UnitOfMeasure"];
+                    rec.PurchaseUOM = (int)row["PurchaseUOM"];
+                    for (int i = 0; i < 3; i++) {
+                        rec.PurchUOMID[i] = (int)row["PurchUOMID" + (i + 1)];
+                        rec.PurchUOMQty[i] = (double)row["PurchQtyUOM" + (i + 1)];
+                    }
+                }
             }
 
-            /// <summary>Adds the module's purchase fields to an RMS supplier.</summary>
+            /// <summary>Adds the module's purchase fields (POA_Supplier) to an RMS supplier: a tax group marks it tax exempt.</summary>
             public void FillSupplierPurch(recSupplierPO rec, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand("SELECT [TaxGroupID] FROM [POA_Supplier] WHERE [ID] = @ID", cn);
+                cmd.Parameters.AddWithValue("@ID", rec.ID);
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                rec.TaxExempt = dt.Rows.Count > 0 && (int)dt.Rows[0]["TaxGroupID"] != 0;
             }
 
             public recCharge GetCharge(object key, int mode, bool inactive, SqlConnection cn) {

@@ -17,11 +17,18 @@ CREATE TABLE [dbo].[POP_Config] (
     [MatixLayoutCol] int NOT NULL DEFAULT 0
 );
 GO
--- Typed configuration rows: Type 100 holds the price-rounding rules (Data, "CEM;e0;...;e4").
+-- Typed configuration rows: Type 100 holds the price-rounding rules (Data, "CEM;e0;...;e4"), Type 101 the
+-- PO-to-invoice options (XML <Configuration><Options>), Type 102 the unit-dose options (XML
+-- <Configuration><GlobalOptions>).
 CREATE TABLE [dbo].[POP_FBConfig] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Type] int NOT NULL,
     [Data] nvarchar(max) NULL
+);
+GO
+-- Unique-number source: each number drawn inserts a row and takes its identity.
+CREATE TABLE [dbo].[POP_UniqueNumber] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
 );
 GO
 CREATE TABLE [dbo].[POP_Mask] (
@@ -481,7 +488,8 @@ CREATE TABLE [dbo].[POP_ItemWzdLayout] (
     [Layout] nvarchar(max) NOT NULL DEFAULT ''
 );
 GO
--- Options: XML <Configuration><GlobalOptions><EnableUnidose>.
+-- One row, the back-office options: XML <Configuration><Options> (buy-back, credit, mask, rounding); code that
+-- reads "select Options from dbo.RRUD_Configuration" looks for an EnableUnidose element in the same document.
 CREATE TABLE [dbo].[RRUD_Configuration] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Options] nvarchar(max) NOT NULL DEFAULT ''

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
+using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
 
 namespace MELDADEX.RMSPOP.DB {
@@ -61,24 +62,123 @@ namespace MELDADEX.RMSPOP.DB {
                 this.owner = owner;
             }
 
+            private const string ItemSelect = @"SELECT I.[ID], I.[ItemLookupCode], I.[Description], I.[ItemType], I.[ReorderPoint], I.[RestockLevel],
+                I.[Quantity], I.[QuantityCommitted], I.[Weight], I.[Price], I.[Cost], I.[DepartmentID], D.[Code] AS DepartmentCode,
+                D.[Name] AS DepartmentName, I.[CategoryID], C.[Code] AS CategoryCode, C.[Name] AS CategoryName, I.[SupplierID],
+                I.[TaxID], I.[Inactive], I.[DoNotOrder], I.[SerialNumberCount]
+                FROM [Item] I LEFT JOIN [Department] D ON D.[ID] = I.[DepartmentID] LEFT JOIN [Category] C ON C.[ID] = I.[CategoryID]";
+
+            /// <summary>The item of that ID (inactive ones too when inactive is true); ID 0 when not found.</summary>
             public recItem GetItem(int id, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(ItemSelect + " WHERE I.[ID] = @ID AND (@Inactive = 1 OR I.[Inactive] = 0)", cn);
+                cmd.Parameters.AddWithValue("@ID", id);
+                cmd.Parameters.AddWithValue("@Inactive", inactive);
+                return ReadItem(cmd);
             }
 
+            /// <summary>The item of that lookup code (inactive ones too when inactive is true); ID 0 when not found.</summary>
             public recItem GetItem(string itemLookupCode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(ItemSelect + " WHERE I.[ItemLookupCode] = @Code AND (@Inactive = 1 OR I.[Inactive] = 0)", cn);
+                cmd.Parameters.AddWithValue("@Code", itemLookupCode);
+                cmd.Parameters.AddWithValue("@Inactive", inactive);
+                return ReadItem(cmd);
             }
 
+            /// <summary>The number of items with that lookup code (inactive ones counted when inactive is true).</summary>
             public int GetItemCount(string itemLookupCode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                return Convert.ToInt32(SqlHelper.ExecuteScalar(cn, CommandType.Text,
+                    "SELECT COUNT(*) FROM [Item] WHERE [ItemLookupCode] = @Code AND (@Inactive = 1 OR [Inactive] = 0)",
+                    new SqlParameter("@Code", itemLookupCode), new SqlParameter("@Inactive", inactive)));
             }
 
+            /// <summary>The supplier by ID (mode 0) or by code (any other mode); ID 0 when not found.</summary>
             public recSupplier GetSupplier(object key, int mode, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(mode == 0 ? "SELECT * FROM [Supplier] WHERE [ID] = @Key" : "SELECT * FROM [Supplier] WHERE [Code] = @Key", cn);
+                cmd.Parameters.AddWithValue("@Key", mode == 0 ? (object)Convert.ToInt32(key) : Convert.ToString(key));
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+
+                recSupplier rec = new recSupplier();
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.ID = (int)row["ID"];
+                    rec.Code = (string)row["Code"];
+                    rec.Name = (string)row["SupplierName"];
+                    rec.Contact = (string)row["ContactName"];
+                    rec.Address.Address1 = (string)row["Address1"];
+                    rec.Address.Address2 = (string)row["Address2"];
+                    rec.Address.City = (string)row["City"];
+                    rec.Address.State = (string)row["State"];
+                    rec.Address.Zip = (string)row["Zip"];
+                    rec.Address.Country = (string)row["Country"];
+                    rec.Address.Phone = (string)row["PhoneNumber"];
+                    rec.Address.Fax = (string)row["FaxNumber"];
+                    rec.AccountNumber = (string)row["AccountNumber"];
+                    rec.TaxNumber = (string)row["TaxNumber"];
+                    rec.CurrencyID = (int)row["CurrencyID"];
+                    rec.Terms = (string)row["Terms"];
+                    rec.Email = (string)row["EmailAddress"];
+                    rec.WebPage = (string)row["WebPageAddress"];
+                }
+                return rec;
             }
 
+            /// <summary>The cashier of that ID, or null.</summary>
             public recCashier GetCashier(int id) {
-                throw new NotImplementedException();
+                DataSet ds = SqlHelper.ExecuteDataset(owner.Session.ConnectionString, CommandType.Text,
+                    "SELECT * FROM [Cashier] WHERE [ID] = @ID", new SqlParameter("@ID", id));
+                if (ds.Tables[0].Rows.Count == 0)
+                    return null;
+
+                DataRow row = ds.Tables[0].Rows[0];
+                recCashier rec = new recCashier();
+                rec.ID = (int)row["ID"];
+                rec.Number = (string)row["Number"];
+                rec.Name = (string)row["Name"];
+                rec.SecurityLevel = (short)row["SecurityLevel"];
+                rec.Privileges = (int)row["Privileges"];
+                rec.Telephone = (string)row["Telephone"];
+                rec.EmailAddress = (string)row["EmailAddress"];
+                rec.OverShortLimitType = (short)row["OverShortLimitType"];
+                rec.MaxOverShortAmount = (decimal)row["MaxOverShortAmount"];
+                rec.MaxOverShortPercent = (double)row["MaxOverShortPercent"];
+                rec.ManagerRoleID = (int)row["ManagerRoleID"];
+                rec.POSRoleID = (int)row["POSRoleID"];
+                return rec;
+            }
+
+            /// <summary>Fills the item from the command's first row; the adapter opens and closes a closed connection.</summary>
+            private static recItem ReadItem(SqlCommand cmd) {
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+
+                recItem rec = new recItem();
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.ID = (int)row["ID"];
+                    rec.ItemLookupCode = (string)row["ItemLookupCode"];
+                    rec.Description = (string)row["Description"];
+                    rec.ItemType = (ItemType)(short)row["ItemType"];
+                    rec.ReorderPoint = (double)row["ReorderPoint"];
+                    rec.RestockLevel = (double)row["RestockLevel"];
+                    rec.Quantity = (double)row["Quantity"];
+                    rec.QuantityCommitted = (double)row["QuantityCommitted"];
+                    rec.Weight = (double)row["Weight"];
+                    rec.Price = (decimal)row["Price"];
+                    rec.Cost = (decimal)row["Cost"];
+                    rec.DepartmentID = (int)row["DepartmentID"];
+                    rec.DepartmentCode = Convert.ToString(row["DepartmentCode"]);
+                    rec.DepartmentName = Convert.ToString(row["DepartmentName"]);
+                    rec.CategoryID = (int)row["CategoryID"];
+                    rec.CategoryCode = Convert.ToString(row["CategoryCode"]);
+                    rec.CategoryName = Convert.ToString(row["CategoryName"]);
+                    rec.SupplierID = (int)row["SupplierID"];
+                    rec.TaxID = (int)row["TaxID"];
+                    rec.Inactive = (bool)row["Inactive"];
+                    rec.DoNotOrder = (bool)row["DoNotOrder"];
+                    rec.SerialNumberCount = (int)row["SerialNumberCount"];
+                }
+                return rec;
             }
 
             public recLookup GetDepartment(object key, int mode, SqlConnection cn) {
@@ -160,9 +260,113 @@ namespace MELDADEX.RMSPOP.DB {
             this.owner = owner;
         }
 
-        /// <summary>Tables ItemInv, ItemSupplier, ItemCost, SaleHistory, OrderHistory, KPIData.</summary>
+        /// <summary>
+        /// The tables of the view asked for (All: every table): ItemInv, ItemSupplier and ItemCost (ordering guidance),
+        /// SaleHistory, OrderHistory, KPIData. purchaseOrderId is the module's order (POD_Order.ID) being edited: its
+        /// line gives ILC and it is left out of the order history. supplierId picks the SupplierList row of MPQ and
+        /// MinimumOrder. Promotional costs (ItemCost) are the item discounts of a supplier dated around today.
+        /// </summary>
         public DataSet GetGMROIData(SqlConnection cn, int itemId, int purchaseOrderId, TaxSystemEnum taxSystem, int supplierId, GMROIViewOption viewOption) {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            DateTime today = DateTime.Today;
+            SqlCommand cmd;
+
+            if (viewOption == GMROIViewOption.All || viewOption == GMROIViewOption.OrderingGuidanceView) {
+                cmd = new SqlCommand(@"SELECT I.[Quantity] AS [QtyITD], I.[Price], I.[LastCost], I.[Cost], I.[QuantityCommitted] AS [Committed],
+                    CAST(ISNULL((SELECT SUM(PE.[QuantityReceivedToDate]) FROM [PurchaseOrderEntry] PE INNER JOIN [PurchaseOrder] PO ON PO.[ID] = PE.[PurchaseOrderID]
+                        WHERE PE.[ItemID] = I.[ID] AND PO.[POType] = 0), 0) AS float) AS [QtyRTD],
+                    SL.[MasterPackQuantity] AS [MPQ], SL.[MinimumOrder], I.[ReorderPoint], I.[RestockLevel],
+                    CAST(ISNULL((SELECT SUM(PE.[QuantityOrdered] - PE.[QuantityReceivedToDate]) FROM [PurchaseOrderEntry] PE INNER JOIN [PurchaseOrder] PO ON PO.[ID] = PE.[PurchaseOrderID]
+                        WHERE PE.[ItemID] = I.[ID] AND PO.[POType] = 0 AND PO.[Status] NOT IN (5, 8) AND PE.[QuantityOrdered] > PE.[QuantityReceivedToDate]), 0) AS float) AS [OnOrder],
+                    CAST(ISNULL((SELECT MAX(E.[UnitCost]) FROM [POD_OrderEntry] E WHERE E.[OrderID] = @POID AND E.[EntryType] = 1 AND E.[EntryID] = I.[ID]), I.[Cost]) AS money) AS [ILC],
+                    CAST(I.[Quantity] - I.[QuantityCommitted] AS float) AS [Available], I.[Description]
+                    FROM [Item] I LEFT JOIN [SupplierList] SL ON SL.[ItemID] = I.[ID] AND SL.[SupplierID] = @SupplierID
+                    WHERE I.[ID] = @ItemID", cn);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                cmd.Parameters.AddWithValue("@POID", purchaseOrderId);
+                cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+                new SqlDataAdapter(cmd).Fill(ds, "ItemInv");
+
+                cmd = new SqlCommand(@"SELECT SL.[SupplierID] AS [ID], SL.[MasterPackQuantity], SL.[MinimumOrder], S.[SupplierName], SL.[Cost]
+                    FROM [SupplierList] SL INNER JOIN [Supplier] S ON S.[ID] = SL.[SupplierID]
+                    WHERE SL.[ItemID] = @ItemID ORDER BY S.[SupplierName]", cn);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                new SqlDataAdapter(cmd).Fill(ds, "ItemSupplier");
+
+                cmd = new SqlCommand(@"SELECT S.[SupplierName], CAST(SL.[Cost] * (100 - D.[Discount]) / 100 AS money) AS [UnitCost]
+                    FROM [POA_SupplierDiscount] D INNER JOIN [SupplierList] SL ON SL.[SupplierID] = D.[SupplierID] AND SL.[ItemID] = D.[EntryID]
+                    INNER JOIN [Supplier] S ON S.[ID] = D.[SupplierID]
+                    WHERE D.[EntryType] = 3 AND D.[EntryID] = @ItemID AND D.[StartingDate] <= @Today AND D.[EndingDate] >= @Today
+                    ORDER BY S.[SupplierName]", cn);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                cmd.Parameters.AddWithValue("@Today", today);
+                new SqlDataAdapter(cmd).Fill(ds, "ItemCost");
+            }
+
+            if (viewOption == GMROIViewOption.All || viewOption == GMROIViewOption.SaleHistoryView) {
+                // Weeks start on Sunday. One row per period: This week, Last week, This month, Last month, This year, Last year.
+                DateTime week = today.AddDays(-(int)today.DayOfWeek);
+                DateTime month = new DateTime(today.Year, today.Month, 1);
+                DateTime year = new DateTime(today.Year, 1, 1);
+                string[] periods = { "This week", "Last week", "This month", "Last month", "This year", "Last year" };
+                DateTime[] from = { week, week.AddDays(-7), month, month.AddMonths(-1), year, year.AddYears(-1) };
+                DateTime[] to = { week.AddDays(7), week, month.AddMonths(1), month, year.AddYears(1), year };
+
+                cmd = new SqlCommand();
+                cmd.Connection = cn;
+                for (int i = 0; i < periods.Length; i++) {
+                    cmd.CommandText += (i == 0 ? "" : " UNION ALL ") + string.Format(@"SELECT @Desc{0} AS [Sale Desc], CAST(ISNULL(SUM([Quantity]), 0) AS float) AS [Quantity],
+                        CAST(ISNULL(SUM([Price] * [Quantity]), 0) AS money) AS [Sales], CAST(ISNULL(SUM(([Price] - [Cost]) * [Quantity]), 0) AS money) AS [Profit]
+                        FROM [TransactionEntry] WHERE [ItemID] = @ItemID AND [TransactionTime] >= @From{0} AND [TransactionTime] < @To{0}", i);
+                    cmd.Parameters.AddWithValue("@Desc" + i, periods[i]);
+                    cmd.Parameters.AddWithValue("@From" + i, from[i]);
+                    cmd.Parameters.AddWithValue("@To" + i, to[i]);
+                }
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                new SqlDataAdapter(cmd).Fill(ds, "SaleHistory");
+            }
+
+            if (viewOption == GMROIViewOption.All || viewOption == GMROIViewOption.OrderHistoryView) {
+                cmd = new SqlCommand(@"SELECT PO.[PONumber] AS [PO Number], S.[SupplierName] AS [Supplier Name],
+                    CAST(PE.[QuantityOrdered] - PE.[QuantityReceivedToDate] AS float) AS [On Order], PE.[QuantityReceivedToDate] AS [Qty. Received],
+                    PO.[DateCreated] AS [Last Ordered], PE.[Price] AS [Cost], PE.[LastReceivedDate] AS [Last Received Date]
+                    FROM [PurchaseOrderEntry] PE INNER JOIN [PurchaseOrder] PO ON PO.[ID] = PE.[PurchaseOrderID]
+                    LEFT JOIN [Supplier] S ON S.[ID] = PO.[SupplierID]
+                    WHERE PE.[ItemID] = @ItemID AND PO.[POType] = 0 AND PO.[ID] NOT IN (SELECT [RmsID] FROM [POD_Order] WHERE [ID] = @POID)
+                    ORDER BY PO.[DateCreated] DESC, PO.[ID] DESC", cn);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                cmd.Parameters.AddWithValue("@POID", purchaseOrderId);
+                new SqlDataAdapter(cmd).Fill(ds, "OrderHistory");
+            }
+
+            if (viewOption == GMROIViewOption.All || viewOption == GMROIViewOption.GMROIKpiView) {
+                // Over the last twelve months, against the stock held now at its cost.
+                cmd = new SqlCommand(@"SELECT CAST(ISNULL(SUM(T.[Quantity]), 0) AS float) AS [Quantity], CAST(ISNULL(SUM(T.[Price] * T.[Quantity]), 0) AS money) AS [Sales],
+                    CAST(ISNULL(SUM(T.[Cost] * T.[Quantity]), 0) AS money) AS [CostOfSales],
+                    (SELECT I.[Quantity] FROM [Item] I WHERE I.[ID] = @ItemID) AS [Stock], (SELECT I.[Cost] FROM [Item] I WHERE I.[ID] = @ItemID) AS [StockCost]
+                    FROM [TransactionEntry] T WHERE T.[ItemID] = @ItemID AND T.[TransactionTime] >= @From", cn);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                cmd.Parameters.AddWithValue("@From", today.AddYears(-1));
+                DataTable sums = new DataTable();
+                new SqlDataAdapter(cmd).Fill(sums);
+                DataRow row = sums.Rows[0];
+
+                decimal sales = (decimal)row["Sales"];
+                decimal costOfSales = (decimal)row["CostOfSales"];
+                double stock = row["Stock"] == DBNull.Value ? 0 : Convert.ToDouble(row["Stock"]);
+                decimal stockValue = row["StockCost"] == DBNull.Value ? 0 : Convert.ToDecimal(row["StockCost"]) * (decimal)stock;
+
+                DataTable kpi = ds.Tables.Add("KPIData");
+                kpi.Columns.Add("FieldName", typeof(string));
+                kpi.Columns.Add("FieldCaption", typeof(string));
+                kpi.Columns.Add("Value", typeof(string));
+                kpi.Rows.Add("Profit Margin", "Profit Margin", (sales == 0 ? 0 : (sales - costOfSales) / sales * 100).ToString("0.00"));
+                kpi.Rows.Add("Inv. Turns by Cost", "Inv. Turns by Cost", (stockValue == 0 ? 0 : costOfSales / stockValue).ToString("0.00"));
+                kpi.Rows.Add("Inv. Turns by Qty.", "Inv. Turns by Qty.", (stock == 0 ? 0 : (double)row["Quantity"] / stock).ToString("0.00"));
+                kpi.Rows.Add("GMROI", "GMROI", (stockValue == 0 ? 0 : (sales - costOfSales) / stockValue).ToString("0.00"));
+            }
+
+            return ds;
         }
     }
 

@@ -76,12 +76,12 @@ namespace MELDADEX.APP.Core.Shared.Contracts {
         Closed = 2
     }
 
-    /// <summary>POD_Invoice.DocType.</summary>
+    /// <summary>POD_Invoice.DocType: the numbers of MaskOrderType.Invoice and CreditInvoice, which number it.</summary>
     public enum InvoiceType {
-        Invoice = 0,
-        Supplier = 0,
-        Credit = 1,
-        CreditNote = 1
+        Invoice = 3,
+        Supplier = 3,
+        Credit = 4,
+        CreditNote = 4
     }
 
     /// <summary>POD_Order.DocSource.</summary>
