@@ -72,8 +72,8 @@ namespace MELDADEX.POP.BO.Tests {
 
         [Fact]
         public void J4_BackOfficeOptions() {
-            SqlServerFixture.Exec(cs, "DELETE FROM RRUD_Configuration; DELETE FROM POP_FBConfig; " +
-                "INSERT INTO RRUD_Configuration (Options) VALUES ('<Configuration><Options><EnableRRBuyBack>True</EnableRRBuyBack>" +
+            SqlServerFixture.Exec(cs, "DELETE FROM RRBB_Configuration; DELETE FROM RRUD_Configuration; DELETE FROM POP_FBConfig; " +
+                "INSERT INTO RRBB_Configuration (Options) VALUES ('<Configuration><Options><EnableRRBuyBack>True</EnableRRBuyBack>" +
                 "<CreditTenderTypeID>4</CreditTenderTypeID><Mask>C1SN</Mask><Constant1>BB</Constant1>" +
                 "<RoundingData>112</RoundingData></Options></Configuration>')");
             BusinessRule br = SqlServerFixture.LogOn(cs);
@@ -101,8 +101,9 @@ namespace MELDADEX.POP.BO.Tests {
                 config.intBreakAwayItemsReason = 7 + i;
                 Assert.True(config.SaveUnidoseConfigurationOptions());
             }
-            Assert.Equal(3L, Convert.ToInt64(SqlServerFixture.Exec(cs, "SELECT COUNT(*) FROM POP_FBConfig")));
-            Assert.Contains("<EnableRRBuyBack>", Convert.ToString(SqlServerFixture.Exec(cs, "select Options from dbo.RRUD_Configuration")));
+            Assert.Equal(2L, Convert.ToInt64(SqlServerFixture.Exec(cs, "SELECT COUNT(*) FROM POP_FBConfig")));
+            Assert.Equal(1L, Convert.ToInt64(SqlServerFixture.Exec(cs, "SELECT COUNT(*) FROM RRUD_Configuration")));
+            Assert.Contains("<EnableRRBuyBack>", Convert.ToString(SqlServerFixture.Exec(cs, "SELECT Options FROM RRBB_Configuration")));
 
             Configuration reloaded = SqlServerFixture.LogOn(cs).Configuration;
             Assert.Equal(1, reloaded.PriceRounding.Method);
@@ -115,7 +116,7 @@ namespace MELDADEX.POP.BO.Tests {
 
         [Fact]
         public void OptionLoaders_WithoutRows() {
-            SqlServerFixture.Exec(cs, "DELETE FROM RRUD_Configuration; DELETE FROM POP_FBConfig");
+            SqlServerFixture.Exec(cs, "DELETE FROM RRBB_Configuration; DELETE FROM RRUD_Configuration; DELETE FROM POP_FBConfig");
             // One pooled connection, as in J3_DocumentNumbering.
             Configuration config = SqlServerFixture.LogOn(cs + ";Max Pool Size=1;Connect Timeout=3").Configuration;
 

@@ -547,7 +547,7 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Column Options: the options XML.</summary>
         public SqlDataReader SelectConfig(SqlConnection cn) {
-            return new SqlCommand("SELECT [Options] FROM [RRUD_Configuration]", cn).ExecuteReader();
+            return new SqlCommand("SELECT [Options] FROM [RRBB_Configuration]", cn).ExecuteReader();
         }
 
         public void UpdateMask(SqlTransaction tr, string mask, string separator, long startNo, string constant1, string constant2, string constant3, int type) {
@@ -619,30 +619,24 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>Unit-dose options row: POP_FBConfig Type 102 (DbApp.DO.UnidoseConfig).</summary>
+    /// <summary>Unit-dose options row: RRUD_Configuration, which receipts read too (DbApp.DO.UnidoseConfig).</summary>
     public class doUnidoseConfig {
 
-        private const int ConfigType = 102;
-
         public int UpdateConfig(SqlConnection cn, string options) {
-            SqlCommand cmd = new SqlCommand("UPDATE [POP_FBConfig] SET [Data] = @Data WHERE [Type] = @Type", cn);
-            cmd.Parameters.AddWithValue("@Data", options);
-            cmd.Parameters.AddWithValue("@Type", ConfigType);
+            SqlCommand cmd = new SqlCommand("UPDATE [RRUD_Configuration] SET [Options] = @Options", cn);
+            cmd.Parameters.AddWithValue("@Options", options);
             return cmd.ExecuteNonQuery();
         }
 
         public void InsertConfig(SqlConnection cn, string options) {
-            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_FBConfig] ([Type], [Data]) VALUES (@Type, @Data)", cn);
-            cmd.Parameters.AddWithValue("@Type", ConfigType);
-            cmd.Parameters.AddWithValue("@Data", options);
+            SqlCommand cmd = new SqlCommand("INSERT INTO [RRUD_Configuration] ([Options]) VALUES (@Options)", cn);
+            cmd.Parameters.AddWithValue("@Options", options);
             cmd.ExecuteNonQuery();
         }
 
         /// <summary>Column Options.</summary>
         public SqlDataReader SelectConfig(SqlConnection cn) {
-            SqlCommand cmd = new SqlCommand("SELECT [Data] AS [Options] FROM [POP_FBConfig] WHERE [Type] = @Type", cn);
-            cmd.Parameters.AddWithValue("@Type", ConfigType);
-            return cmd.ExecuteReader();
+            return new SqlCommand("SELECT [Options] FROM [RRUD_Configuration]", cn).ExecuteReader();
         }
     }
 }

@@ -18,8 +18,7 @@ CREATE TABLE [dbo].[POP_Config] (
 );
 GO
 -- Typed configuration rows: Type 100 holds the price-rounding rules (Data, "CEM;e0;...;e4"), Type 101 the
--- PO-to-invoice options (XML <Configuration><Options>), Type 102 the unit-dose options (XML
--- <Configuration><GlobalOptions>).
+-- PO-to-invoice options (XML <Configuration><Options>).
 CREATE TABLE [dbo].[POP_FBConfig] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Type] int NOT NULL,
@@ -488,8 +487,13 @@ CREATE TABLE [dbo].[POP_ItemWzdLayout] (
     [Layout] nvarchar(max) NOT NULL DEFAULT ''
 );
 GO
--- One row, the back-office options: XML <Configuration><Options> (buy-back, credit, mask, rounding); code that
--- reads "select Options from dbo.RRUD_Configuration" looks for an EnableUnidose element in the same document.
+-- One row, the back-office options: XML <Configuration><Options> (buy-back, credit, mask, rounding).
+CREATE TABLE [dbo].[RRBB_Configuration] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Options] nvarchar(max) NOT NULL DEFAULT ''
+);
+GO
+-- One row, the unit-dose options: XML <Configuration><GlobalOptions> (EnableUnidose ...).
 CREATE TABLE [dbo].[RRUD_Configuration] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Options] nvarchar(max) NOT NULL DEFAULT ''
