@@ -94,34 +94,22 @@ namespace MELDADEX.POP.BO {
     }
 
     public class boTransactionOperations {
-        private BusinessRule br;
-
         internal boTransactionOperations(BusinessRule br) {
-            this.br = br;
         }
     }
 
     public class boDeleteTransactions {
-        private BusinessRule br;
-
         internal boDeleteTransactions(BusinessRule br) {
-            this.br = br;
         }
     }
 
     public class boDeleteAuditLogs {
-        private BusinessRule br;
-
         internal boDeleteAuditLogs(BusinessRule br) {
-            this.br = br;
         }
     }
 
     public class boReindex {
-        private BusinessRule br;
-
         internal boReindex(BusinessRule br) {
-            this.br = br;
         }
     }
 }
