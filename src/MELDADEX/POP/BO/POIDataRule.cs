@@ -21,7 +21,10 @@ namespace MELDADEX.POP.BO {
         }
 
         public static bool IsColumnExists(SqlTransaction tran, string column, string table) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @Table AND COLUMN_NAME = @Column", tran.Connection, tran);
+            cmd.Parameters.AddWithValue("@Table", table);
+            cmd.Parameters.AddWithValue("@Column", column);
+            return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
         }
     }
 

@@ -760,7 +760,22 @@ namespace MELDADEX.POP.BO
             /// </summary>
             internal void CopyFromOrderItem(boOrder.borOrderItemEntry item)
             {
-                throw new NotImplementedException();
+                // The reverse of CopyToOrderItem; the line's price is its unit cost.
+                PurchaseOrderId = parentOrder.ID;
+                StoreId = parentOrder.StoreID;
+                LastUpdated = DateTime.Now;
+                ItemId = item.EntryID;
+                ItemDescription = item.Description;
+                OrderNumber = item.OrderNumber;
+                QuantityOrdered = item.Quantity;
+                QuantityReceived = item.QtyToReceive;
+                QuantityReceivedToDate = item.QtyReceived;
+                LastQuantityReceived = item.LastQuantityReceived;
+                if (item.LastReceivedDate.HasValue)
+                    LastReceivedDate = item.LastReceivedDate;
+                Price = item.UnitCost;
+                TaxRate = item.ItemTaxRate;
+                InventoryOfflineId = item.InventoryOfflineID;
             }
 
             /// <summary>
@@ -768,7 +783,7 @@ namespace MELDADEX.POP.BO
             /// </summary>
             internal void CopyFromOrderItem(boOrder.borOrderItemEntry item, SqlTransaction transaction, SqlConnection connection)
             {
-                throw new NotImplementedException();
+                CopyFromOrderItem(item);
             }
         }
 

@@ -12,33 +12,102 @@ namespace MELDADEX.POP.DB {
     /// <summary>Purchase orders: POD_Order, POD_OrderEntry and their serials (DbApp.DO.Order).</summary>
     public class doOrder {
 
+        private static readonly doTable orderTable = new doTable("POD_Order", true,
+            "StoreID", "LinkID", "RmsID", "LastUpdated", "DocType", "DocSource", "DocOption", "Number", "Status", "DelStatus", "InvStatus",
+            "AllocationID", "POType", "SupplierID", "SupplierTaxID", "DateCreated", "OrderDate", "RequiredDate", "DatePlaced", "LocationType",
+            "LocationID", "Reference", "AddrTo", "ShipToID", "ShipTo", "PurchaserID", "Requisitioner", "ShipViaID", "FOBPoint", "Freight",
+            "PayTermID", "CurrencyID", "ExchangeRate", "InvDiscMode", "InvDiscValue", "Comment", "ExternalDocNo", "SupplierDocNo",
+            "SupplierDelNo", "SupplierDelDate", "SupplierInvNo", "SupplierInvDate", "SupplierInvAmt", "PostingComment", "TotalAmount",
+            "TotalTax", "OtherStoreID");
+
+        private static readonly doTable entryTable = new doTable("POD_OrderEntry", true,
+            "OrderID", "LineType", "StoreID", "LinkID", "RmsID", "LastUpdated", "LineNumber", "DepartmentID", "CategoryID", "EntryType",
+            "EntryID", "ItemType", "OrderNumber", "Description", "UOMID", "Quantity", "QtyReceived", "QtyToReceive", "QtyInvoiced",
+            "QtyToInvoice", "QtyPerUOM", "MPQ", "UnitCost", "UnitAmount", "LineDiscRate", "BIDPrice", "UnitCostRMS", "ExtendedCost",
+            "ItemTaxID", "TaxRate", "LinkedEntryID", "ParentEntryID", "InventoryOfflineID", "Comment", "NewPrice");
+
+        private static readonly doTable serialTable = new doTable("POD_OrderSerial", true,
+            "EntryID", "SerialID", "StoreID", "SerialNumber1", "SerialNumber2", "SerialNumber3", "InventoryOfflineID", "DateCreated");
+
+        /// <summary>Fills Order (with the names of its supplier, purchaser, ship-via, pay term, currency and customer),
+        /// OrderEntry (with item, department, category, unit and tax codes and the item's stock figures; matrix header
+        /// lines left out when hideMatrixHeader) and SerialEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, bool hideMatrixHeader) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT O.*, S.[Code] AS [SupplierCode], S.[SupplierName], P.[Code] AS [PurchaserCode],
+                P.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName], T.[Code] AS [PayTermCode],
+                T.[Name] AS [PayTermName], C.[Code] AS [CurrencyCode], CU.[AccountNumber] AS [LocationCode]
+                FROM [POD_Order] O LEFT JOIN [Supplier] S ON S.[ID] = O.[SupplierID] LEFT JOIN [POA_Purchaser] P ON P.[ID] = O.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = O.[ShipViaID] LEFT JOIN [POA_PayTerm] T ON T.[ID] = O.[PayTermID]
+                LEFT JOIN [Currency] C ON C.[ID] = O.[CurrencyID] LEFT JOIN [Customer] CU ON CU.[ID] = O.[LocationID]
+                WHERE O.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Order"], cmd);
+
+            cmd = new SqlCommand(@"SELECT E.*, D.[Code] AS [DepartmentCode], D.[Name] AS [DepartmentName], CA.[Code] AS [CategoryCode],
+                CA.[Name] AS [CategoryName], CASE E.[EntryType] WHEN @Charge THEN CH.[Code] WHEN @Matrix THEN IC.[ItemLookupCode] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], I.[RestockLevel] AS [ItemRestockLevel], I.[ReorderPoint] AS [ItemReorderPoint],
+                I.[Quantity] AS [ItemQtyOnHand], I.[QuantityCommitted] AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
+                I.[SubDescription2], I.[SubDescription3], I.[Price], I.[Inactive]
+                FROM [POD_OrderEntry] E LEFT JOIN [Item] I ON I.[ID] = E.[EntryID] AND E.[EntryType] NOT IN (@Charge, @Matrix)
+                LEFT JOIN [POA_Charge] CH ON CH.[ID] = E.[EntryID] AND E.[EntryType] = @Charge
+                LEFT JOIN [ItemClass] IC ON IC.[ID] = E.[EntryID] AND E.[EntryType] = @Matrix
+                LEFT JOIN [Department] D ON D.[ID] = E.[DepartmentID] LEFT JOIN [Category] CA ON CA.[ID] = E.[CategoryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID] LEFT JOIN [ItemTax] X ON X.[ID] = E.[ItemTaxID]
+                WHERE E.[OrderID] = @ID AND (@HideMatrixHeader = 0 OR E.[EntryType] <> @Matrix)", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@Charge", (int)OrderEntryType.Charge);
+            cmd.Parameters.AddWithValue("@Matrix", (int)OrderEntryType.Matrix);
+            cmd.Parameters.AddWithValue("@HideMatrixHeader", hideMatrixHeader);
+            doTable.Fill(ds.Tables["OrderEntry"], cmd);
+
+            cmd = new SqlCommand(@"SELECT S.* FROM [POD_OrderSerial] S INNER JOIN [POD_OrderEntry] E ON E.[ID] = S.[EntryID]
+                WHERE E.[OrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["SerialEntry"], cmd);
         }
 
+        /// <summary>Inserts, updates and deletes the order, entry and serial rows; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable),
+                Tuple.Create("SerialEntry", serialTable));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderSerial] WHERE [EntryID] IN (SELECT [ID] FROM [POD_OrderEntry] WHERE [OrderID] = @ID);
+                DELETE FROM [POD_OrderEntry] WHERE [OrderID] = @ID; DELETE FROM [POD_Order] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>ID of the order with that number, or 0.</summary>
         public int CheckOrderNo(string number, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [POD_Order] WHERE [Number] = @Number", cn, tr);
+            cmd.Parameters.AddWithValue("@Number", number);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
+        /// <summary>Tables[0]: the offline stock rows (InventoryOffline) that refer to the RMS purchase order.</summary>
         public DataSet CheckPurchaseID(SqlConnection cn, int purchaseId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [InventoryOffline] WHERE [PurchaseOrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", purchaseId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
+        /// <summary>The order's remembered view-in-local-currency choice; null when none is stored.</summary>
         public bool? GetOption_ViewLocalCurrency(SqlConnection cn, int orderId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ViewLocalCurrency] FROM [POD_Order] WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            object value = cmd.ExecuteScalar();
+            return value == null || value is DBNull ? (bool?)null : Convert.ToBoolean(value);
         }
 
         public void MemorizeViewLocalCurrency(SqlConnection cn, int orderId, bool viewLocalCurrency) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_Order] SET [ViewLocalCurrency] = @ViewLocalCurrency WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ViewLocalCurrency", viewLocalCurrency);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
         public Tuple<Guid, Guid, IEnumerable<Guid>, IEnumerable<Guid>> GetOrderSyncGuid(string connectionString, int orderId) {
@@ -107,32 +176,61 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS PurchaseOrder and PurchaseOrderEntry (DbApp.DO.RmsOrder).</summary>
     public class doRmsOrder {
 
+        private static readonly doTable orderTable = new doTable("PurchaseOrder", false,
+            "StoreID", "LastUpdated", "POType", "WorksheetID", "PONumber", "POTitle", "Status", "SupplierID", "DateCreated", "RequiredDate",
+            "DatePlaced", "IsPlaced", "To=AddrTo", "ShipTo", "ConfirmingTo", "Requisitioner", "ShipVia", "FOBPoint", "Freight", "Terms",
+            "CurrencyID", "ExchangeRate", "Remarks", "OtherStoreID", "OtherPOID", "OriginPOID", "InventoryLocation", "BatchNumber", "TaxRate",
+            "Shipping", "CostDistributionMethod");
+
+        private static readonly doTable entryTable = new doTable("PurchaseOrderEntry", false,
+            "PurchaseOrderID", "StoreID", "LastUpdated", "ItemID", "ItemDescription", "OrderNumber", "QuantityOrdered", "QuantityReceived",
+            "QuantityReceivedToDate", "LastQuantityReceived", "LastReceivedDate", "Price", "TaxRate", "InventoryOfflineID");
+
+        /// <summary>Fills Order ([To] as AddrTo) and OrderEntry from PurchaseOrder and PurchaseOrderEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT *, [To] AS [AddrTo] FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Order"], cmd);
+            cmd = new SqlCommand("SELECT * FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["OrderEntry"], cmd);
         }
 
+        /// <summary>Inserts, updates and deletes the RMS order and its lines; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("DELETE FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID; DELETE FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Records the RMS order's LastUpdated as the one the module has taken over.</summary>
         public void UpdatePOD_OrderUpdateHistory(SqlConnection cn, int rmsId, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderUpdateHistory] WHERE [RmsID] = @RmsID;
+                INSERT INTO [POD_OrderUpdateHistory] ([RmsID], [LastUpdated]) SELECT [ID], [LastUpdated] FROM [PurchaseOrder] WHERE [ID] = @RmsID", cn, tr);
+            cmd.Parameters.AddWithValue("@RmsID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateItemQtyCommited(SqlTransaction tr, double delta, int itemId) {
             throw new NotImplementedException();
         }
 
+        /// <summary>The order's OriginPOID, 0 when it has none.</summary>
         public int SelectOrderDetails(SqlTransaction tr, int rmsId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [OriginPOID] FROM [PurchaseOrder] WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
         public void UpdatePrigianPoid(SqlTransaction tr, int originId, int rmsId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [PurchaseOrder] SET [OriginPOID] = @OriginPOID WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@OriginPOID", originId);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         public void AddSerial(recInventoryTransfer rec, SqlTransaction tr) {
