@@ -245,10 +245,10 @@ namespace MELDADEX.POP.BO
                     bool overShortAmountIsZero = overShortAmount == 0;
                     if (!overShortAmountIsZero)
                     {
-                        // Zero over/short skips the percentage check entirely, which also keeps
-                        // this division from dividing by zero.
-                        double percent = (double)(closingTotal / overShortAmount) * 100;
-                        bool overShortPercentIslessThanMaxAllowed = overShortAmount < decimal.Zero && percent < rule.Login.User.MaxOverShortPercent;
+                        // Zero over/short skips the percentage check entirely. The percentage is
+                        // the over/short's share of the closing total, negative for a shortage.
+                        double percent = (double)(overShortAmount / closingTotal) * 100;
+                        bool overShortPercentIslessThanMaxAllowed = overShortAmount < decimal.Zero && -percent > rule.Login.User.MaxOverShortPercent;
                         if (overShortPercentIslessThanMaxAllowed)
                         {
                             maxLimitEx = true;
