@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using MELDADEX.RMSPOP.DB;
@@ -96,12 +97,31 @@ namespace MELDADEX.POP.DB {
     /// <summary>Supplier mass-update worksheet reads.</summary>
     public class doSupplierWksh {
 
+        /// <summary>The RMS supplier with the module's purchase row; ID2, Inactive, TaxGroupID and MinOrderValue are null without one.</summary>
+        private const string SupplierSelect = @"SELECT * FROM (SELECT S.[ID], S.[LastUpdated], ISNULL(S.[Code], '') AS Code,
+            ISNULL(S.[AccountNumber], '') AS AccountNumber, ISNULL(S.[SupplierName], '') AS SupplierName, ISNULL(S.[ContactName], '') AS ContactName,
+            ISNULL(S.[Address1], '') AS Address1, ISNULL(S.[Address2], '') AS Address2, ISNULL(S.[City], '') AS City, ISNULL(S.[Zip], '') AS Zip,
+            ISNULL(S.[State], '') AS State, ISNULL(S.[Country], '') AS Country, ISNULL(S.[PhoneNumber], '') AS PhoneNumber,
+            ISNULL(S.[FaxNumber], '') AS FaxNumber, ISNULL(S.[EmailAddress], '') AS EmailAddress, ISNULL(S.[WebPageAddress], '') AS WebPageAddress,
+            ISNULL(S.[TaxNumber], '') AS TaxNumber, S.[CurrencyID], P.[ID] AS ID2, P.[Inactive], P.[TaxGroupID], P.[MinOrderValue]
+            FROM [Supplier] S LEFT JOIN [POA_Supplier] P ON P.[ID] = S.[ID]) AS [Supplier]";
+
         public DataSet LoadSupplier(int id, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(SupplierSelect + " WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Supplier");
+            return ds;
         }
 
+        /// <summary>The suppliers that match the query's condition (on the columns above), by code.</summary>
         public DataSet LoadSupplier(rrFilterQuery query, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(SupplierSelect + (string.IsNullOrEmpty(query.Where) ? "" : " WHERE " + query.Where) + " ORDER BY [Code]", cn);
+            foreach (KeyValuePair<string, object> p in query.Parameters)
+                cmd.Parameters.AddWithValue(p.Key, p.Value);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Supplier");
+            return ds;
         }
     }
 
