@@ -297,9 +297,23 @@ namespace MELDADEX.POP.DB {
             return ds;
         }
 
-        /// <summary>Tables[0]: EntryType, UOMID, MinQuantity, Discount.</summary>
+        /// <summary>
+        /// Tables[0]: EntryType, UOMID, MinQuantity, Discount: the supplier's discounts in force on that date for the
+        /// item itself (EntryType 3), its category (2) or its department (1).
+        /// </summary>
         public DataSet GetDiscounts(int supplierId, int itemId, DateTime date, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT D.[EntryType], D.[UOMID], D.[MinQuantity], D.[Discount]
+                FROM [POA_SupplierDiscount] D INNER JOIN [Item] I ON I.[ID] = @ItemID
+                WHERE D.[SupplierID] = @SupplierID
+                AND ((D.[EntryType] = 3 AND D.[EntryID] = I.[ID]) OR (D.[EntryType] = 2 AND D.[EntryID] = I.[CategoryID])
+                    OR (D.[EntryType] = 1 AND D.[EntryID] = I.[DepartmentID]))
+                AND (D.[StartingDate] IS NULL OR D.[StartingDate] <= @Date) AND (D.[EndingDate] IS NULL OR D.[EndingDate] >= @Date)", cn);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@Date", date.Date);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Discount");
+            return ds;
         }
     }
 
@@ -398,9 +412,21 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
-        /// <summary>Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID.</summary>
+        /// <summary>
+        /// Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID: the supplier's price breaks of the item in force on
+        /// that date, in local currency (CurrencyID 0) or in the currency asked for.
+        /// </summary>
         public DataSet GetPrices(int itemId, int supplierId, int currencyId, DateTime date, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT [MinQuantity], [UOMID], [UnitCost], [CurrencyID] FROM [POA_ItemPrice]
+                WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID AND ([CurrencyID] = 0 OR [CurrencyID] = @CurrencyID)
+                AND ([StartingDate] IS NULL OR [StartingDate] <= @Date) AND ([EndingDate] IS NULL OR [EndingDate] >= @Date)", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            cmd.Parameters.AddWithValue("@CurrencyID", currencyId);
+            cmd.Parameters.AddWithValue("@Date", date.Date);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Price");
+            return ds;
         }
 
         public string GetBinLocationFromItemId(string connectionString, int itemId) {

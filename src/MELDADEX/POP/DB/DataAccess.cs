@@ -119,8 +119,29 @@ namespace MELDADEX.POP.DB {
                 throw new NotImplementedException();
             }
 
+            /// <summary>The item's SupplierList row for that supplier, with the supplier's currency; ID 0 when there is none.</summary>
             public recSupplierItemPO GetSupplierItem(int itemId, int supplierId, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(@"SELECT SL.*, S.[CurrencyID] FROM [SupplierList] SL
+                    INNER JOIN [Supplier] S ON S.[ID] = SL.[SupplierID] WHERE SL.[ItemID] = @ItemID AND SL.[SupplierID] = @SupplierID", cn);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+
+                recSupplierItemPO rec = new recSupplierItemPO();
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.ID = (int)row["ID"];
+                    rec.ItemID = (int)row["ItemID"];
+                    rec.SupplierID = (int)row["SupplierID"];
+                    rec.Cost = (decimal)row["Cost"];
+                    rec.TaxRate = (double)row["TaxRate"];
+                    rec.ReorderNumber = (string)row["ReorderNumber"];
+                    rec.MasterPackQuantity = (int)row["MasterPackQuantity"];
+                    rec.MinimumOrder = (double)row["MinimumOrder"];
+                    rec.CurrencyID = (int)row["CurrencyID"];
+                }
+                return rec;
             }
         }
 

@@ -129,6 +129,19 @@ CREATE TABLE [dbo].[POA_Item] (
     [PurchQtyUOM1] float NOT NULL DEFAULT 1, [PurchQtyUOM2] float NOT NULL DEFAULT 1, [PurchQtyUOM3] float NOT NULL DEFAULT 1
 );
 GO
+-- Price breaks of an item with a supplier (doItem.GetPrices): UOMID 0 = base unit, CurrencyID 0 = local currency.
+CREATE TABLE [dbo].[POA_ItemPrice] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ItemID] int NOT NULL DEFAULT 0,
+    [SupplierID] int NOT NULL DEFAULT 0,
+    [CurrencyID] int NOT NULL DEFAULT 0,
+    [UOMID] int NOT NULL DEFAULT 0,
+    [MinQuantity] float NOT NULL DEFAULT 0,
+    [UnitCost] money NOT NULL DEFAULT 0,
+    [StartingDate] datetime NULL,
+    [EndingDate] datetime NULL
+);
+GO
 CREATE TABLE [dbo].[POA_Supplier] (
     [ID] int NOT NULL PRIMARY KEY,
     [DBTimeStamp] timestamp,
