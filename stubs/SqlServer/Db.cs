@@ -177,6 +177,8 @@ sealed class Db : IDisposable
 						raw.sqlite3_table_column_metadata(h, null, tbl, col.Base, out string _, out string _, out int nn, out int pk, out int ai);
 						col.Null = nn == 0 && ai == 0; col.Key = pk != 0; col.Ident = ai != 0;
 					}
+					// a NOT NULL column read through an outer join may still be null here
+					if (rows.Any(x => x[i] == null)) col.Null = true;
 					var hint = i < r.Hints.Count ? r.Hints[i] : null;
 					if (hint != null && hint[0] == '?') hint = ColType(r.T, hint[1..]);
 					SetType(col, decl ?? hint, rows, i);

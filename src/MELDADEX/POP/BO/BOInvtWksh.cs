@@ -680,7 +680,7 @@ namespace MELDADEX.POP.BO
           if (this.PurchUOMID3NewStored == unitOfMeasure)
           {
             if (uomid == -1) uomid = 3;
-            else this.SetPurchUOMID(2, 0);
+            else this.SetPurchUOMID(3, 0);
           }
           // If the unit is in no slot, the first empty slot is used. If all three slots are full,
           // uomid stays -1, so no quantity is set and SetPurchaseUOM is skipped.

@@ -98,6 +98,7 @@ namespace MELDADEX.POP.BO
                     //Update PO ID in Offline
                     int iRowsAffected = BRule.DbRms.DO.CommandOfflineInv.UpdatePurchaseOrderID(tran, ID, PurchaseOrderID);
                     tran.Commit();
+                    b = true;
                 }
                 catch (Exception ex)
                 {
@@ -209,6 +210,7 @@ namespace MELDADEX.POP.BO
                        tran.Commit();
                        x++;
                     }
+                    b = true;
 
                     //Raise event after transferring inventory
                     foreach (IItemPrices ip in lstItemPrices)
@@ -335,6 +337,8 @@ namespace MELDADEX.POP.BO
                         int iRowsAffected = BRule.DbRms.DO.CommandOfflineInv.UpdateSerialStatus(tran, DetailID, serialStatus);
 
                         LoadSaveBorOff(borOfflineInventory, DetailID);
+                        // One row per serial: each holds one unit, which ToMain gives back.
+                        htOfflineInv["Quantity"] = 1;
                         // Overwritten on every pass, so after the loop ID holds the last inserted
                         // row.
                         borOfflineInventory.ID = BRule.DbRms.DO.CommandOfflineInv.InsertOfflineInv(tran, htOfflineInv);

@@ -37,7 +37,8 @@ namespace MELDADEX.POP.Common {
 
         /// <summary>The entry of a delimited option list at the given index.</summary>
         public static string GetText(string options, int index) {
-            throw new NotImplementedException();
+            string[] texts = (options ?? string.Empty).Split(';');
+            return index >= 0 && index < texts.Length ? texts[index] : string.Empty;
         }
     }
 

@@ -87,9 +87,20 @@ namespace MELDADEX.POP.DB {
     /// <summary>Inventory maintenance worksheet reads.</summary>
     public class doInvtWksh {
 
-        /// <summary>RMS Item joined with POA_Item.</summary>
+        /// <summary>RMS Item with department and category, joined with POA_Item (ID2 is null when the item has no POA_Item row).</summary>
         public DataSet LoadItem(int itemId, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT I.[ID], I.[LastUpdated], I.[ItemLookupCode], I.[ItemType], I.[Description],
+                I.[DepartmentID], D.[Code] AS [DepartmentCode], D.[Name] AS [DepartmentName], I.[CategoryID], C.[Code] AS [CategoryCode], C.[Name] AS [CategoryName],
+                I.[BinLocation], I.[Cost], I.[Price], I.[TaxID], I.[ReorderPoint], I.[RestockLevel], I.[SupplierID], I.[DoNotOrder],
+                P.[ID] AS [ID2], P.[TaxGroupID], P.[UnitOfMeasure], P.[PurchaseUOM], P.[PurchUOMID1], P.[PurchQtyUOM1],
+                P.[PurchUOMID2], P.[PurchQtyUOM2], P.[PurchUOMID3], P.[PurchQtyUOM3]
+                FROM [Item] I LEFT JOIN [Department] D ON D.[ID] = I.[DepartmentID] LEFT JOIN [Category] C ON C.[ID] = I.[CategoryID]
+                LEFT JOIN [POA_Item] P ON P.[ID] = I.[ID]
+                WHERE I.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Item");
+            return ds;
         }
     }
 

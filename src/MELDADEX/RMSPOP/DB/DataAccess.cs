@@ -245,9 +245,26 @@ namespace MELDADEX.RMSPOP.DB {
                     "SELECT * FROM [ItemTax]; SELECT * FROM [Tax]");
             }
 
-            /// <summary>0 when the serial number is free for the item in that direction.</summary>
+            /// <summary>
+            /// 0 when the serial number is free for the item in that direction. Incoming (stock received): the number
+            /// of Serial rows of the item that already hold those numbers. Outgoing: 0 when such a serial is in stock
+            /// (Status 0), else 1. A null part is taken as empty.
+            /// </summary>
             public int SerialNumberCheckAvailable(int itemId, string serialNumber, string serialNumber2, string serialNumber3, bool incoming, SqlConnection cn, SqlTransaction tr = null) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM [Serial] WHERE [ItemID] = @ItemID AND [SerialNumber] = @SerialNumber " +
+                    "AND [SerialNumber2] = @SerialNumber2 AND [SerialNumber3] = @SerialNumber3" + (incoming ? "" : " AND [Status] = 0"), cn, tr);
+                cmd.Parameters.AddWithValue("@ItemID", itemId);
+                cmd.Parameters.AddWithValue("@SerialNumber", serialNumber ?? string.Empty);
+                cmd.Parameters.AddWithValue("@SerialNumber2", serialNumber2 ?? string.Empty);
+                cmd.Parameters.AddWithValue("@SerialNumber3", serialNumber3 ?? string.Empty);
+                bool closed = cn.State == ConnectionState.Closed;
+                if (closed) cn.Open();
+                try {
+                    int count = Convert.ToInt32(cmd.ExecuteScalar());
+                    return incoming ? count : (count > 0 ? 0 : 1);
+                } finally {
+                    if (closed) cn.Close();
+                }
             }
         }
     }
@@ -377,9 +394,25 @@ namespace MELDADEX.RMSPOP.DB {
             this.owner = owner;
         }
 
-        /// <summary>Inserts an InventoryTransferLog row; returns its ID.</summary>
+        /// <summary>
+        /// Inserts an InventoryTransferLog row dated now; returns its ID. Keys ItemID, Quantity, StoreID, CashierID,
+        /// ReasonCodeID, Type, Cost, ComputedQuantity and, for a serial, DetailID (Serial.ID).
+        /// </summary>
         public int InsertInventoryTransferLog(SqlTransaction tr, Hashtable values) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"INSERT INTO [InventoryTransferLog] ([ItemID], [DetailID], [Quantity], [ComputedQuantity], [Cost],
+                [DateTransferred], [StoreID], [CashierID], [Type], [ReasonCodeID])
+                VALUES (@ItemID, @DetailID, @Quantity, @ComputedQuantity, @Cost, GETDATE(), @StoreID, @CashierID, @Type, @ReasonCodeID);
+                SELECT CAST(SCOPE_IDENTITY() AS int)", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ItemID", Convert.ToInt32(values["ItemID"]));
+            cmd.Parameters.AddWithValue("@DetailID", values.ContainsKey("DetailID") ? Convert.ToInt32(values["DetailID"]) : 0);
+            cmd.Parameters.AddWithValue("@Quantity", Convert.ToDouble(values["Quantity"]));
+            cmd.Parameters.AddWithValue("@ComputedQuantity", Convert.ToDouble(values["ComputedQuantity"]));
+            cmd.Parameters.AddWithValue("@Cost", Convert.ToDecimal(values["Cost"]));
+            cmd.Parameters.AddWithValue("@StoreID", Convert.ToInt32(values["StoreID"]));
+            cmd.Parameters.AddWithValue("@CashierID", Convert.ToInt32(values["CashierID"]));
+            cmd.Parameters.AddWithValue("@Type", Convert.ToInt32(values["Type"]));
+            cmd.Parameters.AddWithValue("@ReasonCodeID", Convert.ToInt32(values["ReasonCodeID"]));
+            return (int)cmd.ExecuteScalar();
         }
     }
 
@@ -391,32 +424,69 @@ namespace MELDADEX.RMSPOP.DB {
             this.owner = owner;
         }
 
+        /// <summary>One offline record for display: ID, ItemLookupCode, Description, ReasonCode, Comment, Quantity.</summary>
         public DataSet SelectOfflineInv(SqlConnection cn, int id) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT O.[ID], I.[ItemLookupCode], I.[Description], R.[Code] AS [ReasonCode], O.[Comment], O.[Quantity]
+                FROM [InventoryOffline] O INNER JOIN [Item] I ON I.[ID] = O.[ItemID] LEFT JOIN [ReasonCode] R ON R.[ID] = O.[ReasonCodeID]
+                WHERE O.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "InventoryOffline");
+            return ds;
         }
 
+        /// <summary>
+        /// The offline record with its item: ItemID, Quantity (the item's quantity on hand), InvOffQuan (the offline
+        /// quantity), ReasonCodeID, Cost (the item's cost), DetailID (Serial.ID, 0 for none).
+        /// </summary>
         public DataSet SelectItemQuantity(SqlConnection cn, int offlineId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT O.[ItemID], I.[Quantity], O.[Quantity] AS [InvOffQuan], O.[ReasonCodeID], I.[Cost], O.[DetailID]
+                FROM [InventoryOffline] O INNER JOIN [Item] I ON I.[ID] = O.[ItemID] WHERE O.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", offlineId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "ItemQuantity");
+            return ds;
         }
 
+        /// <summary>Sets the item's quantity on hand; returns the rows changed.</summary>
         public int UpdateItemQuantity(SqlTransaction tr, int itemId, double quantity) {
-            throw new NotImplementedException();
+            return SqlHelper.ExecuteNonQuery(tr, CommandType.Text,
+                "UPDATE [Item] SET [Quantity] = @Quantity, [LastUpdated] = GETDATE() WHERE [ID] = @ID",
+                new SqlParameter("@Quantity", quantity), new SqlParameter("@ID", itemId));
         }
 
+        /// <summary>Sets Serial.Status (0 sellable, 2 offline); returns the rows changed.</summary>
         public int UpdateSerialStatus(SqlTransaction tr, int serialId, int status) {
-            throw new NotImplementedException();
+            return SqlHelper.ExecuteNonQuery(tr, CommandType.Text,
+                "UPDATE [Serial] SET [Status] = @Status WHERE [ID] = @ID",
+                new SqlParameter("@Status", status), new SqlParameter("@ID", serialId));
         }
 
+        /// <summary>Inserts an InventoryOffline row from the keys StoreID, ItemID, DetailID, ReasonCodeID, Quantity, Comment, PurchaseOrderID, Date; returns its ID.</summary>
         public int InsertOfflineInv(SqlTransaction tr, Hashtable values) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"INSERT INTO [InventoryOffline] ([StoreID], [ItemID], [DetailID], [ReasonCodeID], [Quantity], [Comment], [PurchaseOrderID], [Date])
+                VALUES (@StoreID, @ItemID, @DetailID, @ReasonCodeID, @Quantity, @Comment, @PurchaseOrderID, @Date);
+                SELECT CAST(SCOPE_IDENTITY() AS int)", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@StoreID", Convert.ToInt32(values["StoreID"]));
+            cmd.Parameters.AddWithValue("@ItemID", Convert.ToInt32(values["ItemID"]));
+            cmd.Parameters.AddWithValue("@DetailID", Convert.ToInt32(values["DetailID"]));
+            cmd.Parameters.AddWithValue("@ReasonCodeID", Convert.ToInt32(values["ReasonCodeID"]));
+            cmd.Parameters.AddWithValue("@Quantity", Convert.ToDouble(values["Quantity"]));
+            cmd.Parameters.AddWithValue("@Comment", Convert.ToString(values["Comment"]));
+            cmd.Parameters.AddWithValue("@PurchaseOrderID", Convert.ToInt32(values["PurchaseOrderID"]));
+            cmd.Parameters.AddWithValue("@Date", Convert.ToDateTime(values["Date"]));
+            return (int)cmd.ExecuteScalar();
         }
 
         public void DeleteInventoryOffline(SqlTransaction tr, int id) {
-            throw new NotImplementedException();
+            SqlHelper.ExecuteNonQuery(tr, CommandType.Text, "DELETE FROM [InventoryOffline] WHERE [ID] = @ID", new SqlParameter("@ID", id));
         }
 
+        /// <summary>Links the offline record to a purchase order (PurchaseOrder.ID); returns the rows changed.</summary>
         public int UpdatePurchaseOrderID(SqlTransaction tr, int id, int purchaseOrderId) {
-            throw new NotImplementedException();
+            return SqlHelper.ExecuteNonQuery(tr, CommandType.Text,
+                "UPDATE [InventoryOffline] SET [PurchaseOrderID] = @PurchaseOrderID WHERE [ID] = @ID",
+                new SqlParameter("@PurchaseOrderID", purchaseOrderId), new SqlParameter("@ID", id));
         }
     }
 }
