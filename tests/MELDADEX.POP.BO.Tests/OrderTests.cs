@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
+using MELDADEX.RMSPOP.Common;
 using Xunit;
 
 namespace MELDADEX.POP.BO.Tests {
@@ -28,6 +29,135 @@ namespace MELDADEX.POP.BO.Tests {
             int supplierId = Insert($"INSERT INTO Supplier (Code, SupplierName, Address1, City) VALUES ('{code}', '{code} Ltd', '1 Mill Lane', 'Leeds')");
             SqlServerFixture.Exec(cs, $"INSERT INTO POA_Supplier (ID) VALUES ({supplierId})");
             return supplierId;
+        }
+
+        /// <summary>An item (cost 5) that supplier ACME carries at 4, with a 5% item discount and a 10% tax; its ID.</summary>
+        private int Item(string code) {
+            object id = Scalar($"SELECT ID FROM Item WHERE ItemLookupCode = '{code}'");
+            if (id != null) return Convert.ToInt32(id);
+            int supplierId = Supplier("ACME");
+            object taxId = Scalar("SELECT ID FROM ItemTax WHERE Code = 'VAT'");
+            if (taxId == null) {
+                int tax = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('V10', 'Vat 10', 10)");
+                taxId = Insert($"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('VAT', 'Vat', {tax})");
+            }
+            int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, Cost, Price, TaxID, Quantity) VALUES ('{code}', 'Item {code}', 5, 9.5, {taxId}, 20)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder, ReorderNumber) VALUES ({itemId}, {supplierId}, 4, 1, 'R-{code}');" +
+                $"INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES ({supplierId}, 3, {itemId}, 0, 5)");
+            return itemId;
+        }
+
+        /// <summary>A new order of supplier ACME; dialogs not answered keep their default result.</summary>
+        private static boOrder NewOrder(BusinessRule br, PurchaseOrderType type = PurchaseOrderType.Normal) {
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Init(type, false, true));
+            order.Current.SetSupplierCode("ACME");
+            return order;
+        }
+
+        /// <summary>Adds an item line as the order form does: line number, type, code, quantity, save.</summary>
+        private static boOrder.borOrderItemEntry AddItem(boOrder order, string code, double qty) {
+            var items = order.Current.Items;
+            Assert.True(items.Init(items.MaxLineNumber + 1));
+            var line = items.Current;
+            line.SetEntryType(OrderEntryType.Item);
+            line.SetEntryCode(code, false);
+            line.SetQuantity(qty);
+            Assert.True(items.Save(true));
+            return line;
+        }
+
+        [Fact]
+        public void J22_ItemLinesTotalsAndSave() {
+            int itemId = Item("A100");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br);
+            var line = AddItem(order, "A100", 10);
+            Assert.Equal(4m, line.UnitCost);
+            Assert.Equal(5d, line.LineDiscRate);
+            Assert.Equal("R-A100", line.OrderNumber);
+            // 10 x 4 less 5% = 38, tax 10% = 3.80
+            Assert.Equal(38m, order.Current.TotalAmount);
+            Assert.Equal(3.8m, order.Current.TotalTax);
+            Assert.True(order.Save());
+
+            int id = order.Current.ID;
+            Assert.Equal(38m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(3.8m, Convert.ToDecimal(Scalar($"SELECT TotalTax FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(itemId, Convert.ToInt32(Scalar($"SELECT EntryID FROM POD_OrderEntry WHERE OrderID = {id}")));
+            int rmsEntry = Convert.ToInt32(Scalar($"SELECT RmsID FROM POD_OrderEntry WHERE OrderID = {id}"));
+            Assert.Equal(10d, Convert.ToDouble(Scalar($"SELECT QuantityOrdered FROM PurchaseOrderEntry WHERE ID = {rmsEntry} AND PurchaseOrderID = {order.Current.RmsID}")));
+
+            boOrder loaded = br.Activator.CreateOrder();
+            Assert.True(loaded.Load(id, boOrderEditMode.Order));
+            Assert.Equal(1, loaded.Current.Items.Count);
+            Assert.Equal(38m, loaded.Current.TotalAmount);
+            Assert.Equal(3.8m, loaded.Current.TotalTax);
+            Assert.True(loaded.Current.Items.Load(Convert.ToInt32(Scalar($"SELECT ID FROM POD_OrderEntry WHERE OrderID = {id}"))));
+            Assert.Equal("A100", loaded.Current.Items.Current.EntryCode);
+            Assert.Equal("VAT", loaded.Current.Items.Current.ItemTaxCode);
+        }
+
+        [Fact]
+        public void J22_HeaderEditsDiscountAndCopy() {
+            Item("A100");
+            int customerId = Insert("INSERT INTO Customer (AccountNumber, Company, Address, City) VALUES ('C-7', 'Corner Shop', '7 High St', 'York')");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br);
+            AddItem(order, "A100", 10);
+
+            // A customer location: ship to the customer's address; saving needs the customer.
+            order.Current.SetLocationType(OrderLocationType.Customer);
+            Assert.Throws<ValidationException>(() => order.Save());
+            order.Current.SetLocationCode("C-7");
+            Assert.Equal(customerId, order.Current.LocationID);
+            Assert.Contains("7 High St", order.Current.ShipTo);
+            order.Current.SetOrderDate(new DateTime(2027, 1, 10));
+            order.Current.SetNumber("po-loc-1");
+
+            // Invoice discount: 10% of 38, then an amount of 5.
+            order.Current.SetInvDiscMode(InvoiceDiscountMode.Rate);
+            order.Current.SetInvDiscValue(10);
+            Assert.Equal(3.8m, order.Current.InvDiscAmount);
+            Assert.Equal(34.2m, order.Current.TotalAmount);
+            Assert.Equal(3.42m, order.Current.TotalTax);
+            order.Current.SetInvDiscMode(InvoiceDiscountMode.Amount);
+            order.Current.SetInvDiscValue(5);
+            Assert.Equal(33m, order.Current.TotalAmount);
+            Assert.True(order.Save());
+            Assert.Equal("PO-LOC-1", order.Current.Number);
+
+            // Copy: a new order with the same header and lines, saved under a new number.
+            boOrder copy = br.Activator.CreateOrder();
+            Assert.True(copy.InitCopy(order.Current.ID, boOrderEditMode.Order));
+            Assert.Equal(33m, copy.Current.TotalAmount);
+            copy.Current.SetNumber("");
+            Assert.True(copy.Save());
+            Assert.NotEqual(order.Current.ID, copy.Current.ID);
+            Assert.StartsWith("PO", copy.Current.Number);
+            Assert.Equal(1L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_OrderEntry WHERE OrderID = {copy.Current.ID}")));
+            Assert.Equal(1L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_OrderEntry WHERE OrderID = {order.Current.ID}")));
+            Assert.NotEqual(order.Current.RmsID, copy.Current.RmsID);
+            Assert.Equal("PO-LOC-1", Scalar($"SELECT PONumber FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
+            Assert.Equal(customerId, Convert.ToInt32(Scalar($"SELECT LocationID FROM POD_Order WHERE ID = {copy.Current.ID}")));
+            Assert.Equal(33m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Order WHERE ID = {copy.Current.ID}")));
+        }
+
+        [Fact]
+        public void J22_UnregisteredOrderTakesFiveItemLines() {
+            Item("A100");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            Assert.False(br.Licence.Registered);
+            boOrder order = NewOrder(br);
+            order.ConfirmAction += (s, e) => { if (e.Number == "IE-DI") e.Result = DialogResult.Yes; };
+            for (int n = 0; n < 5; n++)
+                AddItem(order, "A100", 1);
+            var items = order.Current.Items;
+            items.Init(6);
+            items.Current.SetEntryType(OrderEntryType.Item);
+            items.Current.SetEntryCode("A100", false);
+            Assert.Throws<ValidationException>(() => items.Save(true));
+            Assert.Equal(5, items.Count);
         }
 
         [Fact]

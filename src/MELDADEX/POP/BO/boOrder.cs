@@ -250,7 +250,12 @@ namespace MELDADEX.POP.BO
             // updating the source one. DataRow.SetAdded throws unless the row is Unchanged, and
             // indexing row 0 throws if nothing was loaded.
             dr.SetAdded();
-            return this.SetCurrentRecord(this.RecordCount - 1, em);
+            dr["RmsID"] = 0;
+            bool isSet = this.SetCurrentRecord(this.RecordCount - 1, em);
+            // Its lines and serials are new too (once the record has accepted its lines' totals), with no RMS lines.
+            foreach (DataRow line in dr.GetChildRows("OrderEntry")) { line.SetAdded(); line["RmsID"] = 0; }
+            foreach (DataRow serial in this.Storage.Tables["SerialEntry"].Rows) serial.SetAdded();
+            return isSet;
         }
         public bool Load(int ID, boOrderEditMode em)
         {

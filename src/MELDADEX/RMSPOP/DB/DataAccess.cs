@@ -189,12 +189,57 @@ namespace MELDADEX.RMSPOP.DB {
                 throw new NotImplementedException();
             }
 
+            /// <summary>The customer by ID (mode 0) or by account number (any other mode), with its primary shipping
+            /// address or else its first one; ID 0 when not found.</summary>
             public recCustomer GetCustomer(object key, int mode) {
-                throw new NotImplementedException();
+                DataSet ds = SqlHelper.ExecuteDataset(owner.Session.ConnectionString, CommandType.Text,
+                    "SELECT * FROM [Customer] WHERE " + (mode == 0 ? "[ID] = @Key" : "[AccountNumber] = @Key"),
+                    new SqlParameter("@Key", mode == 0 ? (object)Convert.ToInt32(key) : Convert.ToString(key)));
+                recCustomer rec = new recCustomer();
+                if (ds.Tables[0].Rows.Count == 0)
+                    return rec;
+                DataRow row = ds.Tables[0].Rows[0];
+                rec.ID = (int)row["ID"];
+                rec.Code = (string)row["AccountNumber"];
+                string person = ((string)row["FirstName"] + " " + (string)row["LastName"]).Trim();
+                rec.Name = ((string)row["Company"]).Length > 0 ? (string)row["Company"] : person;
+                rec.Address = ReadAddress(row, "Address");
+                ds = SqlHelper.ExecuteDataset(owner.Session.ConnectionString, CommandType.Text,
+                    "SELECT TOP 1 * FROM [ShipTo] WHERE [CustomerID] = @ID ORDER BY CASE WHEN [ID] = @Primary THEN 0 ELSE 1 END, [ID]",
+                    new SqlParameter("@ID", rec.ID), new SqlParameter("@Primary", (int)row["PrimaryShipToID"]));
+                if (ds.Tables[0].Rows.Count > 0)
+                    rec.firstShippingAddress = ReadShipTo(ds.Tables[0].Rows[0], (int)row["PrimaryShipToID"]);
+                return rec;
             }
 
+            /// <summary>The ShipTo row of that ID; ID 0 when not found.</summary>
             public recShippingAddress GetShippingAddressById(int id) {
-                throw new NotImplementedException();
+                DataSet ds = SqlHelper.ExecuteDataset(owner.Session.ConnectionString, CommandType.Text,
+                    "SELECT S.*, C.[PrimaryShipToID] FROM [ShipTo] S LEFT JOIN [Customer] C ON C.[ID] = S.[CustomerID] WHERE S.[ID] = @ID",
+                    new SqlParameter("@ID", id));
+                if (ds.Tables[0].Rows.Count == 0)
+                    return new recShippingAddress();
+                DataRow row = ds.Tables[0].Rows[0];
+                return ReadShipTo(row, row["PrimaryShipToID"] is DBNull ? 0 : (int)row["PrimaryShipToID"]);
+            }
+
+            private static recShippingAddress ReadShipTo(DataRow row, int primaryId) {
+                string name = (string)row["Company"];
+                return new recShippingAddress {
+                    ID = (int)row["ID"],
+                    Name = name.Length > 0 ? name : (string)row["Name"],
+                    rAddress = ReadAddress(row, "Address"),
+                    Setprimary = (int)row["ID"] == primaryId ? 1 : 0
+                };
+            }
+
+            /// <summary>An RMS address: first line in the named column, then Address2, City, State, Zip, Country, PhoneNumber, FaxNumber.</summary>
+            private static recAddress ReadAddress(DataRow row, string firstLine) {
+                return new recAddress {
+                    Address1 = (string)row[firstLine], Address2 = (string)row["Address2"], City = (string)row["City"],
+                    State = (string)row["State"], Zip = (string)row["Zip"], Country = (string)row["Country"],
+                    Phone = (string)row["PhoneNumber"], Fax = (string)row["FaxNumber"]
+                };
             }
 
             public recItemClass GetItemClass(int id) {

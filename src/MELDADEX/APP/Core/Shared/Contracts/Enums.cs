@@ -94,9 +94,10 @@ namespace MELDADEX.APP.Core.Shared.Contracts {
         VirtualStore = 5
     }
 
-    /// <summary>POD_Order.LocationType; 0 is the own office.</summary>
+    /// <summary>POD_Order.LocationType. 0 (the default) ships to the store itself; the other location, which the code
+    /// calls both Office and Customer, ships to a customer chosen by code and needs one before saving.</summary>
     public enum OrderLocationType {
-        Office = 0,
+        Office = 1,
         Customer = 1
     }
 
