@@ -117,12 +117,12 @@ internal class ReqWkshItemProcessor
 		// LowestCost runs two passes over one scratch entry. Open-order lines come first and
 		// record their suppliers. The supplier-list pass then skips any supplier already priced
 		// from an open order, so for that supplier the open-order cost is the one compared.
-		if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.LowestCost)
+		if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.LowerCost)
 			{
 			decimal bestUnitCost = default(decimal);
 			var supplierIDList = new ArrayList();
 
-			if (b.Criteria.IncludeOpenOrders)
+			if (b.Batch.IncludeOpenOrders)
 				{
 				DataRow[] openRows = null;
 				if (b.OpenOrders != null)
@@ -148,21 +148,18 @@ internal class ReqWkshItemProcessor
 						entryObj.SupplierID = rowSupplierID;
 						entryObj.CurrencyID = (int)openRow["CurrencyID"];
 						entryObj.ExchangeRate = (double)openRow["ExchangeRate"];
-						entryObj.UomID = (int)openRow["UOMID"];
-						entryObj.QtyPerUom = (double)openRow["QtyPerUOM"];
-						entryObj.UnitCost = (decimal)openRow["UnitCost"];
-						entryObj.LineDiscRate = (double)openRow["LineDiscRate"];
+						entryObj.UOMID = (int)openRow["UOMID"];
+						entryObj.QtyPerUOM = (double)openRow["QtyPerUOM"];
+						entryObj.iUnitCost = (decimal)openRow["UnitCost"];
+						entryObj.iLineDiscRate = (double)openRow["LineDiscRate"];
 						entryObj.ReferenceEntryID = (int)openRow["ReferenceEntryID"];
-						entryObj.Quantity = (double)openRow["Quantity"];
-						entryObj.Allocated = (int)openRow["AllocationID"] != 0;
-						b.Criteria.Reorder(entryObj.ActionType,
-							entryObj.SupplierID, entryObj.Quantity,
-							entryObj.ExchangeRate,
-							entryObj.Allocated, item);
+						entryObj.ReferenceQuantity = (double)openRow["Quantity"];
+						entryObj.FixedCost = (int)openRow["AllocationID"] != 0;
+						b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 						// Adjust for Quantity Commited 
-						entryObj.ReferenceID(itemRecord.QtyNeeded);
+						entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 
-						// The cost is read only after Reorder and ReferenceID have run for this
+						// The cost is read only after Initialize and UpdateQuantity have run for this
 						// candidate, so every candidate is compared on the values those calls
 						// leave.
 						decimal currentUnitCost = entryObj.UnitCostRms;
@@ -206,12 +203,9 @@ internal class ReqWkshItemProcessor
 					entryObj.SupplierID = rowSupplierID;
 					entryObj.ApplyCurrency((int)supplierRow["CurrencyID"], false);
 					entryObj.ApplyPurchaseUOM(item, false);
-					b.Criteria.Reorder(entryObj.ActionType,
-						entryObj.SupplierID, entryObj.Quantity,
-						entryObj.ExchangeRate,
-						entryObj.Allocated, item, itemData);
+					b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item, itemData);
 					// Adjust for Quantity Commited 
-					entryObj.ReferenceID(itemRecord.QtyNeeded);
+					entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 
 					decimal currentUnitCost = entryObj.UnitCostRms;
 					// A supplier-list candidate needs a strictly lower cost than the current best
@@ -229,9 +223,9 @@ internal class ReqWkshItemProcessor
 			}
 		else
 			{
-			if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected)
+			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected)
 				{
-				supplierID = b.Criteria.SupplierID;
+				supplierID = b.Batch.SupplierID;
 				}
 			else
 				{
@@ -240,7 +234,7 @@ internal class ReqWkshItemProcessor
 
 			// With a fixed supplier, only that supplier's open lines are searched and cost is not
 			// compared. IsWithinWindow alone picks the row.
-			if (supplierID != 0 && b.Criteria.IncludeOpenOrders)
+			if (supplierID != 0 && b.Batch.IncludeOpenOrders)
 				{
 				DataRow[] openRows = null;
 				if (b.OpenOrders != null)
@@ -268,9 +262,9 @@ internal class ReqWkshItemProcessor
 		recSupplierPO supplier = null;
 		// A chosen supplier with a positive ID comes from the criteria's supplierInfo. Otherwise
 		// the supplier is looked up in SupplierPrimary, and a missing row leaves supplier null.
-		if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected && b.Criteria.SupplierID > 0)
+		if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected && b.Batch.SupplierID > 0)
 			{
-			supplier = b.Criteria.supplierInfo;
+			supplier = b.Batch.supplierInfo;
 			}
 		else if (supplierID != 0)
 			{
@@ -316,20 +310,17 @@ internal class ReqWkshItemProcessor
 		if (supplier == null || supplier.ID == 0)
 			{
 			entryObj.ApplyPurchaseUOM(item, true);
-			entryObj.ActionType = ReqWkshActionType.NewOrder;
-			b.Criteria.Reorder(entryObj.ActionType,
-				entryObj.SupplierID, entryObj.Quantity,
-				entryObj.ExchangeRate,
-				entryObj.Allocated, item, itemData);
+			entryObj.ActType = ReqWkshActionType.New;
+			b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item, itemData);
 			// Adjust for Quantity Commited 
-			entryObj.ReferenceID(itemRecord.QtyNeeded);
+			entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 			}
 		else
 			{
 			// With a chosen supplier, the entry is refused unless two checks pass. The item table
 			// must have a row for the item with its own SupplierID, and the item's supplier list
 			// must contain the chosen supplier. Returning here skips Save and the header update.
-			if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected)
+			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected)
 				{
 				DataRow[] itemSupplierRows = itemData.Tables["Item"].Select(string.Concat("ItemID = ", item.ID, " and SupplierID = ", item.SupplierID));
 				if (itemSupplierRows.Length == 0)
@@ -379,46 +370,40 @@ internal class ReqWkshItemProcessor
 				entryObj.Description = (string)bestRow["Description"];
 				entryObj.OrderNumber = (string)bestRow["OrderNumber"];
 				entryObj.ItemTaxID = (int)bestRow["ItemTaxID"];
-				entryObj.UomID = (int)bestRow["UOMID"];
-				entryObj.UomCode = b.BaseUOM[entryObj.UomID].Code;
-				entryObj.QtyPerUom = (double)bestRow["QtyPerUOM"];
-				entryObj.UnitCost = (decimal)bestRow["UnitCost"];
-				entryObj.LineDiscRate = (double)bestRow["LineDiscRate"];
-				entryObj.ReferenceOrderID = (int)bestRow["ReferenceID"];
+				entryObj.UOMID = (int)bestRow["UOMID"];
+				entryObj.UOMCode = b.BaseUOM[entryObj.UOMID].Code;
+				entryObj.QtyPerUOM = (double)bestRow["QtyPerUOM"];
+				entryObj.iUnitCost = (decimal)bestRow["UnitCost"];
+				entryObj.iLineDiscRate = (double)bestRow["LineDiscRate"];
+				entryObj.ReferenceID = (int)bestRow["ReferenceID"];
 				entryObj.ReferenceNumber = (string)bestRow["ReferenceNumber"];
 				entryObj.ReferenceEntryID = (int)bestRow["ReferenceEntryID"];
-				entryObj.Quantity = (double)bestRow["Quantity"];
-				entryObj.Allocated = (int)bestRow["AllocationID"] != 0;
-				entryObj.ActionType = ReqWkshActionType.ExistingOrder;
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item, itemData);
+				entryObj.ReferenceQuantity = (double)bestRow["Quantity"];
+				entryObj.FixedCost = (int)bestRow["AllocationID"] != 0;
+				entryObj.ActType = ReqWkshActionType.Add;
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item, itemData);
 				// Adjust for Quantity Commited 
-				entryObj.ReferenceID(itemRecord.QtyNeeded);
+				entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 				}
 			else
 				{
 				entryObj.ApplyCurrency(supplier.CurrencyID, true);
 				entryObj.ApplyPurchaseUOM(item, true);
 				entryObj.ItemTaxID = supplier.TaxExempt ? 0 : item.TaxID;
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item, itemData);
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item, itemData);
 
-				if (b.Criteria.SupplierItem != null)
+				if (b.supplier.SupplierItem != null)
 					{
-					entryObj.OrderNumber = b.Criteria.SupplierItem.ReorderNumber;
-					entryObj.LocationID = entryObj.Item.StoreLocation + entryObj.Item.BinLocation;
+					entryObj.OrderNumber = b.supplier.SupplierItem.ReorderNumber;
+					entryObj.QuantityOnHand = entryObj.Item.QtyAvail + entryObj.Item.QtyCommitted;
 					}
 
 				// The line defaults to a new order. An open order for the same supplier, with
 				// LocationType 0 and no allocation, turns it into AddToOrder. When several match,
 				// IsWithinWindow picks by RequiredDate, as in the line search.
-				entryObj.ActionType = ReqWkshActionType.NewOrder;
+				entryObj.ActType = ReqWkshActionType.New;
 
-				if (b.Criteria.IncludeOpenOrders)
+				if (b.Batch.IncludeOpenOrders)
 					{
 					DataRow openOrder = null;
 					DataRow[] orderRows = null;
@@ -443,36 +428,36 @@ internal class ReqWkshItemProcessor
 
 					if (openOrder != null)
 						{
-						entryObj.ReferenceOrderID = (int)openOrder["ID"];
+						entryObj.ReferenceID = (int)openOrder["ID"];
 						entryObj.ReferenceNumber = (string)openOrder["Number"];
-						entryObj.ActionType = ReqWkshActionType.AddToOrder;
+						entryObj.ActType = ReqWkshActionType.Modify;
 						}
 					}
 
 				// Adjust for Quantity Commited 
-				entryObj.ReferenceID(itemRecord.QtyNeeded);
+				entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 				}
 			}
 
 		// The entry is saved before Headers.Add. The header is refreshed only when Add returns 1
 		// and the header is linked to a purchase order.
 		b.Entries.Save();
-		if (b.Headers.Add(entryObj) == 1 && b.Headers.Current.PurchaseOrderID != 0)
+		if (b.Headers.Add(entryObj) == 1 && b.Headers.Current.ReferenceID != 0)
 			{
 			boReqWksh.borReqHeader header = b.Headers.Current;
 			if (supplier != null)
 				{
-				header.MinOrderValue = supplier.MinOrderValue;
+				header.SupplierMinAmt = supplier.MinOrderValue;
 				}
 
-			boOrder order = b.OrderBuffer;
-			// OrderBuffer belongs to the worksheet and is reused, so it is cleared before loading.
+			boOrder order = b.order;
+			// The order buffer belongs to the worksheet and is reused, so it is cleared before loading.
 			// The total is copied only when record 0 can be made current.
 			order.Clear();
-			aoOrder.LoadOrder(order, header.PurchaseOrderID, b.BRule.CN);
+			aoOrder.LoadOrder(order, header.ReferenceID, b.BRule.CN);
 			if (order.SetCurrentRecord(0, boOrderEditMode.Order))
 				{
-				header.OrderTotal = order.Current.TotalAmtTax;
+				header.OrderAmount = order.Current.TotalAmtTax;
 				}
 			}
 
@@ -510,12 +495,12 @@ internal class ReqWkshItemProcessor
 		DataRow bestRow = null;
 		int supplierID = 0;
 
-		if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.LowestCost)
+		if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.LowerCost)
 			{
 			decimal bestUnitCost = default(decimal);
 			var supplierIDList = new ArrayList();
 
-			if (b.Criteria.IncludeOpenOrders)
+			if (b.Batch.IncludeOpenOrders)
 				{
 				DataRow[] openRows = null;
 				if (b.OpenOrders != null)
@@ -538,19 +523,16 @@ internal class ReqWkshItemProcessor
 						entryObj.SupplierID = rowSupplierID;
 						entryObj.CurrencyID = (int)openRow["CurrencyID"];
 						entryObj.ExchangeRate = (double)openRow["ExchangeRate"];
-						entryObj.UomID = (int)openRow["UOMID"];
-						entryObj.QtyPerUom = (double)openRow["QtyPerUOM"];
-						entryObj.UnitCost = (decimal)openRow["UnitCost"];
-						entryObj.LineDiscRate = (double)openRow["LineDiscRate"];
+						entryObj.UOMID = (int)openRow["UOMID"];
+						entryObj.QtyPerUOM = (double)openRow["QtyPerUOM"];
+						entryObj.iUnitCost = (decimal)openRow["UnitCost"];
+						entryObj.iLineDiscRate = (double)openRow["LineDiscRate"];
 						entryObj.ReferenceEntryID = (int)openRow["ReferenceEntryID"];
-						entryObj.Quantity = (double)openRow["Quantity"];
-						entryObj.Allocated = (int)openRow["AllocationID"] != 0;
-						b.Criteria.Reorder(entryObj.ActionType,
-							entryObj.SupplierID, entryObj.Quantity,
-							entryObj.ExchangeRate,
-							entryObj.Allocated, item);
+						entryObj.ReferenceQuantity = (double)openRow["Quantity"];
+						entryObj.FixedCost = (int)openRow["AllocationID"] != 0;
+						b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 						// Adjust for Quantity Commited 
-						entryObj.ReferenceID(itemRecord.QtyNeeded);
+						entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 
 						decimal currentUnitCost = entryObj.UnitCostRms;
 						if (bestRow == null
@@ -582,12 +564,9 @@ internal class ReqWkshItemProcessor
 				entryObj.SupplierID = rowSupplierID;
 				entryObj.ApplyCurrency((int)supplierRow["CurrencyID"], false);
 				entryObj.ApplyPurchaseUOM(item, false);
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item);
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 				// Adjust for Quantity Commited 
-				entryObj.ReferenceID(itemRecord.QtyNeeded);
+				entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 
 				decimal currentUnitCost = entryObj.UnitCostRms;
 				if (supplierID == 0 || currentUnitCost < bestUnitCost)
@@ -600,16 +579,16 @@ internal class ReqWkshItemProcessor
 			}
 		else
 			{
-			if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected)
+			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected)
 				{
-				supplierID = b.Criteria.SupplierID;
+				supplierID = b.Batch.SupplierID;
 				}
 			else
 				{
 				supplierID = item.SupplierID;
 				}
 
-			if (supplierID != 0 && b.Criteria.IncludeOpenOrders)
+			if (supplierID != 0 && b.Batch.IncludeOpenOrders)
 				{
 				DataRow[] openRows = null;
 				if (b.OpenOrders != null)
@@ -644,19 +623,16 @@ internal class ReqWkshItemProcessor
 		if (supplier == null || supplier.ID == 0)
 			{
 			entryObj.ApplyPurchaseUOM(item, true);
-			entryObj.ActionType = ReqWkshActionType.NewOrder;
-			b.Criteria.Reorder(entryObj.ActionType,
-				entryObj.SupplierID, entryObj.Quantity,
-				entryObj.ExchangeRate,
-				entryObj.Allocated, item);
+			entryObj.ActType = ReqWkshActionType.New;
+			b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 			// Adjust for Quantity Commited 
-			entryObj.ReferenceID(itemRecord.QtyNeeded);
+			entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 			}
 		else
 			{
 			// With a chosen supplier, the entry is refused unless GetItemForSelectedSupplier
 			// returns the chosen supplier's ID. Returning here skips Save and the header update.
-			if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected)
+			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected)
 				{
 				int[] itemSupplierIDs = b.BRule.DbRul.Record.GetItemForSelectedSupplier(item.ID, item.SupplierID);
 				if (Array.IndexOf(itemSupplierIDs, supplierID) == -1)
@@ -681,43 +657,37 @@ internal class ReqWkshItemProcessor
 				entryObj.Description = (string)bestRow["Description"];
 				entryObj.OrderNumber = (string)bestRow["OrderNumber"];
 				entryObj.ItemTaxID = (int)bestRow["ItemTaxID"];
-				entryObj.UomID = (int)bestRow["UOMID"];
-				entryObj.UomCode = b.BaseUOM[entryObj.UomID].Code;
-				entryObj.QtyPerUom = (double)bestRow["QtyPerUOM"];
-				entryObj.UnitCost = (decimal)bestRow["UnitCost"];
-				entryObj.LineDiscRate = (double)bestRow["LineDiscRate"];
-				entryObj.ReferenceOrderID = (int)bestRow["ReferenceID"];
+				entryObj.UOMID = (int)bestRow["UOMID"];
+				entryObj.UOMCode = b.BaseUOM[entryObj.UOMID].Code;
+				entryObj.QtyPerUOM = (double)bestRow["QtyPerUOM"];
+				entryObj.iUnitCost = (decimal)bestRow["UnitCost"];
+				entryObj.iLineDiscRate = (double)bestRow["LineDiscRate"];
+				entryObj.ReferenceID = (int)bestRow["ReferenceID"];
 				entryObj.ReferenceNumber = (string)bestRow["ReferenceNumber"];
 				entryObj.ReferenceEntryID = (int)bestRow["ReferenceEntryID"];
-				entryObj.Quantity = (double)bestRow["Quantity"];
-				entryObj.Allocated = (int)bestRow["AllocationID"] != 0;
-				entryObj.ActionType = ReqWkshActionType.ExistingOrder;
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item);
+				entryObj.ReferenceQuantity = (double)bestRow["Quantity"];
+				entryObj.FixedCost = (int)bestRow["AllocationID"] != 0;
+				entryObj.ActType = ReqWkshActionType.Add;
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 				// Adjust for Quantity Commited 
-				entryObj.ReferenceID(itemRecord.QtyNeeded);
+				entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 				}
 			else
 				{
 				entryObj.ApplyCurrency(supplier.CurrencyID, true);
 				entryObj.ApplyPurchaseUOM(item, true);
 				entryObj.ItemTaxID = supplier.TaxExempt ? 0 : item.TaxID;
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item);
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 
-				if (b.Criteria.SupplierItem != null)
+				if (b.supplier.SupplierItem != null)
 					{
-					entryObj.OrderNumber = b.Criteria.SupplierItem.ReorderNumber;
-					entryObj.LocationID = entryObj.Item.StoreLocation + entryObj.Item.BinLocation;
+					entryObj.OrderNumber = b.supplier.SupplierItem.ReorderNumber;
+					entryObj.QuantityOnHand = entryObj.Item.QtyAvail + entryObj.Item.QtyCommitted;
 					}
 
-				entryObj.ActionType = ReqWkshActionType.NewOrder;
+				entryObj.ActType = ReqWkshActionType.New;
 
-				if (b.Criteria.IncludeOpenOrders)
+				if (b.Batch.IncludeOpenOrders)
 					{
 					DataRow openOrder = null;
 					DataRow[] orderRows = null;
@@ -740,32 +710,32 @@ internal class ReqWkshItemProcessor
 
 					if (openOrder != null)
 						{
-						entryObj.ReferenceOrderID = (int)openOrder["ID"];
+						entryObj.ReferenceID = (int)openOrder["ID"];
 						entryObj.ReferenceNumber = (string)openOrder["Number"];
-						entryObj.ActionType = ReqWkshActionType.AddToOrder;
+						entryObj.ActType = ReqWkshActionType.Modify;
 						}
 					}
 
 				// Adjust for Quantity Commited 
-				entryObj.ReferenceID(itemRecord.QtyNeeded);
+				entryObj.UpdateQuantity(itemRecord.QtyNeeded);
 				}
 			}
 
 		b.Entries.Save();
-		if (b.Headers.Add(entryObj) == 1 && b.Headers.Current.PurchaseOrderID != 0)
+		if (b.Headers.Add(entryObj) == 1 && b.Headers.Current.ReferenceID != 0)
 			{
 			boReqWksh.borReqHeader header = b.Headers.Current;
 			if (supplier != null)
 				{
-				header.MinOrderValue = supplier.MinOrderValue;
+				header.SupplierMinAmt = supplier.MinOrderValue;
 				}
 
-			boOrder order = b.OrderBuffer;
+			boOrder order = b.order;
 			order.Clear();
-			aoOrder.LoadOrder(order, header.PurchaseOrderID, b.BRule.CN);
+			aoOrder.LoadOrder(order, header.ReferenceID, b.BRule.CN);
 			if (order.SetCurrentRecord(0, boOrderEditMode.Order))
 				{
-				header.OrderTotal = order.Current.TotalAmtTax;
+				header.OrderAmount = order.Current.TotalAmtTax;
 				}
 			}
 
@@ -801,12 +771,12 @@ internal class ReqWkshItemProcessor
 		DataRow bestRow = null;
 		int supplierID = 0;
 
-		if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.LowestCost)
+		if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.LowerCost)
 			{
 			decimal bestUnitCost = default(decimal);
 			var supplierIDList = new ArrayList();
 
-			if (b.Criteria.IncludeOpenOrders)
+			if (b.Batch.IncludeOpenOrders)
 				{
 				DataRow[] openRows = null;
 				if (b.OpenOrders != null)
@@ -829,17 +799,14 @@ internal class ReqWkshItemProcessor
 						entryObj.SupplierID = rowSupplierID;
 						entryObj.CurrencyID = (int)openRow["CurrencyID"];
 						entryObj.ExchangeRate = (double)openRow["ExchangeRate"];
-						entryObj.UomID = (int)openRow["UOMID"];
-						entryObj.QtyPerUom = (double)openRow["QtyPerUOM"];
-						entryObj.UnitCost = (decimal)openRow["UnitCost"];
-						entryObj.LineDiscRate = (double)openRow["LineDiscRate"];
+						entryObj.UOMID = (int)openRow["UOMID"];
+						entryObj.QtyPerUOM = (double)openRow["QtyPerUOM"];
+						entryObj.iUnitCost = (decimal)openRow["UnitCost"];
+						entryObj.iLineDiscRate = (double)openRow["LineDiscRate"];
 						entryObj.ReferenceEntryID = (int)openRow["ReferenceEntryID"];
-						entryObj.Quantity = (double)openRow["Quantity"];
-						entryObj.Allocated = (int)openRow["AllocationID"] != 0;
-						b.Criteria.Reorder(entryObj.ActionType,
-							entryObj.SupplierID, entryObj.Quantity,
-							entryObj.ExchangeRate,
-							entryObj.Allocated, item);
+						entryObj.ReferenceQuantity = (double)openRow["Quantity"];
+						entryObj.FixedCost = (int)openRow["AllocationID"] != 0;
+						b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 						// Here the caller's order quantity drives the rounding, in place of the
 						// QtyNeeded adjustment used by the other two methods.
 						entryObj.RoundOrderQuantityAlt(orderQuantity);
@@ -872,10 +839,7 @@ internal class ReqWkshItemProcessor
 				entryObj.SupplierID = rowSupplierID;
 				entryObj.ApplyCurrency((int)supplierRow["CurrencyID"], false);
 				entryObj.ApplyPurchaseUOM(item, false);
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item);
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 				entryObj.RoundOrderQuantityAlt(orderQuantity);
 
 				decimal currentUnitCost = entryObj.UnitCostRms;
@@ -889,16 +853,16 @@ internal class ReqWkshItemProcessor
 			}
 		else
 			{
-			if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected)
+			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected)
 				{
-				supplierID = b.Criteria.SupplierID;
+				supplierID = b.Batch.SupplierID;
 				}
 			else
 				{
 				supplierID = item.SupplierID;
 				}
 
-			if (supplierID != 0 && b.Criteria.IncludeOpenOrders)
+			if (supplierID != 0 && b.Batch.IncludeOpenOrders)
 				{
 				DataRow[] openRows = null;
 				if (b.OpenOrders != null)
@@ -931,18 +895,15 @@ internal class ReqWkshItemProcessor
 		if (supplier == null || supplier.ID == 0)
 			{
 			entryObj.ApplyPurchaseUOM(item, true);
-			entryObj.ActionType = ReqWkshActionType.NewOrder;
-			b.Criteria.Reorder(entryObj.ActionType,
-				entryObj.SupplierID, entryObj.Quantity,
-				entryObj.ExchangeRate,
-				entryObj.Allocated, item);
+			entryObj.ActType = ReqWkshActionType.New;
+			b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 			entryObj.RoundOrderQuantityAlt(orderQuantity);
 			}
 		else
 			{
 			// This check is stricter than in the other methods: a chosen supplier must equal the
 			// item's own SupplierID, otherwise nothing is added.
-			if (b.Criteria.SupplierSelect == ReqWkshSupplierSelect.Selected
+			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected
 				&& item.SupplierID != supplierID)
 				{
 				return 0;
@@ -964,21 +925,18 @@ internal class ReqWkshItemProcessor
 				entryObj.Description = (string)bestRow["Description"];
 				entryObj.OrderNumber = (string)bestRow["OrderNumber"];
 				entryObj.ItemTaxID = (int)bestRow["ItemTaxID"];
-				entryObj.UomID = (int)bestRow["UOMID"];
-				entryObj.UomCode = b.BaseUOM[entryObj.UomID].Code;
-				entryObj.QtyPerUom = (double)bestRow["QtyPerUOM"];
-				entryObj.UnitCost = (decimal)bestRow["UnitCost"];
-				entryObj.LineDiscRate = (double)bestRow["LineDiscRate"];
-				entryObj.ReferenceOrderID = (int)bestRow["ReferenceID"];
+				entryObj.UOMID = (int)bestRow["UOMID"];
+				entryObj.UOMCode = b.BaseUOM[entryObj.UOMID].Code;
+				entryObj.QtyPerUOM = (double)bestRow["QtyPerUOM"];
+				entryObj.iUnitCost = (decimal)bestRow["UnitCost"];
+				entryObj.iLineDiscRate = (double)bestRow["LineDiscRate"];
+				entryObj.ReferenceID = (int)bestRow["ReferenceID"];
 				entryObj.ReferenceNumber = (string)bestRow["ReferenceNumber"];
 				entryObj.ReferenceEntryID = (int)bestRow["ReferenceEntryID"];
-				entryObj.Quantity = (double)bestRow["Quantity"];
-				entryObj.Allocated = (int)bestRow["AllocationID"] != 0;
-				entryObj.ActionType = ReqWkshActionType.ExistingOrder;
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item);
+				entryObj.ReferenceQuantity = (double)bestRow["Quantity"];
+				entryObj.FixedCost = (int)bestRow["AllocationID"] != 0;
+				entryObj.ActType = ReqWkshActionType.Add;
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 				entryObj.RoundOrderQuantityAlt(orderQuantity);
 				}
 			else
@@ -986,20 +944,17 @@ internal class ReqWkshItemProcessor
 				entryObj.ApplyCurrency(supplier.CurrencyID, true);
 				entryObj.ApplyPurchaseUOM(item, true);
 				entryObj.ItemTaxID = supplier.TaxExempt ? 0 : item.TaxID;
-				b.Criteria.Reorder(entryObj.ActionType,
-					entryObj.SupplierID, entryObj.Quantity,
-					entryObj.ExchangeRate,
-					entryObj.Allocated, item);
+				b.supplier.Initialize(entryObj.ItemID, entryObj.SupplierID, entryObj.CurrencyID, entryObj.ExchangeRate, entryObj.OrderDate, item);
 
-				// Unlike the other two methods, LocationID is not set here.
-				if (b.Criteria.SupplierItem != null)
+				// Unlike the other two methods, QuantityOnHand is not set here.
+				if (b.supplier.SupplierItem != null)
 					{
-					entryObj.OrderNumber = b.Criteria.SupplierItem.ReorderNumber;
+					entryObj.OrderNumber = b.supplier.SupplierItem.ReorderNumber;
 					}
 
-				entryObj.ActionType = ReqWkshActionType.NewOrder;
+				entryObj.ActType = ReqWkshActionType.New;
 
-				if (b.Criteria.IncludeOpenOrders)
+				if (b.Batch.IncludeOpenOrders)
 					{
 					DataRow openOrder = null;
 					DataRow[] orderRows = null;
@@ -1022,9 +977,9 @@ internal class ReqWkshItemProcessor
 
 					if (openOrder != null)
 						{
-						entryObj.ReferenceOrderID = (int)openOrder["ID"];
+						entryObj.ReferenceID = (int)openOrder["ID"];
 						entryObj.ReferenceNumber = (string)openOrder["Number"];
-						entryObj.ActionType = ReqWkshActionType.AddToOrder;
+						entryObj.ActType = ReqWkshActionType.Modify;
 						}
 					}
 
@@ -1035,20 +990,20 @@ internal class ReqWkshItemProcessor
 			}
 
 		b.Entries.Save();
-		if (b.Headers.Add(entryObj) == 1 && b.Headers.Current.PurchaseOrderID != 0)
+		if (b.Headers.Add(entryObj) == 1 && b.Headers.Current.ReferenceID != 0)
 			{
 			boReqWksh.borReqHeader header = b.Headers.Current;
 			if (supplier != null)
 				{
-				header.MinOrderValue = supplier.MinOrderValue;
+				header.SupplierMinAmt = supplier.MinOrderValue;
 				}
 
-			boOrder order = b.OrderBuffer;
+			boOrder order = b.order;
 			order.Clear();
-			aoOrder.LoadOrder(order, header.PurchaseOrderID, b.BRule.CN);
+			aoOrder.LoadOrder(order, header.ReferenceID, b.BRule.CN);
 			if (order.SetCurrentRecord(0, boOrderEditMode.Order))
 				{
-				header.OrderTotal = order.Current.TotalAmtTax;
+				header.OrderAmount = order.Current.TotalAmtTax;
 				}
 			}
 

@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using System.Linq;
+using MELDADEX.POP.DB;
 using MELDADEX.RMSPOP.Common;
 using MELDADEX.RMSPOP.DB;
 using Xunit;
@@ -54,6 +56,119 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(3, ws.Suppliers.Count);
             Assert.Throws<ValidationException>(() => ws.AddSupplier(w1));
             Assert.False(ws.AddSupplier(plain + 100));
+        }
+
+        /// <summary>Units EA and BOX; an item bought by the box of 6 (item cost 2.00) from its primary supplier.</summary>
+        private int Item(string code, int supplierId, int box, double stock, bool doNotOrder = false) {
+            int id = Insert($"INSERT INTO Item (ItemLookupCode, Description, SupplierID, Cost, Quantity, ReorderPoint, DoNotOrder) VALUES ('{code}', 'Item {code}', {supplierId}, 2, {stock}, 5, {(doNotOrder ? 1 : 0)})");
+            SqlServerFixture.Exec(cs, $"INSERT INTO POA_Item (ID, UnitOfMeasure, PurchaseUOM, PurchUOMID1, PurchQtyUOM1) VALUES ({id}, {box - 1}, 1, {box}, 6)");
+            return id;
+        }
+
+        private int Uoms() {
+            object box = SqlServerFixture.Exec(cs, "SELECT ID FROM POA_UOM WHERE Code = 'BOX'");
+            if (box != null) return (int)box;
+            Insert("INSERT INTO POA_UOM (Code, Name) VALUES ('EA', 'Each')");
+            return Insert("INSERT INTO POA_UOM (Code, Name) VALUES ('BOX', 'Box of 6')");
+        }
+
+        private static recItemStatExt Need(int id, string code, double qty) {
+            return new recItemStatExt { ID = id, ItemLookupCode = code, Description = "Item " + code, QtyNeeded = qty, QtyStock = 4, QtyCommitted = 1, LastUpdated = DateTime.Today };
+        }
+
+        [Fact]
+        public void J37_RequisitionWorksheet() {
+            int box = Uoms();
+            int sup = Supplier("RQ1", 0, 100);
+            int a = Item("RQA", sup, box, 4), b = Item("RQB", sup, box, 0);
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, ReorderNumber, MasterPackQuantity, MinimumOrder, Cost) VALUES ({a}, {sup}, 'R-A', 12, 10, 1.5)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, ReorderNumber, Cost) VALUES ({b}, {sup}, 'R-B', 0.5)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+
+            boReqWksh ws = br.Activator.CreateReqWksh();
+            br.OpenConnection();   // as the worksheet's driver does around its items
+            var batch = new bohReqBatch(new DateTime(2026, 3, 2), ReqWkshItemSelect.ReOrder, ReqWkshSupplierSelect.All_Suppliers, null);
+            ws.Init(batch);
+            Assert.StartsWith("Order Date: ", ws.Caption);
+            Assert.EndsWith("; Method: Reorder information; Supplier: Primary", ws.Caption);
+
+            // 7 needed: raised to the minimum 10, to a master pack of 12, then 2 boxes of 6 at 6 x 1.50.
+            int ea = ws.AddItem(Need(a, "RQA", 7), false);
+            int eb = ws.AddItem(Need(b, "RQB", 4), false);
+            Assert.True(ea < 0 && eb < 0 && ea != eb);
+            DataRow row = ws.Storage.Tables["ReqEntry"].Rows.Find(ea);
+            Assert.Equal(2d, row["Quantity"]);
+            Assert.Equal("BOX", row["UOMCode"]);
+            Assert.Equal(9m, row["UnitCost"]);
+            Assert.Equal(18m, row["ExtendedCost"]);
+            Assert.Equal("R-A", row["OrderNumber"]);
+            Assert.Equal(sup, row["SupplierID"]);
+            Assert.Equal((int)ReqWkshActionType.New, row["ActType"]);
+            Assert.Equal(4d, row["QuantityOnHand"]);
+            Assert.True(ws.Entries.Load(ea));
+            Assert.Equal(1.5m, ws.Entries.Current.UnitCostRms);
+            Assert.Equal(5d, ws.Entries.Current.ReorderPoint);
+            Assert.True(ws.Items.Load(a));
+            Assert.Equal(12d, ws.Storage.Tables["ReqItem"].Rows.Find(a)["QtyOrder"]);
+
+            // Both lines go under one header for the supplier: 18.00 + 1 box of 3.00.
+            Assert.Equal(1, ws.Headers.Count);
+            DataRow header = ws.Storage.Tables["ReqHeader"].Rows[0];
+            Assert.Equal(21m, header["TotalAmount"]);
+            Assert.Equal("RQ1", header["SupplierCode"]);
+
+            // Review: quantity, cost and discount follow into the line, item and header totals.
+            boReqWksh.borReqEntry e = ws.Entries.Current;
+            e.SetQuantity(3);
+            e.SetUnitCost(8);
+            e.SetLineDiscRate(10);
+            Assert.Equal(7.2m, e.UnitAmount);
+            Assert.Equal(21.6m, row["ExtendedCost"]);
+            Assert.Equal(18d, ws.Storage.Tables["ReqItem"].Rows.Find(a)["QtyOrder"]);
+            Assert.Equal(24.6m, header["TotalAmount"]);
+            Assert.Throws<ValidationException>(() => e.SetQuantity(-1));
+
+            // Accepting one line of two leaves the header mixed; the header then accepts both.
+            e.ToggleAccepted();
+            Assert.True(e.Accepted);
+            Assert.Equal(DBNull.Value, header["Accepted"]);
+            Assert.True(ws.Headers.Load((int)header["ID"]));
+            ws.Headers.Current.ToggleAccepted();
+            Assert.True((bool)header["Accepted"]);
+            Assert.True((bool)ws.Storage.Tables["ReqEntry"].Rows.Find(eb)["Accepted"]);
+            e.ToggleAccepted();
+            Assert.False(e.Accepted);
+            Assert.Equal(DBNull.Value, header["Accepted"]);
+
+            Assert.True(ws.Entries.Delete());
+            Assert.Equal(0d, ws.Storage.Tables["ReqItem"].Rows.Find(a)["QtyOrder"]);
+        }
+
+        [Fact]
+        public void RequisitionSupplierChoice() {
+            int box = Uoms();
+            int s1 = Supplier("RS1", 0, 0), s2 = Supplier("RS2", 0, 0), s3 = Supplier("RS3", 0, 0);
+            int item = Item("RSA", s1, box, 0);
+            int blocked = Item("RSB", s1, box, 0, doNotOrder: true);
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({item}, {s1}, 1.5)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({item}, {s2}, 1.2)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boReqWksh ws = br.Activator.CreateReqWksh();
+            br.OpenConnection();   // as the worksheet's driver does around its items
+
+            // Lowest cost: the second supplier's 1.20 wins over the primary's 1.50.
+            ws.Init(new bohReqBatch(DateTime.Today, ReqWkshItemSelect.Selected, ReqWkshSupplierSelect.LowerCost, null));
+            int id = ws.AddItem(Need(item, "RSA", 6), false);
+            Assert.Equal(s2, ws.Storage.Tables["ReqEntry"].Rows.Find(id)["SupplierID"]);
+            Assert.Equal(7.2m, ws.Storage.Tables["ReqEntry"].Rows.Find(id)["UnitCost"]);
+
+            // A chosen supplier that does not supply the item, and a do-not-order item, add nothing.
+            var chosen = new bohReqBatch(DateTime.Today, ReqWkshItemSelect.Selected, ReqWkshSupplierSelect.Specify_Supplier, null) { SupplierID = s3 };
+            ws.Init(chosen);
+            Assert.Equal(0, ws.AddItem(Need(item, "RSA", 6), false));
+            ws.Init(new bohReqBatch(DateTime.Today));
+            Assert.Equal(0, ws.AddItem(Need(blocked, "RSB", 6), false));
+            Assert.NotEqual(0, ws.AddItem(Need(blocked, "RSB", 6), true));
         }
     }
 }

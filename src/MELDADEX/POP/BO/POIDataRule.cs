@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using MELDADEX.POP.Common;
 using MELDADEX.RMSPOP.Common;
 using System.Data.SqlClient;
@@ -93,6 +95,18 @@ namespace MELDADEX.POP.BO {
                 }
             }
             return rec;
+        }
+
+        /// <summary>The suppliers that supply the item: its own (supplierID) and those of its SupplierList rows.</summary>
+        public int[] GetItemForSelectedSupplier(int itemID, int supplierID) {
+            DataSet ds = SqlHelper.ExecuteDataset(((SessionRMS)this.brule.Session).ConnectionString, CommandType.Text,
+                "SELECT [SupplierID] FROM [SupplierList] WHERE [ItemID] = @ItemID", new SqlParameter("@ItemID", itemID));
+            List<int> ids = new List<int>();
+            if (supplierID != 0) ids.Add(supplierID);
+            foreach (DataRow row in ds.Tables[0].Rows) {
+                if (!ids.Contains((int)row["SupplierID"])) ids.Add((int)row["SupplierID"]);
+            }
+            return ids.ToArray();
         }
 
         public recSupplierPO GetSupplier(object Key, int Mode) {

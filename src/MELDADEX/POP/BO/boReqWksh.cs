@@ -85,6 +85,35 @@ namespace MELDADEX.POP.BO
 			reqBatch = new bohReqBatch(DateTime.Today);
 		}
 
+		/// <summary>
+		/// Open orders the added items may join: table 0 the order headers, table 1 their lines.
+		/// Null (or IncludeOpenOrders off) makes every line a new order.
+		/// </summary>
+		public DataSet OpenOrders { get; set; }
+
+		/// <summary>
+		/// Adds one needed item (ri.QtyNeeded) through ReqWkshItemProcessor and returns the new
+		/// entry's ID, or 0 when the item is skipped.
+		/// </summary>
+		public int AddItem(recItemStatExt ri, bool allowDoNotOrder)
+		{
+			return ReqWkshItemProcessor.ProcessReqWkshItemLoaded(this, ri, allowDoNotOrder);
+		}
+
+		public int AddItem(recItemStatExt ri, double qty)
+		{
+			return ReqWkshItemProcessor.ProcessReqWkshItemWithQty(this, ri, qty);
+		}
+
+		/// <summary>
+		/// Same, reading the item and its suppliers from itemData (tables Item, SupplierList,
+		/// SupplierPrimary) instead of the database.
+		/// </summary>
+		public int AddItem(recItemStatExt ri, bool allowDoNotOrder, DataSet itemData)
+		{
+			return ReqWkshItemProcessor.ProcessReqWkshItemWithOrders(this, ri, allowDoNotOrder, itemData);
+		}
+
 		internal void Copy(boReqWksh source)
 		{
 			Clear();
@@ -210,21 +239,21 @@ namespace MELDADEX.POP.BO
 			#endregion
 
 			#region RestockLevel
-			col = new DataColumn("RestockLevel", typeof(int), null, MappingType.Element);
+			col = new DataColumn("RestockLevel", typeof(double), null, MappingType.Element);
 			col.AllowDBNull = false;
 			col.DefaultValue = 0;
 			tbl.Columns.Add(col);
 			#endregion
 
 			#region ReorderPoint
-			col = new DataColumn("ReorderPoint", typeof(int), null, MappingType.Element);
+			col = new DataColumn("ReorderPoint", typeof(double), null, MappingType.Element);
 			col.AllowDBNull = false;
 			col.DefaultValue = 0;
 			tbl.Columns.Add(col);
 			#endregion
 
 			#region QuantityCommitted
-			col = new DataColumn("QuantityCommitted", typeof(int), null, MappingType.Element);
+			col = new DataColumn("QuantityCommitted", typeof(double), null, MappingType.Element);
 			col.AllowDBNull = false;
 			col.DefaultValue = 0;
 			tbl.Columns.Add(col);
@@ -425,6 +454,8 @@ namespace MELDADEX.POP.BO
 			col = new DataColumn("ItemID", typeof(int), null, MappingType.Element);
 			col.AllowDBNull = false;
 			tbl.Columns.Add(col);
+			// ItemID is the primary key, which Rows.Find in bocReqItems.Load relies on.
+			tbl.Constraints.Add(new UniqueConstraint("ReqItemKey", new DataColumn[1] { col }, true));
 			#endregion
 
 			#region StockLocationID
@@ -1493,7 +1524,7 @@ namespace MELDADEX.POP.BO
 
 			public void ToggleAccepted()
 			{
-				iAccepted = iAccepted;
+				iAccepted = !iAccepted;
 				iRaiseHeaderAccepted(0);
 			}
 
@@ -2190,10 +2221,11 @@ namespace MELDADEX.POP.BO
 				{
 					return true;
 				}
-				// Read before Delete, since a deleted row's current values can no longer be read.
+				// Taken off before Delete: a deleted row's values can no longer be read, and a new
+				// (Added) row is detached by Delete, which AddItemQuantity ignores.
 				double quantity = -current.QuantityBase;
-				current.Row.Delete();
 				current.AddItemQuantity(quantity);
+				current.Row.Delete();
 
 				current = null;
 				return true;

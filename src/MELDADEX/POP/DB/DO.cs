@@ -400,6 +400,16 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>
     public class doItem {
 
+        /// <summary>Tables[0]: SupplierID, CurrencyID of each SupplierList row of the item.</summary>
+        public DataSet GetItemSuppliers(int itemId, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand(@"SELECT SL.[SupplierID], S.[CurrencyID] FROM [SupplierList] SL
+                INNER JOIN [Supplier] S ON S.[ID] = SL.[SupplierID] WHERE SL.[ItemID] = @ItemID", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
+        }
+
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
             throw new NotImplementedException();
         }

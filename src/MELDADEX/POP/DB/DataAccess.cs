@@ -96,11 +96,20 @@ namespace MELDADEX.POP.DB {
 
             /// <summary>Adds the module's purchase fields (POA_Supplier) to an RMS supplier: a tax group marks it tax exempt.</summary>
             public void FillSupplierPurch(recSupplierPO rec, SqlConnection cn) {
-                SqlCommand cmd = new SqlCommand("SELECT [TaxGroupID] FROM [POA_Supplier] WHERE [ID] = @ID", cn);
+                SqlCommand cmd = new SqlCommand("SELECT * FROM [POA_Supplier] WHERE [ID] = @ID", cn);
                 cmd.Parameters.AddWithValue("@ID", rec.ID);
                 DataTable dt = new DataTable();
                 new SqlDataAdapter(cmd).Fill(dt);
                 rec.TaxExempt = dt.Rows.Count > 0 && (int)dt.Rows[0]["TaxGroupID"] != 0;
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.GroupID = (int)row["GroupID"];
+                    rec.PurchaserID = (int)row["PurchaserID"];
+                    rec.ShipViaID = (int)row["ShipViaID"];
+                    rec.PayTermID = (int)row["PayTermID"];
+                    rec.MinOrderValue = (decimal)row["MinOrderValue"];
+                    rec.Inactive = (bool)row["Inactive"];
+                }
             }
 
             public recCharge GetCharge(object key, int mode, bool inactive, SqlConnection cn) {

@@ -19,6 +19,8 @@ namespace MELDADEX.POP.DB {
             get { return Description; }
         }
 
+        public ItemChildReorder ChildReorder { get; set; }
+
         /// <summary>Base unit of measure (POA_UOM ID).</summary>
         public int UnitOfMeasure { get; set; }
 
@@ -51,6 +53,12 @@ namespace MELDADEX.POP.DB {
         }
 
         public bool TaxExempt { get; set; }
+        public int GroupID { get; set; }
+        public int PurchaserID { get; set; }
+        public int ShipViaID { get; set; }
+        public int PayTermID { get; set; }
+        public decimal MinOrderValue { get; set; }
+        public bool Inactive { get; set; }
     }
 
     /// <summary>An RMS SupplierList row with the supplier's currency.</summary>

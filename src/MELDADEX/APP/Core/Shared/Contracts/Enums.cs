@@ -147,6 +147,10 @@ namespace MELDADEX.APP.Core.Shared.Contracts {
         StockItem = 5
     }
 
+    /// <summary>How a matrix item's children are reordered (POA_Item.ChildReorder); only carried.</summary>
+    public enum ItemChildReorder {
+    }
+
     /// <summary>RMS Item.ItemType (smallint).</summary>
     public enum ItemType : short {
         Standard = 0,
