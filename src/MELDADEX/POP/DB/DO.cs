@@ -107,40 +107,123 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS PurchaseOrder and PurchaseOrderEntry (DbApp.DO.RmsOrder).</summary>
     public class doRmsOrder {
 
+        /// <summary>DataSet "Order" is PurchaseOrder, "OrderEntry" PurchaseOrderEntry; the DataSet's AddrTo is RMS's [To].</summary>
+        private static string ColumnName(DataColumn column) {
+            return column.Table.TableName == "Order" && column.ColumnName == "AddrTo" ? "To" : column.ColumnName;
+        }
+
+        private static string TableName(DataTable table) {
+            return table.TableName == "Order" ? "PurchaseOrder" : "PurchaseOrderEntry";
+        }
+
+        /// <summary>Replaces the DataSet's rows by the RMS order of that ID and its lines; the columns are those of the DataSet.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            DataTable order = ds.Tables["Order"];
+            DataTable entry = ds.Tables["OrderEntry"];
+            entry.Clear();
+            order.Clear();
+            Fill(order, "[ID] = @ID", id, cn, tr);
+            Fill(entry, "[PurchaseOrderID] = @ID ORDER BY [ID]", id, cn, tr);
         }
 
+        private static void Fill(DataTable table, string where, int id, SqlConnection cn, SqlTransaction tr) {
+            List<string> columns = new List<string>();
+            foreach (DataColumn column in table.Columns)
+                columns.Add(ColumnName(column) == column.ColumnName ? "[" + column.ColumnName + "]" : string.Format("[{0}] AS [{1}]", ColumnName(column), column.ColumnName));
+            SqlCommand cmd = new SqlCommand(string.Format("SELECT {0} FROM [{1}] WHERE {2}", string.Join(", ", columns), TableName(table), where), cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            new SqlDataAdapter(cmd).Fill(table);
+        }
+
+        /// <summary>
+        /// Writes the DataSet's changes: deleted lines and orders first, then orders and their lines. A new row takes the
+        /// identity given to it, and a new order's ID goes on to its lines (the DataSet's relation cascades it).
+        /// </summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            DataTable order = ds.Tables["Order"];
+            DataTable entry = ds.Tables["OrderEntry"];
+            foreach (DataTable table in new DataTable[] { entry, order })
+                foreach (DataRow row in table.Select(null, null, DataViewRowState.Deleted)) {
+                    SqlCommand cmd = new SqlCommand(string.Format("DELETE FROM [{0}] WHERE [ID] = @ID", TableName(table)), cn, tr);
+                    cmd.Parameters.AddWithValue("@ID", row["ID", DataRowVersion.Original]);
+                    cmd.ExecuteNonQuery();
+                    row.AcceptChanges();
+                }
+            foreach (DataTable table in new DataTable[] { order, entry })
+                foreach (DataRow row in table.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent)) {
+                    List<string> names = new List<string>();
+                    List<string> values = new List<string>();
+                    List<string> sets = new List<string>();
+                    SqlCommand cmd = new SqlCommand();
+                    cmd.Connection = cn;
+                    cmd.Transaction = tr;
+                    foreach (DataColumn column in table.Columns) {
+                        if (column.ColumnName == "ID")
+                            continue;
+                        names.Add("[" + ColumnName(column) + "]");
+                        values.Add("@" + column.ColumnName);
+                        sets.Add(string.Format("[{0}] = @{1}", ColumnName(column), column.ColumnName));
+                        cmd.Parameters.AddWithValue("@" + column.ColumnName, row[column]);
+                    }
+                    if (row.RowState == DataRowState.Added) {
+                        cmd.CommandText = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2}); SELECT CAST(SCOPE_IDENTITY() AS int)",
+                            TableName(table), string.Join(", ", names), string.Join(", ", values));
+                        int newId = Convert.ToInt32(cmd.ExecuteScalar());
+                        DataColumn idColumn = table.Columns["ID"];
+                        idColumn.ReadOnly = false;
+                        row["ID"] = newId;
+                        idColumn.ReadOnly = true;
+                    }
+                    else {
+                        cmd.CommandText = string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @ID", TableName(table), string.Join(", ", sets));
+                        cmd.Parameters.AddWithValue("@ID", row["ID"]);
+                        cmd.ExecuteNonQuery();
+                    }
+                    row.AcceptChanges();
+                }
         }
 
+        /// <summary>Deletes the RMS order and its lines.</summary>
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("DELETE FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID; DELETE FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Records the RMS order's LastUpdated as taken over by the module (POD_OrderUpdateHistory), so that only later RMS changes are synced.</summary>
         public void UpdatePOD_OrderUpdateHistory(SqlConnection cn, int rmsId, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderUpdateHistory] WHERE [RmsID] = @RmsID;
+                INSERT INTO [POD_OrderUpdateHistory] ([RmsID], [LastUpdated]) SELECT [ID], [LastUpdated] FROM [PurchaseOrder] WHERE [ID] = @RmsID", cn, tr);
+            cmd.Parameters.AddWithValue("@RmsID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateItemQtyCommited(SqlTransaction tr, double delta, int itemId) {
-            throw new NotImplementedException();
+            SqlHelper.ExecuteNonQuery(tr, CommandType.Text, "UPDATE [Item] SET [QuantityCommitted] = [QuantityCommitted] + @Delta WHERE [ID] = @ItemID",
+                new SqlParameter("@Delta", delta), new SqlParameter("@ItemID", itemId));
         }
 
+        /// <summary>The RMS order's OriginPOID (0: none yet).</summary>
         public int SelectOrderDetails(SqlTransaction tr, int rmsId) {
-            throw new NotImplementedException();
+            object value = SqlHelper.ExecuteScalar(tr, CommandType.Text, "SELECT [OriginPOID] FROM [PurchaseOrder] WHERE [ID] = @ID", new SqlParameter("@ID", rmsId));
+            return value == null || value == DBNull.Value ? 0 : Convert.ToInt32(value);
         }
 
         public void UpdatePrigianPoid(SqlTransaction tr, int originId, int rmsId) {
-            throw new NotImplementedException();
+            SqlHelper.ExecuteNonQuery(tr, CommandType.Text, "UPDATE [PurchaseOrder] SET [OriginPOID] = @OriginPOID WHERE [ID] = @ID",
+                new SqlParameter("@OriginPOID", originId), new SqlParameter("@ID", rmsId));
         }
 
         public void AddSerial(recInventoryTransfer rec, SqlTransaction tr) {
             throw new NotImplementedException();
         }
 
-        public void UpdateLatsuPdated(SqlConnection cn, int orderId, DateTime lastUpdated) {
-            throw new NotImplementedException();
+        /// <summary>Puts back the RMS order's LastUpdated (a module save rewrote it).</summary>
+        public void UpdateLatsuPdated(SqlConnection cn, int rmsId, DateTime lastUpdated) {
+            SqlCommand cmd = new SqlCommand("UPDATE [PurchaseOrder] SET [LastUpdated] = @LastUpdated WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.ExecuteNonQuery();
         }
     }
 

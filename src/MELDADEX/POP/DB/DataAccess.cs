@@ -188,60 +188,167 @@ namespace MELDADEX.POP.DB {
                 throw new NotImplementedException();
             }
 
+            /// <summary>The matrix class (ItemClass.ID) an item belongs to, or 0. A null connection opens one of the session.</summary>
             public int MatrixFindClassID(SqlConnection cn, int itemId) {
-                throw new NotImplementedException();
+                const string sql = "SELECT [ItemClassID] FROM [ItemClassComponent] WHERE [ItemID] = @ItemID";
+                object id = cn == null
+                    ? MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar(owner.session.ConnectionString, CommandType.Text, sql, new SqlParameter("@ItemID", itemId))
+                    : MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar(cn, CommandType.Text, sql, new SqlParameter("@ItemID", itemId));
+                return id == null || id == DBNull.Value ? 0 : Convert.ToInt32(id);
             }
 
+            /// <summary>The ID of a dimension title of the advanced matrix (POA_MatrixTitle), or 0.</summary>
             public int MatrixFindTitleID(SqlConnection cn, string title) {
-                throw new NotImplementedException();
+                object id = MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar(cn, CommandType.Text, "SELECT [ID] FROM [POA_MatrixTitle] WHERE [Title] = @Title",
+                    new SqlParameter("@Title", title ?? string.Empty));
+                return id == null || id == DBNull.Value ? 0 : Convert.ToInt32(id);
             }
 
+            /// <summary>"Detail": the details of one dimension (1-3) of a class, in the order its components were added; repeats included.</summary>
             public DataSet MatrixListDetail(SqlConnection cn, int classId, int dimension) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(string.Format("SELECT [Detail{0}] AS [Detail] FROM [ItemClassComponent] WHERE [ItemClassID] = @ClassID ORDER BY [ID]", dimension), cn);
+                cmd.Parameters.AddWithValue("@ClassID", classId);
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
             }
 
+            /// <summary>
+            /// "Detail": the details of one dimension (1-3) of a class in the order of its title's list (POA_MatrixDetail),
+            /// those the class uses only, then the class's details the list lacks, in the order the components were added.
+            /// </summary>
             public DataSet MatrixListDetail(SqlConnection cn, int classId, int titleId, int dimension) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(string.Format(@"SELECT [Detail] FROM (
+                    SELECT D.[Detail], 0 AS [Part], D.[SortOrder] AS [Seq] FROM [POA_MatrixDetail] D WHERE D.[TitleID] = @TitleID
+                        AND EXISTS (SELECT 1 FROM [ItemClassComponent] C WHERE C.[ItemClassID] = @ClassID AND C.[Detail{0}] = D.[Detail])
+                    UNION ALL
+                    SELECT C.[Detail{0}], 1, C.[ID] FROM [ItemClassComponent] C WHERE C.[ItemClassID] = @ClassID) X
+                    ORDER BY [Part], [Seq]", dimension), cn);
+                cmd.Parameters.AddWithValue("@ClassID", classId);
+                cmd.Parameters.AddWithValue("@TitleID", titleId);
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
             }
 
+            /// <summary>The items of a class: ItemID, Detail1..3, ItemLookupCode, Description, Cost, Price, Quantity (in stock).</summary>
             public DataSet MatrixListItem(SqlConnection cn, int classId) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(@"SELECT C.[ItemID], C.[Detail1], C.[Detail2], C.[Detail3], I.[ItemLookupCode], I.[Description], I.[Cost], I.[Price], I.[Quantity]
+                    FROM [ItemClassComponent] C INNER JOIN [Item] I ON I.[ID] = C.[ItemID] WHERE C.[ItemClassID] = @ClassID ORDER BY C.[ID]", cn);
+                cmd.Parameters.AddWithValue("@ClassID", classId);
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
             }
 
+            /// <summary>The matrix classes whose items are on the order's item lines (EntryType 1, LineType 0).</summary>
             public int[] MatrixListOrderClass(int orderId) {
-                throw new NotImplementedException();
+                DataSet ds = MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(owner.session.ConnectionString, CommandType.Text,
+                    @"SELECT DISTINCT C.[ItemClassID] FROM [POD_OrderEntry] E INNER JOIN [ItemClassComponent] C ON C.[ItemID] = E.[EntryID]
+                    WHERE E.[OrderID] = @OrderID AND E.[LineType] = 0 AND E.[EntryType] = 1 ORDER BY C.[ItemClassID]", new SqlParameter("@OrderID", orderId));
+                int[] classes = new int[ds.Tables[0].Rows.Count];
+                for (int i = 0; i < classes.Length; i++)
+                    classes[i] = (int)ds.Tables[0].Rows[i][0];
+                return classes;
             }
 
+            /// <summary>
+            /// ID, PONumber: the RMS orders that no module order is linked to yet (POD_Order.RmsID), fully received ones
+            /// (status RecvPOStatus.Complete: no line short of its ordered quantity) or open ones (RecvPOStatus.Open).
+            /// </summary>
             public DataSet RmsOrderImportList(SqlConnection cn, int status) {
-                throw new NotImplementedException();
+                return RmsOrderList(cn, @"SELECT PO.[ID], PO.[PONumber] FROM [PurchaseOrder] PO
+                    WHERE NOT EXISTS (SELECT 1 FROM [POD_Order] O WHERE O.[RmsID] = PO.[ID])
+                    AND (CASE WHEN EXISTS (SELECT 1 FROM [PurchaseOrderEntry] E WHERE E.[PurchaseOrderID] = PO.[ID] AND E.[QuantityReceivedToDate] < E.[QuantityOrdered])
+                        THEN 0 ELSE 1 END) = @Status
+                    ORDER BY PO.[ID]", new SqlParameter("@Status", status));
             }
 
+            /// <summary>ID, PONumber: the RMS orders of those POType values that no module order is linked to yet.</summary>
             public DataSet RmsOrderImportListForPOTypes(SqlConnection cn, int[] poTypes) {
-                throw new NotImplementedException();
+                List<string> names = new List<string>();
+                List<SqlParameter> values = new List<SqlParameter>();
+                for (int i = 0; i < poTypes.Length; i++) {
+                    names.Add("@POType" + i);
+                    values.Add(new SqlParameter("@POType" + i, poTypes[i]));
+                }
+                return RmsOrderList(cn, string.Format(@"SELECT PO.[ID], PO.[PONumber] FROM [PurchaseOrder] PO
+                    WHERE PO.[POType] IN ({0}) AND NOT EXISTS (SELECT 1 FROM [POD_Order] O WHERE O.[RmsID] = PO.[ID])
+                    ORDER BY PO.[ID]", names.Count == 0 ? "NULL" : string.Join(", ", names)), values.ToArray());
             }
 
+            /// <summary>ID, PONumber, RMSID: the module orders with a line whose received quantity differs from its RMS line's.</summary>
             public DataSet RmsOrderUpdateList(SqlConnection cn) {
-                throw new NotImplementedException();
+                return RmsOrderList(cn, @"SELECT O.[ID], O.[Number] AS [PONumber], O.[RmsID] AS [RMSID] FROM [POD_Order] O
+                    WHERE O.[RmsID] <> 0 AND EXISTS (SELECT 1 FROM [POD_OrderEntry] E INNER JOIN [PurchaseOrderEntry] PE ON PE.[ID] = E.[RmsID]
+                        WHERE E.[OrderID] = O.[ID] AND E.[QtyReceived] <> PE.[QuantityReceivedToDate])
+                    ORDER BY O.[ID]");
             }
 
+            /// <summary>ID, Number: the module orders whose RMS order no longer exists.</summary>
             public DataSet RmsOrderDeleteList(SqlConnection cn) {
-                throw new NotImplementedException();
+                return RmsOrderList(cn, @"SELECT O.[ID], O.[Number] FROM [POD_Order] O
+                    WHERE O.[RmsID] <> 0 AND NOT EXISTS (SELECT 1 FROM [PurchaseOrder] PO WHERE PO.[ID] = O.[RmsID])
+                    ORDER BY O.[ID]");
             }
 
+            /// <summary>
+            /// ID (the RMS order), OrderID (the module order), PONumber: the linked orders that changed in RMS (the order or
+            /// one of its lines) since the module last took them over (POD_OrderUpdateHistory).
+            /// </summary>
             public DataSet GetOrdersForUpdate(SqlConnection cn) {
-                throw new NotImplementedException();
+                return RmsOrderList(cn, @"SELECT PO.[ID], O.[ID] AS [OrderID], PO.[PONumber] FROM [PurchaseOrder] PO
+                    INNER JOIN [POD_Order] O ON O.[RmsID] = PO.[ID] INNER JOIN [POD_OrderUpdateHistory] H ON H.[RmsID] = PO.[ID]
+                    WHERE PO.[LastUpdated] > H.[LastUpdated]
+                    OR EXISTS (SELECT 1 FROM [PurchaseOrderEntry] E WHERE E.[PurchaseOrderID] = PO.[ID] AND E.[LastUpdated] > H.[LastUpdated])
+                    ORDER BY PO.[ID]");
             }
 
-            public void DeleteUnLinkedEntries(SqlConnection cn, int rmsId) {
-                throw new NotImplementedException();
+            /// <summary>Deletes the module order's lines whose RMS line (RmsID) no longer exists.</summary>
+            public void DeleteUnLinkedEntries(SqlConnection cn, int orderId) {
+                RmsOrderExec(cn, @"DELETE FROM [POD_OrderEntry] WHERE [OrderID] = @OrderID AND [RmsID] <> 0
+                    AND NOT EXISTS (SELECT 1 FROM [PurchaseOrderEntry] PE WHERE PE.[ID] = [POD_OrderEntry].[RmsID])", new SqlParameter("@OrderID", orderId));
             }
 
-            public void MarkOrderLastUpdated(SqlConnection cn, int orderId) {
-                throw new NotImplementedException();
+            /// <summary>Brings the RMS order's LastUpdated up to that of its latest changed line.</summary>
+            public void MarkOrderLastUpdated(SqlConnection cn, int rmsId) {
+                RmsOrderExec(cn, @"UPDATE [PurchaseOrder] SET [LastUpdated] = (SELECT MAX(E.[LastUpdated]) FROM [PurchaseOrderEntry] E WHERE E.[PurchaseOrderID] = @ID)
+                    WHERE [ID] = @ID AND EXISTS (SELECT 1 FROM [PurchaseOrderEntry] E WHERE E.[PurchaseOrderID] = @ID AND E.[LastUpdated] > [PurchaseOrder].[LastUpdated])",
+                    new SqlParameter("@ID", rmsId));
             }
 
+            /// <summary>Gives every linked order without an update history row one at its RMS order's LastUpdated, so the next run syncs later changes.</summary>
             public void PrepareUpdateOrderHistory(SqlConnection cn) {
-                throw new NotImplementedException();
+                RmsOrderExec(cn, @"INSERT INTO [POD_OrderUpdateHistory] ([RmsID], [LastUpdated])
+                    SELECT PO.[ID], PO.[LastUpdated] FROM [PurchaseOrder] PO INNER JOIN [POD_Order] O ON O.[RmsID] = PO.[ID]
+                    WHERE NOT EXISTS (SELECT 1 FROM [POD_OrderUpdateHistory] H WHERE H.[RmsID] = PO.[ID])");
+            }
+
+            /// <summary>The sync jobs hand over BRule.CN, which may be null or closed: then the session's connection string serves.</summary>
+            private DataSet RmsOrderList(SqlConnection cn, string sql, params SqlParameter[] parameters) {
+                if (cn == null)
+                    return MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(owner.session.ConnectionString, CommandType.Text, sql, parameters);
+                SqlCommand cmd = new SqlCommand(sql, cn);
+                cmd.Parameters.AddRange(parameters);
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
+            }
+
+            private void RmsOrderExec(SqlConnection cn, string sql, params SqlParameter[] parameters) {
+                bool own = cn == null || cn.State != ConnectionState.Open;
+                SqlConnection connection = own ? new SqlConnection(owner.session.ConnectionString) : cn;
+                try {
+                    if (own)
+                        connection.Open();
+                    SqlCommand cmd = new SqlCommand(sql, connection);
+                    cmd.Parameters.AddRange(parameters);
+                    cmd.ExecuteNonQuery();
+                }
+                finally {
+                    if (own)
+                        connection.Dispose();
+                }
             }
         }
 

@@ -118,6 +118,19 @@ CREATE TABLE [dbo].[POH_ReqWksh] (
     [BatchID] int NOT NULL DEFAULT 0
 );
 GO
+-- Advanced matrix (POP_Config.AdvancedMatrix): the detail list of a dimension title (RMS ItemClass.Title1-3), in SortOrder.
+CREATE TABLE [dbo].[POA_MatrixTitle] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Title] nvarchar(20) NOT NULL UNIQUE
+);
+GO
+CREATE TABLE [dbo].[POA_MatrixDetail] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [TitleID] int NOT NULL,
+    [Detail] nvarchar(20) NOT NULL DEFAULT '',
+    [SortOrder] int NOT NULL DEFAULT 0
+);
+GO
 -- Purchase data of RMS items and suppliers: ID is Item.ID / Supplier.ID (PItem and PSupplier in the DataSets).
 -- UnitOfMeasure and PurchUOMID1-3 are POA_UOM IDs; PurchaseUOM is the default slot (0 = base unit, 1-3).
 CREATE TABLE [dbo].[POA_Item] (

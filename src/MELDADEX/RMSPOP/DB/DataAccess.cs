@@ -197,12 +197,34 @@ namespace MELDADEX.RMSPOP.DB {
                 throw new NotImplementedException();
             }
 
+            /// <summary>The matrix or kit class of that ID; ID 0 when not found.</summary>
             public recItemClass GetItemClass(int id) {
-                throw new NotImplementedException();
+                return GetItemClass(id, 0, null);
             }
 
+            /// <summary>The class by ID (mode 0) or by lookup code (any other mode); ID 0 when not found. A null connection opens one of the session.</summary>
             public recItemClass GetItemClass(object key, int mode, SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand(mode == 0 ? "SELECT * FROM [ItemClass] WHERE [ID] = @Key" : "SELECT * FROM [ItemClass] WHERE [ItemLookupCode] = @Key",
+                    cn ?? new SqlConnection(owner.Session.ConnectionString));
+                cmd.Parameters.AddWithValue("@Key", mode == 0 ? (object)Convert.ToInt32(key) : Convert.ToString(key));
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                if (cn == null)
+                    cmd.Connection.Dispose();
+
+                recItemClass rec = new recItemClass();
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.ID = (int)row["ID"];
+                    rec.ItemLookupCode = (string)row["ItemLookupCode"];
+                    rec.Description = (string)row["Description"];
+                    rec.ClassType = (ItemClassType)(short)row["ClassType"];
+                    rec.Dimensions = (short)row["Dimensions"];
+                    rec.Title1 = (string)row["Title1"];
+                    rec.Title2 = (string)row["Title2"];
+                    rec.Title3 = (string)row["Title3"];
+                }
+                return rec;
             }
         }
 
