@@ -32,11 +32,15 @@ namespace MELDADEX.POP.BO.Tests {
             return line;
         }
 
+        private int ItemId(string code) {
+            return (int)SqlServerFixture.Exec(cs, "SELECT ID FROM Item WHERE ItemLookupCode = '" + code + "'");
+        }
+
         private static boOrder NewOrder(BusinessRule br, string supplierCode) {
             boOrder order = br.Activator.CreateOrder();
             order.ConfirmAction += (s, e) => e.Result = e.Number == "IE-DI" ? DialogResult.Yes : DialogResult.OK;
             Assert.True(order.Init(PurchaseOrderType.StandardOrder));
-            order.Current.SetSupplierCode(supplierCode);
+            if (supplierCode != null) order.Current.SetSupplierCode(supplierCode);
             return order;
         }
 
@@ -47,29 +51,30 @@ namespace MELDADEX.POP.BO.Tests {
                 "INSERT INTO Supplier (Code, SupplierName) VALUES ('SL', 'Local'); INSERT INTO Supplier (Code, SupplierName, CurrencyID) VALUES ('SF', 'Foreign', 1);" +
                 "INSERT INTO POA_Supplier (ID) VALUES (1); INSERT INTO POA_Supplier (ID) VALUES (2);" +
                 "INSERT INTO Item (ItemLookupCode, Description, Cost, DepartmentID) VALUES ('C1', 'Carried', 2.5, 1);" +
-                "INSERT INTO Item (ItemLookupCode, Description, Cost) VALUES ('C2', 'Not carried', 2.5);" +
-                "INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES (1, 1, 2.25, 1);" +
-                "INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES (1, 2, 2.25, 1);" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES (1, 1, 10, 2.0);" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES (1, 1, 24, 1.8);" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost, EndingDate) VALUES (1, 1, 5, 0.5, '2000-01-01');" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES (1, 2, 10, 1.5);" +
-                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES (1, 3, 1, 10, 10);" +
-                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES (1, 1, 1, 0, 5)");
+                "INSERT INTO Item (ItemLookupCode, Description, Cost) VALUES ('C2', 'Not carried', 2.5)");
+            int c1 = ItemId("C1"), c2 = ItemId("C2");
+            SqlServerFixture.Exec(cs, string.Format("INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({0}, 1, 2.25, 1);" +
+                "INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({0}, 2, 2.25, 1);" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, 1, 10, 2.0);" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, 1, 24, 1.8);" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost, EndingDate) VALUES ({0}, 1, 5, 0.5, '2000-01-01');" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, 2, 10, 1.5);" +
+                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES (1, 3, {0}, 10, 10);" +
+                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES (1, 1, 1, 0, 5)", c1));
             BusinessRule br = SqlServerFixture.LogOn(cs);
 
             // Local supplier: the supplier cost below the first break, then the break the quantity reaches;
             // an expired break is not in force; the item discount wins from its quantity, the department one below it.
             boOrder order = NewOrder(br, "SL");
-            var line = AddLine(order, 1, 5);
+            var line = AddLine(order, c1, 5);
             Assert.Equal(2.25m, line.UnitCost);
             Assert.Equal(5d, line.LineDiscRate);
-            Assert.Equal(2.00m, AddLine(order, 1, 12).UnitCost);
-            line = AddLine(order, 1, 30);
+            Assert.Equal(2.00m, AddLine(order, c1, 12).UnitCost);
+            line = AddLine(order, c1, 30);
             Assert.Equal(1.80m, line.UnitCost);
             Assert.Equal(10d, line.LineDiscRate);
             // An item the supplier does not carry takes the item cost, with no discount.
-            line = AddLine(order, 2, 1);
+            line = AddLine(order, c2, 1);
             Assert.Equal(2.50m, line.UnitCost);
             Assert.Equal(0d, line.LineDiscRate);
 
@@ -77,12 +82,69 @@ namespace MELDADEX.POP.BO.Tests {
             // local costs are converted and rounded to four digits (2.50 / 3 and 1.50 / 3).
             order = NewOrder(br, "SF");
             Assert.Equal(1, order.Current.CurrencyID);
-            Assert.Equal(6.75m, AddLine(order, 1, 1).UnitCost);
+            Assert.Equal(6.75m, AddLine(order, c1, 1).UnitCost);
             order.ViewInLocalCurrency = false;
-            Assert.Equal(2.25m, AddLine(order, 1, 1).UnitCost);
+            Assert.Equal(2.25m, AddLine(order, c1, 1).UnitCost);
             order.ViewInLocalCurrency = true;
-            Assert.Equal(0.50m, AddLine(order, 1, 10).UnitCost);
-            Assert.Equal(0.8333m, AddLine(order, 2, 1).UnitCost);
+            Assert.Equal(0.50m, AddLine(order, c1, 10).UnitCost);
+            Assert.Equal(0.8333m, AddLine(order, c2, 1).UnitCost);
+        }
+
+        [Fact]
+        public void J19_Taxes() {
+            // Sales tax 10 %, then 5 % on price plus that tax, over a minimum of 5 and capped at 20.
+            SqlServerFixture.Exec(cs, "INSERT INTO Tax (Code, Description, Percentage) VALUES ('ST', 'Sales', 10);" +
+                "INSERT INTO Tax (Code, Description, Percentage, IncludePreviousTax, ItemMinimum, ApplyOverMinimum, ItemMaximum) VALUES ('CT', 'Compound', 5, 1, 5, 1, 20);" +
+                "INSERT INTO ItemTax (Code, Description, TaxID01, TaxID02) VALUES ('G1', 'Group', 1, 2);" +
+                "INSERT INTO Item (ItemLookupCode, Description, Cost, TaxID) VALUES ('T1', 'Ten', 10, 1);" +
+                "INSERT INTO Item (ItemLookupCode, Description, Cost, TaxID) VALUES ('T2', 'Thirty', 30, 1);" +
+                "INSERT INTO Item (ItemLookupCode, Description, Cost, TaxID) VALUES ('T3', 'Four', 4, 1)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+
+            hoItemTax cache = br.Shared.ItemTax;
+            Assert.True(cache.Valid(1));
+            Assert.False(cache.Valid(2));
+            Assert.Equal(1, cache["G1"].ID);
+            Assert.Equal(new[] { "ST", "CT" }, Array.ConvertAll(cache[1].Taxes, t => t.Code));
+            Assert.Equal(10m, cache.TaxRate(1));
+
+            // Per unit: 10 -> 1.00 + 5 % of (11 - 5) = 0.30; 30 -> 3.00 + 5 % of 20 (33 - 5 capped) = 1.00; 4 -> 0.40, below the minimum.
+            boOrder order = NewOrder(br, null);
+            var ten = AddLine(order, ItemId("T1"), 3);
+            AddLine(order, ItemId("T2"), 1);
+            AddLine(order, ItemId("T3"), 1);
+            hoTaxCalculator calc = order.Current.TaxCalc;
+            Assert.Equal(64m, order.Current.TotalAmount);
+            Assert.Equal(8.30m, order.Current.TotalTax);
+            Assert.Equal(6.40m, calc[1].Amount);
+            Assert.Equal(1.90m, calc[2].Amount);
+            Assert.Equal(38m, calc[2].BaseAmt);
+
+            // 10 % off the order is spread over the lines and the taxes follow: 3 x (0.90 + 5 % of 4.90) + 2.70 + 1.00 + 0.36.
+            order.Current.SetInvDiscMode(InvoiceDiscountMode.Percentage);
+            order.Current.SetInvDiscValue(10);
+            Assert.Equal(6.40m, order.Current.InvDiscAmount);
+            Assert.Equal(57.60m, order.Current.TotalAmount);
+            Assert.Equal(27m, calc.GetEntry(ten.ID).LineAmount);
+            Assert.Equal(1.74m, calc[2].Amount);
+            Assert.Equal(7.50m, order.Current.TotalTax);
+
+            // Manual override of the compound tax, then back to the computed amount.
+            hoTaxEditor editor = cache.CreateTaxEditor();
+            editor.Load(calc);
+            horTaxEditEntry compound = null;
+            foreach (horTaxEditEntry e in editor.Entries) if (e.ID == 2) compound = e;
+            Assert.Equal(1.74m, compound.Amount);
+            compound.Amount = 2m;
+            Assert.True(compound.Manual);
+            editor.Save(calc);
+            order.Current.CalcTotalV2();
+            Assert.True(calc[2].Manual);
+            Assert.Equal(7.76m, order.Current.TotalTax);
+            compound.Manual = false;
+            editor.Save(calc);
+            order.Current.CalcTotalV2();
+            Assert.Equal(7.50m, order.Current.TotalTax);
         }
     }
 }
