@@ -12,33 +12,102 @@ namespace MELDADEX.POP.DB {
     /// <summary>Purchase orders: POD_Order, POD_OrderEntry and their serials (DbApp.DO.Order).</summary>
     public class doOrder {
 
+        private static readonly doTable orderTable = new doTable("POD_Order", true,
+            "StoreID", "LinkID", "RmsID", "LastUpdated", "DocType", "DocSource", "DocOption", "Number", "Status", "DelStatus", "InvStatus",
+            "AllocationID", "POType", "SupplierID", "SupplierTaxID", "DateCreated", "OrderDate", "RequiredDate", "DatePlaced", "LocationType",
+            "LocationID", "Reference", "AddrTo", "ShipToID", "ShipTo", "PurchaserID", "Requisitioner", "ShipViaID", "FOBPoint", "Freight",
+            "PayTermID", "CurrencyID", "ExchangeRate", "InvDiscMode", "InvDiscValue", "Comment", "ExternalDocNo", "SupplierDocNo",
+            "SupplierDelNo", "SupplierDelDate", "SupplierInvNo", "SupplierInvDate", "SupplierInvAmt", "PostingComment", "TotalAmount",
+            "TotalTax", "OtherStoreID");
+
+        private static readonly doTable entryTable = new doTable("POD_OrderEntry", true,
+            "OrderID", "LineType", "StoreID", "LinkID", "RmsID", "LastUpdated", "LineNumber", "DepartmentID", "CategoryID", "EntryType",
+            "EntryID", "ItemType", "OrderNumber", "Description", "UOMID", "Quantity", "QtyReceived", "QtyToReceive", "QtyInvoiced",
+            "QtyToInvoice", "QtyPerUOM", "MPQ", "UnitCost", "UnitAmount", "LineDiscRate", "BIDPrice", "UnitCostRMS", "ExtendedCost",
+            "ItemTaxID", "TaxRate", "LinkedEntryID", "ParentEntryID", "InventoryOfflineID", "Comment", "NewPrice");
+
+        private static readonly doTable serialTable = new doTable("POD_OrderSerial", true,
+            "EntryID", "SerialID", "StoreID", "SerialNumber1", "SerialNumber2", "SerialNumber3", "InventoryOfflineID", "DateCreated");
+
+        /// <summary>Fills Order (with the names of its supplier, purchaser, ship-via, pay term, currency and customer),
+        /// OrderEntry (with item, department, category, unit and tax codes and the item's stock figures; matrix header
+        /// lines left out when hideMatrixHeader) and SerialEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, bool hideMatrixHeader) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT O.*, S.[Code] AS [SupplierCode], S.[SupplierName], P.[Code] AS [PurchaserCode],
+                P.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName], T.[Code] AS [PayTermCode],
+                T.[Name] AS [PayTermName], C.[Code] AS [CurrencyCode], CU.[AccountNumber] AS [LocationCode]
+                FROM [POD_Order] O LEFT JOIN [Supplier] S ON S.[ID] = O.[SupplierID] LEFT JOIN [POA_Purchaser] P ON P.[ID] = O.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = O.[ShipViaID] LEFT JOIN [POA_PayTerm] T ON T.[ID] = O.[PayTermID]
+                LEFT JOIN [Currency] C ON C.[ID] = O.[CurrencyID] LEFT JOIN [Customer] CU ON CU.[ID] = O.[LocationID]
+                WHERE O.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Order"], cmd);
+
+            cmd = new SqlCommand(@"SELECT E.*, D.[Code] AS [DepartmentCode], D.[Name] AS [DepartmentName], CA.[Code] AS [CategoryCode],
+                CA.[Name] AS [CategoryName], CASE E.[EntryType] WHEN @Charge THEN CH.[Code] WHEN @Matrix THEN IC.[ItemLookupCode] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], I.[RestockLevel] AS [ItemRestockLevel], I.[ReorderPoint] AS [ItemReorderPoint],
+                I.[Quantity] AS [ItemQtyOnHand], I.[QuantityCommitted] AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
+                I.[SubDescription2], I.[SubDescription3], I.[Price], I.[Inactive]
+                FROM [POD_OrderEntry] E LEFT JOIN [Item] I ON I.[ID] = E.[EntryID] AND E.[EntryType] NOT IN (@Charge, @Matrix)
+                LEFT JOIN [POA_Charge] CH ON CH.[ID] = E.[EntryID] AND E.[EntryType] = @Charge
+                LEFT JOIN [ItemClass] IC ON IC.[ID] = E.[EntryID] AND E.[EntryType] = @Matrix
+                LEFT JOIN [Department] D ON D.[ID] = E.[DepartmentID] LEFT JOIN [Category] CA ON CA.[ID] = E.[CategoryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID] LEFT JOIN [ItemTax] X ON X.[ID] = E.[ItemTaxID]
+                WHERE E.[OrderID] = @ID AND (@HideMatrixHeader = 0 OR E.[EntryType] <> @Matrix)", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@Charge", (int)OrderEntryType.Charge);
+            cmd.Parameters.AddWithValue("@Matrix", (int)OrderEntryType.Matrix);
+            cmd.Parameters.AddWithValue("@HideMatrixHeader", hideMatrixHeader);
+            doTable.Fill(ds.Tables["OrderEntry"], cmd);
+
+            cmd = new SqlCommand(@"SELECT S.* FROM [POD_OrderSerial] S INNER JOIN [POD_OrderEntry] E ON E.[ID] = S.[EntryID]
+                WHERE E.[OrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["SerialEntry"], cmd);
         }
 
+        /// <summary>Inserts, updates and deletes the order, entry and serial rows; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable),
+                Tuple.Create("SerialEntry", serialTable));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderSerial] WHERE [EntryID] IN (SELECT [ID] FROM [POD_OrderEntry] WHERE [OrderID] = @ID);
+                DELETE FROM [POD_OrderEntry] WHERE [OrderID] = @ID; DELETE FROM [POD_Order] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>ID of the order with that number, or 0.</summary>
         public int CheckOrderNo(string number, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [POD_Order] WHERE [Number] = @Number", cn, tr);
+            cmd.Parameters.AddWithValue("@Number", number);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
+        /// <summary>Tables[0]: the offline stock rows (InventoryOffline) that refer to the RMS purchase order.</summary>
         public DataSet CheckPurchaseID(SqlConnection cn, int purchaseId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [InventoryOffline] WHERE [PurchaseOrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", purchaseId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
+        /// <summary>The order's remembered view-in-local-currency choice; null when none is stored.</summary>
         public bool? GetOption_ViewLocalCurrency(SqlConnection cn, int orderId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ViewLocalCurrency] FROM [POD_Order] WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            object value = cmd.ExecuteScalar();
+            return value == null || value is DBNull ? (bool?)null : Convert.ToBoolean(value);
         }
 
         public void MemorizeViewLocalCurrency(SqlConnection cn, int orderId, bool viewLocalCurrency) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_Order] SET [ViewLocalCurrency] = @ViewLocalCurrency WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ViewLocalCurrency", viewLocalCurrency);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
         public Tuple<Guid, Guid, IEnumerable<Guid>, IEnumerable<Guid>> GetOrderSyncGuid(string connectionString, int orderId) {
@@ -107,80 +176,29 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS PurchaseOrder and PurchaseOrderEntry (DbApp.DO.RmsOrder).</summary>
     public class doRmsOrder {
 
-        /// <summary>DataSet "Order" is PurchaseOrder, "OrderEntry" PurchaseOrderEntry; the DataSet's AddrTo is RMS's [To].</summary>
-        private static string ColumnName(DataColumn column) {
-            return column.Table.TableName == "Order" && column.ColumnName == "AddrTo" ? "To" : column.ColumnName;
-        }
+        private static readonly doTable orderTable = new doTable("PurchaseOrder", false,
+            "StoreID", "LastUpdated", "POType", "WorksheetID", "PONumber", "POTitle", "Status", "SupplierID", "DateCreated", "RequiredDate",
+            "DatePlaced", "IsPlaced", "To=AddrTo", "ShipTo", "ConfirmingTo", "Requisitioner", "ShipVia", "FOBPoint", "Freight", "Terms",
+            "CurrencyID", "ExchangeRate", "Remarks", "OtherStoreID", "OtherPOID", "OriginPOID", "InventoryLocation", "BatchNumber", "TaxRate",
+            "Shipping", "CostDistributionMethod");
 
-        private static string TableName(DataTable table) {
-            return table.TableName == "Order" ? "PurchaseOrder" : "PurchaseOrderEntry";
-        }
+        private static readonly doTable entryTable = new doTable("PurchaseOrderEntry", false,
+            "PurchaseOrderID", "StoreID", "LastUpdated", "ItemID", "ItemDescription", "OrderNumber", "QuantityOrdered", "QuantityReceived",
+            "QuantityReceivedToDate", "LastQuantityReceived", "LastReceivedDate", "Price", "TaxRate", "InventoryOfflineID");
 
-        /// <summary>Replaces the DataSet's rows by the RMS order of that ID and its lines; the columns are those of the DataSet.</summary>
+        /// <summary>Fills Order ([To] as AddrTo) and OrderEntry from PurchaseOrder and PurchaseOrderEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, SqlTransaction tr) {
-            DataTable order = ds.Tables["Order"];
-            DataTable entry = ds.Tables["OrderEntry"];
-            entry.Clear();
-            order.Clear();
-            Fill(order, "[ID] = @ID", id, cn, tr);
-            Fill(entry, "[PurchaseOrderID] = @ID ORDER BY [ID]", id, cn, tr);
-        }
-
-        private static void Fill(DataTable table, string where, int id, SqlConnection cn, SqlTransaction tr) {
-            List<string> columns = new List<string>();
-            foreach (DataColumn column in table.Columns)
-                columns.Add(ColumnName(column) == column.ColumnName ? "[" + column.ColumnName + "]" : string.Format("[{0}] AS [{1}]", ColumnName(column), column.ColumnName));
-            SqlCommand cmd = new SqlCommand(string.Format("SELECT {0} FROM [{1}] WHERE {2}", string.Join(", ", columns), TableName(table), where), cn, tr);
+            SqlCommand cmd = new SqlCommand("SELECT *, [To] AS [AddrTo] FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
             cmd.Parameters.AddWithValue("@ID", id);
-            new SqlDataAdapter(cmd).Fill(table);
+            doTable.Fill(ds.Tables["Order"], cmd);
+            cmd = new SqlCommand("SELECT * FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["OrderEntry"], cmd);
         }
 
-        /// <summary>
-        /// Writes the DataSet's changes: deleted lines and orders first, then orders and their lines. A new row takes the
-        /// identity given to it, and a new order's ID goes on to its lines (the DataSet's relation cascades it).
-        /// </summary>
+        /// <summary>Inserts, updates and deletes the RMS order and its lines; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            DataTable order = ds.Tables["Order"];
-            DataTable entry = ds.Tables["OrderEntry"];
-            foreach (DataTable table in new DataTable[] { entry, order })
-                foreach (DataRow row in table.Select(null, null, DataViewRowState.Deleted)) {
-                    SqlCommand cmd = new SqlCommand(string.Format("DELETE FROM [{0}] WHERE [ID] = @ID", TableName(table)), cn, tr);
-                    cmd.Parameters.AddWithValue("@ID", row["ID", DataRowVersion.Original]);
-                    cmd.ExecuteNonQuery();
-                    row.AcceptChanges();
-                }
-            foreach (DataTable table in new DataTable[] { order, entry })
-                foreach (DataRow row in table.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent)) {
-                    List<string> names = new List<string>();
-                    List<string> values = new List<string>();
-                    List<string> sets = new List<string>();
-                    SqlCommand cmd = new SqlCommand();
-                    cmd.Connection = cn;
-                    cmd.Transaction = tr;
-                    foreach (DataColumn column in table.Columns) {
-                        if (column.ColumnName == "ID")
-                            continue;
-                        names.Add("[" + ColumnName(column) + "]");
-                        values.Add("@" + column.ColumnName);
-                        sets.Add(string.Format("[{0}] = @{1}", ColumnName(column), column.ColumnName));
-                        cmd.Parameters.AddWithValue("@" + column.ColumnName, row[column]);
-                    }
-                    if (row.RowState == DataRowState.Added) {
-                        cmd.CommandText = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2}); SELECT CAST(SCOPE_IDENTITY() AS int)",
-                            TableName(table), string.Join(", ", names), string.Join(", ", values));
-                        int newId = Convert.ToInt32(cmd.ExecuteScalar());
-                        DataColumn idColumn = table.Columns["ID"];
-                        idColumn.ReadOnly = false;
-                        row["ID"] = newId;
-                        idColumn.ReadOnly = true;
-                    }
-                    else {
-                        cmd.CommandText = string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @ID", TableName(table), string.Join(", ", sets));
-                        cmd.Parameters.AddWithValue("@ID", row["ID"]);
-                        cmd.ExecuteNonQuery();
-                    }
-                    row.AcceptChanges();
-                }
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable));
         }
 
         /// <summary>Deletes the RMS order and its lines.</summary>
@@ -190,7 +208,7 @@ namespace MELDADEX.POP.DB {
             cmd.ExecuteNonQuery();
         }
 
-        /// <summary>Records the RMS order's LastUpdated as taken over by the module (POD_OrderUpdateHistory), so that only later RMS changes are synced.</summary>
+        /// <summary>Records the RMS order's LastUpdated as the one the module has taken over.</summary>
         public void UpdatePOD_OrderUpdateHistory(SqlConnection cn, int rmsId, SqlTransaction tr) {
             SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderUpdateHistory] WHERE [RmsID] = @RmsID;
                 INSERT INTO [POD_OrderUpdateHistory] ([RmsID], [LastUpdated]) SELECT [ID], [LastUpdated] FROM [PurchaseOrder] WHERE [ID] = @RmsID", cn, tr);
@@ -203,15 +221,18 @@ namespace MELDADEX.POP.DB {
                 new SqlParameter("@Delta", delta), new SqlParameter("@ItemID", itemId));
         }
 
-        /// <summary>The RMS order's OriginPOID (0: none yet).</summary>
+        /// <summary>The order's OriginPOID, 0 when it has none.</summary>
         public int SelectOrderDetails(SqlTransaction tr, int rmsId) {
-            object value = SqlHelper.ExecuteScalar(tr, CommandType.Text, "SELECT [OriginPOID] FROM [PurchaseOrder] WHERE [ID] = @ID", new SqlParameter("@ID", rmsId));
-            return value == null || value == DBNull.Value ? 0 : Convert.ToInt32(value);
+            SqlCommand cmd = new SqlCommand("SELECT [OriginPOID] FROM [PurchaseOrder] WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
         public void UpdatePrigianPoid(SqlTransaction tr, int originId, int rmsId) {
-            SqlHelper.ExecuteNonQuery(tr, CommandType.Text, "UPDATE [PurchaseOrder] SET [OriginPOID] = @OriginPOID WHERE [ID] = @ID",
-                new SqlParameter("@OriginPOID", originId), new SqlParameter("@ID", rmsId));
+            SqlCommand cmd = new SqlCommand("UPDATE [PurchaseOrder] SET [OriginPOID] = @OriginPOID WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@OriginPOID", originId);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         public void AddSerial(recInventoryTransfer rec, SqlTransaction tr) {
@@ -380,9 +401,23 @@ namespace MELDADEX.POP.DB {
             return ds;
         }
 
-        /// <summary>Tables[0]: EntryType, UOMID, MinQuantity, Discount.</summary>
+        /// <summary>
+        /// Tables[0]: EntryType, UOMID, MinQuantity, Discount: the supplier's discounts in force on that date for the
+        /// item itself (EntryType 3), its category (2) or its department (1).
+        /// </summary>
         public DataSet GetDiscounts(int supplierId, int itemId, DateTime date, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT D.[EntryType], D.[UOMID], D.[MinQuantity], D.[Discount]
+                FROM [POA_SupplierDiscount] D INNER JOIN [Item] I ON I.[ID] = @ItemID
+                WHERE D.[SupplierID] = @SupplierID
+                AND ((D.[EntryType] = 3 AND D.[EntryID] = I.[ID]) OR (D.[EntryType] = 2 AND D.[EntryID] = I.[CategoryID])
+                    OR (D.[EntryType] = 1 AND D.[EntryID] = I.[DepartmentID]))
+                AND (D.[StartingDate] IS NULL OR D.[StartingDate] <= @Date) AND (D.[EndingDate] IS NULL OR D.[EndingDate] >= @Date)", cn);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@Date", date.Date);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Discount");
+            return ds;
         }
     }
 
@@ -481,9 +516,21 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
-        /// <summary>Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID.</summary>
+        /// <summary>
+        /// Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID: the supplier's price breaks of the item in force on
+        /// that date, in local currency (CurrencyID 0) or in the currency asked for.
+        /// </summary>
         public DataSet GetPrices(int itemId, int supplierId, int currencyId, DateTime date, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT [MinQuantity], [UOMID], [UnitCost], [CurrencyID] FROM [POA_ItemPrice]
+                WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID AND ([CurrencyID] = 0 OR [CurrencyID] = @CurrencyID)
+                AND ([StartingDate] IS NULL OR [StartingDate] <= @Date) AND ([EndingDate] IS NULL OR [EndingDate] >= @Date)", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            cmd.Parameters.AddWithValue("@CurrencyID", currencyId);
+            cmd.Parameters.AddWithValue("@Date", date.Date);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Price");
+            return ds;
         }
 
         public string GetBinLocationFromItemId(string connectionString, int itemId) {
