@@ -83,7 +83,23 @@ namespace MELDADEX.POP.BO
         /// </summary>
         public static void Delete(boInvoice bo)
         {
-            throw new NotImplementedException();
+            using (SqlConnection cn = new SqlConnection(((SessionRMS)bo.BRule.Session).ConnectionString))
+            {
+                cn.Open();
+                using (SqlTransaction tran = cn.BeginTransaction())
+                {
+                    try
+                    {
+                        bo.BRule.DbApp.DO.Invoice.Delete(bo.Current.ID, cn, tran);
+                        tran.Commit();
+                    }
+                    catch (Exception ex)
+                    {
+                        tran.Rollback();
+                        throw ex;
+                    }
+                }
+            }
         }
 
         //Post

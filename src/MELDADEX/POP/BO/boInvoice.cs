@@ -119,8 +119,8 @@ namespace MELDADEX.POP.BO
         }
 
         /// <summary>
-        /// Copies an invoice by loading it and then marking the header row as Added, so it is saved
-        /// as a new record. Child entry rows are not re-marked here. SetAdded throws
+        /// Copies an invoice by loading it and then marking the header row, its lines and taxes as
+        /// Added, so they are saved as new records. SetAdded throws
         /// InvalidOperationException unless the row is Unchanged, and Rows[0] throws if the load
         /// returned no rows.
         /// </summary>
@@ -130,6 +130,11 @@ namespace MELDADEX.POP.BO
             aoInvoice.Load(this, id, BRule.CN);
             DataRow newRow = base.CurrentTable.Rows[0];
             newRow.SetAdded();
+            // The copy is a new open invoice that draws its own number.
+            newRow["Number"] = string.Empty;
+            newRow["Status"] = (int)InvoiceStatus.Open;
+            foreach (DataRow child in newRow.GetChildRows("InvoiceEntry")) child.SetAdded();
+            foreach (DataRow tax in newRow.GetChildRows("TaxEntry")) tax.SetAdded();
             return MoveTo(this.RecordCount - 1);
         }
 

@@ -153,7 +153,7 @@ namespace MELDADEX.POP.BO
                     return;
                 }
                 recSupplierPO rec = this.Business.BRule.DbRul.Record.GetSupplier(val, 2);
-                if (rec == null)
+                if (rec == null || rec.ID == 0)
                     throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Supplier", "Code", val), "SupplierCode");
                 ApplySupplier(rec);
             }
@@ -162,7 +162,7 @@ namespace MELDADEX.POP.BO
             {
                 CheckEditable("SupplierCode");
                 recSupplierPO rec = this.Business.BRule.DbRul.Record.GetSupplier(val, 0);
-                if (rec == null)
+                if (rec == null || (val != 0 && rec.ID == 0))
                     throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Supplier", "ID", val), "SupplierCode");
                 ApplySupplier(rec);
                 NotifyChanged("SupplierCode");
@@ -439,7 +439,25 @@ namespace MELDADEX.POP.BO
             /// </summary>
             internal void PreparePost()
             {
-                throw new NotImplementedException();
+                // The charges are shared over the stock item lines by their amount: with items of 100
+                // and 300 and charges of 40, the first line bears 10.
+                decimal itemTotal = this._items.GetLineTotal(1);
+                decimal charges = this._charges.GetChargeTotal();
+                foreach (boInvoice.borInvoiceItemEntry item in this._items)
+                {
+                    horTaxSourceEntryBase entry = TaxCalc.GetEntry(item.ID);
+                    decimal unitCharge = 0M;
+                    decimal unitAmount = 0M;
+                    if (entry != null && item.Quantity != 0)
+                    {
+                        if (itemTotal != 0 && item.EntryType == OrderEntryType.Item && item.ItemType != ItemType.Service)
+                            unitCharge = charges * entry.LineAmount / itemTotal / (decimal)item.Quantity;
+                        unitAmount = entry.UnitAmount;
+                    }
+                    decimal pack = (decimal)item.qtyPerUOM;
+                    item.unitCharge = Math.Round(this.Business.BRule.Shared.Currency.ExchangeAmtFCtoLC((decimal)this.exchRate, unitCharge) / pack, CurrencyDecimals.CostDigits);
+                    item.unitRMSCost = Math.Round(this.Business.BRule.Shared.Currency.ExchangeAmtFCtoLC((decimal)this.exchRate, unitAmount + unitCharge) / pack, CurrencyDecimals.CostDigits);
+                }
             }
 
             /// <summary>

@@ -51,7 +51,8 @@ namespace MELDADEX.POP.BO
             /// </summary>
             internal bool PositiveApplication
             {
-                get { throw new NotImplementedException(); }
+                // A credit note takes back what an invoice gave: its quantities count against the receipt reversed.
+                get { return Parent.DocType != InvoiceType.Credit; }
             }
             #endregion
 

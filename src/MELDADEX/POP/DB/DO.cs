@@ -193,25 +193,117 @@ namespace MELDADEX.POP.DB {
     /// <summary>Invoices: POD_Invoice, POD_InvoiceEntry, POD_InvoiceTax (DbApp.DO.Invoice).</summary>
     public class doInvoice {
 
+        private static readonly string[] InvoiceColumns = { "StoreID", "LastUpdated", "DocType", "DocOption", "Number", "Status", "OrderID",
+            "OrderNo", "SupplierID", "SupplierTaxID", "UserID", "DateCreated", "DatePosted", "Reference", "AddrTo", "ShipTo", "PurchaserID",
+            "PayTermID", "CurrencyID", "ExchangeRate", "InvDiscMode", "InvDiscValue", "ExternalDocNo", "SupplierInvNo", "SupplierInvDate",
+            "SupplierInvAmt", "Comment", "TotalAmount", "TotalTax" };
+        private static readonly string[] EntryColumns = { "StoreID", "InvoiceID", "LineType", "LastUpdated", "LineNumber", "EntryType", "EntryID",
+            "ItemType", "OrderNumber", "Description", "UOMID", "Quantity", "QtyPerUOM", "UnitCost", "LineDiscRate", "BIDPrice", "UnitCharge",
+            "UnitCostRMS", "UnitCostInv", "ExtendedCost", "ItemTaxID", "OrderType", "OrderID", "OrderEntryID", "ReceiptID", "ReceiptEntryID",
+            "InvoiceEntryID", "Comment" };
+        private static readonly string[] TaxColumns = { "InvoiceID", "TaxID", "TaxAmount", "TaxBaseAmt", "Modified" };
+
+        /// <summary>Fills Invoice, InvoiceEntry and TaxEntry with the invoice and the codes and receipt figures its lines show.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
+            Fill(ds, "Invoice", @"SELECT I.*, S.[Code] AS SupplierCode, S.[SupplierName] AS SupplierName, P.[Code] AS PurchaserCode,
+                P.[Name] AS PurchaserName, T.[Code] AS PayTermCode, T.[Name] AS PayTermName, C.[Code] AS CurrencyCode
+                FROM [POD_Invoice] I LEFT JOIN [Supplier] S ON S.[ID] = I.[SupplierID] LEFT JOIN [POA_Purchaser] P ON P.[ID] = I.[PurchaserID]
+                LEFT JOIN [POA_PayTerm] T ON T.[ID] = I.[PayTermID] LEFT JOIN [Currency] C ON C.[ID] = I.[CurrencyID] WHERE I.[ID] = @ID", id, cn);
+            Fill(ds, "InvoiceEntry", @"SELECT E.*, CASE WHEN E.[EntryType] = 3 THEN H.[Code] ELSE IT.[ItemLookupCode] END AS EntryCode,
+                U.[Code] AS UOMCode, X.[Code] AS ItemTaxCode, R.[Number] AS ReceiptNumberCode, ISNULL(RE.[Quantity], 0) AS QtyReceived,
+                ISNULL(RE.[Quantity] - RE.[QtyInvoiced], 0) AS QtyRecNotInv, ISNULL(RE.[UnitCostRMS], 0) AS UnitCostRMSRec,
+                IT.[ExtendedDescription], IT.[SubDescription1], IT.[SubDescription2], IT.[SubDescription3]
+                FROM [POD_InvoiceEntry] E LEFT JOIN [Item] IT ON IT.[ID] = E.[EntryID] AND E.[EntryType] = 1
+                LEFT JOIN [POA_Charge] H ON H.[ID] = E.[EntryID] AND E.[EntryType] = 3 LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID]
+                LEFT JOIN [ItemTax] X ON X.[ID] = E.[ItemTaxID] LEFT JOIN [POD_Receipt] R ON R.[ID] = E.[ReceiptID]
+                LEFT JOIN [POD_ReceiptEntry] RE ON RE.[ID] = E.[ReceiptEntryID] WHERE E.[InvoiceID] = @ID", id, cn);
+            Fill(ds, "TaxEntry", "SELECT * FROM [POD_InvoiceTax] WHERE [InvoiceID] = @ID", id, cn);
         }
 
+        private static void Fill(DataSet ds, string table, string sql, int id, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand(sql, cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            SqlDataAdapter da = new SqlDataAdapter(cmd);
+            da.MissingSchemaAction = MissingSchemaAction.Ignore;
+            da.Fill(ds, table);
+        }
+
+        /// <summary>
+        /// Writes the changed rows in one transaction: deleted lines and taxes first, then the header (a new one takes its
+        /// identity, which the dataset's cascade hands to its lines and taxes), then new and changed lines and taxes.
+        /// The rows keep their state; the caller accepts the changes after the commit.
+        /// </summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            DataTable inv = ds.Tables["Invoice"], entry = ds.Tables["InvoiceEntry"], tax = ds.Tables["TaxEntry"];
+            Adapter("POD_InvoiceEntry", EntryColumns, cn, tr).Update(entry.Select(null, null, DataViewRowState.Deleted));
+            Adapter("POD_InvoiceTax", TaxColumns, cn, tr).Update(tax.Select(null, null, DataViewRowState.Deleted));
+            Adapter("POD_Invoice", InvoiceColumns, cn, tr).Update(inv.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent | DataViewRowState.Deleted));
+            Adapter("POD_InvoiceEntry", EntryColumns, cn, tr).Update(entry.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent));
+            Adapter("POD_InvoiceTax", TaxColumns, cn, tr).Update(tax.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent));
+        }
+
+        /// <summary>Insert, update and delete by ID for the named columns; an insert reads its new ID back into the row.</summary>
+        private static SqlDataAdapter Adapter(string table, string[] columns, SqlConnection cn, SqlTransaction tr) {
+            bool header = table == "POD_Invoice";
+            string names = "[" + string.Join("], [", columns) + "]";
+            string values = "@" + string.Join(", @", columns);
+            SqlDataAdapter da = new SqlDataAdapter();
+            da.AcceptChangesDuringUpdate = false;
+            da.InsertCommand = new SqlCommand(string.Format("INSERT INTO [{0}] ({1}{2}) VALUES ({3}{4}); SELECT CAST(SCOPE_IDENTITY() AS int) AS [ID]",
+                table, names, header ? ", [SyncGuid]" : "", values, header ? ", @SyncGuid" : ""), cn, tr);
+            da.InsertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
+            if (header)
+                da.InsertCommand.Parameters.AddWithValue("@SyncGuid", Guid.NewGuid());
+            da.UpdateCommand = new SqlCommand(string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @ID", table,
+                string.Join(", ", Array.ConvertAll(columns, c => "[" + c + "] = @" + c))), cn, tr);
+            da.DeleteCommand = new SqlCommand(string.Format("DELETE FROM [{0}] WHERE [ID] = @ID", table), cn, tr);
+            foreach (string c in columns) {
+                da.InsertCommand.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
+                da.UpdateCommand.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
+            }
+            da.UpdateCommand.Parameters.Add(new SqlParameter("@ID", null) { SourceColumn = "ID" });
+            da.DeleteCommand.Parameters.Add(new SqlParameter("@ID", null) { SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
+            return da;
+        }
+
+        /// <summary>Removes an invoice with its lines and taxes.</summary>
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            SqlCommand cmd = new SqlCommand("DELETE FROM [POD_InvoiceEntry] WHERE [InvoiceID] = @ID; DELETE FROM [POD_InvoiceTax] WHERE [InvoiceID] = @ID; " +
+                "DELETE FROM [POD_Invoice] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>ID of the invoice with that number, or 0.</summary>
         public int CheckInvoiceNo(string number, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [POD_Invoice] WHERE [Number] = @Number", cn, tr);
+            cmd.Parameters.AddWithValue("@Number", number);
+            object id = cmd.ExecuteScalar();
+            return id == null || id == DBNull.Value ? 0 : Convert.ToInt32(id);
         }
 
+        /// <summary>The invoice's SyncGuid, or Guid.Empty.</summary>
         public Guid GetInvoiceSyncGuid(string connectionString, int invoiceId) {
-            throw new NotImplementedException();
+            using (SqlConnection cn = new SqlConnection(connectionString)) {
+                cn.Open();
+                SqlCommand cmd = new SqlCommand("SELECT [SyncGuid] FROM [POD_Invoice] WHERE [ID] = @ID", cn);
+                cmd.Parameters.AddWithValue("@ID", invoiceId);
+                object guid = cmd.ExecuteScalar();
+                return guid == null || guid == DBNull.Value ? Guid.Empty : (Guid)guid;
+            }
         }
 
+        /// <summary>Tables[0]: the receipt lines the invoice's lines point to (ID, ReceiptID, OrderID, EntryID, OrderEntryID,
+        /// QtyPerUOM, Quantity, QtyInvoiced, UnitCostInv, DBTimeStamp).</summary>
         public DataSet GetToInvEntries(int invoiceId, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT RE.[ID], RE.[ReceiptID], R.[OrderID], RE.[EntryID], RE.[OrderEntryID], RE.[QtyPerUOM],
+                RE.[Quantity], RE.[QtyInvoiced], RE.[UnitCostInv], RE.[DBTimeStamp] FROM [POD_ReceiptEntry] RE
+                INNER JOIN [POD_Receipt] R ON R.[ID] = RE.[ReceiptID]
+                WHERE RE.[ID] IN (SELECT [ReceiptEntryID] FROM [POD_InvoiceEntry] WHERE [InvoiceID] = @ID)", cn);
+            cmd.Parameters.AddWithValue("@ID", invoiceId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
     }
 

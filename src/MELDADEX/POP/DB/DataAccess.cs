@@ -103,16 +103,39 @@ namespace MELDADEX.POP.DB {
                 rec.TaxExempt = dt.Rows.Count > 0 && (int)dt.Rows[0]["TaxGroupID"] != 0;
             }
 
+            /// <summary>A charge by ID (mode 0) or code; ID 0 when there is none (or it is inactive and inactive is false).</summary>
             public recCharge GetCharge(object key, int mode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                DataRow row = Lookup("SELECT [ID], [Code], [Description] AS [Name], [TaxGroupID] FROM [POA_Charge]", key, mode, inactive, cn);
+                return row == null ? new recCharge() : new recCharge { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"], TaxID = (int)row["TaxGroupID"] };
             }
 
+            /// <summary>A pay term by ID (mode 0) or code; ID 0 when there is none.</summary>
             public recPayTerm GetPayTerm(object key, int mode, bool inactive = false, SqlConnection cn = null) {
-                throw new NotImplementedException();
+                DataRow row = Lookup("SELECT [ID], [Code], [Name] FROM [POA_PayTerm]", key, mode, inactive, cn);
+                return row == null ? new recPayTerm() : new recPayTerm { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
             }
 
+            /// <summary>A purchaser by ID (mode 0) or code; ID 0 when there is none.</summary>
             public recPurchaser GetPurchaser(object key, int mode, bool inactive = false, SqlConnection cn = null) {
-                throw new NotImplementedException();
+                DataRow row = Lookup("SELECT [ID], [Code], [Name] FROM [POA_Purchaser]", key, mode, inactive, cn);
+                return row == null ? new recPurchaser() : new recPurchaser { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
+            }
+
+            /// <summary>The first row of a master table by ID (mode 0) or Code; a null connection opens one of the session.</summary>
+            private DataRow Lookup(string select, object key, int mode, bool inactive, SqlConnection cn) {
+                string sql = select + (mode == 0 ? " WHERE [ID] = @Key" : " WHERE [Code] = @Key") + (inactive ? "" : " AND [Inactive] = 0");
+                DataSet ds = cn == null
+                    ? MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(owner.session.ConnectionString, CommandType.Text, sql, new SqlParameter("@Key", key))
+                    : ExecuteDataset(cn, sql, new SqlParameter("@Key", key));
+                return ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
+            }
+
+            private static DataSet ExecuteDataset(SqlConnection cn, string sql, SqlParameter parameter) {
+                SqlCommand cmd = new SqlCommand(sql, cn);
+                cmd.Parameters.Add(parameter);
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
             }
 
             public recShipVia GetShipVia(object key, int mode, bool inactive, SqlConnection cn) {
