@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.APP.Core.Shared.Models;
+using MELDADEX.RMSPOP.Common;
 using MELDADEX.RMSPOP.DB;
 
 namespace MELDADEX.POP.DB {
@@ -412,17 +413,89 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>Advanced item update wizard (DbApp.DO.ItemUpdatewzd).</summary>
+    /// <summary>Advanced item update wizard (DbApp.DO.ItemUpdatewzd): one grid row per item, named by the
+    /// layout's column names; each "New ..." column starts empty and a task writes the ones it owns that the
+    /// user filled, all rows in the caller's transaction.</summary>
     public class doItemUpdatewzd {
 
-        public string strdoUpdateItemWzdQuery;
+        /// <summary>The grid's query; LoadItem adds the filter's WHERE.</summary>
+        public string strdoUpdateItemWzdQuery = "SELECT [Item].[ID] AS [ID], [Item].[ItemLookupCode] AS [Item Lookup Code], [Item].[ItemType] AS [Item Type], " +
+            "[Item].[Description] AS [Description], CAST(NULL AS nvarchar(30)) AS [New Description], " +
+            "[Item].[ExtendedDescription] AS [Extended Description], CAST(NULL AS nvarchar(max)) AS [New Extended Description], " +
+            "[Item].[SubDescription1] AS [Subdescription1], CAST(NULL AS nvarchar(30)) AS [New SubDescription1], " +
+            "[Item].[SubDescription2] AS [SubDescription2], CAST(NULL AS nvarchar(30)) AS [New SubDescription2], " +
+            "[Item].[SubDescription3] AS [SubDescription3], CAST(NULL AS nvarchar(30)) AS [New SubDescription3], " +
+            "[Item].[Price] AS [Price], CAST(NULL AS money) AS [New Price], [Item].[PriceA] AS [PriceA], CAST(NULL AS money) AS [New PriceA], " +
+            "[Item].[PriceB] AS [PriceB], CAST(NULL AS money) AS [New PriceB], [Item].[PriceC] AS [PriceC], CAST(NULL AS money) AS [New PriceC], " +
+            "[Item].[Cost] AS [Cost], CAST(NULL AS money) AS [New Cost], [Item].[ReplacementCost] AS [Replacement Cost], CAST(NULL AS money) AS [New Replacement Cost], " +
+            "[Item].[MSRP] AS [MSRP], CAST(NULL AS money) AS [New MSRP], [Item].[LowerBound] AS [Price Lower Bound], CAST(NULL AS money) AS [New Price Lower Bound], " +
+            "[Item].[UpperBound] AS [Price Upper Bound], CAST(NULL AS money) AS [New Price Upper Bound], " +
+            "CAST(CASE WHEN [Item].[Cost] = 0 THEN 0 ELSE ([Item].[Price] - [Item].[Cost]) * 100 / [Item].[Cost] END AS float) AS [% Cost], CAST(NULL AS float) AS [New % Cost], " +
+            "CAST(CASE WHEN [Item].[Price] = 0 THEN 0 ELSE ([Item].[Price] - [Item].[Cost]) * 100 / [Item].[Price] END AS float) AS [% Price], CAST(NULL AS float) AS [New % Price], " +
+            "CAST(CASE WHEN ISNULL([SupplierList].[Cost], 0) = 0 THEN 0 ELSE ([Item].[Price] - [SupplierList].[Cost]) * 100 / [SupplierList].[Cost] END AS float) AS [% Cost-Supplier], CAST(NULL AS float) AS [New % Cost-Supplier], " +
+            "CAST(CASE WHEN [Item].[Price] = 0 THEN 0 ELSE ([Item].[Price] - ISNULL([SupplierList].[Cost], 0)) * 100 / [Item].[Price] END AS float) AS [% Price-Supplier], CAST(NULL AS float) AS [New % Price-Supplier], " +
+            "[Item].[DepartmentID] AS [Department ID], [Department].[Code] AS [Department Code], [Department].[Name] AS [Department], CAST(NULL AS nvarchar(17)) AS [NewDepartmentCode], " +
+            "[Item].[CategoryID] AS [Category ID], [Category].[Code] AS [Category Code], [Category].[Name] AS [Category], CAST(NULL AS nvarchar(17)) AS [NewCategoryCode], " +
+            "[Item].[SupplierID] AS [Supplier ID], [Supplier].[Code] AS [SupplierCode], [Supplier].[SupplierName] AS [SupplierName], " +
+            "[Supplier].[ContactName] AS [ContactName], [Supplier].[AccountNumber] AS [AccountNumber], " +
+            "[SupplierList].[ReorderNumber] AS [Reorder Number], CAST(NULL AS nvarchar(25)) AS [NewReorderNumber], " +
+            "[SupplierList].[Cost] AS [Supplier Cost], CAST(NULL AS money) AS [NewSupplierCost], " +
+            "[SupplierList].[MinimumOrder] AS [MinimumOrder], CAST(NULL AS float) AS [NewMinimumOrder], " +
+            "[SupplierList].[MasterPackQuantity] AS [MPQ], CAST(NULL AS int) AS [NewMPQ], " +
+            "CAST(NULL AS int) AS [NewSupplierID], CAST(NULL AS bit) AS [NewIsSupplierPrimary], CAST(NULL AS bit) AS [IsNewSupplier], CAST(NULL AS money) AS [New Supplier Cost], " +
+            "[Item].[RestockLevel] AS [Restock Level], CAST(NULL AS float) AS [New Restock Level], [Item].[ReorderPoint] AS [Reorder Point], CAST(NULL AS float) AS [New Reorder Point], " +
+            "[Item].[Quantity] AS [Quantity], CAST(NULL AS float) AS [NewQuantity], CAST(NULL AS nvarchar(17)) AS [ReasonCode], " +
+            "[ItemTax].[Code] AS [ItemTax], CAST(NULL AS nvarchar(4)) AS [NewItemTaxCode], " +
+            "[Item].[BinLocation] AS [BinLocation], CAST(NULL AS nvarchar(20)) AS [NewBinLocation], " +
+            "[Item].[BuydownPrice] AS [BuydownPrice], CAST(NULL AS money) AS [NewBuydownPrice], [Item].[BuydownQuantity] AS [BuydownQuantity], CAST(NULL AS float) AS [NewBuydownQuantity], " +
+            "CAST(CASE WHEN [Item].[Inactive] = 0 THEN 'True' ELSE 'False' END AS nvarchar(5)) AS [ActiveString], CAST(NULL AS nvarchar(5)) AS [InactiveString], " +
+            "[Item].[DoNotOrder] AS [MayNotBePlacedOnPurchaseOrder], CAST(NULL AS bit) AS [NewMayNotBePlacedOnPurchaseOrder], " +
+            "[Item].[FoodStampable] AS [AcceptFoodStampsForItems], CAST(NULL AS bit) AS [NewAcceptFoodStampsForItems], " +
+            "[Item].[NotDiscountable] AS [ItemIsNotDiscountableAtPOS], CAST(NULL AS bit) AS [NewItemIsNotDiscountableAtPOS], " +
+            "[Item].[QuantityEntryNotAllowed] AS [QuantityEntryAtPOSNotAllowed], CAST(NULL AS bit) AS [NewQuantityEntryAtPOSNotAllowed], " +
+            "[Item].[PriceMustBeEntered] AS [PriceMustBeEnteredAtPOS], CAST(NULL AS bit) AS [NewPriceMustBeEnteredAtPOS], " +
+            "[Item].[Taxable] AS [ItemIsTaxable], CAST(NULL AS bit) AS [NewItemIsTaxable], [Item].[WebItem] AS [ItemIsAvailableOnWebsite], CAST(NULL AS bit) AS [NewItemIsAvailableOnWebsite], " +
+            "[Item].[QuantityDiscountID] AS [QuantityDiscount], CAST(NULL AS int) AS [NewQuantityDiscountID], " +
+            "[Item].[SalePrice] AS [SalePrice], CAST(NULL AS money) AS [New Sales Price], [Item].[SaleType] AS [Sales Type], CAST(NULL AS int) AS [New Sales Type], " +
+            "[Item].[SaleStartDate] AS [SaleStartDate], CAST(NULL AS datetime) AS [New Sale Start Date], [Item].[SaleEndDate] AS [SaleEndDate], CAST(NULL AS datetime) AS [New Sale End Date], " +
+            "[Item].[SaleScheduleID] AS [Sale Schedule], CAST(NULL AS int) AS [New Sale Schedule], " +
+            "[Item].[BlockSalesType] AS [BlockSalesType], CAST(NULL AS int) AS [NewBlockSalesType], [Item].[BlockSalesReasonID] AS [BlockSalesReason], CAST(NULL AS int) AS [NewBlockSalesReason], " +
+            "[Item].[BlockSalesScheduleID] AS [BlockSalesScheduleID], CAST(NULL AS int) AS [NewBlockSalesScheduleID], " +
+            "[Item].[BlockSalesBeforeDate] AS [BlockSalesBeforeDate], CAST(NULL AS datetime) AS [NewBlockSalesBeforeDate], [Item].[BlockSalesAfterDate] AS [BlockSalesAfterDate], CAST(NULL AS datetime) AS [NewBlockSalesAfterDate], " +
+            "[TagAlong].[ItemLookupCode] AS [TagAlongItemILC], CAST(NULL AS nvarchar(25)) AS [NewTagAlongItemILC], [Item].[TagAlongQuantity] AS [TagAlongQuantity], CAST(NULL AS float) AS [NewTagAlongQuantity], " +
+            "[Parent].[ItemLookupCode] AS [ParentItemILC], CAST(NULL AS nvarchar(25)) AS [NewParentItemILC], [Item].[ParentQuantity] AS [ParentQuantity], CAST(NULL AS float) AS [NewParentQuantity], " +
+            "[Item].[BarcodeFormat] AS [BarcodeFormatID], CAST(NULL AS smallint) AS [NewBarcodeFormatID], [Item].[UnitOfMeasure] AS [UnitOfMeasure], CAST(NULL AS nvarchar(4)) AS [NewUnitOfMeasure], " +
+            "[Item].[MessageID] AS [ItemMessageID], CAST(NULL AS int) AS [NewItemMessageID], [Item].[CommissionMode] AS [CommissionMode], CAST(NULL AS int) AS [NewCommissionMode], " +
+            "CAST(NULL AS money) AS [NewCommissionAmount], CAST(NULL AS real) AS [NewCommissionPercentSale], CAST(NULL AS real) AS [NewCommissionPercentProfit], CAST(NULL AS money) AS [NewCommissionMaximum] " +
+            "FROM [Item] LEFT JOIN [Department] ON [Department].[ID] = [Item].[DepartmentID] LEFT JOIN [Category] ON [Category].[ID] = [Item].[CategoryID] " +
+            "LEFT JOIN [Supplier] ON [Supplier].[ID] = [Item].[SupplierID] " +
+            "LEFT JOIN [SupplierList] ON [SupplierList].[ItemID] = [Item].[ID] AND [SupplierList].[SupplierID] = [Item].[SupplierID] " +
+            "LEFT JOIN [ItemTax] ON [ItemTax].[ID] = [Item].[TaxID] LEFT JOIN [Item] [TagAlong] ON [TagAlong].[ID] = [Item].[TagAlongItem] " +
+            "LEFT JOIN [Item] [Parent] ON [Parent].[ID] = [Item].[ParentItem]";
 
+        /// <summary>Rows changed; the connection may come closed and is then opened for the call.</summary>
         public int UpdateLayoutField(SqlConnection cn, string xml, int userId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POP_ItemWzdLayout] SET [Layout] = @Layout WHERE [UserID] = @UserID", cn);
+            cmd.Parameters.AddWithValue("@Layout", xml);
+            cmd.Parameters.AddWithValue("@UserID", userId);
+            return Execute(cmd);
         }
 
         public int InsertLayoutField(SqlConnection cn, string xml, int userId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_ItemWzdLayout] ([UserID], [Layout]) VALUES (@UserID, @Layout)", cn);
+            cmd.Parameters.AddWithValue("@UserID", userId);
+            cmd.Parameters.AddWithValue("@Layout", xml);
+            return Execute(cmd);
+        }
+
+        private static int Execute(SqlCommand cmd) {
+            bool open = cmd.Connection.State == ConnectionState.Closed;
+            if (open) cmd.Connection.Open();
+            try {
+                return cmd.ExecuteNonQuery();
+            } finally {
+                if (open) cmd.Connection.Close();
+            }
         }
 
         /// <summary>The user's layout XML, "" when none.</summary>
@@ -434,69 +507,281 @@ namespace MELDADEX.POP.DB {
             return dt.Rows.Count > 0 ? dt.Rows[0]["Layout"].ToString() : "";
         }
 
+        /// <summary>Table Item: the grid rows of the items the filter selects, by item lookup code.</summary>
         public DataSet LoadItem(rrFilterQuery query, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(strdoUpdateItemWzdQuery, cn);
+            if (query != null && query.Where.Length > 0) {
+                cmd.CommandText += " WHERE " + query.Where;
+                foreach (KeyValuePair<string, object> p in query.Parameters)
+                    cmd.Parameters.AddWithValue(p.Key, p.Value);
+            }
+            cmd.CommandText += " ORDER BY [Item].[ItemLookupCode]";
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Item");
+            return ds;
         }
 
+        /// <summary>The grid's rows in a set of their own (a table belongs to one set only).</summary>
         public DataSet UpdateDataset(DataTable dt) {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            ds.Tables.Add(dt.Copy());
+            return ds;
         }
 
+        /// <summary>Every task over the rows: writes all the New columns the user filled.</summary>
         public void UpdateDetails(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            UpdateDetailsForTask110(ds, cn, tr); UpdateDetailsForTask120(ds, cn, tr); UpdateDetailsForTask130(ds, cn, tr);
+            UpdateDetailsForTask140(ds, cn, tr); UpdateDetailsForTask150(ds, cn, tr); UpdateDetailsForTask160(ds, cn, tr);
+            UpdateDetailsForTask170(ds, cn, tr); UpdateDetailsForTask180(ds, cn, tr); UpdateDetailsForTask200(ds, cn, tr);
+            UpdateDetailsForTask210(ds, cn, tr); UpdateDetailsForTask1010(ds, cn, tr); UpdateDetailsForTask1030(ds, cn, tr);
+            UpdateDetailsForTask1040(ds, cn, tr); UpdateDetailsForTask1060(ds, cn, tr); UpdateDetailsForTask1070(ds, cn, tr);
+            UpdateDetailsForTask1080(ds, cn, tr); UpdateDetailsForTask1120(ds, cn, tr); UpdateDetailsForTask1130(ds, cn, tr);
+            UpdateDetailsForTask1150(ds, cn, tr); UpdateDetailsForTask1180(ds, cn, tr); UpdateDetailsForTask1190(ds, cn, tr);
+            UpdateDetailsForTask1200(ds, cn, tr); UpdateDetailsForTask1220(ds, cn, tr); UpdateDetailsForTask1230(ds, cn, tr);
+            UpdateDetailsForTask1240(ds, cn, tr); UpdateDetailsForTask1260(ds, cn, tr); UpdateDetailsForTask5000(ds, cn, tr);
+            UpdateDetailsForTask5020(ds, cn, tr); UpdateDetailsForTask5030(ds, cn, tr); UpdateDetailsForTask5040(ds, cn, tr);
+            UpdateDetailsForTask5050(ds, cn, tr); UpdateDetailsForTask5070(ds, cn, tr); UpdateDetailsForTask5080(ds, cn, tr);
+            UpdateDetailsForTask5090(ds, cn, tr);
         }
 
+        /// <summary>The item's ID, 0 when no item has the code.</summary>
         public int GetItemIDBaseOnItemLookupCode(SqlConnection cn, string itemLookupCode) {
-            throw new NotImplementedException();
+            return Convert.ToInt32(Scalar(cn, null, "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code", itemLookupCode) ?? 0);
         }
 
+        /// <summary>IDs of the suppliers in the item's supplier list.</summary>
         public List<int> GetItemSupplierList(SqlConnection cn, int itemId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [SupplierID] FROM [SupplierList] WHERE [ItemID] = @ItemID ORDER BY [SupplierID]", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            List<int> list = new List<int>();
+            using (SqlDataReader dr = cmd.ExecuteReader()) {
+                while (dr.Read()) list.Add(Convert.ToInt32(dr[0]));
+            }
+            return list;
         }
 
+        /// <summary>The supplier's ID, 0 when no supplier has the code.</summary>
         public int GetSupplierID(SqlConnection cn, string supplierCode) {
-            throw new NotImplementedException();
+            return Convert.ToInt32(Scalar(cn, null, "SELECT [ID] FROM [Supplier] WHERE [Code] = @Code", supplierCode) ?? 0);
         }
 
-        /// <summary>Columns ID, Code, SupplierName.</summary>
+        /// <summary>Columns ID, Code, SupplierName of the suppliers with that name, by code.</summary>
         public DataTable GetSupplierBasedOnName(SqlConnection cn, string supplierName) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID], [Code], [SupplierName] FROM [Supplier] WHERE [SupplierName] = @SupplierName ORDER BY [Code]", cn);
+            cmd.Parameters.AddWithValue("@SupplierName", supplierName);
+            DataTable dt = new DataTable("Supplier");
+            new SqlDataAdapter(cmd).Fill(dt);
+            return dt;
         }
 
-        public void UpdateDetailsForTask110(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask120(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask130(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask140(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask150(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask160(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask170(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask180(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask200(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask210(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1010(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1030(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1040(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1060(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1070(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1080(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1120(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1130(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1150(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1180(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1190(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1200(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1220(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1230(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1240(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1260(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5000(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5020(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5030(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5040(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5050(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5070(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5080(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5090(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        #region Tasks
+        // Each task writes, for every grid row, the New columns it owns that hold a value (pairs of grid
+        // column, table column); a code the user typed is turned into its ID first and an unknown one throws,
+        // so the caller's transaction rolls the whole task back.
+
+        /// <summary>Price.</summary>
+        public void UpdateDetailsForTask110(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Price", "Price"); }
+        /// <summary>Price levels A, B, C.</summary>
+        public void UpdateDetailsForTask120(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New PriceA", "PriceA", "New PriceB", "PriceB", "New PriceC", "PriceC"); }
+        /// <summary>Cost and replacement cost.</summary>
+        public void UpdateDetailsForTask130(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Cost", "Cost", "New Replacement Cost", "ReplacementCost"); }
+        /// <summary>Cost and reorder number at the row's supplier.</summary>
+        public void UpdateDetailsForTask140(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateSupplierItems(ds, tr, "NewSupplierCost", "Cost", "NewReorderNumber", "ReorderNumber"); }
+        /// <summary>Price from the item cost and a markup on cost (% Cost).</summary>
+        public void UpdateDetailsForTask150(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Cost", false, false); }
+        /// <summary>Price from the item cost and a margin on price (% Price).</summary>
+        public void UpdateDetailsForTask160(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Price", true, false); }
+        /// <summary>Price from the supplier's cost and a markup on cost.</summary>
+        public void UpdateDetailsForTask170(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Cost-Supplier", false, true); }
+        /// <summary>Price from the supplier's cost and a margin on price.</summary>
+        public void UpdateDetailsForTask180(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Price-Supplier", true, true); }
+        /// <summary>MSRP and the price bounds.</summary>
+        public void UpdateDetailsForTask200(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "New MSRP", "MSRP", "New Price Lower Bound", "LowerBound", "New Price Upper Bound", "UpperBound");
+        }
+        /// <summary>Sale price, type, dates and schedule.</summary>
+        public void UpdateDetailsForTask210(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "New Sales Price", "SalePrice", "New Sales Type", "SaleType", "New Sale Start Date", "SaleStartDate",
+                "New Sale End Date", "SaleEndDate", "New Sale Schedule", "SaleScheduleID");
+        }
+        /// <summary>Descriptions.</summary>
+        public void UpdateDetailsForTask1010(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "New Description", "Description", "New Extended Description", "ExtendedDescription",
+                "New SubDescription1", "SubDescription1", "New SubDescription2", "SubDescription2", "New SubDescription3", "SubDescription3");
+        }
+        /// <summary>Department and category, by code.</summary>
+        public void UpdateDetailsForTask1030(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewDepartmentCode", "DepartmentID", "SELECT [ID] FROM [Department] WHERE [Code] = @Code",
+                "NewCategoryCode", "CategoryID", "SELECT [ID] FROM [Category] WHERE [Code] = @Code");
+        }
+        /// <summary>Item tax, by code.</summary>
+        public void UpdateDetailsForTask1040(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewItemTaxCode", "TaxID", "SELECT [ID] FROM [ItemTax] WHERE [Code] = @Code");
+        }
+        /// <summary>Restock level and reorder point.</summary>
+        public void UpdateDetailsForTask1060(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Restock Level", "RestockLevel", "New Reorder Point", "ReorderPoint"); }
+        /// <summary>Quantity on hand, with a stock adjustment logged for the difference and its reason.</summary>
+        public void UpdateDetailsForTask1070(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            foreach (DataRow row in Rows(ds, "NewQuantity")) {
+                object reason = Has(row, "ReasonCode") ? Scalar(tr.Connection, tr, "SELECT [ID] FROM [ReasonCode] WHERE [Code] = @Code", row["ReasonCode"]) : 0;
+                if (reason == null) throw new ValidationException(Convert.ToString(row["ReasonCode"]), "ReasonCode");
+                SqlCommand cmd = new SqlCommand("INSERT INTO [InventoryTransferLog] ([Type], [ItemID], [Quantity], [ComputedQuantity], [Cost], [ReasonCodeID], [DateTransferred]) " +
+                    "SELECT @Type, [ID], @Quantity - [Quantity], @Quantity - [Quantity], [Cost], @ReasonCodeID, GETDATE() FROM [Item] WHERE [ID] = @ItemID; " +
+                    "UPDATE [Item] SET [Quantity] = @Quantity, [LastUpdated] = GETDATE() WHERE [ID] = @ItemID", tr.Connection, tr);
+                cmd.Parameters.AddWithValue("@Type", (int)InventoryTransferType.StockAdjust);
+                cmd.Parameters.AddWithValue("@Quantity", Convert.ToDouble(row["NewQuantity"]));
+                cmd.Parameters.AddWithValue("@ReasonCodeID", Convert.ToInt32(reason));
+                cmd.Parameters.AddWithValue("@ItemID", row["ID"]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+        /// <summary>Bin location.</summary>
+        public void UpdateDetailsForTask1080(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewBinLocation", "BinLocation"); }
+        /// <summary>Buydown price and quantity.</summary>
+        public void UpdateDetailsForTask1120(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewBuydownPrice", "BuydownPrice", "NewBuydownQuantity", "BuydownQuantity"); }
+        /// <summary>Active or inactive: InactiveString "True" makes the item inactive.</summary>
+        public void UpdateDetailsForTask1130(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            foreach (DataRow row in Rows(ds, "InactiveString"))
+                if (Convert.ToString(row["InactiveString"]).Length > 0)
+                    UpdateRow(tr, row, "Item", new Dictionary<string, object> { { "Inactive", Convert.ToBoolean(row["InactiveString"]) } });
+        }
+        /// <summary>May not be placed on a purchase order.</summary>
+        public void UpdateDetailsForTask1150(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewMayNotBePlacedOnPurchaseOrder", "DoNotOrder"); }
+        /// <summary>Food stamps accepted.</summary>
+        public void UpdateDetailsForTask1180(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewAcceptFoodStampsForItems", "FoodStampable"); }
+        /// <summary>Not discountable at the POS.</summary>
+        public void UpdateDetailsForTask1190(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemIsNotDiscountableAtPOS", "NotDiscountable"); }
+        /// <summary>No quantity entry at the POS.</summary>
+        public void UpdateDetailsForTask1200(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewQuantityEntryAtPOSNotAllowed", "QuantityEntryNotAllowed"); }
+        /// <summary>Price must be entered at the POS.</summary>
+        public void UpdateDetailsForTask1220(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewPriceMustBeEnteredAtPOS", "PriceMustBeEntered"); }
+        /// <summary>Taxable.</summary>
+        public void UpdateDetailsForTask1230(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemIsTaxable", "Taxable"); }
+        /// <summary>Available on the web site.</summary>
+        public void UpdateDetailsForTask1240(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemIsAvailableOnWebsite", "WebItem"); }
+        /// <summary>Quantity discount.</summary>
+        public void UpdateDetailsForTask1260(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewQuantityDiscountID", "QuantityDiscountID"); }
+        /// <summary>Sales blocking: type, reason, schedule and dates.</summary>
+        public void UpdateDetailsForTask5000(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewBlockSalesType", "BlockSalesType", "NewBlockSalesReason", "BlockSalesReasonID", "NewBlockSalesScheduleID", "BlockSalesScheduleID",
+                "NewBlockSalesBeforeDate", "BlockSalesBeforeDate", "NewBlockSalesAfterDate", "BlockSalesAfterDate");
+        }
+        /// <summary>Minimum order and master pack quantity at the row's supplier.</summary>
+        public void UpdateDetailsForTask5020(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateSupplierItems(ds, tr, "NewMinimumOrder", "MinimumOrder", "NewMPQ", "MasterPackQuantity"); }
+        /// <summary>Tag-along item, by lookup code, and its quantity.</summary>
+        public void UpdateDetailsForTask5030(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewTagAlongItemILC", "TagAlongItem", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code", "NewTagAlongQuantity", "TagAlongQuantity", null);
+        }
+        /// <summary>Parent item, by lookup code, and the quantity taken from it.</summary>
+        public void UpdateDetailsForTask5040(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewParentItemILC", "ParentItem", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code", "NewParentQuantity", "ParentQuantity", null);
+        }
+        /// <summary>Adds a supplier to the item's list (IsNewSupplier, with New Supplier Cost) and makes it the
+        /// primary supplier when NewIsSupplierPrimary.</summary>
+        public void UpdateDetailsForTask5050(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            foreach (DataRow row in Rows(ds, "NewSupplierID")) {
+                if (Has(row, "IsNewSupplier") && Convert.ToBoolean(row["IsNewSupplier"])) {
+                    SqlCommand cmd = new SqlCommand("INSERT INTO [SupplierList] ([ItemID], [SupplierID], [Cost]) VALUES (@ItemID, @SupplierID, @Cost)", tr.Connection, tr);
+                    cmd.Parameters.AddWithValue("@ItemID", row["ID"]);
+                    cmd.Parameters.AddWithValue("@SupplierID", row["NewSupplierID"]);
+                    cmd.Parameters.AddWithValue("@Cost", Has(row, "New Supplier Cost") ? Convert.ToDecimal(row["New Supplier Cost"]) : 0m);
+                    cmd.ExecuteNonQuery();
+                }
+                if (Has(row, "NewIsSupplierPrimary") && Convert.ToBoolean(row["NewIsSupplierPrimary"]))
+                    UpdateRow(tr, row, "Item", new Dictionary<string, object> { { "SupplierID", row["NewSupplierID"] } });
+            }
+        }
+        /// <summary>Barcode format and unit of measure.</summary>
+        public void UpdateDetailsForTask5070(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewBarcodeFormatID", "BarcodeFormat", "NewUnitOfMeasure", "UnitOfMeasure"); }
+        /// <summary>Item message.</summary>
+        public void UpdateDetailsForTask5080(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemMessageID", "MessageID"); }
+        /// <summary>Commission mode and its amount, percentages and maximum.</summary>
+        public void UpdateDetailsForTask5090(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewCommissionMode", "CommissionMode", "NewCommissionAmount", "CommissionAmount", "NewCommissionPercentSale", "CommissionPercentSale",
+                "NewCommissionPercentProfit", "CommissionPercentProfit", "NewCommissionMaximum", "CommissionMaximum");
+        }
+
+        /// <summary>Item columns from (grid column, Item column) pairs, or triples whose third is the lookup
+        /// turning the typed code into the ID written (null for none) when any pair has one.</summary>
+        private static void UpdateItems(DataSet ds, SqlTransaction tr, params string[] columns) {
+            int step = columns.Length % 3 == 0 && Array.Exists(columns, c => c != null && c.StartsWith("SELECT")) ? 3 : 2;
+            foreach (DataRow row in Rows(ds, null)) {
+                Dictionary<string, object> values = new Dictionary<string, object>();
+                for (int i = 0; i < columns.Length; i += step) {
+                    if (!Has(row, columns[i])) continue;
+                    object value = row[columns[i]];
+                    if (step == 3 && columns[i + 2] != null) {
+                        value = Scalar(tr.Connection, tr, columns[i + 2], value);
+                        if (value == null) throw new ValidationException(Convert.ToString(row[columns[i]]), columns[i]);
+                    }
+                    values[columns[i + 1]] = value;
+                }
+                UpdateRow(tr, row, "Item", values);
+            }
+        }
+
+        /// <summary>SupplierList columns of the item at the row's supplier (Supplier ID).</summary>
+        private static void UpdateSupplierItems(DataSet ds, SqlTransaction tr, params string[] columns) {
+            foreach (DataRow row in Rows(ds, null)) {
+                Dictionary<string, object> values = new Dictionary<string, object>();
+                for (int i = 0; i < columns.Length; i += 2)
+                    if (Has(row, columns[i])) values[columns[i + 1]] = row[columns[i]];
+                UpdateRow(tr, row, "SupplierList", values);
+            }
+        }
+
+        /// <summary>Price = cost × (1 + m/100) for a markup on cost, cost / (1 − m/100) for a margin on price
+        /// (below 100), to the cent; the cost is the item's or its cost at the row's supplier.</summary>
+        private static void UpdatePriceByMargin(DataSet ds, SqlTransaction tr, string column, bool onPrice, bool supplierCost) {
+            foreach (DataRow row in Rows(ds, column)) {
+                decimal margin = Convert.ToDecimal(row[column]);
+                if (onPrice && margin >= 100) throw new ValidationException(Convert.ToString(margin), column);
+                object cost = supplierCost
+                    ? Scalar(tr.Connection, tr, "SELECT [Cost] FROM [SupplierList] WHERE [ItemID] = @ItemID AND [SupplierID] = @Code", row["Supplier ID"], row["ID"])
+                    : Scalar(tr.Connection, tr, "SELECT [Cost] FROM [Item] WHERE [ID] = @Code", row["ID"]);
+                decimal price = onPrice ? Convert.ToDecimal(cost ?? 0m) / (1 - margin / 100) : Convert.ToDecimal(cost ?? 0m) * (1 + margin / 100);
+                UpdateRow(tr, row, "Item", new Dictionary<string, object> { { "Price", Math.Round(price, 2, MidpointRounding.AwayFromZero) } });
+            }
+        }
+
+        /// <summary>UPDATE of the row's Item (by ID) or of its SupplierList row (by ID and Supplier ID).</summary>
+        private static void UpdateRow(SqlTransaction tr, DataRow row, string table, Dictionary<string, object> values) {
+            if (values.Count == 0) return;
+            SqlCommand cmd = new SqlCommand("", tr.Connection, tr);
+            List<string> sets = new List<string>();
+            foreach (KeyValuePair<string, object> v in values) {
+                sets.Add("[" + v.Key + "] = @" + v.Key);
+                cmd.Parameters.AddWithValue("@" + v.Key, v.Value);
+            }
+            cmd.Parameters.AddWithValue("@ItemID", row["ID"]);
+            if (table == "Item") {
+                cmd.CommandText = "UPDATE [Item] SET " + string.Join(", ", sets) + ", [LastUpdated] = GETDATE() WHERE [ID] = @ItemID";
+            } else {
+                cmd.CommandText = "UPDATE [SupplierList] SET " + string.Join(", ", sets) + " WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID";
+                cmd.Parameters.AddWithValue("@SupplierID", row["Supplier ID"]);
+            }
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>The grid rows, those with a value in column when one is named.</summary>
+        private static IEnumerable<DataRow> Rows(DataSet ds, string column) {
+            foreach (DataRow row in ds.Tables[0].Rows)
+                if (row.RowState != DataRowState.Deleted && (column == null || Has(row, column))) yield return row;
+        }
+
+        private static bool Has(DataRow row, string column) {
+            return row.Table.Columns.Contains(column) && !(row[column] is DBNull);
+        }
+
+        /// <summary>First value of a query on @Code (and @ItemID), null when no row.</summary>
+        private static object Scalar(SqlConnection cn, SqlTransaction tr, string sql, object code, object itemId = null) {
+            SqlCommand cmd = new SqlCommand(sql, cn, tr);
+            cmd.Parameters.AddWithValue("@Code", code);
+            if (itemId != null) cmd.Parameters.AddWithValue("@ItemID", itemId);
+            object value = cmd.ExecuteScalar();
+            return value is DBNull ? null : value;
+        }
+        #endregion
     }
 
     /// <summary>BACKUP DATABASE on the server (DbApp.DO.BackupDatabase).</summary>

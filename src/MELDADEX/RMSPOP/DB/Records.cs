@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
 
@@ -164,7 +165,15 @@ namespace MELDADEX.RMSPOP.DB {
         public int Setprimary { get; set; }
     }
 
-    /// <summary>A filter chosen on a screen, passed through to the loaders.</summary>
+    /// <summary>A filter chosen on a screen, passed through to the loaders: a condition on the loader's
+    /// query (SQL naming its values as @parameters; "" selects all) and the values of those parameters.</summary>
     public class rrFilterQuery {
+        public rrFilterQuery() {
+            Where = "";
+            Parameters = new Dictionary<string, object>();
+        }
+
+        public string Where { get; set; }
+        public Dictionary<string, object> Parameters { get; private set; }
     }
 }
