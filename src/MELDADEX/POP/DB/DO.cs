@@ -735,12 +735,11 @@ namespace MELDADEX.POP.DB {
         }
         /// <summary>Department and category, by code.</summary>
         public void UpdateDetailsForTask1030(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            UpdateItems(ds, tr, "NewDepartmentCode", "DepartmentID", "SELECT [ID] FROM [Department] WHERE [Code] = @Code",
-                "NewCategoryCode", "CategoryID", "SELECT [ID] FROM [Category] WHERE [Code] = @Code");
+            UpdateItems(ds, tr, "NewDepartmentCode", "DepartmentID", "NewCategoryCode", "CategoryID");
         }
         /// <summary>Item tax, by code.</summary>
         public void UpdateDetailsForTask1040(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            UpdateItems(ds, tr, "NewItemTaxCode", "TaxID", "SELECT [ID] FROM [ItemTax] WHERE [Code] = @Code");
+            UpdateItems(ds, tr, "NewItemTaxCode", "TaxID");
         }
         /// <summary>Restock level and reorder point.</summary>
         public void UpdateDetailsForTask1060(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Restock Level", "RestockLevel", "New Reorder Point", "ReorderPoint"); }
@@ -794,11 +793,11 @@ namespace MELDADEX.POP.DB {
         public void UpdateDetailsForTask5020(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateSupplierItems(ds, tr, "NewMinimumOrder", "MinimumOrder", "NewMPQ", "MasterPackQuantity"); }
         /// <summary>Tag-along item, by lookup code, and its quantity.</summary>
         public void UpdateDetailsForTask5030(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            UpdateItems(ds, tr, "NewTagAlongItemILC", "TagAlongItem", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code", "NewTagAlongQuantity", "TagAlongQuantity", null);
+            UpdateItems(ds, tr, "NewTagAlongItemILC", "TagAlongItem", "NewTagAlongQuantity", "TagAlongQuantity");
         }
         /// <summary>Parent item, by lookup code, and the quantity taken from it.</summary>
         public void UpdateDetailsForTask5040(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            UpdateItems(ds, tr, "NewParentItemILC", "ParentItem", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code", "NewParentQuantity", "ParentQuantity", null);
+            UpdateItems(ds, tr, "NewParentItemILC", "ParentItem", "NewParentQuantity", "ParentQuantity");
         }
         /// <summary>Adds a supplier to the item's list (IsNewSupplier, with New Supplier Cost) and makes it the
         /// primary supplier when NewIsSupplierPrimary.</summary>
@@ -825,19 +824,24 @@ namespace MELDADEX.POP.DB {
                 "NewCommissionPercentProfit", "CommissionPercentProfit", "NewCommissionMaximum", "CommissionMaximum");
         }
 
-        /// <summary>Item columns from (grid column, Item column) pairs, or triples whose third is the lookup
-        /// turning the typed code into the ID written (null for none) when any pair has one.</summary>
+        /// <summary>The grid columns holding a code, and the query giving the ID written in its place.</summary>
+        private static readonly Dictionary<string, string> CodeLookups = new Dictionary<string, string> {
+            { "NewDepartmentCode", "SELECT [ID] FROM [Department] WHERE [Code] = @Code" },
+            { "NewCategoryCode", "SELECT [ID] FROM [Category] WHERE [Code] = @Code" },
+            { "NewItemTaxCode", "SELECT [ID] FROM [ItemTax] WHERE [Code] = @Code" },
+            { "NewTagAlongItemILC", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code" },
+            { "NewParentItemILC", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code" }
+        };
+
+        /// <summary>Item columns from (grid column, Item column) pairs.</summary>
         private static void UpdateItems(DataSet ds, SqlTransaction tr, params string[] columns) {
-            int step = columns.Length % 3 == 0 && Array.Exists(columns, c => c != null && c.StartsWith("SELECT")) ? 3 : 2;
             foreach (DataRow row in Rows(ds, null)) {
                 Dictionary<string, object> values = new Dictionary<string, object>();
-                for (int i = 0; i < columns.Length; i += step) {
+                for (int i = 0; i < columns.Length; i += 2) {
                     if (!Has(row, columns[i])) continue;
-                    object value = row[columns[i]];
-                    if (step == 3 && columns[i + 2] != null) {
-                        value = Scalar(tr.Connection, tr, columns[i + 2], value);
-                        if (value == null) throw new ValidationException(Convert.ToString(row[columns[i]]), columns[i]);
-                    }
+                    string lookup;
+                    object value = CodeLookups.TryGetValue(columns[i], out lookup) ? Scalar(tr.Connection, tr, lookup, row[columns[i]]) : row[columns[i]];
+                    if (value == null) throw new ValidationException(Convert.ToString(row[columns[i]]), columns[i]);
                     values[columns[i + 1]] = value;
                 }
                 UpdateRow(tr, row, "Item", values);
