@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.POP.DB;
 using MELDADEX.RMSPOP.Common;
 using MELDADEX.RMSPOP.DB;
@@ -169,6 +170,58 @@ namespace MELDADEX.POP.BO.Tests {
             ws.Init(new bohReqBatch(DateTime.Today));
             Assert.Equal(0, ws.AddItem(Need(blocked, "RSB", 6), false));
             Assert.NotEqual(0, ws.AddItem(Need(blocked, "RSB", 6), true));
+        }
+
+        [Fact]
+        public void RequisitionJoinsOpenOrders() {
+            int box = Uoms();
+            int sup = Supplier("RO1", 0, 250);
+            int a = Item("ROA", sup, box, 0), b = Item("ROB", sup, box, 0);
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({a}, {sup}, 1.5)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({b}, {sup}, 1.5)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Init(PurchaseOrderType.Normal, false, true));
+            order.Current.SetSupplierCode("RO1");
+            Assert.True(order.Save());
+
+            // The driver's open-order cache: the order, and its line of 2 boxes of item A at 8.00.
+            var open = new DataSet();
+            DataTable orders = open.Tables.Add();
+            foreach (var c in new[] { "ID", "SupplierID", "LocationType", "AllocationID" }) orders.Columns.Add(c, typeof(int));
+            orders.Columns.Add("Number", typeof(string));
+            orders.Columns.Add("RequiredDate", typeof(DateTime));
+            orders.Rows.Add(order.Current.ID, sup, 0, 0, order.Current.Number, DateTime.Today);
+            DataTable lines = open.Tables.Add();
+            foreach (var c in new[] { "ItemID", "SupplierID", "LocationType", "AllocationID", "CurrencyID", "UOMID", "ItemTaxID", "ReferenceID", "ReferenceEntryID" })
+                lines.Columns.Add(c, typeof(int));
+            foreach (var c in new[] { "ExchangeRate", "QtyPerUOM", "LineDiscRate", "Quantity" }) lines.Columns.Add(c, typeof(double));
+            lines.Columns.Add("UnitCost", typeof(decimal));
+            foreach (var c in new[] { "OrderDate", "RequiredDate" }) lines.Columns.Add(c, typeof(DateTime));
+            foreach (var c in new[] { "Description", "OrderNumber", "ReferenceNumber" }) lines.Columns.Add(c, typeof(string));
+            lines.Rows.Add(a, sup, 0, 0, 0, box, 0, order.Current.ID, 77, 1, 6, 0, 2, 8m, DateTime.Today, DateTime.Today, "Item ROA", "R-OLD", order.Current.Number);
+
+            boReqWksh ws = br.Activator.CreateReqWksh();
+            ws.Init(new bohReqBatch(DateTime.Today) { IncludeOpenOrders = true });
+            ws.OpenOrders = open;
+            br.OpenConnection();
+            // 4 more of A: with the 12 already ordered 16, rounded up to 3 boxes, of which 1 is added to the line.
+            DataRow ea = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(a, "ROA", 4), false));
+            Assert.Equal((int)ReqWkshActionType.Add, ea["ActType"]);
+            Assert.Equal(77, ea["ReferenceEntryID"]);
+            Assert.Equal(1d, ea["Quantity"]);
+            Assert.Equal(9m, ea["UnitCost"]);
+            // B has no open line: a new line added to the open order.
+            DataRow eb = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(b, "ROB", 6), false));
+            Assert.Equal((int)ReqWkshActionType.Modify, eb["ActType"]);
+            Assert.Equal(order.Current.ID, eb["ReferenceID"]);
+
+            Assert.Equal(1, ws.Headers.Count);
+            DataRow header = ws.Storage.Tables["ReqHeader"].Rows[0];
+            Assert.Equal(order.Current.Number, header["ReferenceNumber"]);
+            Assert.Equal(250m, header["SupplierMinAmt"]);
+            Assert.Equal(order.Current.TotalAmtTax, header["OrderAmount"]);
+            Assert.Equal(18m, header["TotalAmount"]);
         }
     }
 }
