@@ -120,7 +120,7 @@ namespace MELDADEX.POP.BO
     public bool LoadData()
     {
       this.Clear();
-      UomPersistence.LoadUomList(this);
+      aoBaseUom.LoadData(this);
       // Loads every unit and makes the last one current. An empty list returns false.
       return (this.SetCurrentRow(this.RecordCount - 1));
     }
@@ -131,7 +131,7 @@ namespace MELDADEX.POP.BO
             // Resets the current row, but the table returned comes from the set the data layer
             // hands back, not from CurrentTable.
             this.Clear();
-            ds = UomPersistence.LoadTenderData(this);
+            ds = aoBaseUom.LoadTender(this);
             return ds.Tables[0];
         }
 
@@ -141,8 +141,8 @@ namespace MELDADEX.POP.BO
     /// <returns>Returns true</returns>
     public bool Save()
     {
-      // Returns true whenever SaveUom returns. Failures reach the caller only as exceptions.
-      UomPersistence.SaveUom(this);
+      // Returns true whenever the update returns. Failures reach the caller only as exceptions.
+      aoBaseUom.Update(this);
 
       return true;
     }
@@ -152,13 +152,13 @@ namespace MELDADEX.POP.BO
         {
             // The caller's transaction is passed through. This method neither commits nor rolls it
             // back.
-            UomPersistence.SaveUomRows(this, dsUOM, tran);
+            aoBaseUom.Save(this, dsUOM, tran);
             return true;
         }
 
         public bool DeleteData(DataTable dt, SqlTransaction tran)
         {
-            UomPersistence.DeleteUomRows(this, dt, tran);
+            aoBaseUom.Delete(this, dt, tran);
             return true;
         }
 
@@ -169,7 +169,7 @@ namespace MELDADEX.POP.BO
     {
       try
       {
-        UomPersistence.DeleteUom(this, ID);
+        aoBaseUom.checkRelation(this, ID);
         return true;
       }
       catch (System.Exception err)

@@ -118,7 +118,7 @@ namespace MELDADEX.POP.BO
         public bool LoadData()
         {
             this.Clear();
-            GlAccountPersistence.LoadGlAccounts(this);
+            aoGlAccount.LoadGLAccountData(this);
             return (this.SetCurrentRow(this.RecordCount - 1));
         }
 
@@ -136,7 +136,7 @@ namespace MELDADEX.POP.BO
           }
           else
           {
-            GlAccountPersistence.SaveGlAccount(this, tran);
+            aoGlAccount.SaveGLAcc(this, tran);
             isSaved = true;
           }
         }
@@ -163,7 +163,7 @@ namespace MELDADEX.POP.BO
         // Validation runs before persistence, so a blank account number throws before the data
         // layer is reached.
         _current.CheckModify();
-        GlAccountPersistence.SaveGlAccountWithCheck(this);
+        aoGlAccount.Update(this);
         isSaved = true;
       }
       return isSaved;
@@ -185,7 +185,7 @@ namespace MELDADEX.POP.BO
       {
         // CheckDelete may throw before anything is removed.
         _current.CheckDelete();
-        GlAccountPersistence.DeleteGlAccount(this);
+        aoGlAccount.Delete(this);
         // Clearing afterwards leaves Current null, so a second Delete returns false without
         // touching the database.
         this.Clear();

@@ -105,8 +105,9 @@ namespace MELDADEX.POP.BO
             // The ID must load a row. With an empty table, Rows[0] throws
             // IndexOutOfRangeException.
             DataRow	r = CurrentTable.Rows[0];
-            // Mark this as a new row.
+            // Mark this as a new row, with its purchase and discount rows.
             r.SetAdded();
+            foreach(DataRelation rel in CurrentTable.ChildRelations) foreach(DataRow c in r.GetChildRows(rel)) c.SetAdded();
             return r_SetCurrent(RecordCount-1, em);
         }
 

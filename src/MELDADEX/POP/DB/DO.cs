@@ -268,23 +268,127 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
-    public class doSupplier {
+    /// <summary>
+    /// One table keyed by ID, held in a DataTable of the same column names: Load, Update and Delete as the master-data
+    /// objects call them. select reads the table as T, with the joined columns named in joined, which are not written.
+    /// </summary>
+    public class doTable {
+        private readonly string table, select;
+        private readonly bool identity;
+        private readonly string[] joined;
 
-        public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
-            throw new NotImplementedException();
+        internal doTable(string table, string select, bool identity, params string[] joined) {
+            this.table = table;
+            this.select = select ?? "SELECT T.* FROM [" + table + "] T";
+            this.identity = identity;
+            this.joined = joined;
         }
 
-        public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            Fill(ds.Tables[0], "T.[ID]", id, cn);
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            Update(ds.Tables[0], cn, tr);
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            Delete("ID", id, tr);
         }
 
+        /// <summary>Adds to dt the rows whose column (T.[...]) holds id; all rows when column is null.</summary>
+        internal void Fill(DataTable dt, string column, int id, SqlConnection cn, string orderBy = null) {
+            SqlCommand cmd = new SqlCommand(select + (column == null ? "" : " WHERE " + column + " = @ID") + (orderBy == null ? "" : " ORDER BY " + orderBy), cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            new SqlDataAdapter(cmd).Fill(dt);
+        }
+
+        internal void Delete(string column, int id, SqlTransaction tr) {
+            SqlCommand cmd = new SqlCommand("DELETE FROM [" + table + "] WHERE [" + column + "] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Writes the added, changed and deleted rows of dt; LastUpdated takes the server's time. A new identity comes
+        /// back into the row's ID, and from there through the DataSet's cascading relations into its child rows.
+        /// </summary>
+        internal void Update(DataTable dt, SqlConnection cn, SqlTransaction tr) {
+            List<string> cols = new List<string>();
+            foreach (DataColumn c in dt.Columns)
+                if (c.ColumnName != "DBTimeStamp" && Array.IndexOf(joined, c.ColumnName) < 0 && !(identity && c.ColumnName == "ID")) cols.Add(c.ColumnName);
+            Func<string, string> value = c => c == "LastUpdated" ? "GETDATE()" : "@" + c;
+
+            SqlDataAdapter da = new SqlDataAdapter();
+            da.InsertCommand = Command(string.Format("INSERT INTO [{0}] ([{1}]) VALUES ({2})", table, string.Join("], [", cols), string.Join(", ", cols.ConvertAll(c => value(c))))
+                + (identity ? "; SELECT CAST(SCOPE_IDENTITY() AS int) AS [ID]" : ""), cols, cn, tr);
+            da.InsertCommand.UpdatedRowSource = identity ? UpdateRowSource.FirstReturnedRecord : UpdateRowSource.None;
+            cols.Remove("ID");
+            da.UpdateCommand = Command(string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @Original_ID", table, string.Join(", ", cols.ConvertAll(c => "[" + c + "] = " + value(c)))), cols, cn, tr);
+            da.DeleteCommand = Command("DELETE FROM [" + table + "] WHERE [ID] = @Original_ID", new List<string>(), cn, tr);
+            da.Update(dt);
+        }
+
+        private static SqlCommand Command(string sql, List<string> cols, SqlConnection cn, SqlTransaction tr) {
+            SqlCommand cmd = new SqlCommand(sql, cn, tr);
+            foreach (string c in cols)
+                if (c != "LastUpdated") cmd.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
+            if (sql.Contains("@Original_ID")) cmd.Parameters.Add(new SqlParameter("@Original_ID", null) { SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
+            cmd.UpdatedRowSource = UpdateRowSource.None;
+            return cmd;
+        }
+    }
+
+    /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
+    public class doSupplier {
+
+        private readonly doTable supplier = new doTable("Supplier",
+            "SELECT T.*, C.[Code] AS [CurrencyCode] FROM [Supplier] T LEFT JOIN [Currency] C ON C.[ID] = T.[CurrencyID]", true, "CurrencyCode");
+
+        private readonly doTable purchase = new doTable("POA_Supplier",
+            @"SELECT T.*, P.[Code] AS [PurchaserCode], P.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName],
+                PT.[Code] AS [PayTermCode], PT.[Name] AS [PayTermName] FROM [POA_Supplier] T LEFT JOIN [POA_Purchaser] P ON P.[ID] = T.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = T.[ShipViaID] LEFT JOIN [POA_PayTerm] PT ON PT.[ID] = T.[PayTermID]",
+            false, "PurchaserCode", "PurchaserName", "ShipViaCode", "ShipViaName", "PayTermCode", "PayTermName");
+
+        // EntryType: SupplierDiscountEntryType (1 department, 2 category, 3 item).
+        private readonly doTable discount = new doTable("POA_SupplierDiscount",
+            @"SELECT T.*, CASE T.[EntryType] WHEN 1 THEN D.[Code] WHEN 2 THEN C.[Code] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                CASE T.[EntryType] WHEN 1 THEN D.[Name] WHEN 2 THEN C.[Name] ELSE I.[Description] END AS [EntryName], U.[Code] AS [UOMCode]
+                FROM [POA_SupplierDiscount] T LEFT JOIN [Department] D ON T.[EntryType] = 1 AND D.[ID] = T.[EntryID]
+                LEFT JOIN [Category] C ON T.[EntryType] = 2 AND C.[ID] = T.[EntryID] LEFT JOIN [Item] I ON T.[EntryType] = 3 AND I.[ID] = T.[EntryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = T.[UOMID]",
+            true, "EntryCode", "EntryName", "UOMCode");
+
+        /// <summary>Tables Supplier and PSupplier; SupplierDiscount too in mode 1 (boSupplierEditMode.Discount).</summary>
+        public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
+            supplier.Fill(ds.Tables["Supplier"], "T.[ID]", id, cn);
+            purchase.Fill(ds.Tables["PSupplier"], "T.[ID]", id, cn);
+            if (mode == 1)
+                discount.Fill(ds.Tables["SupplierDiscount"], "T.[SupplierID]", id, cn);
+        }
+
+        /// <summary>The supplier first, so that a new ID reaches its purchase and discount rows.</summary>
+        public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
+            supplier.Update(ds.Tables["Supplier"], cn, tr);
+            purchase.Update(ds.Tables["PSupplier"], cn, tr);
+            discount.Update(ds.Tables["SupplierDiscount"], cn, tr);
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            discount.Delete("SupplierID", id, tr);
+            purchase.Delete(id, cn, tr);
+            supplier.Delete(id, cn, tr);
+        }
+
+        /// <summary>The suppliers of the items that have that reorder number: ID, Code, SupplierName, ItemID, ReorderNumber.</summary>
         public DataSet GetSupplierByReorderNum(SqlConnection cn, string reorderNumber) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT S.[ID], S.[Code], S.[SupplierName], L.[ItemID], L.[ReorderNumber] FROM [SupplierList] L
+                INNER JOIN [Supplier] S ON S.[ID] = L.[SupplierID] WHERE L.[ReorderNumber] = @ReorderNumber ORDER BY S.[Code]", cn);
+            cmd.Parameters.AddWithValue("@ReorderNumber", reorderNumber);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
         /// <summary>Tables[0]: CurrencyID (int), MinOrderValue (decimal): the supplier's minimum order in its own currency.</summary>
@@ -297,90 +401,47 @@ namespace MELDADEX.POP.DB {
             return ds;
         }
 
-        /// <summary>Tables[0]: EntryType, UOMID, MinQuantity, Discount.</summary>
+        /// <summary>
+        /// Tables[0]: EntryType, UOMID, MinQuantity, Discount: the supplier's discount rules for the item, its department
+        /// or its category that run on that date.
+        /// </summary>
         public DataSet GetDiscounts(int supplierId, int itemId, DateTime date, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT D.[EntryType], D.[UOMID], D.[MinQuantity], D.[Discount] FROM [POA_SupplierDiscount] D
+                INNER JOIN [Item] I ON I.[ID] = @ItemID
+                WHERE D.[SupplierID] = @SupplierID AND (D.[StartingDate] IS NULL OR D.[StartingDate] <= @Date) AND (D.[EndingDate] IS NULL OR D.[EndingDate] >= @Date)
+                AND (D.[EntryType] = 1 AND D.[EntryID] = I.[DepartmentID] OR D.[EntryType] = 2 AND D.[EntryID] = I.[CategoryID] OR D.[EntryType] = 3 AND D.[EntryID] = I.[ID])", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            cmd.Parameters.AddWithValue("@Date", date);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
     }
 
     /// <summary>POA_Purchaser (DbApp.DO.Purchaser).</summary>
-    public class doPurchaser {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doPurchaser : doTable {
+        public doPurchaser() : base("POA_Purchaser", null, true) { }
     }
 
     /// <summary>POA_PayTerm (DbApp.DO.PayTerm).</summary>
-    public class doPayTerm {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doPayTerm : doTable {
+        public doPayTerm() : base("POA_PayTerm", null, true) { }
     }
 
     /// <summary>POA_ShipVia (DbApp.DO.ShipVia).</summary>
-    public class doShipVia {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doShipVia : doTable {
+        public doShipVia() : base("POA_ShipVia", null, true) { }
     }
 
     /// <summary>POA_Charge (DbApp.DO.Charge).</summary>
-    public class doCharge {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doCharge : doTable {
+        public doCharge() : base("POA_Charge", null, true) { }
     }
 
     /// <summary>POH_ReqBatch (DbApp.DO.Batch).</summary>
-    public class doBatch {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doBatch : doTable {
+        public doBatch() : base("POH_ReqBatch", null, true) { }
     }
 
     /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>

@@ -103,20 +103,36 @@ namespace MELDADEX.POP.DB {
                 rec.TaxExempt = dt.Rows.Count > 0 && (int)dt.Rows[0]["TaxGroupID"] != 0;
             }
 
+            /// <summary>The charge by ID (mode 0) or by code (any other mode), inactive ones too when inactive is true; ID 0 when not found.</summary>
             public recCharge GetCharge(object key, int mode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                DataRow row = Find("SELECT [ID], [Code], [Description] AS [Name], [TaxGroupID] FROM [POA_Charge]", key, mode, inactive, cn);
+                return row == null ? new recCharge() : new recCharge { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"], TaxID = (int)row["TaxGroupID"] };
             }
 
             public recPayTerm GetPayTerm(object key, int mode, bool inactive = false, SqlConnection cn = null) {
-                throw new NotImplementedException();
+                DataRow row = Find("SELECT [ID], [Code], [Name] FROM [POA_PayTerm]", key, mode, inactive, cn);
+                return row == null ? new recPayTerm() : new recPayTerm { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
             }
 
             public recPurchaser GetPurchaser(object key, int mode, bool inactive = false, SqlConnection cn = null) {
-                throw new NotImplementedException();
+                DataRow row = Find("SELECT [ID], [Code], [Name] FROM [POA_Purchaser]", key, mode, inactive, cn);
+                return row == null ? new recPurchaser() : new recPurchaser { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
             }
 
             public recShipVia GetShipVia(object key, int mode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                DataRow row = Find("SELECT [ID], [Code], [Name] FROM [POA_ShipVia]", key, mode, inactive, cn);
+                return row == null ? new recShipVia() : new recShipVia { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
+            }
+
+            /// <summary>The first row of select by ID (mode 0) or by Code (any other mode), or null; a null connection reads on one of the session's own.</summary>
+            private DataRow Find(string select, object key, int mode, bool inactive, SqlConnection cn) {
+                SqlCommand cmd = new SqlCommand(select + " WHERE " + (mode == 0 ? "[ID]" : "[Code]") + " = @Key AND (@Inactive = 1 OR [Inactive] = 0)",
+                    cn ?? new SqlConnection(owner.session.ConnectionString));
+                cmd.Parameters.AddWithValue("@Key", mode == 0 ? (object)Convert.ToInt32(key) : Convert.ToString(key));
+                cmd.Parameters.AddWithValue("@Inactive", inactive);
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                return dt.Rows.Count > 0 ? dt.Rows[0] : null;
             }
 
             public recSupplierItemPO GetSupplierItem(int itemId, int supplierId, SqlConnection cn) {
@@ -184,8 +200,16 @@ namespace MELDADEX.POP.DB {
                 this.owner = owner;
             }
 
+            /// <summary>
+            /// The GL accounts by position: ID, AccountType, SubType, AccountNo, Description. An account's sub-type is the
+            /// department it is set up for (0: all). A null connection reads on one of the session's own.
+            /// </summary>
             public DataSet GLAccountList(SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand("SELECT [ID], [AccountType], [DepartmentID] AS [SubType], [AccountNo], [Description] FROM [POE_Accounting] ORDER BY [AccountType], [DepartmentID]",
+                    cn ?? new SqlConnection(owner.session.ConnectionString));
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
             }
 
             public int MatrixFindClassID(SqlConnection cn, int itemId) {

@@ -7,64 +7,78 @@ using MELDADEX.RMSPOP.DB;
 namespace MELDADEX.POP.DB {
 
     /// <summary>POA_UOM and the tender list.</summary>
-    public class doBaseUom {
+    public class doBaseUom : doTable {
 
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
+        public doBaseUom() : base("POA_UOM", null, true) { }
 
         public DataSet SelectUOMData(SqlConnection cn) {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(new SqlCommand("SELECT * FROM [POA_UOM] ORDER BY [Code]", cn)).Fill(ds);
+            return ds;
         }
 
         /// <summary>Keys ID, Code, ExtCode, Name, Inactive; returns the rows changed.</summary>
         public int UpdateUOM(SqlTransaction tr, Hashtable values) {
-            throw new NotImplementedException();
+            return UomCommand("UPDATE [POA_UOM] SET [Code] = @Code, [ExtCode] = @ExtCode, [Name] = @Name, [Inactive] = @Inactive WHERE [ID] = @ID", tr, values).ExecuteNonQuery();
         }
 
         public void InsertUOM(SqlTransaction tr, Hashtable values) {
-            throw new NotImplementedException();
+            UomCommand("INSERT INTO [POA_UOM] ([Code], [ExtCode], [Name], [Inactive]) VALUES (@Code, @ExtCode, @Name, @Inactive)", tr, values).ExecuteNonQuery();
+        }
+
+        /// <summary>Inactive comes as text ("True", "False").</summary>
+        private static SqlCommand UomCommand(string sql, SqlTransaction tr, Hashtable values) {
+            SqlCommand cmd = new SqlCommand(sql, tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", values["ID"]);
+            cmd.Parameters.AddWithValue("@Code", values["Code"]);
+            cmd.Parameters.AddWithValue("@ExtCode", values["ExtCode"]);
+            cmd.Parameters.AddWithValue("@Name", values["Name"]);
+            cmd.Parameters.AddWithValue("@Inactive", Convert.ToBoolean(values["Inactive"]));
+            return cmd;
         }
 
         public DataSet SelectTenderData(SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(new SqlCommand("SELECT * FROM [Tender] ORDER BY [Code]", cn)).Fill(ds);
+            return ds;
         }
 
         public void Delete(int id, SqlTransaction tr) {
-            throw new NotImplementedException();
+            Delete(id, tr.Connection, tr);
         }
     }
 
-    /// <summary>POE_Accounting, the GL account setup.</summary>
-    public class doGlAccount {
+    /// <summary>POE_Accounting, the GL account setup: one account per AccountType.</summary>
+    public class doGlAccount : doTable {
 
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
+        public doGlAccount() : base("POE_Accounting",
+            "SELECT T.*, D.[Code] AS [DepartmentCode] FROM [POE_Accounting] T LEFT JOIN [Department] D ON D.[ID] = T.[DepartmentID]", true, "DepartmentCode") { }
 
         public DataSet SelectGLAccata(SqlConnection cn) {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            ds.Tables.Add("GlAccount");
+            Fill(ds.Tables[0], null, 0, cn, "T.[AccountType]");
+            return ds;
         }
 
-        /// <summary>Returns the rows changed.</summary>
+        /// <summary>Writes each row over the account of its AccountType; returns the rows changed.</summary>
         public int UpdateGLAccount(SqlTransaction tr, DataSet ds) {
-            throw new NotImplementedException();
+            int count = 0;
+            foreach (DataRow row in ds.Tables[0].Select())
+                count += AccountCommand("UPDATE [POE_Accounting] SET [DepartmentID] = @DepartmentID, [AccountNo] = @AccountNo, [Description] = @Description WHERE [AccountType] = @AccountType", tr, row).ExecuteNonQuery();
+            return count;
         }
 
         public void InsertGLAccount(SqlTransaction tr, DataSet ds) {
-            throw new NotImplementedException();
+            foreach (DataRow row in ds.Tables[0].Select())
+                AccountCommand("INSERT INTO [POE_Accounting] ([AccountType], [DepartmentID], [AccountNo], [Description]) VALUES (@AccountType, @DepartmentID, @AccountNo, @Description)", tr, row).ExecuteNonQuery();
         }
 
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+        private static SqlCommand AccountCommand(string sql, SqlTransaction tr, DataRow row) {
+            SqlCommand cmd = new SqlCommand(sql, tr.Connection, tr);
+            foreach (string c in new[] { "AccountType", "DepartmentID", "AccountNo", "Description" })
+                cmd.Parameters.AddWithValue("@" + c, row[c]);
+            return cmd;
         }
     }
 

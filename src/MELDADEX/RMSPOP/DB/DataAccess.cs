@@ -46,12 +46,18 @@ namespace MELDADEX.RMSPOP.DB {
 
         /// <summary>The number of rows of table, other than the row ownId, whose column holds code.</summary>
         public int CheckTableCode(string table, string column, object code, SqlConnection cn, SqlTransaction tr, int ownId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM [" + table + "] WHERE [" + column + "] = @Code AND [ID] <> @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@Code", code is Enum ? Convert.ToInt32(code) : code);
+            cmd.Parameters.AddWithValue("@ID", ownId);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
         /// <summary>True when no row of table (within filter) refers to id in any of columns.</summary>
         public bool TestRelation(SqlConnection cn, string table, string filter, int id, params string[] columns) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM [" + table + "] WHERE ([" + string.Join("] = @ID OR [", columns) + "] = @ID)"
+                + (string.IsNullOrEmpty(filter) ? "" : " AND " + filter), cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            return Convert.ToInt32(cmd.ExecuteScalar()) == 0;
         }
 
         /// <summary>Single RMS rows as records; keyed lookups take a mode (0 = by ID, else by code).</summary>
@@ -181,12 +187,24 @@ namespace MELDADEX.RMSPOP.DB {
                 return rec;
             }
 
+            /// <summary>The department by ID (mode 0) or by code (any other mode); ID 0 when not found.</summary>
             public recLookup GetDepartment(object key, int mode, SqlConnection cn) {
-                throw new NotImplementedException();
+                return GetLookup("Department", key, mode, cn);
             }
 
+            /// <summary>The category by ID (mode 0) or by code (any other mode); ID 0 when not found.</summary>
             public recLookup GetCategory(object key, int mode, SqlConnection cn) {
-                throw new NotImplementedException();
+                return GetLookup("Category", key, mode, cn);
+            }
+
+            /// <summary>ID, Code and Name of a row of table; a null connection reads on one of the session's own.</summary>
+            private recLookup GetLookup(string table, object key, int mode, SqlConnection cn) {
+                SqlCommand cmd = new SqlCommand("SELECT [ID], [Code], [Name] FROM [" + table + "] WHERE " + (mode == 0 ? "[ID]" : "[Code]") + " = @Key",
+                    cn ?? new SqlConnection(owner.Session.ConnectionString));
+                cmd.Parameters.AddWithValue("@Key", mode == 0 ? (object)Convert.ToInt32(key) : Convert.ToString(key));
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                return dt.Rows.Count == 0 ? new recLookup(0, null, null) : new recLookup((int)dt.Rows[0]["ID"], (string)dt.Rows[0]["Code"], (string)dt.Rows[0]["Name"]);
             }
 
             public recCustomer GetCustomer(object key, int mode) {
