@@ -12,33 +12,102 @@ namespace MELDADEX.POP.DB {
     /// <summary>Purchase orders: POD_Order, POD_OrderEntry and their serials (DbApp.DO.Order).</summary>
     public class doOrder {
 
+        private static readonly doTable orderTable = new doTable("POD_Order", true,
+            "StoreID", "LinkID", "RmsID", "LastUpdated", "DocType", "DocSource", "DocOption", "Number", "Status", "DelStatus", "InvStatus",
+            "AllocationID", "POType", "SupplierID", "SupplierTaxID", "DateCreated", "OrderDate", "RequiredDate", "DatePlaced", "LocationType",
+            "LocationID", "Reference", "AddrTo", "ShipToID", "ShipTo", "PurchaserID", "Requisitioner", "ShipViaID", "FOBPoint", "Freight",
+            "PayTermID", "CurrencyID", "ExchangeRate", "InvDiscMode", "InvDiscValue", "Comment", "ExternalDocNo", "SupplierDocNo",
+            "SupplierDelNo", "SupplierDelDate", "SupplierInvNo", "SupplierInvDate", "SupplierInvAmt", "PostingComment", "TotalAmount",
+            "TotalTax", "OtherStoreID");
+
+        private static readonly doTable entryTable = new doTable("POD_OrderEntry", true,
+            "OrderID", "LineType", "StoreID", "LinkID", "RmsID", "LastUpdated", "LineNumber", "DepartmentID", "CategoryID", "EntryType",
+            "EntryID", "ItemType", "OrderNumber", "Description", "UOMID", "Quantity", "QtyReceived", "QtyToReceive", "QtyInvoiced",
+            "QtyToInvoice", "QtyPerUOM", "MPQ", "UnitCost", "UnitAmount", "LineDiscRate", "BIDPrice", "UnitCostRMS", "ExtendedCost",
+            "ItemTaxID", "TaxRate", "LinkedEntryID", "ParentEntryID", "InventoryOfflineID", "Comment", "NewPrice");
+
+        private static readonly doTable serialTable = new doTable("POD_OrderSerial", true,
+            "EntryID", "SerialID", "StoreID", "SerialNumber1", "SerialNumber2", "SerialNumber3", "InventoryOfflineID", "DateCreated");
+
+        /// <summary>Fills Order (with the names of its supplier, purchaser, ship-via, pay term, currency and customer),
+        /// OrderEntry (with item, department, category, unit and tax codes and the item's stock figures; matrix header
+        /// lines left out when hideMatrixHeader) and SerialEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, bool hideMatrixHeader) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT O.*, S.[Code] AS [SupplierCode], S.[SupplierName], P.[Code] AS [PurchaserCode],
+                P.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName], T.[Code] AS [PayTermCode],
+                T.[Name] AS [PayTermName], C.[Code] AS [CurrencyCode], CU.[AccountNumber] AS [LocationCode]
+                FROM [POD_Order] O LEFT JOIN [Supplier] S ON S.[ID] = O.[SupplierID] LEFT JOIN [POA_Purchaser] P ON P.[ID] = O.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = O.[ShipViaID] LEFT JOIN [POA_PayTerm] T ON T.[ID] = O.[PayTermID]
+                LEFT JOIN [Currency] C ON C.[ID] = O.[CurrencyID] LEFT JOIN [Customer] CU ON CU.[ID] = O.[LocationID]
+                WHERE O.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Order"], cmd);
+
+            cmd = new SqlCommand(@"SELECT E.*, D.[Code] AS [DepartmentCode], D.[Name] AS [DepartmentName], CA.[Code] AS [CategoryCode],
+                CA.[Name] AS [CategoryName], CASE E.[EntryType] WHEN @Charge THEN CH.[Code] WHEN @Matrix THEN IC.[ItemLookupCode] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], I.[RestockLevel] AS [ItemRestockLevel], I.[ReorderPoint] AS [ItemReorderPoint],
+                I.[Quantity] AS [ItemQtyOnHand], I.[QuantityCommitted] AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
+                I.[SubDescription2], I.[SubDescription3], I.[Price], I.[Inactive]
+                FROM [POD_OrderEntry] E LEFT JOIN [Item] I ON I.[ID] = E.[EntryID] AND E.[EntryType] NOT IN (@Charge, @Matrix)
+                LEFT JOIN [POA_Charge] CH ON CH.[ID] = E.[EntryID] AND E.[EntryType] = @Charge
+                LEFT JOIN [ItemClass] IC ON IC.[ID] = E.[EntryID] AND E.[EntryType] = @Matrix
+                LEFT JOIN [Department] D ON D.[ID] = E.[DepartmentID] LEFT JOIN [Category] CA ON CA.[ID] = E.[CategoryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID] LEFT JOIN [ItemTax] X ON X.[ID] = E.[ItemTaxID]
+                WHERE E.[OrderID] = @ID AND (@HideMatrixHeader = 0 OR E.[EntryType] <> @Matrix)", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@Charge", (int)OrderEntryType.Charge);
+            cmd.Parameters.AddWithValue("@Matrix", (int)OrderEntryType.Matrix);
+            cmd.Parameters.AddWithValue("@HideMatrixHeader", hideMatrixHeader);
+            doTable.Fill(ds.Tables["OrderEntry"], cmd);
+
+            cmd = new SqlCommand(@"SELECT S.* FROM [POD_OrderSerial] S INNER JOIN [POD_OrderEntry] E ON E.[ID] = S.[EntryID]
+                WHERE E.[OrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["SerialEntry"], cmd);
         }
 
+        /// <summary>Inserts, updates and deletes the order, entry and serial rows; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable),
+                Tuple.Create("SerialEntry", serialTable));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderSerial] WHERE [EntryID] IN (SELECT [ID] FROM [POD_OrderEntry] WHERE [OrderID] = @ID);
+                DELETE FROM [POD_OrderEntry] WHERE [OrderID] = @ID; DELETE FROM [POD_Order] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>ID of the order with that number, or 0.</summary>
         public int CheckOrderNo(string number, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [POD_Order] WHERE [Number] = @Number", cn, tr);
+            cmd.Parameters.AddWithValue("@Number", number);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
+        /// <summary>Tables[0]: the offline stock rows (InventoryOffline) that refer to the RMS purchase order.</summary>
         public DataSet CheckPurchaseID(SqlConnection cn, int purchaseId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [InventoryOffline] WHERE [PurchaseOrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", purchaseId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
+        /// <summary>The order's remembered view-in-local-currency choice; null when none is stored.</summary>
         public bool? GetOption_ViewLocalCurrency(SqlConnection cn, int orderId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ViewLocalCurrency] FROM [POD_Order] WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            object value = cmd.ExecuteScalar();
+            return value == null || value is DBNull ? (bool?)null : Convert.ToBoolean(value);
         }
 
         public void MemorizeViewLocalCurrency(SqlConnection cn, int orderId, bool viewLocalCurrency) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_Order] SET [ViewLocalCurrency] = @ViewLocalCurrency WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ViewLocalCurrency", viewLocalCurrency);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
         public Tuple<Guid, Guid, IEnumerable<Guid>, IEnumerable<Guid>> GetOrderSyncGuid(string connectionString, int orderId) {
@@ -107,32 +176,61 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS PurchaseOrder and PurchaseOrderEntry (DbApp.DO.RmsOrder).</summary>
     public class doRmsOrder {
 
+        private static readonly doTable orderTable = new doTable("PurchaseOrder", false,
+            "StoreID", "LastUpdated", "POType", "WorksheetID", "PONumber", "POTitle", "Status", "SupplierID", "DateCreated", "RequiredDate",
+            "DatePlaced", "IsPlaced", "To=AddrTo", "ShipTo", "ConfirmingTo", "Requisitioner", "ShipVia", "FOBPoint", "Freight", "Terms",
+            "CurrencyID", "ExchangeRate", "Remarks", "OtherStoreID", "OtherPOID", "OriginPOID", "InventoryLocation", "BatchNumber", "TaxRate",
+            "Shipping", "CostDistributionMethod");
+
+        private static readonly doTable entryTable = new doTable("PurchaseOrderEntry", false,
+            "PurchaseOrderID", "StoreID", "LastUpdated", "ItemID", "ItemDescription", "OrderNumber", "QuantityOrdered", "QuantityReceived",
+            "QuantityReceivedToDate", "LastQuantityReceived", "LastReceivedDate", "Price", "TaxRate", "InventoryOfflineID");
+
+        /// <summary>Fills Order ([To] as AddrTo) and OrderEntry from PurchaseOrder and PurchaseOrderEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT *, [To] AS [AddrTo] FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Order"], cmd);
+            cmd = new SqlCommand("SELECT * FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["OrderEntry"], cmd);
         }
 
+        /// <summary>Inserts, updates and deletes the RMS order and its lines; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("DELETE FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID; DELETE FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Records the RMS order's LastUpdated as the one the module has taken over.</summary>
         public void UpdatePOD_OrderUpdateHistory(SqlConnection cn, int rmsId, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderUpdateHistory] WHERE [RmsID] = @RmsID;
+                INSERT INTO [POD_OrderUpdateHistory] ([RmsID], [LastUpdated]) SELECT [ID], [LastUpdated] FROM [PurchaseOrder] WHERE [ID] = @RmsID", cn, tr);
+            cmd.Parameters.AddWithValue("@RmsID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateItemQtyCommited(SqlTransaction tr, double delta, int itemId) {
             throw new NotImplementedException();
         }
 
+        /// <summary>The order's OriginPOID, 0 when it has none.</summary>
         public int SelectOrderDetails(SqlTransaction tr, int rmsId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [OriginPOID] FROM [PurchaseOrder] WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
         public void UpdatePrigianPoid(SqlTransaction tr, int originId, int rmsId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [PurchaseOrder] SET [OriginPOID] = @OriginPOID WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@OriginPOID", originId);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         public void AddSerial(recInventoryTransfer rec, SqlTransaction tr) {
@@ -268,117 +366,48 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>
-    /// One table keyed by ID, held in a DataTable of the same column names: Load, Update and Delete as the master-data
-    /// objects call them. select reads the table as T, with the joined columns named in joined, which are not written.
-    /// </summary>
-    public class doTable {
-        private readonly string table, select;
-        private readonly bool identity;
-        private readonly string[] joined;
-
-        internal doTable(string table, string select, bool identity, params string[] joined) {
-            this.table = table;
-            this.select = select ?? "SELECT T.* FROM [" + table + "] T";
-            this.identity = identity;
-            this.joined = joined;
-        }
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            Fill(ds.Tables[0], "T.[ID]", id, cn);
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            Update(ds.Tables[0], cn, tr);
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            Delete("ID", id, tr);
-        }
-
-        /// <summary>Adds to dt the rows whose column (T.[...]) holds id; all rows when column is null.</summary>
-        internal void Fill(DataTable dt, string column, int id, SqlConnection cn, string orderBy = null) {
-            SqlCommand cmd = new SqlCommand(select + (column == null ? "" : " WHERE " + column + " = @ID") + (orderBy == null ? "" : " ORDER BY " + orderBy), cn);
-            cmd.Parameters.AddWithValue("@ID", id);
-            new SqlDataAdapter(cmd).Fill(dt);
-        }
-
-        internal void Delete(string column, int id, SqlTransaction tr) {
-            SqlCommand cmd = new SqlCommand("DELETE FROM [" + table + "] WHERE [" + column + "] = @ID", tr.Connection, tr);
-            cmd.Parameters.AddWithValue("@ID", id);
-            cmd.ExecuteNonQuery();
-        }
-
-        /// <summary>
-        /// Writes the added, changed and deleted rows of dt; LastUpdated takes the server's time. A new identity comes
-        /// back into the row's ID, and from there through the DataSet's cascading relations into its child rows.
-        /// </summary>
-        internal void Update(DataTable dt, SqlConnection cn, SqlTransaction tr) {
-            List<string> cols = new List<string>();
-            foreach (DataColumn c in dt.Columns)
-                if (c.ColumnName != "DBTimeStamp" && Array.IndexOf(joined, c.ColumnName) < 0 && !(identity && c.ColumnName == "ID")) cols.Add(c.ColumnName);
-            Func<string, string> value = c => c == "LastUpdated" ? "GETDATE()" : "@" + c;
-
-            SqlDataAdapter da = new SqlDataAdapter();
-            da.InsertCommand = Command(string.Format("INSERT INTO [{0}] ([{1}]) VALUES ({2})", table, string.Join("], [", cols), string.Join(", ", cols.ConvertAll(c => value(c))))
-                + (identity ? "; SELECT CAST(SCOPE_IDENTITY() AS int) AS [ID]" : ""), cols, cn, tr);
-            da.InsertCommand.UpdatedRowSource = identity ? UpdateRowSource.FirstReturnedRecord : UpdateRowSource.None;
-            cols.Remove("ID");
-            da.UpdateCommand = Command(string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @Original_ID", table, string.Join(", ", cols.ConvertAll(c => "[" + c + "] = " + value(c)))), cols, cn, tr);
-            da.DeleteCommand = Command("DELETE FROM [" + table + "] WHERE [ID] = @Original_ID", new List<string>(), cn, tr);
-            da.Update(dt);
-        }
-
-        private static SqlCommand Command(string sql, List<string> cols, SqlConnection cn, SqlTransaction tr) {
-            SqlCommand cmd = new SqlCommand(sql, cn, tr);
-            foreach (string c in cols)
-                if (c != "LastUpdated") cmd.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
-            if (sql.Contains("@Original_ID")) cmd.Parameters.Add(new SqlParameter("@Original_ID", null) { SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
-            cmd.UpdatedRowSource = UpdateRowSource.None;
-            return cmd;
-        }
-    }
-
     /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
     public class doSupplier {
 
-        private readonly doTable supplier = new doTable("Supplier",
-            "SELECT T.*, C.[Code] AS [CurrencyCode] FROM [Supplier] T LEFT JOIN [Currency] C ON C.[ID] = T.[CurrencyID]", true, "CurrencyCode");
+        private static readonly doTable supplier = new doTable("Supplier", true, "Code", "AccountNumber", "SupplierName", "ContactName",
+            "Address1", "Address2", "City", "Zip", "State", "Country", "PhoneNumber", "FaxNumber", "EmailAddress", "WebPageAddress", "TaxNumber",
+            "CurrencyID", "Terms", "Notes", "CustomText1", "CustomText2", "CustomText3", "CustomText4", "CustomText5", "CustomNumber1", "CustomNumber2",
+            "CustomNumber3", "CustomNumber4", "CustomNumber5", "CustomDate1", "CustomDate2", "CustomDate3", "CustomDate4", "CustomDate5");
+        private static readonly doTable purchase = new doTable("POA_Supplier", true, "ID", "ExtCode", "GroupID", "TaxGroupID", "PurchaserID",
+            "ShipViaID", "PayTermID", "MinOrderValue", "Inactive");
+        private static readonly doTable discount = new doTable("POA_SupplierDiscount", true, "SupplierID", "EntryType", "EntryID", "UOMID",
+            "MinQuantity", "StartingDate", "EndingDate", "Discount");
 
-        private readonly doTable purchase = new doTable("POA_Supplier",
-            @"SELECT T.*, P.[Code] AS [PurchaserCode], P.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName],
-                PT.[Code] AS [PayTermCode], PT.[Name] AS [PayTermName] FROM [POA_Supplier] T LEFT JOIN [POA_Purchaser] P ON P.[ID] = T.[PurchaserID]
-                LEFT JOIN [POA_ShipVia] V ON V.[ID] = T.[ShipViaID] LEFT JOIN [POA_PayTerm] PT ON PT.[ID] = T.[PayTermID]",
-            false, "PurchaserCode", "PurchaserName", "ShipViaCode", "ShipViaName", "PayTermCode", "PayTermName");
-
-        // EntryType: SupplierDiscountEntryType (1 department, 2 category, 3 item).
-        private readonly doTable discount = new doTable("POA_SupplierDiscount",
-            @"SELECT T.*, CASE T.[EntryType] WHEN 1 THEN D.[Code] WHEN 2 THEN C.[Code] ELSE I.[ItemLookupCode] END AS [EntryCode],
-                CASE T.[EntryType] WHEN 1 THEN D.[Name] WHEN 2 THEN C.[Name] ELSE I.[Description] END AS [EntryName], U.[Code] AS [UOMCode]
-                FROM [POA_SupplierDiscount] T LEFT JOIN [Department] D ON T.[EntryType] = 1 AND D.[ID] = T.[EntryID]
-                LEFT JOIN [Category] C ON T.[EntryType] = 2 AND C.[ID] = T.[EntryID] LEFT JOIN [Item] I ON T.[EntryType] = 3 AND I.[ID] = T.[EntryID]
-                LEFT JOIN [POA_UOM] U ON U.[ID] = T.[UOMID]",
-            true, "EntryCode", "EntryName", "UOMCode");
-
-        /// <summary>Tables Supplier and PSupplier; SupplierDiscount too in mode 1 (boSupplierEditMode.Discount).</summary>
+        /// <summary>Tables Supplier and PSupplier, with the codes and names they refer to; SupplierDiscount too in mode 1 (boSupplierEditMode.Discount).</summary>
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
-            supplier.Fill(ds.Tables["Supplier"], "T.[ID]", id, cn);
-            purchase.Fill(ds.Tables["PSupplier"], "T.[ID]", id, cn);
-            if (mode == 1)
-                discount.Fill(ds.Tables["SupplierDiscount"], "T.[SupplierID]", id, cn);
+            SqlCommand cmd = new SqlCommand("SELECT S.*, C.[Code] AS [CurrencyCode] FROM [Supplier] S LEFT JOIN [Currency] C ON C.[ID] = S.[CurrencyID] WHERE S.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Supplier"], cmd);
+            cmd.CommandText = @"SELECT P.*, U.[Code] AS [PurchaserCode], U.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName],
+                T.[Code] AS [PayTermCode], T.[Name] AS [PayTermName] FROM [POA_Supplier] P LEFT JOIN [POA_Purchaser] U ON U.[ID] = P.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = P.[ShipViaID] LEFT JOIN [POA_PayTerm] T ON T.[ID] = P.[PayTermID] WHERE P.[ID] = @ID";
+            doTable.Fill(ds.Tables["PSupplier"], cmd);
+            if (mode != 1)
+                return;
+            // EntryType: SupplierDiscountEntryType (1 department, 2 category, 3 item).
+            cmd.CommandText = @"SELECT S.*, CASE S.[EntryType] WHEN 1 THEN D.[Code] WHEN 2 THEN C.[Code] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                CASE S.[EntryType] WHEN 1 THEN D.[Name] WHEN 2 THEN C.[Name] ELSE I.[Description] END AS [EntryName], U.[Code] AS [UOMCode]
+                FROM [POA_SupplierDiscount] S LEFT JOIN [Department] D ON S.[EntryType] = 1 AND D.[ID] = S.[EntryID]
+                LEFT JOIN [Category] C ON S.[EntryType] = 2 AND C.[ID] = S.[EntryID] LEFT JOIN [Item] I ON S.[EntryType] = 3 AND I.[ID] = S.[EntryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = S.[UOMID] WHERE S.[SupplierID] = @ID";
+            doTable.Fill(ds.Tables["SupplierDiscount"], cmd);
         }
 
         /// <summary>The supplier first, so that a new ID reaches its purchase and discount rows.</summary>
         public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
-            supplier.Update(ds.Tables["Supplier"], cn, tr);
-            purchase.Update(ds.Tables["PSupplier"], cn, tr);
-            discount.Update(ds.Tables["SupplierDiscount"], cn, tr);
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Supplier", supplier), Tuple.Create("PSupplier", purchase), Tuple.Create("SupplierDiscount", discount));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            discount.Delete("SupplierID", id, tr);
-            purchase.Delete(id, cn, tr);
-            supplier.Delete(id, cn, tr);
+            SqlCommand cmd = new SqlCommand("DELETE FROM [POA_SupplierDiscount] WHERE [SupplierID] = @ID; DELETE FROM [POA_Supplier] WHERE [ID] = @ID; " +
+                "DELETE FROM [Supplier] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>The suppliers of the items that have that reorder number: ID, Code, SupplierName, ItemID, ReorderNumber.</summary>
@@ -402,46 +431,48 @@ namespace MELDADEX.POP.DB {
         }
 
         /// <summary>
-        /// Tables[0]: EntryType, UOMID, MinQuantity, Discount: the supplier's discount rules for the item, its department
-        /// or its category that run on that date.
+        /// Tables[0]: EntryType, UOMID, MinQuantity, Discount: the supplier's discounts in force on that date for the
+        /// item itself (EntryType 3), its category (2) or its department (1).
         /// </summary>
         public DataSet GetDiscounts(int supplierId, int itemId, DateTime date, SqlConnection cn) {
-            SqlCommand cmd = new SqlCommand(@"SELECT D.[EntryType], D.[UOMID], D.[MinQuantity], D.[Discount] FROM [POA_SupplierDiscount] D
-                INNER JOIN [Item] I ON I.[ID] = @ItemID
-                WHERE D.[SupplierID] = @SupplierID AND (D.[StartingDate] IS NULL OR D.[StartingDate] <= @Date) AND (D.[EndingDate] IS NULL OR D.[EndingDate] >= @Date)
-                AND (D.[EntryType] = 1 AND D.[EntryID] = I.[DepartmentID] OR D.[EntryType] = 2 AND D.[EntryID] = I.[CategoryID] OR D.[EntryType] = 3 AND D.[EntryID] = I.[ID])", cn);
-            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            SqlCommand cmd = new SqlCommand(@"SELECT D.[EntryType], D.[UOMID], D.[MinQuantity], D.[Discount]
+                FROM [POA_SupplierDiscount] D INNER JOIN [Item] I ON I.[ID] = @ItemID
+                WHERE D.[SupplierID] = @SupplierID
+                AND ((D.[EntryType] = 3 AND D.[EntryID] = I.[ID]) OR (D.[EntryType] = 2 AND D.[EntryID] = I.[CategoryID])
+                    OR (D.[EntryType] = 1 AND D.[EntryID] = I.[DepartmentID]))
+                AND (D.[StartingDate] IS NULL OR D.[StartingDate] <= @Date) AND (D.[EndingDate] IS NULL OR D.[EndingDate] >= @Date)", cn);
             cmd.Parameters.AddWithValue("@SupplierID", supplierId);
-            cmd.Parameters.AddWithValue("@Date", date);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@Date", date.Date);
             DataSet ds = new DataSet();
-            new SqlDataAdapter(cmd).Fill(ds);
+            new SqlDataAdapter(cmd).Fill(ds, "Discount");
             return ds;
         }
     }
 
     /// <summary>POA_Purchaser (DbApp.DO.Purchaser).</summary>
     public class doPurchaser : doTable {
-        public doPurchaser() : base("POA_Purchaser", null, true) { }
+        public doPurchaser() : base("POA_Purchaser", true, "Code", "ExtCode", "Name", "EmailAddress", "Telephone", "Inactive") { }
     }
 
     /// <summary>POA_PayTerm (DbApp.DO.PayTerm).</summary>
     public class doPayTerm : doTable {
-        public doPayTerm() : base("POA_PayTerm", null, true) { }
+        public doPayTerm() : base("POA_PayTerm", true, "Code", "ExtCode", "Name", "Inactive") { }
     }
 
     /// <summary>POA_ShipVia (DbApp.DO.ShipVia).</summary>
     public class doShipVia : doTable {
-        public doShipVia() : base("POA_ShipVia", null, true) { }
+        public doShipVia() : base("POA_ShipVia", true, "Code", "ExtCode", "Name", "Inactive") { }
     }
 
     /// <summary>POA_Charge (DbApp.DO.Charge).</summary>
     public class doCharge : doTable {
-        public doCharge() : base("POA_Charge", null, true) { }
+        public doCharge() : base("POA_Charge", true, "Code", "ExtCode", "Description", "ExtendedDescription", "TaxGroupID", "Priority", "Assignment", "Inactive") { }
     }
 
     /// <summary>POH_ReqBatch (DbApp.DO.Batch).</summary>
     public class doBatch : doTable {
-        public doBatch() : base("POH_ReqBatch", null, true) { }
+        public doBatch() : base("POH_ReqBatch", false, "Code", "Name", "Inactive") { }
     }
 
     /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>
@@ -459,9 +490,21 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
-        /// <summary>Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID.</summary>
+        /// <summary>
+        /// Tables[0]: MinQuantity, UOMID, UnitCost, CurrencyID: the supplier's price breaks of the item in force on
+        /// that date, in local currency (CurrencyID 0) or in the currency asked for.
+        /// </summary>
         public DataSet GetPrices(int itemId, int supplierId, int currencyId, DateTime date, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT [MinQuantity], [UOMID], [UnitCost], [CurrencyID] FROM [POA_ItemPrice]
+                WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID AND ([CurrencyID] = 0 OR [CurrencyID] = @CurrencyID)
+                AND ([StartingDate] IS NULL OR [StartingDate] <= @Date) AND ([EndingDate] IS NULL OR [EndingDate] >= @Date)", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            cmd.Parameters.AddWithValue("@CurrencyID", currencyId);
+            cmd.Parameters.AddWithValue("@Date", date.Date);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Price");
+            return ds;
         }
 
         public string GetBinLocationFromItemId(string connectionString, int itemId) {
