@@ -147,8 +147,10 @@ namespace MELDADEX.POP.DB {
                 return ds;
             }
 
+            /// <summary>A ship-via by ID (mode 0) or code; ID 0 when there is none.</summary>
             public recShipVia GetShipVia(object key, int mode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                DataRow row = Lookup("SELECT [ID], [Code], [Name] FROM [POA_ShipVia]", key, mode, inactive, cn);
+                return row == null ? new recShipVia() : new recShipVia { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
             }
 
             /// <summary>The item's SupplierList row for that supplier, with the supplier's currency; ID 0 when there is none.</summary>
@@ -237,8 +239,16 @@ namespace MELDADEX.POP.DB {
                 this.owner = owner;
             }
 
+            /// <summary>
+            /// The GL accounts by position: ID, AccountType, SubType, AccountNo, Description. An account's sub-type is the
+            /// department it is set up for (0: all). A null connection reads on one of the session's own.
+            /// </summary>
             public DataSet GLAccountList(SqlConnection cn) {
-                throw new NotImplementedException();
+                SqlCommand cmd = new SqlCommand("SELECT [ID], [AccountType], [DepartmentID] AS [SubType], [AccountNo], [Description] FROM [POE_Accounting] ORDER BY [AccountType], [DepartmentID]",
+                    cn ?? new SqlConnection(owner.session.ConnectionString));
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(cmd).Fill(ds);
+                return ds;
             }
 
             /// <summary>The matrix class (ItemClass.ID) an item belongs to, or 0. A null connection opens one of the session.</summary>
