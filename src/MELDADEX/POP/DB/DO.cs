@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.APP.Core.Shared.Models;
+using MELDADEX.RMSPOP.Common;
 using MELDADEX.RMSPOP.DB;
 
 namespace MELDADEX.POP.DB {
@@ -201,6 +202,7 @@ namespace MELDADEX.POP.DB {
             doTable.UpdateAll(ds, cn, tr, Tuple.Create("Order", orderTable), Tuple.Create("OrderEntry", entryTable));
         }
 
+        /// <summary>Deletes the RMS order and its lines.</summary>
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
             SqlCommand cmd = new SqlCommand("DELETE FROM [PurchaseOrderEntry] WHERE [PurchaseOrderID] = @ID; DELETE FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
             cmd.Parameters.AddWithValue("@ID", id);
@@ -216,7 +218,8 @@ namespace MELDADEX.POP.DB {
         }
 
         public void UpdateItemQtyCommited(SqlTransaction tr, double delta, int itemId) {
-            throw new NotImplementedException();
+            SqlHelper.ExecuteNonQuery(tr, CommandType.Text, "UPDATE [Item] SET [QuantityCommitted] = [QuantityCommitted] + @Delta WHERE [ID] = @ItemID",
+                new SqlParameter("@Delta", delta), new SqlParameter("@ItemID", itemId));
         }
 
         /// <summary>The order's OriginPOID, 0 when it has none.</summary>
@@ -237,8 +240,12 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
-        public void UpdateLatsuPdated(SqlConnection cn, int orderId, DateTime lastUpdated) {
-            throw new NotImplementedException();
+        /// <summary>Puts back the RMS order's LastUpdated (a module save rewrote it).</summary>
+        public void UpdateLatsuPdated(SqlConnection cn, int rmsId, DateTime lastUpdated) {
+            SqlCommand cmd = new SqlCommand("UPDATE [PurchaseOrder] SET [LastUpdated] = @LastUpdated WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.ExecuteNonQuery();
         }
     }
 
@@ -291,25 +298,117 @@ namespace MELDADEX.POP.DB {
     /// <summary>Invoices: POD_Invoice, POD_InvoiceEntry, POD_InvoiceTax (DbApp.DO.Invoice).</summary>
     public class doInvoice {
 
+        private static readonly string[] InvoiceColumns = { "StoreID", "LastUpdated", "DocType", "DocOption", "Number", "Status", "OrderID",
+            "OrderNo", "SupplierID", "SupplierTaxID", "UserID", "DateCreated", "DatePosted", "Reference", "AddrTo", "ShipTo", "PurchaserID",
+            "PayTermID", "CurrencyID", "ExchangeRate", "InvDiscMode", "InvDiscValue", "ExternalDocNo", "SupplierInvNo", "SupplierInvDate",
+            "SupplierInvAmt", "Comment", "TotalAmount", "TotalTax" };
+        private static readonly string[] EntryColumns = { "StoreID", "InvoiceID", "LineType", "LastUpdated", "LineNumber", "EntryType", "EntryID",
+            "ItemType", "OrderNumber", "Description", "UOMID", "Quantity", "QtyPerUOM", "UnitCost", "LineDiscRate", "BIDPrice", "UnitCharge",
+            "UnitCostRMS", "UnitCostInv", "ExtendedCost", "ItemTaxID", "OrderType", "OrderID", "OrderEntryID", "ReceiptID", "ReceiptEntryID",
+            "InvoiceEntryID", "Comment" };
+        private static readonly string[] TaxColumns = { "InvoiceID", "TaxID", "TaxAmount", "TaxBaseAmt", "Modified" };
+
+        /// <summary>Fills Invoice, InvoiceEntry and TaxEntry with the invoice and the codes and receipt figures its lines show.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
+            Fill(ds, "Invoice", @"SELECT I.*, S.[Code] AS SupplierCode, S.[SupplierName] AS SupplierName, P.[Code] AS PurchaserCode,
+                P.[Name] AS PurchaserName, T.[Code] AS PayTermCode, T.[Name] AS PayTermName, C.[Code] AS CurrencyCode
+                FROM [POD_Invoice] I LEFT JOIN [Supplier] S ON S.[ID] = I.[SupplierID] LEFT JOIN [POA_Purchaser] P ON P.[ID] = I.[PurchaserID]
+                LEFT JOIN [POA_PayTerm] T ON T.[ID] = I.[PayTermID] LEFT JOIN [Currency] C ON C.[ID] = I.[CurrencyID] WHERE I.[ID] = @ID", id, cn);
+            Fill(ds, "InvoiceEntry", @"SELECT E.*, CASE WHEN E.[EntryType] = 3 THEN H.[Code] ELSE IT.[ItemLookupCode] END AS EntryCode,
+                U.[Code] AS UOMCode, X.[Code] AS ItemTaxCode, R.[Number] AS ReceiptNumberCode, ISNULL(RE.[Quantity], 0) AS QtyReceived,
+                ISNULL(RE.[Quantity] - RE.[QtyInvoiced], 0) AS QtyRecNotInv, ISNULL(RE.[UnitCostRMS], 0) AS UnitCostRMSRec,
+                IT.[ExtendedDescription], IT.[SubDescription1], IT.[SubDescription2], IT.[SubDescription3]
+                FROM [POD_InvoiceEntry] E LEFT JOIN [Item] IT ON IT.[ID] = E.[EntryID] AND E.[EntryType] = 1
+                LEFT JOIN [POA_Charge] H ON H.[ID] = E.[EntryID] AND E.[EntryType] = 3 LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID]
+                LEFT JOIN [ItemTax] X ON X.[ID] = E.[ItemTaxID] LEFT JOIN [POD_Receipt] R ON R.[ID] = E.[ReceiptID]
+                LEFT JOIN [POD_ReceiptEntry] RE ON RE.[ID] = E.[ReceiptEntryID] WHERE E.[InvoiceID] = @ID", id, cn);
+            Fill(ds, "TaxEntry", "SELECT * FROM [POD_InvoiceTax] WHERE [InvoiceID] = @ID", id, cn);
         }
 
+        private static void Fill(DataSet ds, string table, string sql, int id, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand(sql, cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            SqlDataAdapter da = new SqlDataAdapter(cmd);
+            da.MissingSchemaAction = MissingSchemaAction.Ignore;
+            da.Fill(ds, table);
+        }
+
+        /// <summary>
+        /// Writes the changed rows in one transaction: deleted lines and taxes first, then the header (a new one takes its
+        /// identity, which the dataset's cascade hands to its lines and taxes), then new and changed lines and taxes.
+        /// The rows keep their state; the caller accepts the changes after the commit.
+        /// </summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            DataTable inv = ds.Tables["Invoice"], entry = ds.Tables["InvoiceEntry"], tax = ds.Tables["TaxEntry"];
+            Adapter("POD_InvoiceEntry", EntryColumns, cn, tr).Update(entry.Select(null, null, DataViewRowState.Deleted));
+            Adapter("POD_InvoiceTax", TaxColumns, cn, tr).Update(tax.Select(null, null, DataViewRowState.Deleted));
+            Adapter("POD_Invoice", InvoiceColumns, cn, tr).Update(inv.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent | DataViewRowState.Deleted));
+            Adapter("POD_InvoiceEntry", EntryColumns, cn, tr).Update(entry.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent));
+            Adapter("POD_InvoiceTax", TaxColumns, cn, tr).Update(tax.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent));
+        }
+
+        /// <summary>Insert, update and delete by ID for the named columns; an insert reads its new ID back into the row.</summary>
+        private static SqlDataAdapter Adapter(string table, string[] columns, SqlConnection cn, SqlTransaction tr) {
+            bool header = table == "POD_Invoice";
+            string names = "[" + string.Join("], [", columns) + "]";
+            string values = "@" + string.Join(", @", columns);
+            SqlDataAdapter da = new SqlDataAdapter();
+            da.AcceptChangesDuringUpdate = false;
+            da.InsertCommand = new SqlCommand(string.Format("INSERT INTO [{0}] ({1}{2}) VALUES ({3}{4}); SELECT CAST(SCOPE_IDENTITY() AS int) AS [ID]",
+                table, names, header ? ", [SyncGuid]" : "", values, header ? ", @SyncGuid" : ""), cn, tr);
+            da.InsertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
+            if (header)
+                da.InsertCommand.Parameters.AddWithValue("@SyncGuid", Guid.NewGuid());
+            da.UpdateCommand = new SqlCommand(string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @ID", table,
+                string.Join(", ", Array.ConvertAll(columns, c => "[" + c + "] = @" + c))), cn, tr);
+            da.DeleteCommand = new SqlCommand(string.Format("DELETE FROM [{0}] WHERE [ID] = @ID", table), cn, tr);
+            foreach (string c in columns) {
+                da.InsertCommand.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
+                da.UpdateCommand.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
+            }
+            da.UpdateCommand.Parameters.Add(new SqlParameter("@ID", null) { SourceColumn = "ID" });
+            da.DeleteCommand.Parameters.Add(new SqlParameter("@ID", null) { SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
+            return da;
+        }
+
+        /// <summary>Removes an invoice with its lines and taxes.</summary>
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            SqlCommand cmd = new SqlCommand("DELETE FROM [POD_InvoiceEntry] WHERE [InvoiceID] = @ID; DELETE FROM [POD_InvoiceTax] WHERE [InvoiceID] = @ID; " +
+                "DELETE FROM [POD_Invoice] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>ID of the invoice with that number, or 0.</summary>
         public int CheckInvoiceNo(string number, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID] FROM [POD_Invoice] WHERE [Number] = @Number", cn, tr);
+            cmd.Parameters.AddWithValue("@Number", number);
+            object id = cmd.ExecuteScalar();
+            return id == null || id == DBNull.Value ? 0 : Convert.ToInt32(id);
         }
 
+        /// <summary>The invoice's SyncGuid, or Guid.Empty.</summary>
         public Guid GetInvoiceSyncGuid(string connectionString, int invoiceId) {
-            throw new NotImplementedException();
+            using (SqlConnection cn = new SqlConnection(connectionString)) {
+                cn.Open();
+                SqlCommand cmd = new SqlCommand("SELECT [SyncGuid] FROM [POD_Invoice] WHERE [ID] = @ID", cn);
+                cmd.Parameters.AddWithValue("@ID", invoiceId);
+                object guid = cmd.ExecuteScalar();
+                return guid == null || guid == DBNull.Value ? Guid.Empty : (Guid)guid;
+            }
         }
 
+        /// <summary>Tables[0]: the receipt lines the invoice's lines point to (ID, ReceiptID, OrderID, EntryID, OrderEntryID,
+        /// QtyPerUOM, Quantity, QtyInvoiced, UnitCostInv, DBTimeStamp).</summary>
         public DataSet GetToInvEntries(int invoiceId, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT RE.[ID], RE.[ReceiptID], R.[OrderID], RE.[EntryID], RE.[OrderEntryID], RE.[QtyPerUOM],
+                RE.[Quantity], RE.[QtyInvoiced], RE.[UnitCostInv], RE.[DBTimeStamp] FROM [POD_ReceiptEntry] RE
+                INNER JOIN [POD_Receipt] R ON R.[ID] = RE.[ReceiptID]
+                WHERE RE.[ID] IN (SELECT [ReceiptEntryID] FROM [POD_InvoiceEntry] WHERE [InvoiceID] = @ID)", cn);
+            cmd.Parameters.AddWithValue("@ID", invoiceId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
     }
 
@@ -369,20 +468,55 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
     public class doSupplier {
 
+        private static readonly doTable supplier = new doTable("Supplier", true, "Code", "AccountNumber", "SupplierName", "ContactName",
+            "Address1", "Address2", "City", "Zip", "State", "Country", "PhoneNumber", "FaxNumber", "EmailAddress", "WebPageAddress", "TaxNumber",
+            "CurrencyID", "Terms", "Notes", "CustomText1", "CustomText2", "CustomText3", "CustomText4", "CustomText5", "CustomNumber1", "CustomNumber2",
+            "CustomNumber3", "CustomNumber4", "CustomNumber5", "CustomDate1", "CustomDate2", "CustomDate3", "CustomDate4", "CustomDate5");
+        private static readonly doTable purchase = new doTable("POA_Supplier", true, "ID", "ExtCode", "GroupID", "TaxGroupID", "PurchaserID",
+            "ShipViaID", "PayTermID", "MinOrderValue", "Inactive");
+        private static readonly doTable discount = new doTable("POA_SupplierDiscount", true, "SupplierID", "EntryType", "EntryID", "UOMID",
+            "MinQuantity", "StartingDate", "EndingDate", "Discount");
+
+        /// <summary>Tables Supplier and PSupplier, with the codes and names they refer to; SupplierDiscount too in mode 1 (boSupplierEditMode.Discount).</summary>
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT S.*, C.[Code] AS [CurrencyCode] FROM [Supplier] S LEFT JOIN [Currency] C ON C.[ID] = S.[CurrencyID] WHERE S.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Supplier"], cmd);
+            cmd.CommandText = @"SELECT P.*, U.[Code] AS [PurchaserCode], U.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName],
+                T.[Code] AS [PayTermCode], T.[Name] AS [PayTermName] FROM [POA_Supplier] P LEFT JOIN [POA_Purchaser] U ON U.[ID] = P.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = P.[ShipViaID] LEFT JOIN [POA_PayTerm] T ON T.[ID] = P.[PayTermID] WHERE P.[ID] = @ID";
+            doTable.Fill(ds.Tables["PSupplier"], cmd);
+            if (mode != 1)
+                return;
+            // EntryType: SupplierDiscountEntryType (1 department, 2 category, 3 item).
+            cmd.CommandText = @"SELECT S.*, CASE S.[EntryType] WHEN 1 THEN D.[Code] WHEN 2 THEN C.[Code] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                CASE S.[EntryType] WHEN 1 THEN D.[Name] WHEN 2 THEN C.[Name] ELSE I.[Description] END AS [EntryName], U.[Code] AS [UOMCode]
+                FROM [POA_SupplierDiscount] S LEFT JOIN [Department] D ON S.[EntryType] = 1 AND D.[ID] = S.[EntryID]
+                LEFT JOIN [Category] C ON S.[EntryType] = 2 AND C.[ID] = S.[EntryID] LEFT JOIN [Item] I ON S.[EntryType] = 3 AND I.[ID] = S.[EntryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = S.[UOMID] WHERE S.[SupplierID] = @ID";
+            doTable.Fill(ds.Tables["SupplierDiscount"], cmd);
         }
 
+        /// <summary>The supplier first, so that a new ID reaches its purchase and discount rows.</summary>
         public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Supplier", supplier), Tuple.Create("PSupplier", purchase), Tuple.Create("SupplierDiscount", discount));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("DELETE FROM [POA_SupplierDiscount] WHERE [SupplierID] = @ID; DELETE FROM [POA_Supplier] WHERE [ID] = @ID; " +
+                "DELETE FROM [Supplier] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>The suppliers of the items that have that reorder number: ID, Code, SupplierName, ItemID, ReorderNumber.</summary>
         public DataSet GetSupplierByReorderNum(SqlConnection cn, string reorderNumber) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT S.[ID], S.[Code], S.[SupplierName], L.[ItemID], L.[ReorderNumber] FROM [SupplierList] L
+                INNER JOIN [Supplier] S ON S.[ID] = L.[SupplierID] WHERE L.[ReorderNumber] = @ReorderNumber ORDER BY S.[Code]", cn);
+            cmd.Parameters.AddWithValue("@ReorderNumber", reorderNumber);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
         /// <summary>Tables[0]: CurrencyID (int), MinOrderValue (decimal): the supplier's minimum order in its own currency.</summary>
@@ -416,87 +550,42 @@ namespace MELDADEX.POP.DB {
     }
 
     /// <summary>POA_Purchaser (DbApp.DO.Purchaser).</summary>
-    public class doPurchaser {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doPurchaser : doTable {
+        public doPurchaser() : base("POA_Purchaser", true, "Code", "ExtCode", "Name", "EmailAddress", "Telephone", "Inactive") { }
     }
 
     /// <summary>POA_PayTerm (DbApp.DO.PayTerm).</summary>
-    public class doPayTerm {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doPayTerm : doTable {
+        public doPayTerm() : base("POA_PayTerm", true, "Code", "ExtCode", "Name", "Inactive") { }
     }
 
     /// <summary>POA_ShipVia (DbApp.DO.ShipVia).</summary>
-    public class doShipVia {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doShipVia : doTable {
+        public doShipVia() : base("POA_ShipVia", true, "Code", "ExtCode", "Name", "Inactive") { }
     }
 
     /// <summary>POA_Charge (DbApp.DO.Charge).</summary>
-    public class doCharge {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doCharge : doTable {
+        public doCharge() : base("POA_Charge", true, "Code", "ExtCode", "Description", "ExtendedDescription", "TaxGroupID", "Priority", "Assignment", "Inactive") { }
     }
 
     /// <summary>POH_ReqBatch (DbApp.DO.Batch).</summary>
-    public class doBatch {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doBatch : doTable {
+        public doBatch() : base("POH_ReqBatch", false, "Code", "Name", "Inactive") { }
     }
 
     /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>
     public class doItem {
+
+        /// <summary>Tables[0]: SupplierID, CurrencyID of each SupplierList row of the item.</summary>
+        public DataSet GetItemSuppliers(int itemId, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand(@"SELECT SL.[SupplierID], S.[CurrencyID] FROM [SupplierList] SL
+                INNER JOIN [Supplier] S ON S.[ID] = SL.[SupplierID] WHERE SL.[ItemID] = @ItemID", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
+        }
 
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
             throw new NotImplementedException();
@@ -536,17 +625,89 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>Advanced item update wizard (DbApp.DO.ItemUpdatewzd).</summary>
+    /// <summary>Advanced item update wizard (DbApp.DO.ItemUpdatewzd): one grid row per item, named by the
+    /// layout's column names; each "New ..." column starts empty and a task writes the ones it owns that the
+    /// user filled, all rows in the caller's transaction.</summary>
     public class doItemUpdatewzd {
 
-        public string strdoUpdateItemWzdQuery;
+        /// <summary>The grid's query; LoadItem adds the filter's WHERE.</summary>
+        public string strdoUpdateItemWzdQuery = "SELECT [Item].[ID] AS [ID], [Item].[ItemLookupCode] AS [Item Lookup Code], [Item].[ItemType] AS [Item Type], " +
+            "[Item].[Description] AS [Description], CAST(NULL AS nvarchar(30)) AS [New Description], " +
+            "[Item].[ExtendedDescription] AS [Extended Description], CAST(NULL AS nvarchar(max)) AS [New Extended Description], " +
+            "[Item].[SubDescription1] AS [Subdescription1], CAST(NULL AS nvarchar(30)) AS [New SubDescription1], " +
+            "[Item].[SubDescription2] AS [SubDescription2], CAST(NULL AS nvarchar(30)) AS [New SubDescription2], " +
+            "[Item].[SubDescription3] AS [SubDescription3], CAST(NULL AS nvarchar(30)) AS [New SubDescription3], " +
+            "[Item].[Price] AS [Price], CAST(NULL AS money) AS [New Price], [Item].[PriceA] AS [PriceA], CAST(NULL AS money) AS [New PriceA], " +
+            "[Item].[PriceB] AS [PriceB], CAST(NULL AS money) AS [New PriceB], [Item].[PriceC] AS [PriceC], CAST(NULL AS money) AS [New PriceC], " +
+            "[Item].[Cost] AS [Cost], CAST(NULL AS money) AS [New Cost], [Item].[ReplacementCost] AS [Replacement Cost], CAST(NULL AS money) AS [New Replacement Cost], " +
+            "[Item].[MSRP] AS [MSRP], CAST(NULL AS money) AS [New MSRP], [Item].[LowerBound] AS [Price Lower Bound], CAST(NULL AS money) AS [New Price Lower Bound], " +
+            "[Item].[UpperBound] AS [Price Upper Bound], CAST(NULL AS money) AS [New Price Upper Bound], " +
+            "CAST(CASE WHEN [Item].[Cost] = 0 THEN 0 ELSE ([Item].[Price] - [Item].[Cost]) * 100 / [Item].[Cost] END AS float) AS [% Cost], CAST(NULL AS float) AS [New % Cost], " +
+            "CAST(CASE WHEN [Item].[Price] = 0 THEN 0 ELSE ([Item].[Price] - [Item].[Cost]) * 100 / [Item].[Price] END AS float) AS [% Price], CAST(NULL AS float) AS [New % Price], " +
+            "CAST(CASE WHEN ISNULL([SupplierList].[Cost], 0) = 0 THEN 0 ELSE ([Item].[Price] - [SupplierList].[Cost]) * 100 / [SupplierList].[Cost] END AS float) AS [% Cost-Supplier], CAST(NULL AS float) AS [New % Cost-Supplier], " +
+            "CAST(CASE WHEN [Item].[Price] = 0 THEN 0 ELSE ([Item].[Price] - ISNULL([SupplierList].[Cost], 0)) * 100 / [Item].[Price] END AS float) AS [% Price-Supplier], CAST(NULL AS float) AS [New % Price-Supplier], " +
+            "[Item].[DepartmentID] AS [Department ID], [Department].[Code] AS [Department Code], [Department].[Name] AS [Department], CAST(NULL AS nvarchar(17)) AS [NewDepartmentCode], " +
+            "[Item].[CategoryID] AS [Category ID], [Category].[Code] AS [Category Code], [Category].[Name] AS [Category], CAST(NULL AS nvarchar(17)) AS [NewCategoryCode], " +
+            "[Item].[SupplierID] AS [Supplier ID], [Supplier].[Code] AS [SupplierCode], [Supplier].[SupplierName] AS [SupplierName], " +
+            "[Supplier].[ContactName] AS [ContactName], [Supplier].[AccountNumber] AS [AccountNumber], " +
+            "[SupplierList].[ReorderNumber] AS [Reorder Number], CAST(NULL AS nvarchar(25)) AS [NewReorderNumber], " +
+            "[SupplierList].[Cost] AS [Supplier Cost], CAST(NULL AS money) AS [NewSupplierCost], " +
+            "[SupplierList].[MinimumOrder] AS [MinimumOrder], CAST(NULL AS float) AS [NewMinimumOrder], " +
+            "[SupplierList].[MasterPackQuantity] AS [MPQ], CAST(NULL AS int) AS [NewMPQ], " +
+            "CAST(NULL AS int) AS [NewSupplierID], CAST(NULL AS bit) AS [NewIsSupplierPrimary], CAST(NULL AS bit) AS [IsNewSupplier], CAST(NULL AS money) AS [New Supplier Cost], " +
+            "[Item].[RestockLevel] AS [Restock Level], CAST(NULL AS float) AS [New Restock Level], [Item].[ReorderPoint] AS [Reorder Point], CAST(NULL AS float) AS [New Reorder Point], " +
+            "[Item].[Quantity] AS [Quantity], CAST(NULL AS float) AS [NewQuantity], CAST(NULL AS nvarchar(17)) AS [ReasonCode], " +
+            "[ItemTax].[Code] AS [ItemTax], CAST(NULL AS nvarchar(4)) AS [NewItemTaxCode], " +
+            "[Item].[BinLocation] AS [BinLocation], CAST(NULL AS nvarchar(20)) AS [NewBinLocation], " +
+            "[Item].[BuydownPrice] AS [BuydownPrice], CAST(NULL AS money) AS [NewBuydownPrice], [Item].[BuydownQuantity] AS [BuydownQuantity], CAST(NULL AS float) AS [NewBuydownQuantity], " +
+            "CAST(CASE WHEN [Item].[Inactive] = 0 THEN 'True' ELSE 'False' END AS nvarchar(5)) AS [ActiveString], CAST(NULL AS nvarchar(5)) AS [InactiveString], " +
+            "[Item].[DoNotOrder] AS [MayNotBePlacedOnPurchaseOrder], CAST(NULL AS bit) AS [NewMayNotBePlacedOnPurchaseOrder], " +
+            "[Item].[FoodStampable] AS [AcceptFoodStampsForItems], CAST(NULL AS bit) AS [NewAcceptFoodStampsForItems], " +
+            "[Item].[NotDiscountable] AS [ItemIsNotDiscountableAtPOS], CAST(NULL AS bit) AS [NewItemIsNotDiscountableAtPOS], " +
+            "[Item].[QuantityEntryNotAllowed] AS [QuantityEntryAtPOSNotAllowed], CAST(NULL AS bit) AS [NewQuantityEntryAtPOSNotAllowed], " +
+            "[Item].[PriceMustBeEntered] AS [PriceMustBeEnteredAtPOS], CAST(NULL AS bit) AS [NewPriceMustBeEnteredAtPOS], " +
+            "[Item].[Taxable] AS [ItemIsTaxable], CAST(NULL AS bit) AS [NewItemIsTaxable], [Item].[WebItem] AS [ItemIsAvailableOnWebsite], CAST(NULL AS bit) AS [NewItemIsAvailableOnWebsite], " +
+            "[Item].[QuantityDiscountID] AS [QuantityDiscount], CAST(NULL AS int) AS [NewQuantityDiscountID], " +
+            "[Item].[SalePrice] AS [SalePrice], CAST(NULL AS money) AS [New Sales Price], [Item].[SaleType] AS [Sales Type], CAST(NULL AS int) AS [New Sales Type], " +
+            "[Item].[SaleStartDate] AS [SaleStartDate], CAST(NULL AS datetime) AS [New Sale Start Date], [Item].[SaleEndDate] AS [SaleEndDate], CAST(NULL AS datetime) AS [New Sale End Date], " +
+            "[Item].[SaleScheduleID] AS [Sale Schedule], CAST(NULL AS int) AS [New Sale Schedule], " +
+            "[Item].[BlockSalesType] AS [BlockSalesType], CAST(NULL AS int) AS [NewBlockSalesType], [Item].[BlockSalesReasonID] AS [BlockSalesReason], CAST(NULL AS int) AS [NewBlockSalesReason], " +
+            "[Item].[BlockSalesScheduleID] AS [BlockSalesScheduleID], CAST(NULL AS int) AS [NewBlockSalesScheduleID], " +
+            "[Item].[BlockSalesBeforeDate] AS [BlockSalesBeforeDate], CAST(NULL AS datetime) AS [NewBlockSalesBeforeDate], [Item].[BlockSalesAfterDate] AS [BlockSalesAfterDate], CAST(NULL AS datetime) AS [NewBlockSalesAfterDate], " +
+            "[TagAlong].[ItemLookupCode] AS [TagAlongItemILC], CAST(NULL AS nvarchar(25)) AS [NewTagAlongItemILC], [Item].[TagAlongQuantity] AS [TagAlongQuantity], CAST(NULL AS float) AS [NewTagAlongQuantity], " +
+            "[Parent].[ItemLookupCode] AS [ParentItemILC], CAST(NULL AS nvarchar(25)) AS [NewParentItemILC], [Item].[ParentQuantity] AS [ParentQuantity], CAST(NULL AS float) AS [NewParentQuantity], " +
+            "[Item].[BarcodeFormat] AS [BarcodeFormatID], CAST(NULL AS smallint) AS [NewBarcodeFormatID], [Item].[UnitOfMeasure] AS [UnitOfMeasure], CAST(NULL AS nvarchar(4)) AS [NewUnitOfMeasure], " +
+            "[Item].[MessageID] AS [ItemMessageID], CAST(NULL AS int) AS [NewItemMessageID], [Item].[CommissionMode] AS [CommissionMode], CAST(NULL AS int) AS [NewCommissionMode], " +
+            "CAST(NULL AS money) AS [NewCommissionAmount], CAST(NULL AS real) AS [NewCommissionPercentSale], CAST(NULL AS real) AS [NewCommissionPercentProfit], CAST(NULL AS money) AS [NewCommissionMaximum] " +
+            "FROM [Item] LEFT JOIN [Department] ON [Department].[ID] = [Item].[DepartmentID] LEFT JOIN [Category] ON [Category].[ID] = [Item].[CategoryID] " +
+            "LEFT JOIN [Supplier] ON [Supplier].[ID] = [Item].[SupplierID] " +
+            "LEFT JOIN [SupplierList] ON [SupplierList].[ItemID] = [Item].[ID] AND [SupplierList].[SupplierID] = [Item].[SupplierID] " +
+            "LEFT JOIN [ItemTax] ON [ItemTax].[ID] = [Item].[TaxID] LEFT JOIN [Item] [TagAlong] ON [TagAlong].[ID] = [Item].[TagAlongItem] " +
+            "LEFT JOIN [Item] [Parent] ON [Parent].[ID] = [Item].[ParentItem]";
 
+        /// <summary>Rows changed; the connection may come closed and is then opened for the call.</summary>
         public int UpdateLayoutField(SqlConnection cn, string xml, int userId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POP_ItemWzdLayout] SET [Layout] = @Layout WHERE [UserID] = @UserID", cn);
+            cmd.Parameters.AddWithValue("@Layout", xml);
+            cmd.Parameters.AddWithValue("@UserID", userId);
+            return Execute(cmd);
         }
 
         public int InsertLayoutField(SqlConnection cn, string xml, int userId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [POP_ItemWzdLayout] ([UserID], [Layout]) VALUES (@UserID, @Layout)", cn);
+            cmd.Parameters.AddWithValue("@UserID", userId);
+            cmd.Parameters.AddWithValue("@Layout", xml);
+            return Execute(cmd);
+        }
+
+        private static int Execute(SqlCommand cmd) {
+            bool open = cmd.Connection.State == ConnectionState.Closed;
+            if (open) cmd.Connection.Open();
+            try {
+                return cmd.ExecuteNonQuery();
+            } finally {
+                if (open) cmd.Connection.Close();
+            }
         }
 
         /// <summary>The user's layout XML, "" when none.</summary>
@@ -558,69 +719,285 @@ namespace MELDADEX.POP.DB {
             return dt.Rows.Count > 0 ? dt.Rows[0]["Layout"].ToString() : "";
         }
 
+        /// <summary>Table Item: the grid rows of the items the filter selects, by item lookup code.</summary>
         public DataSet LoadItem(rrFilterQuery query, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(strdoUpdateItemWzdQuery, cn);
+            if (query != null && query.Where.Length > 0) {
+                cmd.CommandText += " WHERE " + query.Where;
+                foreach (KeyValuePair<string, object> p in query.Parameters)
+                    cmd.Parameters.AddWithValue(p.Key, p.Value);
+            }
+            cmd.CommandText += " ORDER BY [Item].[ItemLookupCode]";
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds, "Item");
+            return ds;
         }
 
+        /// <summary>The grid's rows in a set of their own (a table belongs to one set only).</summary>
         public DataSet UpdateDataset(DataTable dt) {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet();
+            ds.Tables.Add(dt.Copy());
+            return ds;
         }
 
+        /// <summary>Every task over the rows: writes all the New columns the user filled.</summary>
         public void UpdateDetails(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            UpdateDetailsForTask110(ds, cn, tr); UpdateDetailsForTask120(ds, cn, tr); UpdateDetailsForTask130(ds, cn, tr);
+            UpdateDetailsForTask140(ds, cn, tr); UpdateDetailsForTask150(ds, cn, tr); UpdateDetailsForTask160(ds, cn, tr);
+            UpdateDetailsForTask170(ds, cn, tr); UpdateDetailsForTask180(ds, cn, tr); UpdateDetailsForTask200(ds, cn, tr);
+            UpdateDetailsForTask210(ds, cn, tr); UpdateDetailsForTask1010(ds, cn, tr); UpdateDetailsForTask1030(ds, cn, tr);
+            UpdateDetailsForTask1040(ds, cn, tr); UpdateDetailsForTask1060(ds, cn, tr); UpdateDetailsForTask1070(ds, cn, tr);
+            UpdateDetailsForTask1080(ds, cn, tr); UpdateDetailsForTask1120(ds, cn, tr); UpdateDetailsForTask1130(ds, cn, tr);
+            UpdateDetailsForTask1150(ds, cn, tr); UpdateDetailsForTask1180(ds, cn, tr); UpdateDetailsForTask1190(ds, cn, tr);
+            UpdateDetailsForTask1200(ds, cn, tr); UpdateDetailsForTask1220(ds, cn, tr); UpdateDetailsForTask1230(ds, cn, tr);
+            UpdateDetailsForTask1240(ds, cn, tr); UpdateDetailsForTask1260(ds, cn, tr); UpdateDetailsForTask5000(ds, cn, tr);
+            UpdateDetailsForTask5020(ds, cn, tr); UpdateDetailsForTask5030(ds, cn, tr); UpdateDetailsForTask5040(ds, cn, tr);
+            UpdateDetailsForTask5050(ds, cn, tr); UpdateDetailsForTask5070(ds, cn, tr); UpdateDetailsForTask5080(ds, cn, tr);
+            UpdateDetailsForTask5090(ds, cn, tr);
         }
 
+        /// <summary>The item's ID, 0 when no item has the code.</summary>
         public int GetItemIDBaseOnItemLookupCode(SqlConnection cn, string itemLookupCode) {
-            throw new NotImplementedException();
+            return Convert.ToInt32(Scalar(cn, null, "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code", itemLookupCode) ?? 0);
         }
 
+        /// <summary>IDs of the suppliers in the item's supplier list.</summary>
         public List<int> GetItemSupplierList(SqlConnection cn, int itemId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [SupplierID] FROM [SupplierList] WHERE [ItemID] = @ItemID ORDER BY [SupplierID]", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            List<int> list = new List<int>();
+            using (SqlDataReader dr = cmd.ExecuteReader()) {
+                while (dr.Read()) list.Add(Convert.ToInt32(dr[0]));
+            }
+            return list;
         }
 
+        /// <summary>The supplier's ID, 0 when no supplier has the code.</summary>
         public int GetSupplierID(SqlConnection cn, string supplierCode) {
-            throw new NotImplementedException();
+            return Convert.ToInt32(Scalar(cn, null, "SELECT [ID] FROM [Supplier] WHERE [Code] = @Code", supplierCode) ?? 0);
         }
 
-        /// <summary>Columns ID, Code, SupplierName.</summary>
+        /// <summary>Columns ID, Code, SupplierName of the suppliers with that name, by code.</summary>
         public DataTable GetSupplierBasedOnName(SqlConnection cn, string supplierName) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID], [Code], [SupplierName] FROM [Supplier] WHERE [SupplierName] = @SupplierName ORDER BY [Code]", cn);
+            cmd.Parameters.AddWithValue("@SupplierName", supplierName);
+            DataTable dt = new DataTable("Supplier");
+            new SqlDataAdapter(cmd).Fill(dt);
+            return dt;
         }
 
-        public void UpdateDetailsForTask110(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask120(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask130(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask140(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask150(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask160(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask170(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask180(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask200(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask210(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1010(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1030(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1040(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1060(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1070(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1080(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1120(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1130(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1150(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1180(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1190(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1200(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1220(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1230(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1240(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask1260(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5000(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5020(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5030(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5040(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5050(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5070(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5080(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
-        public void UpdateDetailsForTask5090(DataSet ds, SqlConnection cn, SqlTransaction tr) { throw new NotImplementedException(); }
+        #region Tasks
+        // Each task writes, for every grid row, the New columns it owns that hold a value (pairs of grid
+        // column, table column); a code the user typed is turned into its ID first and an unknown one throws,
+        // so the caller's transaction rolls the whole task back.
+
+        /// <summary>Price.</summary>
+        public void UpdateDetailsForTask110(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Price", "Price"); }
+        /// <summary>Price levels A, B, C.</summary>
+        public void UpdateDetailsForTask120(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New PriceA", "PriceA", "New PriceB", "PriceB", "New PriceC", "PriceC"); }
+        /// <summary>Cost and replacement cost.</summary>
+        public void UpdateDetailsForTask130(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Cost", "Cost", "New Replacement Cost", "ReplacementCost"); }
+        /// <summary>Cost and reorder number at the row's supplier.</summary>
+        public void UpdateDetailsForTask140(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateSupplierItems(ds, tr, "NewSupplierCost", "Cost", "NewReorderNumber", "ReorderNumber"); }
+        /// <summary>Price from the item cost and a markup on cost (% Cost).</summary>
+        public void UpdateDetailsForTask150(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Cost", false, false); }
+        /// <summary>Price from the item cost and a margin on price (% Price).</summary>
+        public void UpdateDetailsForTask160(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Price", true, false); }
+        /// <summary>Price from the supplier's cost and a markup on cost.</summary>
+        public void UpdateDetailsForTask170(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Cost-Supplier", false, true); }
+        /// <summary>Price from the supplier's cost and a margin on price.</summary>
+        public void UpdateDetailsForTask180(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdatePriceByMargin(ds, tr, "New % Price-Supplier", true, true); }
+        /// <summary>MSRP and the price bounds.</summary>
+        public void UpdateDetailsForTask200(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "New MSRP", "MSRP", "New Price Lower Bound", "LowerBound", "New Price Upper Bound", "UpperBound");
+        }
+        /// <summary>Sale price, type, dates and schedule.</summary>
+        public void UpdateDetailsForTask210(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "New Sales Price", "SalePrice", "New Sales Type", "SaleType", "New Sale Start Date", "SaleStartDate",
+                "New Sale End Date", "SaleEndDate", "New Sale Schedule", "SaleScheduleID");
+        }
+        /// <summary>Descriptions.</summary>
+        public void UpdateDetailsForTask1010(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "New Description", "Description", "New Extended Description", "ExtendedDescription",
+                "New SubDescription1", "SubDescription1", "New SubDescription2", "SubDescription2", "New SubDescription3", "SubDescription3");
+        }
+        /// <summary>Department and category, by code.</summary>
+        public void UpdateDetailsForTask1030(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewDepartmentCode", "DepartmentID", "NewCategoryCode", "CategoryID");
+        }
+        /// <summary>Item tax, by code.</summary>
+        public void UpdateDetailsForTask1040(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewItemTaxCode", "TaxID");
+        }
+        /// <summary>Restock level and reorder point.</summary>
+        public void UpdateDetailsForTask1060(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "New Restock Level", "RestockLevel", "New Reorder Point", "ReorderPoint"); }
+        /// <summary>Quantity on hand, with a stock adjustment logged for the difference and its reason.</summary>
+        public void UpdateDetailsForTask1070(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            foreach (DataRow row in Rows(ds, "NewQuantity")) {
+                object reason = Has(row, "ReasonCode") ? Scalar(tr.Connection, tr, "SELECT [ID] FROM [ReasonCode] WHERE [Code] = @Code", row["ReasonCode"]) : 0;
+                if (reason == null) throw new ValidationException(Convert.ToString(row["ReasonCode"]), "ReasonCode");
+                SqlCommand cmd = new SqlCommand("INSERT INTO [InventoryTransferLog] ([Type], [ItemID], [Quantity], [ComputedQuantity], [Cost], [ReasonCodeID], [DateTransferred]) " +
+                    "SELECT @Type, [ID], @Quantity - [Quantity], @Quantity - [Quantity], [Cost], @ReasonCodeID, GETDATE() FROM [Item] WHERE [ID] = @ItemID; " +
+                    "UPDATE [Item] SET [Quantity] = @Quantity, [LastUpdated] = GETDATE() WHERE [ID] = @ItemID", tr.Connection, tr);
+                cmd.Parameters.AddWithValue("@Type", (int)InventoryTransferType.StockAdjust);
+                cmd.Parameters.AddWithValue("@Quantity", Convert.ToDouble(row["NewQuantity"]));
+                cmd.Parameters.AddWithValue("@ReasonCodeID", Convert.ToInt32(reason));
+                cmd.Parameters.AddWithValue("@ItemID", row["ID"]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+        /// <summary>Bin location.</summary>
+        public void UpdateDetailsForTask1080(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewBinLocation", "BinLocation"); }
+        /// <summary>Buydown price and quantity.</summary>
+        public void UpdateDetailsForTask1120(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewBuydownPrice", "BuydownPrice", "NewBuydownQuantity", "BuydownQuantity"); }
+        /// <summary>Active or inactive: InactiveString "True" makes the item inactive.</summary>
+        public void UpdateDetailsForTask1130(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            foreach (DataRow row in Rows(ds, "InactiveString"))
+                if (Convert.ToString(row["InactiveString"]).Length > 0)
+                    UpdateRow(tr, row, "Item", new Dictionary<string, object> { { "Inactive", Convert.ToBoolean(row["InactiveString"]) } });
+        }
+        /// <summary>May not be placed on a purchase order.</summary>
+        public void UpdateDetailsForTask1150(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewMayNotBePlacedOnPurchaseOrder", "DoNotOrder"); }
+        /// <summary>Food stamps accepted.</summary>
+        public void UpdateDetailsForTask1180(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewAcceptFoodStampsForItems", "FoodStampable"); }
+        /// <summary>Not discountable at the POS.</summary>
+        public void UpdateDetailsForTask1190(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemIsNotDiscountableAtPOS", "NotDiscountable"); }
+        /// <summary>No quantity entry at the POS.</summary>
+        public void UpdateDetailsForTask1200(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewQuantityEntryAtPOSNotAllowed", "QuantityEntryNotAllowed"); }
+        /// <summary>Price must be entered at the POS.</summary>
+        public void UpdateDetailsForTask1220(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewPriceMustBeEnteredAtPOS", "PriceMustBeEntered"); }
+        /// <summary>Taxable.</summary>
+        public void UpdateDetailsForTask1230(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemIsTaxable", "Taxable"); }
+        /// <summary>Available on the web site.</summary>
+        public void UpdateDetailsForTask1240(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemIsAvailableOnWebsite", "WebItem"); }
+        /// <summary>Quantity discount.</summary>
+        public void UpdateDetailsForTask1260(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewQuantityDiscountID", "QuantityDiscountID"); }
+        /// <summary>Sales blocking: type, reason, schedule and dates.</summary>
+        public void UpdateDetailsForTask5000(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewBlockSalesType", "BlockSalesType", "NewBlockSalesReason", "BlockSalesReasonID", "NewBlockSalesScheduleID", "BlockSalesScheduleID",
+                "NewBlockSalesBeforeDate", "BlockSalesBeforeDate", "NewBlockSalesAfterDate", "BlockSalesAfterDate");
+        }
+        /// <summary>Minimum order and master pack quantity at the row's supplier.</summary>
+        public void UpdateDetailsForTask5020(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateSupplierItems(ds, tr, "NewMinimumOrder", "MinimumOrder", "NewMPQ", "MasterPackQuantity"); }
+        /// <summary>Tag-along item, by lookup code, and its quantity.</summary>
+        public void UpdateDetailsForTask5030(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewTagAlongItemILC", "TagAlongItem", "NewTagAlongQuantity", "TagAlongQuantity");
+        }
+        /// <summary>Parent item, by lookup code, and the quantity taken from it.</summary>
+        public void UpdateDetailsForTask5040(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewParentItemILC", "ParentItem", "NewParentQuantity", "ParentQuantity");
+        }
+        /// <summary>Adds a supplier to the item's list (IsNewSupplier, with New Supplier Cost) and makes it the
+        /// primary supplier when NewIsSupplierPrimary.</summary>
+        public void UpdateDetailsForTask5050(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            foreach (DataRow row in Rows(ds, "NewSupplierID")) {
+                if (Has(row, "IsNewSupplier") && Convert.ToBoolean(row["IsNewSupplier"])) {
+                    SqlCommand cmd = new SqlCommand("INSERT INTO [SupplierList] ([ItemID], [SupplierID], [Cost]) VALUES (@ItemID, @SupplierID, @Cost)", tr.Connection, tr);
+                    cmd.Parameters.AddWithValue("@ItemID", row["ID"]);
+                    cmd.Parameters.AddWithValue("@SupplierID", row["NewSupplierID"]);
+                    cmd.Parameters.AddWithValue("@Cost", Has(row, "New Supplier Cost") ? Convert.ToDecimal(row["New Supplier Cost"]) : 0m);
+                    cmd.ExecuteNonQuery();
+                }
+                if (Has(row, "NewIsSupplierPrimary") && Convert.ToBoolean(row["NewIsSupplierPrimary"]))
+                    UpdateRow(tr, row, "Item", new Dictionary<string, object> { { "SupplierID", row["NewSupplierID"] } });
+            }
+        }
+        /// <summary>Barcode format and unit of measure.</summary>
+        public void UpdateDetailsForTask5070(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewBarcodeFormatID", "BarcodeFormat", "NewUnitOfMeasure", "UnitOfMeasure"); }
+        /// <summary>Item message.</summary>
+        public void UpdateDetailsForTask5080(DataSet ds, SqlConnection cn, SqlTransaction tr) { UpdateItems(ds, tr, "NewItemMessageID", "MessageID"); }
+        /// <summary>Commission mode and its amount, percentages and maximum.</summary>
+        public void UpdateDetailsForTask5090(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateItems(ds, tr, "NewCommissionMode", "CommissionMode", "NewCommissionAmount", "CommissionAmount", "NewCommissionPercentSale", "CommissionPercentSale",
+                "NewCommissionPercentProfit", "CommissionPercentProfit", "NewCommissionMaximum", "CommissionMaximum");
+        }
+
+        /// <summary>The grid columns holding a code, and the query giving the ID written in its place.</summary>
+        private static readonly Dictionary<string, string> CodeLookups = new Dictionary<string, string> {
+            { "NewDepartmentCode", "SELECT [ID] FROM [Department] WHERE [Code] = @Code" },
+            { "NewCategoryCode", "SELECT [ID] FROM [Category] WHERE [Code] = @Code" },
+            { "NewItemTaxCode", "SELECT [ID] FROM [ItemTax] WHERE [Code] = @Code" },
+            { "NewTagAlongItemILC", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code" },
+            { "NewParentItemILC", "SELECT [ID] FROM [Item] WHERE [ItemLookupCode] = @Code" }
+        };
+
+        /// <summary>Item columns from (grid column, Item column) pairs.</summary>
+        private static void UpdateItems(DataSet ds, SqlTransaction tr, params string[] columns) {
+            foreach (DataRow row in Rows(ds, null)) {
+                Dictionary<string, object> values = new Dictionary<string, object>();
+                for (int i = 0; i < columns.Length; i += 2) {
+                    if (!Has(row, columns[i])) continue;
+                    string lookup;
+                    object value = CodeLookups.TryGetValue(columns[i], out lookup) ? Scalar(tr.Connection, tr, lookup, row[columns[i]]) : row[columns[i]];
+                    if (value == null) throw new ValidationException(Convert.ToString(row[columns[i]]), columns[i]);
+                    values[columns[i + 1]] = value;
+                }
+                UpdateRow(tr, row, "Item", values);
+            }
+        }
+
+        /// <summary>SupplierList columns of the item at the row's supplier (Supplier ID).</summary>
+        private static void UpdateSupplierItems(DataSet ds, SqlTransaction tr, params string[] columns) {
+            foreach (DataRow row in Rows(ds, null)) {
+                Dictionary<string, object> values = new Dictionary<string, object>();
+                for (int i = 0; i < columns.Length; i += 2)
+                    if (Has(row, columns[i])) values[columns[i + 1]] = row[columns[i]];
+                UpdateRow(tr, row, "SupplierList", values);
+            }
+        }
+
+        /// <summary>Price = cost × (1 + m/100) for a markup on cost, cost / (1 − m/100) for a margin on price
+        /// (below 100), to the cent; the cost is the item's or its cost at the row's supplier.</summary>
+        private static void UpdatePriceByMargin(DataSet ds, SqlTransaction tr, string column, bool onPrice, bool supplierCost) {
+            foreach (DataRow row in Rows(ds, column)) {
+                decimal margin = Convert.ToDecimal(row[column]);
+                if (onPrice && margin >= 100) throw new ValidationException(Convert.ToString(margin), column);
+                object cost = supplierCost
+                    ? Scalar(tr.Connection, tr, "SELECT [Cost] FROM [SupplierList] WHERE [ItemID] = @ItemID AND [SupplierID] = @Code", row["Supplier ID"], row["ID"])
+                    : Scalar(tr.Connection, tr, "SELECT [Cost] FROM [Item] WHERE [ID] = @Code", row["ID"]);
+                decimal price = onPrice ? Convert.ToDecimal(cost ?? 0m) / (1 - margin / 100) : Convert.ToDecimal(cost ?? 0m) * (1 + margin / 100);
+                UpdateRow(tr, row, "Item", new Dictionary<string, object> { { "Price", Math.Round(price, 2, MidpointRounding.AwayFromZero) } });
+            }
+        }
+
+        /// <summary>UPDATE of the row's Item (by ID) or of its SupplierList row (by ID and Supplier ID).</summary>
+        private static void UpdateRow(SqlTransaction tr, DataRow row, string table, Dictionary<string, object> values) {
+            if (values.Count == 0) return;
+            SqlCommand cmd = new SqlCommand("", tr.Connection, tr);
+            List<string> sets = new List<string>();
+            foreach (KeyValuePair<string, object> v in values) {
+                sets.Add("[" + v.Key + "] = @" + v.Key);
+                cmd.Parameters.AddWithValue("@" + v.Key, v.Value);
+            }
+            cmd.Parameters.AddWithValue("@ItemID", row["ID"]);
+            if (table == "Item") {
+                cmd.CommandText = "UPDATE [Item] SET " + string.Join(", ", sets) + ", [LastUpdated] = GETDATE() WHERE [ID] = @ItemID";
+            } else {
+                cmd.CommandText = "UPDATE [SupplierList] SET " + string.Join(", ", sets) + " WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID";
+                cmd.Parameters.AddWithValue("@SupplierID", row["Supplier ID"]);
+            }
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>The grid rows, those with a value in column when one is named.</summary>
+        private static IEnumerable<DataRow> Rows(DataSet ds, string column) {
+            foreach (DataRow row in ds.Tables[0].Rows)
+                if (row.RowState != DataRowState.Deleted && (column == null || Has(row, column))) yield return row;
+        }
+
+        private static bool Has(DataRow row, string column) {
+            return row.Table.Columns.Contains(column) && !(row[column] is DBNull);
+        }
+
+        /// <summary>First value of a query on @Code (and @ItemID), null when no row.</summary>
+        private static object Scalar(SqlConnection cn, SqlTransaction tr, string sql, object code, object itemId = null) {
+            SqlCommand cmd = new SqlCommand(sql, cn, tr);
+            cmd.Parameters.AddWithValue("@Code", code);
+            if (itemId != null) cmd.Parameters.AddWithValue("@ItemID", itemId);
+            object value = cmd.ExecuteScalar();
+            return value is DBNull ? null : value;
+        }
+        #endregion
     }
 
     /// <summary>BACKUP DATABASE on the server (DbApp.DO.BackupDatabase).</summary>
