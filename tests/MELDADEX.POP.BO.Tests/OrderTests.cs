@@ -26,9 +26,13 @@ namespace MELDADEX.POP.BO.Tests {
         private int Supplier(string code) {
             object id = Scalar($"SELECT ID FROM Supplier WHERE Code = '{code}'");
             if (id != null) return Convert.ToInt32(id);
-            int supplierId = Insert($"INSERT INTO Supplier (Code, SupplierName, Address1, City) VALUES ('{code}', '{code} Ltd', '1 Mill Lane', 'Leeds')");
-            SqlServerFixture.Exec(cs, $"INSERT INTO POA_Supplier (ID) VALUES ({supplierId})");
-            return supplierId;
+            boSupplier sup = SqlServerFixture.LogOn(cs).Activator.CreateSupplier();
+            Assert.True(sup.InitRec(code, boSupplierEditMode.Supplier));
+            sup.Current.SupplierName = code + " Ltd";
+            sup.Current.Address1 = "1 Mill Lane";
+            sup.Current.City = "Leeds";
+            Assert.True(sup.Save());
+            return sup.Current.ID;
         }
 
         /// <summary>An item (cost 5) that supplier ACME carries at 4, with a 5% item discount and a 10% tax; its ID.</summary>
@@ -141,6 +145,161 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal("PO-LOC-1", Scalar($"SELECT PONumber FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
             Assert.Equal(customerId, Convert.ToInt32(Scalar($"SELECT LocationID FROM POD_Order WHERE ID = {copy.Current.ID}")));
             Assert.Equal(33m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Order WHERE ID = {copy.Current.ID}")));
+        }
+
+        [Fact]
+        public void J22_PurchaserPayTermShipViaAndChargeLines() {
+            Item("A100");
+            object vat = Scalar("SELECT ID FROM ItemTax WHERE Code = 'VAT'");
+            SqlServerFixture.Exec(cs, "INSERT INTO POA_Purchaser (Code, Name) VALUES ('JB', 'Jo Buyer');" +
+                "INSERT INTO POA_PayTerm (Code, Name) VALUES ('N30', 'Net 30');" +
+                "INSERT INTO POA_ShipVia (Code, Name) VALUES ('UPS', 'Parcel service');" +
+                $"INSERT INTO POA_Charge (Code, Description, TaxGroupID) VALUES ('FRT', 'Freight', {vat})");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br);
+            order.Current.SetPurchaserCode("jb");
+            order.Current.SetPayTermCode("N30");
+            order.Current.SetShipViaCode("UPS");
+            Assert.Throws<ValidationException>(() => order.Current.SetShipViaCode("DHL"));
+            AddItem(order, "A100", 10);
+
+            var charges = order.Current.Charges;
+            Assert.True(charges.Init(1));
+            charges.Current.SetEntryCode("FRT");
+            charges.Current.SetUnitCost(12.5m);
+            Assert.True(charges.Save(true));
+            // 38 + 12.50 freight; tax 3.80 + 1.25
+            Assert.Equal(50.5m, order.Current.TotalAmount);
+            Assert.Equal(5.05m, order.Current.TotalTax);
+            Assert.Equal(12.5m, order.Current.Shipping);
+            Assert.True(order.Save());
+
+            boOrder loaded = br.Activator.CreateOrder();
+            Assert.True(loaded.Load(order.Current.ID, boOrderEditMode.Order));
+            Assert.Equal("JB", loaded.Current.PurchaserCode);
+            Assert.Equal("Net 30", loaded.Current.PayTermName);
+            Assert.Equal("Parcel service", loaded.Current.ShipViaName);
+            Assert.Equal(1, loaded.Current.Charges.Count);
+            Assert.Equal(50.5m, loaded.Current.TotalAmount);
+            Assert.Equal(5.05m, loaded.Current.TotalTax);
+            Assert.Equal("Parcel service", Scalar($"SELECT ShipVia FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
+            Assert.Equal("Net 30", Scalar($"SELECT Terms FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
+            Assert.Equal(12.5m, Convert.ToDecimal(Scalar($"SELECT Shipping FROM PurchaseOrder WHERE ID = {order.Current.RmsID}")));
+        }
+
+        /// <summary>A saved order of supplier ACME with one line of 10 x A100; its ID.</summary>
+        private int SavedOrder(BusinessRule br) {
+            Item("A100");
+            boOrder order = NewOrder(br);
+            AddItem(order, "A100", 10);
+            Assert.True(order.Save());
+            return order.Current.ID;
+        }
+
+        private static boOrder Open(BusinessRule br, int id) {
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Load(id, boOrderEditMode.Order));
+            return order;
+        }
+
+        [Fact]
+        public void J24_ReleaseShipReopenAndDelete() {
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            int id = SavedOrder(br);
+            boOrder order = Open(br, id);
+            int rmsId = order.Current.RmsID;
+            Assert.Throws<ValidationException>(() => order.Ship(true));
+
+            Assert.True(order.Release(true));
+            Assert.Equal(POAndTransferOrderStatus.Released, order.Current.OrderStatus);
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM PurchaseOrder WHERE ID = {rmsId}")));
+            Assert.Throws<ValidationException>(() => order.Delete());
+
+            Assert.True(order.Ship(true));
+            Assert.Equal(POAndTransferOrderStatus.Shipped, Open(br, id).Current.OrderStatus);
+            Assert.Equal(DateTime.Today, Convert.ToDateTime(Scalar($"SELECT DatePlaced FROM POD_Order WHERE ID = {id}")));
+
+            Assert.True(order.Open(true));
+            order = Open(br, id);
+            Assert.Equal(POAndTransferOrderStatus.Open, order.Current.OrderStatus);
+            Assert.True(order.Current.IsDatePlacedNull());
+            Assert.Equal(38m, order.Current.TotalAmount);
+
+            Assert.True(order.Delete());
+            Assert.Null(order.Current);
+            Assert.Equal(0L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(0L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_OrderEntry WHERE OrderID = {id}")));
+            Assert.Equal(0L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM PurchaseOrder WHERE ID = {rmsId}")));
+            Assert.Equal(0L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}")));
+        }
+
+        private void SetMinimumOrder(BusinessRule br, decimal value) {
+            boSupplier sup = br.Activator.CreateSupplier();
+            Assert.True(sup.Load(Supplier("ACME"), boSupplierEditMode.Supplier));
+            sup.Current.Purchase.MinOrderValue = value;
+            Assert.True(sup.Save());
+        }
+
+        [Fact]
+        public void J24_ReleaseBelowSupplierMinimumAsks() {
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            int id = SavedOrder(br);
+            SetMinimumOrder(br, 100m);
+            boOrder order = Open(br, id);
+            Assert.Throws<CancellException>(() => order.Release(true));
+            Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Order WHERE ID = {id}")));
+            order.ConfirmAction += (s, e) => { if (e.Number == "OH-SM") e.Result = DialogResult.OK; };
+            Assert.True(order.Release(true));
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Order WHERE ID = {id}")));
+            SetMinimumOrder(br, 0m);
+        }
+
+        [Fact]
+        public void J24_CloseAPartlyReceivedOrder() {
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            int id = SavedOrder(br);
+            boOrder order = Open(br, id);
+            Assert.True(order.Release(true));
+            // Nothing received yet: the order can't be closed.
+            Assert.Throws<ValidationException>(() => order.Complete(boOrderPostMode.Delivery, true));
+            // 4 of the 10 received.
+            SqlServerFixture.Exec(cs, $"UPDATE POD_Order SET DelStatus = {(int)POAndTransferOrderDeliveryStatus.PartiallyReceived} WHERE ID = {id};" +
+                $"UPDATE POD_OrderEntry SET QtyReceived = 4 WHERE OrderID = {id}");
+            order = Open(br, id);
+            order.ConfirmAction += (s, e) => { if (e.Number == "OP-QU") e.Result = DialogResult.Yes; };
+            Assert.True(order.Complete(boOrderPostMode.Delivery, true));
+
+            Assert.Equal(POAndTransferOrderStatus.Closed, order.Current.OrderStatus);
+            Assert.Equal(5, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal((int)POAndTransferOrderDeliveryStatus.Closed, Convert.ToInt32(Scalar($"SELECT DelStatus FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(4d, Convert.ToDouble(Scalar($"SELECT Quantity FROM POD_OrderEntry WHERE OrderID = {id}")));
+            // 4 x 3.80 and its tax
+            Assert.Equal(15.2m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(1.52m, Convert.ToDecimal(Scalar($"SELECT TotalTax FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(5, Convert.ToInt32(Scalar($"SELECT Status FROM PurchaseOrder WHERE ID = {order.Current.RmsID}")));
+        }
+
+        [Fact]
+        public void J24_CopyLinesIntoAnotherOrder() {
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder target = Open(br, SavedOrder(br));
+            boOrder source = NewOrder(br);
+            source.ConfirmAction += (s, e) => { if (e.Number == "IE-DI") e.Result = DialogResult.Yes; };
+            AddItem(source, "A100", 3);
+            AddItem(source, "A100", 2);
+
+            target.Copy(source, false, false);
+            // Line 1 takes the source's line 1; the source's line 2 has no counterpart.
+            Assert.Equal(1, target.Current.Items.Count);
+            foreach (boOrder.borOrderItemEntry line in target.Current.Items)
+                Assert.Equal(3d, line.Quantity);
+            Assert.Equal(11.4m, target.Current.TotalAmount);
+            Assert.True(target.Save());
+            Assert.Equal(3d, Convert.ToDouble(Scalar($"SELECT Quantity FROM POD_OrderEntry WHERE OrderID = {target.Current.ID}")));
+
+            Assert.True(target.Release(true));
+            Assert.Throws<ValidationException>(() => target.Copy(source, false, false));
         }
 
         [Fact]

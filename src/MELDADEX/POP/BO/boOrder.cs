@@ -443,7 +443,7 @@ namespace MELDADEX.POP.BO
         {
             if (currentRecord == null)
                 return false;            
-            currentRecord.CheckStatus(MELDADEX.APP.Core.Shared.Contracts.POAndTransferOrderStatus.Closed);
+            currentRecord.CheckStatus(MELDADEX.APP.Core.Shared.Contracts.POAndTransferOrderStatus.Completed);
 
             bool performSaveAfterSerializedItemReceive = update;
             if (performSaveAfterSerializedItemReceive)

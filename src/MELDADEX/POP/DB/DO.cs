@@ -46,8 +46,8 @@ namespace MELDADEX.POP.DB {
 
             cmd = new SqlCommand(@"SELECT E.*, D.[Code] AS [DepartmentCode], D.[Name] AS [DepartmentName], CA.[Code] AS [CategoryCode],
                 CA.[Name] AS [CategoryName], CASE E.[EntryType] WHEN @Charge THEN CH.[Code] WHEN @Matrix THEN IC.[ItemLookupCode] ELSE I.[ItemLookupCode] END AS [EntryCode],
-                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], I.[RestockLevel] AS [ItemRestockLevel], I.[ReorderPoint] AS [ItemReorderPoint],
-                I.[Quantity] AS [ItemQtyOnHand], I.[QuantityCommitted] AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
+                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], ISNULL(I.[RestockLevel], 0) AS [ItemRestockLevel], ISNULL(I.[ReorderPoint], 0) AS [ItemReorderPoint],
+                ISNULL(I.[Quantity], 0) AS [ItemQtyOnHand], ISNULL(I.[QuantityCommitted], 0) AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
                 I.[SubDescription2], I.[SubDescription3], I.[Price], I.[Inactive]
                 FROM [POD_OrderEntry] E LEFT JOIN [Item] I ON I.[ID] = E.[EntryID] AND E.[EntryType] NOT IN (@Charge, @Matrix)
                 LEFT JOIN [POA_Charge] CH ON CH.[ID] = E.[EntryID] AND E.[EntryType] = @Charge
