@@ -81,7 +81,7 @@ namespace MELDADEX.POP.BO
 
             // Clear has already run, so a rejected item also leaves the previous serial data
             // unloaded.
-            if (itm == null || itm.ItemType != ItemType.Item || itm.SerialNumberCount == 0)
+            if (itm == null || itm.ItemType != ItemType.Serial || itm.SerialNumberCount == 0)
                 return false;
 
             DataSet ds = new DataSet();
