@@ -278,6 +278,15 @@ CREATE TABLE [dbo].[PurchaseOrderEntry] (
     [SyncGuid] uniqueidentifier NULL
 );
 GO
+-- Serials received on an order line (add-on table): SerialID is Serial.ID.
+CREATE TABLE [dbo].[PurchaseOrderSerial] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PurchaseOrderID] int NOT NULL DEFAULT 0,
+    [PurchaseOrderEntryID] int NOT NULL DEFAULT 0,
+    [SerialID] int NOT NULL DEFAULT 0,
+    [StoreID] int NOT NULL DEFAULT 0
+);
+GO
 -- Messages between stores about transfer orders (type 2 and 3)
 CREATE TABLE [dbo].[HQMessage] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,

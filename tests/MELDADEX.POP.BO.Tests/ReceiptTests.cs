@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
@@ -23,24 +24,126 @@ namespace MELDADEX.POP.BO.Tests {
             return SqlServerFixture.Exec(cs, sql);
         }
 
-        /// <summary>A new order of one line, entered as the order form does it.</summary>
-        private boOrder NewOrder(BusinessRule br, int supplierId, string itemCode, double qty, decimal unitCost) {
+        private int Supplier(string code) {
+            return Insert($"INSERT INTO Supplier (Code, SupplierName) VALUES ('{code}', '{code} Supplies')");
+        }
+
+        /// <summary>A new order, its lines entered as the order form does it: item code, quantity, unit cost.</summary>
+        private boOrder NewOrder(BusinessRule br, int supplierId, params object[] lines) {
             boOrder order = br.Activator.CreateOrder();
             order.Init(PurchaseOrderType.StandardOrder, false, true);
+            // A second line of one item is wanted; a completed delivery stays open; other questions take their default.
+            order.ConfirmAction += (sender, e) => {
+                if (e.Number == "IE-DI") e.Result = DialogResult.Yes;
+                if (e.Number == "OP-DC") e.Result = DialogResult.No;
+            };
             order.Current.SetSupplierID(supplierId);
-            Assert.True(order.Current.Items.Init(1));
-            boOrder.borOrderItemEntry line = order.Current.Items.Current;
-            line.SetEntryType(OrderEntryType.Item);
-            line.SetEntryCode(itemCode, false);
-            line.SetQuantity(qty);
-            line.SetUnitCost(unitCost);
-            Assert.True(order.Current.Items.Save(true));
+            for (int i = 0; i < lines.Length; i += 3) {
+                Assert.True(order.Current.Items.Init(i / 3 + 1));
+                boOrder.borOrderItemEntry line = order.Current.Items.Current;
+                line.SetEntryType(OrderEntryType.Item);
+                line.SetEntryCode((string)lines[i], false);
+                line.SetQuantity(Convert.ToDouble(lines[i + 1]));
+                line.SetUnitCost(Convert.ToDecimal(lines[i + 2]));
+                Assert.True(order.Current.Items.Save(true));
+            }
             return order;
+        }
+
+        /// <summary>Saves and releases the order, then receives what is outstanding as the receive form does.</summary>
+        private int SaveAndReceive(boOrder order) {
+            Assert.True(order.Save());
+            Assert.True(order.Release(true));
+            order.Current.UpdateQtyToPost(boOrderPostMode.Delivery);
+            Assert.True(order.Post(boOrderPostMode.Delivery));
+            return order.ReceiptId;
+        }
+
+        private int ItemRow(string code, double qty, decimal cost) {
+            return Insert($"INSERT INTO Item (ItemLookupCode, Description, Quantity, Cost, LastCost, Price) VALUES ('{code}', 'Item {code}', {qty}, {cost}, {cost}, 9.99)");
+        }
+
+        [Fact]
+        public void J28_ReceiveOrder() {
+            int supplierId = Supplier("RC");
+            int itemId = ItemRow("RC1", 10, 2m);
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            ((SessionRMS)br.Session).Store.CostUpdateMethod = CostUpdateMethodEnum.UpdateAverage;
+            boOrder order = NewOrder(br, supplierId, "RC1", 5, 3.2m);
+
+            int receiptId = SaveAndReceive(order);
+            Assert.True(receiptId > 0);
+            Assert.Equal(order.Current.Number, Value($"SELECT Number FROM POD_Receipt WHERE ID = {receiptId}"));
+            Assert.Equal(order.Current.ID, Value($"SELECT OrderID FROM POD_Receipt WHERE ID = {receiptId}"));
+            Assert.Equal(16m, Value($"SELECT TotalAmount FROM POD_Receipt WHERE ID = {receiptId}"));
+            Assert.Equal(5d, Value($"SELECT Quantity FROM POD_ReceiptEntry WHERE ReceiptID = {receiptId}"));
+            Assert.Equal(3.2m, Value($"SELECT UnitCost FROM POD_ReceiptEntry WHERE ReceiptID = {receiptId}"));
+            Assert.Equal(5d, Value($"SELECT QtyReceived FROM POD_OrderEntry WHERE OrderID = {order.Current.ID}"));
+            // Stock and costs: the average over stock and receipt goes to the transfer log; without full
+            // invoicing the item keeps its cost and takes the receipt's as its last cost.
+            Assert.Equal(15d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
+            Assert.Equal(2m, Value($"SELECT Cost FROM Item WHERE ID = {itemId}"));
+            Assert.Equal(3.2m, Value($"SELECT LastCost FROM Item WHERE ID = {itemId}"));
+            Assert.Equal(5d, Value($"SELECT Quantity FROM InventoryTransferLog WHERE ItemID = {itemId} AND Type = 1"));
+            Assert.Equal(2.4m, Value($"SELECT Cost FROM InventoryTransferLog WHERE ItemID = {itemId}"));
+            Assert.Equal(order.Current.RmsID, Value($"SELECT ReferenceID FROM InventoryTransferLog WHERE ItemID = {itemId}"));
+
+            boReceipt receipt = br.Activator.CreateReceipt();
+            Assert.True(receipt.Load(receiptId));
+            Assert.True(receipt.Complete());
+            Assert.Equal((int)ReceiptStatus.Completed, Value($"SELECT Status FROM POD_Receipt WHERE ID = {receiptId}"));
+        }
+
+        [Fact]
+        public void ReceiptCosts_UpdateMethods() {
+            int supplierId = Supplier("CM");
+            int avg = ItemRow("CM1", 10, 2m);
+            int negative = ItemRow("CM2", -5, 2m);
+            int reset = ItemRow("CM3", 10, 2m);
+            int child = Insert($"INSERT INTO Item (ItemLookupCode, Description, Cost, ParentItem, ParentQuantity) VALUES ('CM3S', 'Single', 0.5, {reset}, 4)");
+            int taxId = Insert("INSERT INTO ItemTax (Code, Description) VALUES ('VAT', 'Standard')");
+            SqlServerFixture.Exec(cs, $"UPDATE Item SET TaxID = {taxId} WHERE ID = {reset}; " +
+                $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({reset}, {supplierId}, 3)");
+            int none = ItemRow("CM4", 10, 2m);
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            recStore store = ((SessionRMS)br.Session).Store;
+
+            // Average with full invoicing: two lines of one item make one receipt cost, (2 x 2.90 + 3 x 3.40) / 5 = 3.20,
+            // then (10 x 2.00 + 5 x 3.20) / 15 = 2.40. With stock and receipt at 0 or less, the receipt cost stands.
+            store.CostUpdateMethod = CostUpdateMethodEnum.UpdateAverage;
+            br.Session.Config.FullInvoicing = true;
+            SaveAndReceive(NewOrder(br, supplierId, "CM1", 2, 2.9m, "CM1", 3, 3.4m, "CM2", 5, 3.2m));
+            Assert.Equal(2.4m, Value($"SELECT Cost FROM Item WHERE ID = {avg}"));
+            Assert.Equal(2m, Value($"SELECT LastCost FROM Item WHERE ID = {avg}"));
+            Assert.Equal(15d, Value($"SELECT Quantity FROM Item WHERE ID = {avg}"));
+            Assert.Equal(3.2m, Value($"SELECT Cost FROM Item WHERE ID = {negative}"));
+            Assert.Equal(0d, Value($"SELECT Quantity FROM Item WHERE ID = {negative}"));
+
+            // Reset: cost and last cost take the receipt's, the single (a quarter of it) too; the supplier's cost,
+            // the item's purchase tax and the new price are taken from the order.
+            store.CostUpdateMethod = CostUpdateMethodEnum.Reset;
+            store.PurchaseOrder_UpdateSupplierCostAndTaxRateFromPurchaseOrder = true;
+            boOrder order = NewOrder(br, supplierId, "CM3", 5, 3.2m);
+            order.Current.Items.Current.SetNewPrice(12.5);
+            SaveAndReceive(order);
+            Assert.Equal(3.2m, Value($"SELECT Cost FROM Item WHERE ID = {reset}"));
+            Assert.Equal(3.2m, Value($"SELECT LastCost FROM Item WHERE ID = {reset}"));
+            Assert.Equal(0.8m, Value($"SELECT Cost FROM Item WHERE ID = {child}"));
+            Assert.Equal(12.5m, Value($"SELECT Price FROM Item WHERE ID = {reset}"));
+            Assert.Equal(3.2m, Value($"SELECT Cost FROM SupplierList WHERE ItemID = {reset}"));
+            Assert.Equal(taxId, Value($"SELECT TaxGroupID FROM POA_Item WHERE ID = {reset}"));
+
+            // None: stock moves, costs stay.
+            store.CostUpdateMethod = CostUpdateMethodEnum.None;
+            SaveAndReceive(NewOrder(br, supplierId, "CM4", 5, 3.2m));
+            Assert.Equal(2m, Value($"SELECT Cost FROM Item WHERE ID = {none}"));
+            Assert.Equal(2m, Value($"SELECT LastCost FROM Item WHERE ID = {none}"));
+            Assert.Equal(15d, Value($"SELECT Quantity FROM Item WHERE ID = {none}"));
         }
 
         [Fact]
         public void J30_SerialNumbers() {
-            int supplierId = Insert("INSERT INTO Supplier (Code, SupplierName) VALUES ('SN', 'Serial Supplies')");
+            int supplierId = Supplier("SN");
             int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, ItemType, SerialNumberCount, Cost) VALUES ('SN1', 'Phone', 5, 2, 50)");
             Insert($"INSERT INTO Serial (ItemID, SerialNumber, SerialNumber2, StoreID) VALUES ({itemId}, 'P-09', 'X', 1)");
             BusinessRule br = SqlServerFixture.LogOn(cs);
@@ -53,6 +156,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(serials.Positive);
             Assert.Equal(4d, serials.QtyNeeded);
             Assert.True(serials.ValidateSerialNumbers("P-", "X", "", 8, 0, 0, 3));
+            Assert.False(serials.ValidateSerialNumbers(new string('P', 50), "X", "", 8, 0, 0, 3));
             Assert.NotEqual(0, serials.Add("P-", "X", "", 8, 0, 0, 3));
             Assert.Equal(3d, serials.QtyBooked);
             DataRow[] rows = serials.Storage.Tables[0].Select("", "SerialNumber1");
@@ -66,6 +170,49 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(serials.Save());
             Assert.Equal(2, line.Serials.Count);
             Assert.Equal(2d, line.QtyToReceive);
+
+            Assert.True(order.Save());
+            Assert.Equal(2, Value($"SELECT COUNT(*) FROM POD_OrderSerial WHERE SerialNumber1 IN ('P-08', 'P-10')"));
+        }
+
+        [Fact]
+        public void ReceiveSerials() {
+            int supplierId = Supplier("SR");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, ItemType, SerialNumberCount, Quantity, Cost) VALUES ('SR1', 'Router', 5, 1, 1, 40)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            ((SessionRMS)br.Session).Store.SerialNumberUnique = true;
+            boOrder order = NewOrder(br, supplierId, "SR1", 2, 45m);
+            boSerialNumber serials = br.Activator.CreateSerialNumber();
+            Assert.True(serials.Load(order.Current.Items.Current.Serials, 0));
+            serials.Add("R-", "", "", 1, 0, 0, 2);
+            Assert.True(serials.Save());
+            Assert.True(order.Save());
+            Assert.True(order.Release(true));
+            Assert.True(order.Post(boOrderPostMode.Delivery));
+
+            int receiptId = order.ReceiptId;
+            Assert.Equal(3d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
+            Assert.Equal(2, Value($"SELECT COUNT(*) FROM Serial WHERE ItemID = {itemId} AND Status = 0 AND SerialNumber IN ('R-1', 'R-2')"));
+            int r1 = Convert.ToInt32(Value("SELECT ID FROM Serial WHERE SerialNumber = 'R-1'"));
+            Assert.Equal(1d, Value($"SELECT Quantity FROM InventoryTransferLog WHERE DetailID = {r1}"));
+            Assert.Equal(r1, Value("SELECT SerialID FROM POD_OrderSerial WHERE SerialNumber1 = 'R-1'"));
+            Assert.Equal(r1, Value($"SELECT S.SerialID FROM POD_ReceiptSerial S INNER JOIN POD_ReceiptEntry E ON E.ID = S.EntryID " +
+                $"WHERE E.ReceiptID = {receiptId} AND S.SerialNumber1 = 'R-1'"));
+            Assert.Equal(2, Value($"SELECT COUNT(*) FROM PurchaseOrderSerial WHERE PurchaseOrderID = {order.Current.RmsID}"));
+            Assert.Equal((short)ItemType.Serial, Value($"SELECT ItemType FROM POD_ReceiptEntry WHERE ReceiptID = {receiptId}"));
+
+            // The same numbers again are refused, and a count of serials other than the quantity too.
+            boOrder again = NewOrder(br, supplierId, "SR1", 2, 45m);
+            serials.Load(again.Current.Items.Current.Serials, 0);
+            serials.Add("R-", "", "", 2, 0, 0, 2);
+            Assert.Throws<ValidationException>(() => serials.Save());
+            ((SessionRMS)br.Session).Store.SerialNumberUnique = false;
+            serials.Save();
+            again.Current.Items.Current.SetQtyToReceive(1, false);
+            Assert.True(again.Save());
+            Assert.True(again.Release(true));
+            Assert.Contains("Number of serial numbers", Assert.Throws<ValidationException>(() => again.Post(boOrderPostMode.Delivery)).Message);
+            Assert.Equal(3d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
         }
     }
 }

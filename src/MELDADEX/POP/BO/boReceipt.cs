@@ -1019,6 +1019,7 @@ namespace MELDADEX.POP.BO
 					l.EntryType = n.EntryType;
 					l.EntryID = n.EntryID;
 					l.EntryCode = n.EntryCode;
+					l.ItemType = n.ItemType;
 					l.OrderNumber = n.OrderNumber;
 					l.Description = n.Description;
 					l.ExtendedDescription = n.ExtendedDescription;
@@ -1124,8 +1125,8 @@ namespace MELDADEX.POP.BO
 				foreach(DataRow src in SerialTable.Rows)
 				{
 					// Rows with a DBNull EntryID are skipped. Only rows whose EntryID equals this
-					// line's OrderEntryID are copied.
-					entryIDMatch = src["EntryID"]!=System.DBNull.Value && Convert.ToInt32(src["EntryID"]) == uz.OrderEntryID;
+					// line's ID (the SerialNumber relation) are copied.
+					entryIDMatch = src["EntryID"]!=System.DBNull.Value && Convert.ToInt32(src["EntryID"]) == uz.ID;
 					if(!entryIDMatch)
 						continue;
 					l.ImportRow(src);

@@ -114,8 +114,25 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
+        /// <summary>Writes the log entry to InventoryTransferLog and sets its ID.</summary>
         public void CreateInventoryTransferLogEntry(SqlConnection cn, InventoryTransferLog log, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"INSERT INTO [InventoryTransferLog] ([Type], [ReferenceID], [ReferenceEntryID], [ItemID], [DetailID],
+                [Quantity], [ComputedQuantity], [Cost], [DateTransferred], [StoreID], [CashierID], [ReasonCodeID])
+                VALUES (@Type, @ReferenceID, @ReferenceEntryID, @ItemID, @DetailID, @Quantity, @ComputedQuantity, @Cost, @DateTransferred,
+                @StoreID, @CashierID, @ReasonCodeID); SELECT CAST(SCOPE_IDENTITY() AS int)", cn, tr);
+            cmd.Parameters.AddWithValue("@Type", log.Type);
+            cmd.Parameters.AddWithValue("@ReferenceID", log.ReferenceID);
+            cmd.Parameters.AddWithValue("@ReferenceEntryID", log.ReferenceEntryID);
+            cmd.Parameters.AddWithValue("@ItemID", log.ItemID);
+            cmd.Parameters.AddWithValue("@DetailID", log.DetailID);
+            cmd.Parameters.AddWithValue("@Quantity", log.Quantity);
+            cmd.Parameters.AddWithValue("@ComputedQuantity", log.ComputedQuantity);
+            cmd.Parameters.AddWithValue("@Cost", log.Cost);
+            cmd.Parameters.AddWithValue("@DateTransferred", log.DateTransferred);
+            cmd.Parameters.AddWithValue("@StoreID", log.StoreID);
+            cmd.Parameters.AddWithValue("@CashierID", log.CashierID);
+            cmd.Parameters.AddWithValue("@ReasonCodeID", log.ReasonCodeID);
+            log.ID = (int)cmd.ExecuteScalar();
         }
 
         public int GetOtherPOID(int rmsId, SqlConnection cn, SqlTransaction tr) {
@@ -233,8 +250,15 @@ namespace MELDADEX.POP.DB {
             cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Records the serial received on the RMS order line (PurchaseOrderSerial).</summary>
         public void AddSerial(recInventoryTransfer rec, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"INSERT INTO [PurchaseOrderSerial] ([PurchaseOrderID], [PurchaseOrderEntryID], [SerialID], [StoreID])
+                VALUES (@PurchaseOrderID, @PurchaseOrderEntryID, @SerialID, @StoreID)", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@PurchaseOrderID", rec.ReferenceID);
+            cmd.Parameters.AddWithValue("@PurchaseOrderEntryID", rec.ReferenceEntryID);
+            cmd.Parameters.AddWithValue("@SerialID", rec.SerialID);
+            cmd.Parameters.AddWithValue("@StoreID", rec.StoreID);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateLatsuPdated(SqlConnection cn, int orderId, DateTime lastUpdated) {
@@ -245,25 +269,84 @@ namespace MELDADEX.POP.DB {
     /// <summary>Receipts: POD_Receipt, POD_ReceiptEntry and their serials (DbApp.DO.Receipt).</summary>
     public class doReceipt {
 
+        private static readonly doTable receiptTable = new doTable("POD_Receipt", true,
+            "StoreID", "LinkID", "DocType", "DocOption", "Number", "Status", "OrderID", "OrderNo", "SupplierID", "UserID", "DatePosted",
+            "OrderDate", "RequiredDate", "LocationType", "LocationID", "Reference", "AddrTo", "ShipTo", "PurchaserID", "Requisitioner",
+            "ShipViaID", "FOBPoint", "Freight", "CurrencyID", "ExchangeRate", "InvDiscValue", "ExternalDocNo", "SupplierDocNo",
+            "SupplierDelNo", "SupplierDelDate", "PostingComment", "TotalAmount", "Comment", "TotalTax");
+
+        private static readonly doTable entryTable = new doTable("POD_ReceiptEntry", true,
+            "ReceiptID", "StoreID", "LinkID", "LineNumber", "EntryType", "EntryID", "ItemType", "OrderNumber", "Description", "UOMID",
+            "Quantity", "QtyInvoiced", "QtyPerUOM", "UnitCost", "LineDiscRate", "BIDPrice", "ExtendedCost", "UnitCostRMS", "UnitCostInv",
+            "ItemTaxID", "OrderEntryID", "InventoryOfflineID", "Comment", "Correction", "TaxRate");
+
+        private static readonly doTable serialTable = new doTable("POD_ReceiptSerial", true,
+            "EntryID", "SerialID", "StoreID", "SerialNumber1", "SerialNumber2", "SerialNumber3", "InventoryOfflineID", "DateCreated");
+
+        /// <summary>Fills Receipt (with the codes and names of its supplier, purchaser, ship-via, currency and customer),
+        /// ReceiptEntry (with item and unit codes and the item's descriptions) and SerialEntry.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT R.*, S.[Code] AS [SupplierCode], S.[SupplierName], P.[Code] AS [PurchaserCode],
+                P.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName], C.[Code] AS [CurrencyCode],
+                CU.[AccountNumber] AS [LocationCode]
+                FROM [POD_Receipt] R LEFT JOIN [Supplier] S ON S.[ID] = R.[SupplierID] LEFT JOIN [POA_Purchaser] P ON P.[ID] = R.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = R.[ShipViaID] LEFT JOIN [Currency] C ON C.[ID] = R.[CurrencyID]
+                LEFT JOIN [Customer] CU ON CU.[ID] = R.[LocationID] AND R.[LocationType] = @Customer
+                WHERE R.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@Customer", (int)OrderLocationType.Customer);
+            doTable.Fill(ds.Tables["Receipt"], cmd);
+
+            cmd = new SqlCommand(@"SELECT E.*, I.[ItemLookupCode] AS [EntryCode], U.[Code] AS [UOMCode], I.[ExtendedDescription],
+                I.[SubDescription1], I.[SubDescription2], I.[SubDescription3]
+                FROM [POD_ReceiptEntry] E LEFT JOIN [Item] I ON I.[ID] = E.[EntryID] AND E.[EntryType] = @Item
+                LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID]
+                WHERE E.[ReceiptID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@Item", (int)OrderEntryType.Item);
+            doTable.Fill(ds.Tables["ReceiptEntry"], cmd);
+
+            cmd = new SqlCommand(@"SELECT S.* FROM [POD_ReceiptSerial] S INNER JOIN [POD_ReceiptEntry] E ON E.[ID] = S.[EntryID]
+                WHERE E.[ReceiptID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["SerialEntry"], cmd);
         }
 
+        /// <summary>Inserts, updates and deletes the receipt, entry and serial rows; new rows take their identities.</summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Receipt", receiptTable), Tuple.Create("ReceiptEntry", entryTable),
+                Tuple.Create("SerialEntry", serialTable));
         }
 
         /// <summary>Highest receipt sequence of an order, or DBNull.</summary>
         public object GetMaxOrderNo(int orderId, SqlConnection cn, SqlTransaction tr = null) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT MAX([OrderNo]) FROM [POD_Receipt] WHERE [OrderID] = @OrderID", cn, tr);
+            cmd.Parameters.AddWithValue("@OrderID", orderId);
+            return cmd.ExecuteScalar();
         }
 
         public void SetReceiptStatus(int id, ReceiptStatus status, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_Receipt] SET [Status] = @Status WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Status", (int)status);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Copies the order's serial row (POD_OrderSerial.ID serialEntryId) to the receipt's line of that order line, with the
+        /// RMS serial posted for it, which the order's serial row takes too.
+        /// </summary>
         public void CopyOrderSerial(int serialEntryId, int receiptId, int serialId, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"INSERT INTO [POD_ReceiptSerial] ([EntryID], [SerialID], [StoreID], [SerialNumber1], [SerialNumber2],
+                [SerialNumber3], [InventoryOfflineID], [DateCreated])
+                SELECT E.[ID], @SerialID, S.[StoreID], S.[SerialNumber1], S.[SerialNumber2], S.[SerialNumber3], S.[InventoryOfflineID], S.[DateCreated]
+                FROM [POD_OrderSerial] S INNER JOIN [POD_ReceiptEntry] E ON E.[OrderEntryID] = S.[EntryID] AND E.[ReceiptID] = @ReceiptID
+                WHERE S.[ID] = @ID;
+                UPDATE [POD_OrderSerial] SET [SerialID] = @SerialID WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", serialEntryId);
+            cmd.Parameters.AddWithValue("@ReceiptID", receiptId);
+            cmd.Parameters.AddWithValue("@SerialID", serialId);
+            cmd.ExecuteNonQuery();
         }
 
         public int InsertReceipt(SqlConnection cn, Hashtable values, int orderNo, string number) {
@@ -316,53 +399,151 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS item stock, cost and price, run in the caller's transaction (DbApp.DO.RmsInventory).</summary>
     public class doRmsInventory {
 
+        /// <summary>The item's stock and cost; null when there is no such item.</summary>
         public recInventoryCost GetItemCost(int itemId, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID], [Quantity], [Cost], [LastUpdated] FROM [Item] WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            using (SqlDataReader reader = cmd.ExecuteReader()) {
+                if (!reader.Read())
+                    return null;
+                return new recInventoryCost { ID = (int)reader["ID"], Quantity = (double)reader["Quantity"], Cost = (decimal)reader["Cost"],
+                    LastUpdated = (DateTime)reader["LastUpdated"] };
+            }
         }
 
+        /// <summary>Sets the item's cost and last cost.</summary>
         public void SetItemCost(int itemId, decimal cost, decimal lastCost, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [Item] SET [Cost] = @Cost, [LastCost] = @LastCost, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Cost", cost);
+            cmd.Parameters.AddWithValue("@LastCost", lastCost);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Sets the item's average cost. The last cost stays: the invoice posting passes a cost difference as the second
+        /// value and sets the last cost itself (SetItemLastCost).
+        /// </summary>
         public void SetItemAvgCost(int itemId, decimal cost, decimal lastCost, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [Item] SET [Cost] = @Cost, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Cost", cost);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Items sold as a part of this one (Item.ParentItem) take its cost divided by their ParentQuantity.</summary>
         public void SetChildItemCost(int itemId, decimal cost, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"UPDATE [Item] SET [Cost] = CAST(@Cost / [ParentQuantity] AS money), [LastUpdated] = @LastUpdated
+                WHERE [ParentItem] = @ID AND [ParentQuantity] <> 0", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Cost", cost);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            cmd.ExecuteNonQuery();
         }
 
         public void SetItemLastCost(int itemId, decimal lastCost, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [Item] SET [LastCost] = @LastCost, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@LastCost", lastCost);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Sets the item's price to newPrice (the price the order line asked for; price is the one it showed).</summary>
         public void SetItemPrice(int itemId, double? newPrice, double price, DateTime lastUpdated, byte[] dbTimeStamp, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [Item] SET [Price] = @Price, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Price", (decimal)newPrice.Value);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Adds delta to the item's quantity on hand.</summary>
         public void SetItemQty(int itemId, double delta, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [Item] SET [Quantity] = [Quantity] + @Delta, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Delta", delta);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Adds delta (negative: stock going out on a credit) to the item's quantity on hand.</summary>
         public void SetItemQty_TO(int itemId, double delta, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SetItemQty(itemId, delta, lastUpdated, tr);
         }
 
+        /// <summary>Sets the supplier's cost of the item (SupplierList); false when the supplier has no row for it.</summary>
         public bool SetSupplierCost(int itemId, int supplierId, decimal cost, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [SupplierList] SET [Cost] = @Cost WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Cost", cost);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            return cmd.ExecuteNonQuery() > 0;
         }
 
+        /// <summary>Sets the item's purchase tax (POA_Item.TaxGroupID, an ItemTax ID), adding its purchase row when it has none.</summary>
         public void SetPurchaseTaxGroupID(SqlTransaction tr, int itemId, int taxGroupId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POA_Item] SET [TaxGroupID] = @TaxGroupID WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@TaxGroupID", taxGroupId);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            if (cmd.ExecuteNonQuery() == 0) {
+                cmd.CommandText = "INSERT INTO [POA_Item] ([ID], [TaxGroupID]) VALUES (@ID, @TaxGroupID)";
+                cmd.ExecuteNonQuery();
+            }
         }
 
-        /// <summary>Rows changed; 0 when the serial does not exist yet.</summary>
+        /// <summary>
+        /// A serial the store holds already (SerialID set) takes the transfer's status; returns the rows changed, 0 for a
+        /// transfer without a serial or whose serial does not exist yet.
+        /// </summary>
         public int UpdateSerialStatus(recInventoryTransfer rec, SqlTransaction tr) {
-            throw new NotImplementedException();
+            if (rec.SerialID == 0)
+                return 0;
+            SqlCommand cmd = new SqlCommand("UPDATE [Serial] SET [Status] = @Status, [StoreID] = @StoreID WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Status", (int)rec.SerialStatus);
+            cmd.Parameters.AddWithValue("@StoreID", rec.StoreID);
+            cmd.Parameters.AddWithValue("@ID", rec.SerialID);
+            return cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Writes the transfer to InventoryTransferLog (DetailID: the serial) and sets its ID. A serial unit with numbers that
+        /// the store does not hold yet gets its Serial row first (SerialID).
+        /// </summary>
         public void AddAddInvTransfer(recInventoryTransfer rec, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd;
+            if (rec.ItemType == ItemType.Serial && rec.SerialID == 0 && !(string.IsNullOrEmpty(rec.SerialNumber) &&
+                string.IsNullOrEmpty(rec.SerialNumber2) && string.IsNullOrEmpty(rec.SerialNumber3))) {
+                cmd = new SqlCommand(@"INSERT INTO [Serial] ([ItemID], [SerialNumber], [SerialNumber2], [SerialNumber3], [StoreID], [Status])
+                    VALUES (@ItemID, @SerialNumber, @SerialNumber2, @SerialNumber3, @StoreID, @Status); SELECT CAST(SCOPE_IDENTITY() AS int)", tr.Connection, tr);
+                cmd.Parameters.AddWithValue("@ItemID", rec.ItemID);
+                cmd.Parameters.AddWithValue("@SerialNumber", rec.SerialNumber ?? string.Empty);
+                cmd.Parameters.AddWithValue("@SerialNumber2", rec.SerialNumber2 ?? string.Empty);
+                cmd.Parameters.AddWithValue("@SerialNumber3", rec.SerialNumber3 ?? string.Empty);
+                cmd.Parameters.AddWithValue("@StoreID", rec.StoreID);
+                cmd.Parameters.AddWithValue("@Status", (int)rec.SerialStatus);
+                rec.SerialID = (int)cmd.ExecuteScalar();
+            }
+            cmd = new SqlCommand(@"INSERT INTO [InventoryTransferLog] ([Type], [ReferenceID], [ReferenceEntryID], [ItemID], [DetailID], [Quantity],
+                [ComputedQuantity], [Cost], [DateTransferred], [StoreID], [BatchNumber], [CashierID], [ReasonCodeID])
+                VALUES (@Type, @ReferenceID, @ReferenceEntryID, @ItemID, @DetailID, @Quantity, @ComputedQuantity, @Cost, @DateTransferred,
+                @StoreID, @BatchNumber, @CashierID, @ReasonCodeID); SELECT CAST(SCOPE_IDENTITY() AS int)", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Type", (int)rec.Type);
+            cmd.Parameters.AddWithValue("@ReferenceID", rec.ReferenceID);
+            cmd.Parameters.AddWithValue("@ReferenceEntryID", rec.ReferenceEntryID);
+            cmd.Parameters.AddWithValue("@ItemID", rec.ItemID);
+            cmd.Parameters.AddWithValue("@DetailID", rec.SerialID);
+            cmd.Parameters.AddWithValue("@Quantity", rec.Quantity);
+            cmd.Parameters.AddWithValue("@ComputedQuantity", rec.ComputedQuantity);
+            cmd.Parameters.AddWithValue("@Cost", rec.Cost);
+            cmd.Parameters.AddWithValue("@DateTransferred", rec.DateTransferred);
+            cmd.Parameters.AddWithValue("@StoreID", rec.StoreID);
+            cmd.Parameters.AddWithValue("@BatchNumber", rec.BatchNumber);
+            cmd.Parameters.AddWithValue("@CashierID", rec.CashierID);
+            cmd.Parameters.AddWithValue("@ReasonCodeID", rec.ReasonCodeID);
+            rec.ID = (int)cmd.ExecuteScalar();
         }
     }
 
