@@ -1,8 +1,11 @@
 using System;
+using System.Data;
 using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
+using MELDADEX.POP.Common;
+using MELDADEX.POP.DB;
 using Xunit;
 
 namespace MELDADEX.POP.BO.Tests {
@@ -36,6 +39,13 @@ namespace MELDADEX.POP.BO.Tests {
             return (int)SqlServerFixture.Exec(cs, "SELECT ID FROM Item WHERE ItemLookupCode = '" + code + "'");
         }
 
+        /// <summary>A supplier with its module row; its ID.</summary>
+        private int Supplier(string code, int currencyId = 0) {
+            int id = Convert.ToInt32(SqlServerFixture.Exec(cs, "INSERT INTO Supplier (Code, SupplierName, CurrencyID) VALUES ('" + code + "', '" + code + "', " + currencyId + "); SELECT SCOPE_IDENTITY()"));
+            SqlServerFixture.Exec(cs, "INSERT INTO POA_Supplier (ID) VALUES (" + id + ")");
+            return id;
+        }
+
         private static boOrder NewOrder(BusinessRule br, string supplierCode) {
             boOrder order = br.Activator.CreateOrder();
             order.ConfirmAction += (s, e) => e.Result = e.Number == "IE-DI" ? DialogResult.Yes : DialogResult.OK;
@@ -48,19 +58,17 @@ namespace MELDADEX.POP.BO.Tests {
         public void ItemSupplier_CostAndDiscountRules() {
             SqlServerFixture.Exec(cs, "INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 3);" +
                 "INSERT INTO Department (Code, Name) VALUES ('D1', 'Dept');" +
-                "INSERT INTO Supplier (Code, SupplierName) VALUES ('SL', 'Local'); INSERT INTO Supplier (Code, SupplierName, CurrencyID) VALUES ('SF', 'Foreign', 1);" +
-                "INSERT INTO POA_Supplier (ID) VALUES (1); INSERT INTO POA_Supplier (ID) VALUES (2);" +
                 "INSERT INTO Item (ItemLookupCode, Description, Cost, DepartmentID) VALUES ('C1', 'Carried', 2.5, 1);" +
                 "INSERT INTO Item (ItemLookupCode, Description, Cost) VALUES ('C2', 'Not carried', 2.5)");
-            int c1 = ItemId("C1"), c2 = ItemId("C2");
-            SqlServerFixture.Exec(cs, string.Format("INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({0}, 1, 2.25, 1);" +
-                "INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({0}, 2, 2.25, 1);" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, 1, 10, 2.0);" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, 1, 24, 1.8);" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost, EndingDate) VALUES ({0}, 1, 5, 0.5, '2000-01-01');" +
-                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, 2, 10, 1.5);" +
-                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES (1, 3, {0}, 10, 10);" +
-                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES (1, 1, 1, 0, 5)", c1));
+            int c1 = ItemId("C1"), c2 = ItemId("C2"), sl = Supplier("SL"), sf = Supplier("SF", 1);
+            SqlServerFixture.Exec(cs, string.Format("INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({0}, {1}, 2.25, 1);" +
+                "INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({0}, {2}, 2.25, 1);" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, {1}, 10, 2.0);" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, {1}, 24, 1.8);" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost, EndingDate) VALUES ({0}, {1}, 5, 0.5, '2000-01-01');" +
+                "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, {2}, 10, 1.5);" +
+                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES ({1}, 3, {0}, 10, 10);" +
+                "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES ({1}, 1, 1, 0, 5)", c1, sl, sf));
             BusinessRule br = SqlServerFixture.LogOn(cs);
 
             // Local supplier: the supplier cost below the first break, then the break the quantity reaches;
@@ -145,6 +153,67 @@ namespace MELDADEX.POP.BO.Tests {
             editor.Save(calc);
             order.Current.CalcTotalV2();
             Assert.Equal(7.50m, order.Current.TotalTax);
+        }
+
+        [Fact]
+        public void J18_ItemPurchaseData() {
+            SqlServerFixture.Exec(cs, "INSERT INTO Item (ItemLookupCode, Description, Cost, Quantity, QuantityCommitted) VALUES ('P1', 'Purchased', 2.5, 7, 2)");
+            int itemId = ItemId("P1");
+            int supplierId = Supplier("SI");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+
+            // An open order of 6, saved, then the item's new cost pushed into its line.
+            boOrder order = NewOrder(br, "SI");
+            AddLine(order, itemId, 6);
+            Assert.True(order.Save());
+
+            boItem item = br.Activator.CreateItem();
+            Assert.False(item.Load(itemId + 100, boItemEditMode.Both));
+
+            // First save inserts the module row; a negative tax group is stored as 0.
+            Assert.True(item.Load(itemId, boItemEditMode.Both));
+            Assert.Equal(itemId, item.Current.ID);
+            DataRow pitem = item.Storage.Tables["PItem"].Rows[0];
+            pitem["TaxGroupID"] = -1;
+            pitem["PurchUOMID1"] = 3;
+            pitem["PurchQtyUOM1"] = 12d;
+            item.Storage.Tables["Item"].Rows[0]["Cost"] = 2.75m;
+            item.Save(boItemEditMode.Both);
+            Assert.Equal(0, SqlServerFixture.Exec(cs, "SELECT TaxGroupID FROM POA_Item WHERE ID = " + itemId));
+            Assert.Equal(12d, SqlServerFixture.Exec(cs, "SELECT PurchQtyUOM1 FROM POA_Item WHERE ID = " + itemId));
+            Assert.Equal(2.75m, SqlServerFixture.Exec(cs, "SELECT Cost FROM Item WHERE ID = " + itemId));
+
+            // Cost mode: no module row; the new cost goes to the item and to the open order line.
+            Assert.True(item.Load(itemId, boItemEditMode.Cost));
+            Assert.Equal(0, item.Storage.Tables["PItem"].Rows.Count);
+            item.Storage.Tables["Item"].Rows[0]["Cost"] = 3m;
+            item.SuppArray.Add(new clsSuppUp { PoItemCost = 3, PoPOPID = order.Current.ID, PoSupplierId = supplierId });
+            item.Save(boItemEditMode.Cost);
+            Assert.Equal(3m, SqlServerFixture.Exec(cs, "SELECT Cost FROM Item WHERE ID = " + itemId));
+            Assert.Equal(3m, SqlServerFixture.Exec(cs, "SELECT UnitCost FROM POD_OrderEntry WHERE OrderID = " + order.Current.ID));
+            Assert.Equal(3m, SqlServerFixture.Exec(cs, "SELECT Price FROM PurchaseOrderEntry WHERE ItemID = " + itemId));
+            item.SuppArray.Clear();
+
+            // Base mode writes the base unit only; item mode the module row only.
+            Assert.True(item.Load(itemId, boItemEditMode.Base));
+            pitem = item.Storage.Tables["PItem"].Rows[0];
+            pitem["UnitOfMeasure"] = 5;
+            pitem["TaxGroupID"] = 4;
+            item.Save(boItemEditMode.Base);
+            Assert.True(item.Load(itemId, boItemEditMode.Item));
+            pitem = item.Storage.Tables["PItem"].Rows[0];
+            Assert.Equal(5, pitem["UnitOfMeasure"]);
+            Assert.Equal(0, pitem["TaxGroupID"]);
+            pitem["TaxGroupID"] = 4;
+            item.Storage.Tables["Item"].Rows[0]["Cost"] = 9m;
+            item.Save(boItemEditMode.Item);
+            Assert.Equal(4, SqlServerFixture.Exec(cs, "SELECT TaxGroupID FROM POA_Item WHERE ID = " + itemId));
+            Assert.Equal(3m, SqlServerFixture.Exec(cs, "SELECT Cost FROM Item WHERE ID = " + itemId));
+
+            recItemStat stat = item.CalcStat(itemId);
+            Assert.Equal(7d, stat.QtyStock);
+            Assert.Equal(2d, stat.QtyCommitted);
+            Assert.Equal(6d, stat.QtyPurchOpen);
         }
     }
 }

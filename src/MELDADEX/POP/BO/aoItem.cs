@@ -47,6 +47,7 @@ namespace MELDADEX.POP.BO
             {
                 Update(bo, em, bo.BRule.CN);
             }
+            ExecuteScriptsPOUpdate(bo);
 		}
 
         #region ExecuteScriptsPOUpdate
@@ -176,6 +177,10 @@ namespace MELDADEX.POP.BO
             {                
                 tn.Rollback();
                 throw ex;
+            }
+            finally
+            {
+                cn.Close();
             }
 
 

@@ -46,8 +46,24 @@ namespace MELDADEX.POP.BO {
             base.Clear();
         }
 
+        /// <summary>"Item": the RMS item (ID, ItemLookupCode, Description, Cost); "PItem": its POA_Item row, new rows with the table's defaults.</summary>
         public override DataSet GetSchema() {
-            throw new NotImplementedException();
+            DataSet ds = new DataSet("Item");
+            DataTable item = ds.Tables.Add("Item");
+            item.Columns.Add("ID", typeof(int));
+            item.Columns.Add("ItemLookupCode", typeof(string));
+            item.Columns.Add("Description", typeof(string));
+            item.Columns.Add("Cost", typeof(decimal));
+            item.PrimaryKey = new DataColumn[] { item.Columns["ID"] };
+
+            DataTable pitem = ds.Tables.Add("PItem");
+            pitem.Columns.Add("ID", typeof(int));
+            foreach (string name in new[] { "TaxGroupID", "UnitOfMeasure", "PurchaseUOM", "PurchUOMID1", "PurchUOMID2", "PurchUOMID3" })
+                pitem.Columns.Add(name, typeof(int)).DefaultValue = 0;
+            foreach (string name in new[] { "PurchQtyUOM1", "PurchQtyUOM2", "PurchQtyUOM3" })
+                pitem.Columns.Add(name, typeof(double)).DefaultValue = 1d;
+            pitem.PrimaryKey = new DataColumn[] { pitem.Columns["ID"] };
+            return ds;
         }
 
         public class borItem : borBase {

@@ -496,18 +496,82 @@ namespace MELDADEX.POP.DB {
     }
 
     /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>
+    /// <remarks>Modes (boItemEditMode): -1 both, 0 item (the POA_Item row), 1 cost (Item.Cost), 2 base unit (POA_Item.UnitOfMeasure).</remarks>
     public class doItem {
 
+        private const string PItemColumns = "[TaxGroupID], [UnitOfMeasure], [PurchaseUOM], [PurchUOMID1], [PurchUOMID2], [PurchUOMID3], [PurchQtyUOM1], [PurchQtyUOM2], [PurchQtyUOM3]";
+
+        /// <summary>
+        /// Fills "Item" with the RMS item and, in every mode but cost, "PItem" with its POA_Item row: a new row with the
+        /// defaults of the DataSet when the item has none yet, so that Update inserts it.
+        /// </summary>
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [ID], [ItemLookupCode], [Description], [Cost] FROM [Item] WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            new SqlDataAdapter(cmd).Fill(ds.Tables["Item"]);
+            if (mode == 1 || ds.Tables["Item"].Rows.Count == 0)
+                return;
+
+            cmd = new SqlCommand("SELECT [ID], " + PItemColumns + " FROM [POA_Item] WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            DataTable pitem = ds.Tables["PItem"];
+            new SqlDataAdapter(cmd).Fill(pitem);
+            if (pitem.Rows.Count == 0) {
+                DataRow row = pitem.NewRow();
+                row["ID"] = id;
+                pitem.Rows.Add(row);
+            }
         }
 
+        /// <summary>Writes the cost of the changed Item rows (modes -1, 1) and the PItem rows (modes -1, 0, 2; mode 2 only the base unit of a stored row).</summary>
         public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            if (mode == -1 || mode == 1) {
+                foreach (DataRow row in ds.Tables["Item"].Select(null, null, DataViewRowState.ModifiedCurrent)) {
+                    SqlCommand cmd = new SqlCommand("UPDATE [Item] SET [Cost] = @Cost, [LastUpdated] = GETDATE() WHERE [ID] = @ID", cn, tr);
+                    cmd.Parameters.AddWithValue("@Cost", row["Cost"]);
+                    cmd.Parameters.AddWithValue("@ID", row["ID"]);
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            if (mode == 1)
+                return;
+
+            string[] names = PItemColumns.Replace("[", "").Replace("]", "").Split(new[] { ", " }, StringSplitOptions.None);
+            foreach (DataRow row in ds.Tables["PItem"].Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent)) {
+                SqlCommand cmd = new SqlCommand(null, cn, tr);
+                if (row.RowState == DataRowState.Added)
+                    cmd.CommandText = "INSERT INTO [POA_Item] ([ID], " + PItemColumns + ") VALUES (@ID, @" + string.Join(", @", names) + ")";
+                else if (mode == 2)
+                    cmd.CommandText = "UPDATE [POA_Item] SET [UnitOfMeasure] = @UnitOfMeasure WHERE [ID] = @ID";
+                else
+                    cmd.CommandText = "UPDATE [POA_Item] SET " + string.Join(", ", Array.ConvertAll(names, n => "[" + n + "] = @" + n)) + " WHERE [ID] = @ID";
+                cmd.Parameters.AddWithValue("@ID", row["ID"]);
+                foreach (string name in names)
+                    cmd.Parameters.AddWithValue("@" + name, row[name]);
+                cmd.ExecuteNonQuery();
+            }
         }
 
+        /// <summary>Stock, committed and open purchase quantities of the item (open: ordered, not received, on purchase orders neither closed nor void).</summary>
         public recItemStat CalcStat(int itemId, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT I.[ID], I.[Quantity], I.[QuantityCommitted],
+                CAST(ISNULL((SELECT SUM(PE.[QuantityOrdered] - PE.[QuantityReceivedToDate]) FROM [PurchaseOrderEntry] PE
+                    INNER JOIN [PurchaseOrder] PO ON PO.[ID] = PE.[PurchaseOrderID]
+                    WHERE PE.[ItemID] = I.[ID] AND PO.[POType] = 0 AND PO.[Status] NOT IN (5, 8) AND PE.[QuantityOrdered] > PE.[QuantityReceivedToDate]), 0) AS float) AS [QtyPurchOpen]
+                FROM [Item] I WHERE I.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            DataTable dt = new DataTable();
+            new SqlDataAdapter(cmd).Fill(dt);
+
+            recItemStat rec = new recItemStat();
+            if (dt.Rows.Count > 0) {
+                DataRow row = dt.Rows[0];
+                rec.ID = (int)row["ID"];
+                rec.QtyStock = (double)row["Quantity"];
+                rec.QtyCommitted = (double)row["QuantityCommitted"];
+                rec.QtyPurchOpen = (double)row["QtyPurchOpen"];
+            }
+            return rec;
         }
 
         /// <summary>

@@ -58,7 +58,12 @@ namespace MELDADEX.POP.DB {
         public int CurrencyID { get; set; }
     }
 
+    /// <summary>Stock figures of one item (doItem.CalcStat); ID 0 when the item is not found.</summary>
     public class recItemStat {
+        public int ID { get; set; }
+        public double QtyStock { get; set; }
+        public double QtyCommitted { get; set; }
+        public double QtyPurchOpen { get; set; }
     }
 
     /// <summary>Item statistics that feed the requisition worksheet.</summary>
