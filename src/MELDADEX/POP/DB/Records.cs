@@ -19,6 +19,8 @@ namespace MELDADEX.POP.DB {
             get { return Description; }
         }
 
+        public ItemChildReorder ChildReorder { get; set; }
+
         /// <summary>Base unit of measure (POA_UOM ID).</summary>
         public int UnitOfMeasure { get; set; }
 
@@ -51,6 +53,12 @@ namespace MELDADEX.POP.DB {
         }
 
         public bool TaxExempt { get; set; }
+        public int GroupID { get; set; }
+        public int PurchaserID { get; set; }
+        public int ShipViaID { get; set; }
+        public int PayTermID { get; set; }
+        public decimal MinOrderValue { get; set; }
+        public bool Inactive { get; set; }
     }
 
     /// <summary>An RMS SupplierList row with the supplier's currency.</summary>
@@ -58,7 +66,12 @@ namespace MELDADEX.POP.DB {
         public int CurrencyID { get; set; }
     }
 
+    /// <summary>Stock figures of one item (doItem.CalcStat); ID 0 when the item is not found.</summary>
     public class recItemStat {
+        public int ID { get; set; }
+        public double QtyStock { get; set; }
+        public double QtyCommitted { get; set; }
+        public double QtyPurchOpen { get; set; }
     }
 
     /// <summary>Item statistics that feed the requisition worksheet.</summary>
