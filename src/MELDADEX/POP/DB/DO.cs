@@ -680,8 +680,10 @@ namespace MELDADEX.POP.DB {
             return ds;
         }
 
+        /// <summary>The item's bin location ("" when the item is not found).</summary>
         public string GetBinLocationFromItemId(string connectionString, int itemId) {
-            throw new NotImplementedException();
+            object bin = SqlHelper.ExecuteScalar(connectionString, CommandType.Text, "SELECT [BinLocation] FROM [Item] WHERE [ID] = @ID", new SqlParameter("@ID", itemId));
+            return bin == null ? "" : (string)bin;
         }
 
         public bool IsUnidoseItem(int itemId, SqlTransaction tr, bool unidoseEnabled) {
