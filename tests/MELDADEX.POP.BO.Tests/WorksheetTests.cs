@@ -59,6 +59,35 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.False(ws.AddSupplier(plain + 100));
         }
 
+        [Fact]
+        public void J38_SupplierWorksheetApply() {
+            int w1 = Supplier("WKC1", 0, 50), w2 = Supplier("WKC2", 0, 80), w3 = Supplier("WKC3", 0, 20);
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boSupplierWksh ws = br.Activator.CreateSupplierWksh();
+            var query = new rrFilterQuery { Where = "[Code] LIKE 'WKC%'" };
+            var job = br.JobMngt.CreateSupplierWksh(ws);
+            job.Run(new bohSupplierBatch(boSupplierWkshTask.MinAmount, query) { MinOrderValue = 75 });
+
+            // The form edits one row and drops another before applying.
+            Assert.True(ws.Suppliers.Load(w2));
+            ws.Suppliers.Current.MinOrderValueNew = 80;   // back to its own value: unchanged
+            Assert.True(ws.Suppliers.Load(w3));
+            Assert.True(ws.Suppliers.Delete());
+            boSupplierWksh copy = br.Activator.CreateSupplierWksh();
+            job.CopyTo(copy);
+            Assert.Equal(2, copy.Suppliers.Count);
+
+            Assert.Equal(1, job.Run());
+            Assert.Equal(0, ws.Suppliers.Count);
+            Assert.Equal(75m, SqlServerFixture.Exec(cs, $"SELECT MinOrderValue FROM POA_Supplier WHERE ID = {w1}"));
+            Assert.Equal(80m, SqlServerFixture.Exec(cs, $"SELECT MinOrderValue FROM POA_Supplier WHERE ID = {w2}"));
+            Assert.Equal(20m, SqlServerFixture.Exec(cs, $"SELECT MinOrderValue FROM POA_Supplier WHERE ID = {w3}"));
+
+            job.Run(new bohSupplierBatch(boSupplierWkshTask.Inactive, query) { Inactive = true });
+            Assert.Equal(3, job.Run());
+            Assert.Equal(true, SqlServerFixture.Exec(cs, $"SELECT Inactive FROM POA_Supplier WHERE ID = {w3}"));
+        }
+
         /// <summary>Units EA and BOX; an item bought by the box of 6 (item cost 2.00) from its primary supplier.</summary>
         private int Item(string code, int supplierId, int box, double stock, bool doNotOrder = false) {
             int id = Insert($"INSERT INTO Item (ItemLookupCode, Description, SupplierID, Cost, Quantity, ReorderPoint, DoNotOrder) VALUES ('{code}', 'Item {code}', {supplierId}, 2, {stock}, 5, {(doNotOrder ? 1 : 0)})");
