@@ -221,7 +221,7 @@ public class boCharge : boBase {
 			horItemTax xo=null;
 			if(val!=0) { xo=BO.BRule.Shared.ItemTax[val];
 				// Nonzero IDs must exist and be Valid; on failure nothing changes.
-				if(xo==null || !xo.Valid) throw new ValidationException(((SessionRMS)BO.BRule.Session).TextRms["MSG_VAL_INVALID"], null);
+				if(xo==null || !BO.BRule.Shared.ItemTax.Valid(val)) throw new ValidationException(((SessionRMS)BO.BRule.Session).TextRms["MSG_VAL_INVALID"], null);
 			}
 			// ID and cached tax change together so TaxCode follows TaxGroupID.
 			this.TaxGroupId=val;
