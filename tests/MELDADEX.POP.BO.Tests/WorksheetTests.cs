@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.POP.DB;
@@ -251,6 +252,42 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(250m, header["SupplierMinAmt"]);
             Assert.Equal(order.Current.TotalAmtTax, header["OrderAmount"]);
             Assert.Equal(18m, header["TotalAmount"]);
+        }
+
+        [Fact]
+        public void RequisitionFromPreparedItemData() {
+            int box = Uoms();
+            int s1 = Supplier("RP1", 0, 0), s2 = Supplier("RP2", 0, 0);
+            int item = Item("RPA", s1, box, 0);
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, ReorderNumber, Cost) VALUES ({item}, {s1}, 'P-1', 1.5)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, ReorderNumber, MinimumOrder, Cost) VALUES ({item}, {s2}, 'P-2', 13, 1.25)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+
+            // The driver reads items and their suppliers in one go, as these three tables.
+            var itemData = new DataSet();
+            var adapter = new SqlDataAdapter(@"SELECT I.ID AS ItemID, I.ItemLookupCode, I.Description, I.ReorderPoint, I.RestockLevel, I.QuantityCommitted,
+                I.ItemType, I.Quantity, I.Price, I.Cost, I.DepartmentID, '' AS DepartmentCode, '' AS DepartmentName, I.CategoryID, '' AS CategoryCode,
+                '' AS CategoryName, I.SupplierID, I.TaxID, I.Weight, I.Inactive, I.DoNotOrder, I.SerialNumberCount, CAST(0 AS bit) AS WholeNumber,
+                0 AS ChildReorder, P.UnitOfMeasure, P.PurchaseUOM, P.PurchUOMID1, P.PurchUOMID2, P.PurchUOMID3, P.PurchQtyUOM1, P.PurchQtyUOM2,
+                P.PurchQtyUOM3, P.TaxGroupID FROM Item I INNER JOIN POA_Item P ON P.ID = I.ID;
+                SELECT SL.*, S.CurrencyID FROM SupplierList SL INNER JOIN Supplier S ON S.ID = SL.SupplierID;
+                SELECT S.*, P.GroupID, P.TaxGroupID, P.PurchaserID, P.ShipViaID, P.PayTermID, P.MinOrderValue, P.Inactive
+                FROM Supplier S INNER JOIN POA_Supplier P ON P.ID = S.ID", cs);
+            adapter.TableMappings.Add("Table", "Item");
+            adapter.TableMappings.Add("Table1", "SupplierList");
+            adapter.TableMappings.Add("Table2", "SupplierPrimary");
+            adapter.Fill(itemData);
+
+            boReqWksh ws = br.Activator.CreateReqWksh();
+            ws.Init(new bohReqBatch(DateTime.Today, ReqWkshItemSelect.ReOrder, ReqWkshSupplierSelect.LowerCost, null));
+            br.OpenConnection();
+            // 6 needed: the second supplier's box costs 7.50 against 9.00; its minimum of 13 makes 3 boxes.
+            DataRow e = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(item, "RPA", 6), false, itemData));
+            Assert.Equal(s2, e["SupplierID"]);
+            Assert.Equal("RP2", e["SupplierCode"]);
+            Assert.Equal("P-2", e["OrderNumber"]);
+            Assert.Equal(3d, e["Quantity"]);
+            Assert.Equal(22.5m, e["ExtendedCost"]);
         }
     }
 }
