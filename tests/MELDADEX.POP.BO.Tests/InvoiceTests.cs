@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
 using Xunit;
@@ -125,6 +126,70 @@ namespace MELDADEX.POP.BO.Tests {
             invoice.Current.SetNumber(string.Empty);
             Assert.True(invoice.Save());
             Assert.StartsWith("CI", invoice.Current.Number);
+            br.CloseConnection();
+        }
+
+        [Fact]
+        public void J34_PostInvoiceCostsAndGlLines() {
+            SetupMasters("34");
+            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (InvoiceCheckTotal, FinanceExport) VALUES (1, 1)");
+            for (int type = 0; type <= 6; type++)
+                Insert($"INSERT INTO POE_Accounting (AccountType, AccountNo, Description) VALUES ({type}, '40{type}0', 'GL {type}')");
+            int supplierId = Convert.ToInt32(Scalar("SELECT ID FROM Supplier WHERE Code = 'SUP34'"));
+            int itemTaxId = Convert.ToInt32(Scalar("SELECT ID FROM ItemTax WHERE Code = 'S34'"));
+            int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, TaxID, Cost, Quantity) VALUES ('A34', 'Hammer', {itemTaxId}, 5, 10)");
+            Insert($"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({itemId}, {supplierId}, 4)");
+            int receiptId = Insert($"INSERT INTO POD_Receipt (Number, Status, SupplierID) VALUES ('RC34', 1, {supplierId})");
+            int receiptEntryId = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCost, UnitCostRMS, UnitCostInv) " +
+                $"VALUES ({receiptId}, 1, {itemId}, 10, 5, 5, 5)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            ((SessionRMS)br.Session).Store.PurchaseOrder_UpdateSupplierCostAndTaxRateFromPurchaseOrder = true;
+            br.OpenConnection();
+            boInvoice invoice = br.Activator.CreateInvoice();
+            invoice.Init(InvoiceType.Invoice);
+            invoice.Current.SetSupplierCode("SUP34");
+            invoice.Current.SupplierInvAmt = 80m;
+            Assert.True(invoice.Save());
+            int id = invoice.Current.ID;
+            // The line a receipt import leaves on the invoice: 10 received at 5.00.
+            int lineId = Insert("INSERT INTO POD_InvoiceEntry (InvoiceID, LineType, LineNumber, EntryType, EntryID, Description, Quantity, UnitCost, " +
+                $"ItemTaxID, ReceiptID, ReceiptEntryID) VALUES ({id}, 0, 1, 1, {itemId}, 'Hammer', 10, 5, {itemTaxId}, {receiptId}, {receiptEntryId})");
+
+            Assert.True(invoice.Load(id));
+            Assert.True(invoice.Current.Items.Load(lineId));
+            invoice.Current.Items.Current.SetUnitCost(6m);
+            invoice.Current.Charges.Init(1);
+            invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
+            invoice.Current.Charges.Current.SetEntryCode("F34");
+            invoice.Current.Charges.Current.SetUnitCost(10m);
+            invoice.Current.Charges.Save();
+            Assert.Equal(84m, invoice.Current.TotalAmtTax);
+            string asked = string.Empty;
+            DialogResult answer = DialogResult.Cancel;
+            invoice.ConfirmAction += (s, e) => { asked += e.Number; e.Result = answer; };
+            Assert.Throws<CancellException>(() => invoice.Post(true));
+            Assert.Equal("IH-SA", asked);
+            Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
+
+            answer = DialogResult.OK;
+            Assert.True(invoice.Load(id));
+            Assert.True(invoice.Post(false));
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(70m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT TaxAmount FROM POD_InvoiceTax WHERE InvoiceID = {id}")));
+            Assert.Equal(10d, Convert.ToDouble(Scalar($"SELECT QtyInvoiced FROM POD_ReceiptEntry WHERE ID = {receiptEntryId}")));
+            // The line costs 6.00 plus 1.00 of freight a unit: 2.00 over the receipt, spread over the 10 on hand.
+            Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT UnitCostRMS FROM POD_InvoiceEntry WHERE ID = {lineId}")));
+            Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT Cost FROM Item WHERE ID = {itemId}")));
+            Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT LastCost FROM Item WHERE ID = {itemId}")));
+            Assert.Equal(6m, Convert.ToDecimal(Scalar($"SELECT Cost FROM SupplierList WHERE ItemID = {itemId}")));
+            Assert.Equal(84m, Convert.ToDecimal(Scalar($"SELECT SupplierAmount FROM POE_Invoice WHERE ID = {id}")));
+            Assert.Equal(84m, Convert.ToDecimal(Scalar($"SELECT CreditAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 0")));
+            Assert.Equal(60m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 2")));
+            Assert.Equal(10m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 4")));
+            Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 6")));
+            Assert.Equal(4L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POE_InvoiceDetail WHERE ID = {id}")));
+            Assert.Throws<ValidationException>(() => invoice.Post(false));
             br.CloseConnection();
         }
     }

@@ -161,16 +161,31 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
+        /// <summary>Adds an invoiced quantity (negative for a credit note) to an order line.</summary>
         public void SetInvoicedQty(int orderEntryId, double qty, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_OrderEntry] SET [QtyInvoiced] = [QtyInvoiced] + @Qty, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Qty", qty);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", orderEntryId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>A closed order whose item lines are invoiced as far as they were received is closed for invoicing
+        /// (InvStatus 2, as the order's own close sets it).</summary>
         public void TestInvoiceStatus(int orderId, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"UPDATE [POD_Order] SET [InvStatus] = 2, [LastUpdated] = @LastUpdated WHERE [ID] = @ID AND [Status] = 5
+                AND NOT EXISTS (SELECT 1 FROM [POD_OrderEntry] WHERE [OrderID] = @ID AND [LineType] = 0 AND [QtyInvoiced] <> [QtyReceived])", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateUnitCost(int orderEntryId, decimal unitCost, DateTime lastUpdated, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_OrderEntry] SET [UnitCost] = @UnitCost, [LastUpdated] = @LastUpdated WHERE [ID] = @ID", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@UnitCost", unitCost);
+            cmd.Parameters.AddWithValue("@LastUpdated", lastUpdated);
+            cmd.Parameters.AddWithValue("@ID", orderEntryId);
+            cmd.ExecuteNonQuery();
         }
     }
 
@@ -277,11 +292,20 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>False when the row changed since it was read (timestamp).</summary>
         public bool SetInvoicedQty(int id, double qty, object dbTimeStamp, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_ReceiptEntry] SET [QtyInvoiced] = [QtyInvoiced] + @Qty WHERE [ID] = @ID AND [DBTimeStamp] = @DBTimeStamp", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Qty", qty);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@DBTimeStamp", dbTimeStamp);
+            return cmd.ExecuteNonQuery() == 1;
         }
 
+        /// <summary>Sets a receipt line's invoiced cost; false when the line no longer holds the cost it was read with.</summary>
         public bool SetInvoicedCost(int id, decimal cost, decimal unitCost, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_ReceiptEntry] SET [UnitCostInv] = @Cost WHERE [ID] = @ID AND [UnitCostInv] = @UnitCost", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@Cost", cost);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.Parameters.AddWithValue("@UnitCost", unitCost);
+            return cmd.ExecuteNonQuery() == 1;
         }
 
         public void TestReceiptStatus(int id, SqlTransaction tr) {
@@ -624,8 +648,13 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
+        /// <summary>With unit dose on, a dose item is a child of its pack (Item.ParentItem); its costs follow the pack.</summary>
         public bool IsUnidoseItem(int itemId, SqlTransaction tr, bool unidoseEnabled) {
-            throw new NotImplementedException();
+            if (!unidoseEnabled)
+                return false;
+            SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM [Item] WHERE [ID] = @ID AND [ParentItem] <> 0", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", itemId);
+            return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
         }
     }
 

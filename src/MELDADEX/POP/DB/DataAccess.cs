@@ -228,8 +228,15 @@ namespace MELDADEX.POP.DB {
                 this.owner = owner;
             }
 
+            /// <summary>The GL account setup: ID, AccountType (NominalAccountType), DepartmentID, AccountNo, Description.
+            /// A null connection opens one of the session.</summary>
             public DataSet GLAccountList(SqlConnection cn) {
-                throw new NotImplementedException();
+                const string sql = "SELECT [ID], [AccountType], [DepartmentID], [AccountNo], [Description] FROM [POE_Accounting] ORDER BY [AccountType], [ID]";
+                if (cn == null)
+                    return MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(owner.session.ConnectionString, CommandType.Text, sql);
+                DataSet ds = new DataSet();
+                new SqlDataAdapter(new SqlCommand(sql, cn)).Fill(ds);
+                return ds;
             }
 
             public int MatrixFindClassID(SqlConnection cn, int itemId) {

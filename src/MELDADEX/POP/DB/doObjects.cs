@@ -69,19 +69,39 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>Finance export of posted invoices.</summary>
+    /// <summary>Finance export of posted invoices: POE_Invoice, POE_InvoiceDetail, POE_InvoiceTax.</summary>
     public class doFinanceApp {
 
         public void InsertInvoice(recFinInvoice rec, SqlTransaction tr) {
-            throw new NotImplementedException();
+            Insert(tr, "POE_Invoice", new object[] { "ID", rec.ID, "Status", rec.Status, "DocType", rec.DocType, "DocDate", rec.DocDate,
+                "Number", rec.Number, "Reference", rec.Reference, "Description", rec.Description, "SupplierNo", rec.SupplierNo,
+                "SupplierInvNo", rec.SupplierInvNo, "SupplierInvDate", rec.SupplierInvDate, "PayTermCode", rec.PayTermCode,
+                "CurrencyCode", rec.CurrencyCode, "ExchangeRate", rec.ExchangeRate, "SupplierAmount", rec.SupplierAmount,
+                "TaxAmount", rec.TaxAmount, "FreightAmount", rec.FreightAmount, "PurchaseAmount", rec.PurchaseAmount,
+                "DiscountAmount", rec.DiscountAmount });
         }
 
         public void InsertInvoiceDetail(recFinInvoiceDetail rec, SqlTransaction tr) {
-            throw new NotImplementedException();
+            Insert(tr, "POE_InvoiceDetail", new object[] { "ID", rec.ID, "DetailID", rec.DetailID, "AccountType", rec.AccountType,
+                "AccountNo", rec.AccountNo, "DebitAmount", rec.DebitAmount, "CreditAmount", rec.CreditAmount });
         }
 
         public void InsertInvoiceTax(recFinInvoiceTax rec, SqlTransaction tr) {
-            throw new NotImplementedException();
+            Insert(tr, "POE_InvoiceTax", new object[] { "ID", rec.ID, "TaxID", rec.TaxID, "Code", rec.Code, "TaxBaseAmt", rec.TaxBaseAmt,
+                "TaxAmount", rec.TaxAmount });
+        }
+
+        /// <summary>One row from name/value pairs; a null text is stored empty.</summary>
+        private static void Insert(SqlTransaction tr, string table, object[] pairs) {
+            SqlCommand cmd = new SqlCommand(string.Empty, tr.Connection, tr);
+            string names = string.Empty, values = string.Empty;
+            for (int i = 0; i < pairs.Length; i += 2) {
+                names += (i == 0 ? "[" : ", [") + pairs[i] + "]";
+                values += (i == 0 ? "@" : ", @") + pairs[i];
+                cmd.Parameters.AddWithValue("@" + pairs[i], pairs[i + 1] ?? string.Empty);
+            }
+            cmd.CommandText = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", table, names, values);
+            cmd.ExecuteNonQuery();
         }
     }
 
