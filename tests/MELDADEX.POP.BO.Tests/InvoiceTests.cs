@@ -192,5 +192,46 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Throws<ValidationException>(() => invoice.Post(false));
             br.CloseConnection();
         }
+
+        [Fact]
+        public void J35_PrintInvoice() {
+            SetupMasters("35");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            br.OpenConnection();
+            boInvoice invoice = br.Activator.CreateInvoice();
+            invoice.Init(InvoiceType.Invoice);
+            invoice.Current.SetSupplierCode("SUP35");
+            invoice.Current.Items.Init(1);
+            invoice.Current.Items.Current.Description = "Delivery note 77";
+            invoice.Current.Items.Save();
+            invoice.Current.Charges.Init(1);
+            invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
+            invoice.Current.Charges.Current.SetEntryCode("F35");
+            invoice.Current.Charges.Current.SetUnitCost(25m);
+            invoice.Current.Charges.Save();
+            invoice.Save();
+            Assert.True(invoice.Load(invoice.Current.ID));
+
+            soInvoice print = br.DocMngt.CreateInvoice(InvoiceType.Invoice);
+            print.Copy(invoice);
+            Assert.Equal("PurchaseInvoice", print.TemplateName);
+            Assert.Equal("PurchaseCrNote", br.DocMngt.CreateInvoice(InvoiceType.Credit).TemplateName);
+            DataRow header = print.Storage.Tables["Invoice"].Rows[0];
+            Assert.Equal(invoice.Current.Number, header["Number"]);
+            Assert.Equal("Open", header["StatusText"]);
+            Assert.Equal("Supplies Ltd", header["SupplierName"]);
+            Assert.Equal(25m, header["SubTotal"]);
+            Assert.Equal(5m, header["TaxAmount"]);
+            Assert.Equal(30m, header["TotalAmount"]);
+            DataRow[] lines = print.Storage.Tables["InvoiceEntry"].Select(null, "LineType");
+            Assert.Equal(2, lines.Length);
+            Assert.Equal("T", lines[0]["EntryTypeText"]);
+            Assert.Equal("F35", lines[1]["EntryCode"]);
+            Assert.Equal("C", lines[1]["EntryTypeText"]);
+            DataRow tax = print.Storage.Tables["InvoiceTax"].Rows[0];
+            Assert.Equal("V35", tax["TaxCode"]);
+            Assert.Equal(5m, tax["TaxAmount"]);
+            br.CloseConnection();
+        }
     }
 }

@@ -29,6 +29,51 @@ namespace MELDADEX.POP.BO
         }
 
         /// <summary>
+        /// Adds the current invoice of bo with its lines and its non-zero taxes, as the form shows them:
+        /// the columns both sides have are copied, then the texts and the computed totals are set.
+        /// </summary>
+        public void Copy(boInvoice bo)
+        {
+            boInvoice.borInvoice invoice = bo.Current;
+            if (invoice == null)
+                return;
+
+            DataRow row = CopyRow(invoice.Row, Storage.Tables["Invoice"]);
+            row["StatusText"] = BRule.Session.TextOpt["order_invstatus", row["Status"]];
+            row["SubTotal"] = invoice.TotalAmount;
+            row["TaxAmount"] = invoice.TotalTax;
+            row["TotalAmount"] = invoice.TotalAmtTax;
+            row["InvDiscAmount"] = invoice.DiscountAmt;
+            Storage.Tables["Invoice"].Rows.Add(row);
+
+            foreach (DataRow entry in invoice.ChildEntryRows)
+            {
+                row = CopyRow(entry, Storage.Tables["InvoiceEntry"]);
+                row["LineSort"] = entry["LineNumber"];
+                row["EntryTypeText"] = BRule.Session.TextOpt["orderentry_entrytype", row["EntryType"], 2];
+                row["ItemTypeText"] = BRule.Session.TextOpt["item_type", row["ItemType"], 2];
+                Storage.Tables["InvoiceEntry"].Rows.Add(row);
+            }
+
+            foreach (horTaxTotalEntry tax in invoice.TaxCalc)
+            {
+                if (tax.Amount == 0)
+                    continue;
+                Storage.Tables["InvoiceTax"].Rows.Add(invoice.ID, tax.ID, tax.Code, tax.Amount, tax.BaseAmt, tax.Manual);
+            }
+            Storage.AcceptChanges();
+        }
+
+        private static DataRow CopyRow(DataRow source, DataTable table)
+        {
+            DataRow row = table.NewRow();
+            foreach (DataColumn column in table.Columns)
+                if (source.Table.Columns.Contains(column.ColumnName))
+                    row[column.ColumnName] = source[column.ColumnName];
+            return row;
+        }
+
+        /// <summary>
         /// Builds a new, empty DataSet on every call, with header, entry and tax tables. ID is the
         /// primary key on Invoice and InvoiceEntry, so Rows.Find works, IDs may not be null, and a
         /// duplicate ID throws ConstraintException.

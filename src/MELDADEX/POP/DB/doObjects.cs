@@ -156,42 +156,112 @@ namespace MELDADEX.POP.DB {
         }
     }
 
-    /// <summary>Invoice cost worksheet reads.</summary>
+    /// <summary>Invoice cost worksheet reads: receipt lines not fully invoiced (item cost) and open purchase order lines (order cost),
+    /// each filtered by the batch's queries on the columns they select.</summary>
     public class doInvoiceWksh {
 
+        /// <summary>Item, department, category and supplier columns of the worksheet's item rows.</summary>
+        private const string ItemColumns = @"I.[ID] AS ItemID, I.[ItemLookupCode], I.[ItemType], I.[Description], I.[DepartmentID],
+            D.[Code] AS DepartmentCode, D.[Name] AS DepartmentName, I.[CategoryID], C.[Code] AS CategoryCode, C.[Name] AS CategoryName,
+            S.[Code] AS SupplierCode, S.[SupplierName], I.[BinLocation], I.[Price]";
+        private const string ItemJoins = @"INNER JOIN [Item] I ON I.[ID] = E.[EntryID] LEFT JOIN [Department] D ON D.[ID] = I.[DepartmentID]
+            LEFT JOIN [Category] C ON C.[ID] = I.[CategoryID]";
+
+        /// <summary>Completed receipt lines of items that are not fully invoiced.</summary>
+        private const string ReceiptSelect = @"SELECT * FROM (SELECT E.[ID], E.[ReceiptID], R.[DocType], R.[Number], R.[SupplierDelNo], R.[OrderDate],
+            R.[DatePosted], R.[SupplierID], E.[Quantity], E.[QtyInvoiced], E.[QtyPerUOM], E.[UnitCostRMS], E.[UnitCostInv], I.[Cost], " + ItemColumns + @"
+            FROM [POD_ReceiptEntry] E INNER JOIN [POD_Receipt] R ON R.[ID] = E.[ReceiptID] " + ItemJoins + @"
+            LEFT JOIN [Supplier] S ON S.[ID] = R.[SupplierID]
+            WHERE R.[Status] = 1 AND E.[EntryType] = 1 AND E.[QtyInvoiced] <> E.[Quantity]) AS [Receipt]";
+
+        /// <summary>Item lines of open purchase orders (not closed or void) with the supplier's cost of the item;
+        /// UnitCost and Quantity are per order unit.</summary>
+        private const string OrderSelect = @"SELECT * FROM (SELECT E.[ID], E.[OrderID], O.[DocType], O.[Number], O.[SupplierDocNo], O.[OrderDate],
+            O.[SupplierID], O.[CurrencyID], ISNULL(Y.[Code], '') AS CurrencyCode, O.[ExchangeRate], E.[UOMID], U.[Code] AS UOMCode, E.[Quantity],
+            E.[QtyPerUOM], E.[QtyInvoiced], E.[UnitCost], L.[Cost], " + ItemColumns + @"
+            FROM [POD_OrderEntry] E INNER JOIN [POD_Order] O ON O.[ID] = E.[OrderID] " + ItemJoins + @"
+            INNER JOIN [SupplierList] L ON L.[ItemID] = E.[EntryID] AND L.[SupplierID] = O.[SupplierID]
+            LEFT JOIN [Supplier] S ON S.[ID] = O.[SupplierID] LEFT JOIN [Currency] Y ON Y.[ID] = O.[CurrencyID]
+            LEFT JOIN [POA_UOM] U ON U.[ID] = E.[UOMID]
+            WHERE O.[DocType] = 0 AND O.[Status] NOT IN (5, 8) AND E.[LineType] = 0 AND E.[EntryType] = 1) AS [OrderLine]";
+
+        private rrFilterQuery docQuery = new rrFilterQuery();
+        private string docSelect;
+
         public DataSet LoadInvForReceipt(rrFilterQuery query, SqlConnection cn) {
-            throw new NotImplementedException();
+            return Load(ReceiptSelect, query, " ORDER BY [ItemLookupCode], [SupplierCode]", cn);
         }
 
+        /// <summary>One row per item and supplier with lines on open orders: the item columns, the supplier's CurrencyID and Cost.</summary>
         public DataSet LoadInvForOrder(rrFilterQuery query, SqlConnection cn) {
-            throw new NotImplementedException();
+            return Load(ItemsOf(OrderSelect), query, " ORDER BY [ItemLookupCode], [SupplierCode]", cn);
         }
 
+        /// <summary>As LoadInvForOrder, from the lines nothing is invoiced of yet.</summary>
         public DataSet LoadInvForOrderNew(rrFilterQuery query, SqlConnection cn, bool isHQControlled) {
-            throw new NotImplementedException();
+            return Load(ItemsOf(NotInvoiced(OrderSelect)), query, " ORDER BY [ItemLookupCode], [SupplierCode]", cn);
         }
 
         /// <summary>Prepares the per-item receipt query.</summary>
         public void BuildReceipt(rrFilterQuery query) {
-            throw new NotImplementedException();
+            docQuery = query ?? new rrFilterQuery();
+            docSelect = ReceiptSelect;
         }
 
         /// <summary>Prepares the per-item order query.</summary>
         public void BuildOrder(rrFilterQuery query) {
-            throw new NotImplementedException();
+            docQuery = query ?? new rrFilterQuery();
+            docSelect = OrderSelect;
         }
 
         /// <summary>Refills buffer.Tables[0]; returns the row count.</summary>
         public int LoadReceipt(DataSet buffer, int itemId, int supplierId, SqlConnection cn) {
-            throw new NotImplementedException();
+            return LoadDocuments(buffer, docSelect, itemId, supplierId, cn);
         }
 
         public int LoadOrder(DataSet buffer, int itemId, int supplierId, SqlConnection cn) {
-            throw new NotImplementedException();
+            return LoadDocuments(buffer, docSelect, itemId, supplierId, cn);
         }
 
         public int LoadOrderNew(DataSet buffer, int itemId, int supplierId, SqlConnection cn, bool isHQControlled) {
-            throw new NotImplementedException();
+            return LoadDocuments(buffer, NotInvoiced(docSelect), itemId, supplierId, cn);
+        }
+
+        private static string ItemsOf(string select) {
+            return @"SELECT * FROM (SELECT DISTINCT [ItemID], [ItemLookupCode], [ItemType], [Description], [DepartmentID], [DepartmentCode],
+                [DepartmentName], [CategoryID], [CategoryCode], [CategoryName], [SupplierID], [SupplierCode], [SupplierName],
+                (SELECT [CurrencyID] FROM [Supplier] WHERE [ID] = [SupplierID]) AS CurrencyID,
+                (SELECT ISNULL(MAX(Y.[Code]), '') FROM [Supplier] X LEFT JOIN [Currency] Y ON Y.[ID] = X.[CurrencyID] WHERE X.[ID] = [SupplierID]) AS CurrencyCode,
+                [BinLocation], [Cost], [Price] FROM (" + select + ") AS [Line]) AS [Item]";
+        }
+
+        private static string NotInvoiced(string select) {
+            return select.Replace("E.[EntryType] = 1)", "E.[EntryType] = 1 AND E.[QtyInvoiced] = 0)");
+        }
+
+        private static DataSet Load(string select, rrFilterQuery query, string order, SqlConnection cn) {
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(Command(select, query, order, cn)).Fill(ds);
+            return ds;
+        }
+
+        private int LoadDocuments(DataSet buffer, string select, int itemId, int supplierId, SqlConnection cn) {
+            SqlCommand cmd = Command(select + " WHERE [ItemID] = @ItemID AND [SupplierID] = @SupplierID", docQuery, " ORDER BY [ID]", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            cmd.Parameters.AddWithValue("@SupplierID", supplierId);
+            if (buffer.Tables.Count > 0)
+                buffer.Tables[0].Clear();
+            return new SqlDataAdapter(cmd).Fill(buffer);
+        }
+
+        /// <summary>The select with the query's condition (joined by AND when the select already has a WHERE) and parameters.</summary>
+        private static SqlCommand Command(string select, rrFilterQuery query, string order, SqlConnection cn) {
+            string where = query == null || string.IsNullOrEmpty(query.Where) ? "" : (select.EndsWith("]") ? " WHERE " : " AND ") + "(" + query.Where + ")";
+            SqlCommand cmd = new SqlCommand(select + where + order, cn);
+            if (query != null)
+                foreach (KeyValuePair<string, object> p in query.Parameters)
+                    cmd.Parameters.AddWithValue(p.Key, p.Value);
+            return cmd;
         }
     }
 }
