@@ -492,20 +492,55 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
     public class doSupplier {
 
+        private static readonly doTable supplier = new doTable("Supplier", true, "Code", "AccountNumber", "SupplierName", "ContactName",
+            "Address1", "Address2", "City", "Zip", "State", "Country", "PhoneNumber", "FaxNumber", "EmailAddress", "WebPageAddress", "TaxNumber",
+            "CurrencyID", "Terms", "Notes", "CustomText1", "CustomText2", "CustomText3", "CustomText4", "CustomText5", "CustomNumber1", "CustomNumber2",
+            "CustomNumber3", "CustomNumber4", "CustomNumber5", "CustomDate1", "CustomDate2", "CustomDate3", "CustomDate4", "CustomDate5");
+        private static readonly doTable purchase = new doTable("POA_Supplier", true, "ID", "ExtCode", "GroupID", "TaxGroupID", "PurchaserID",
+            "ShipViaID", "PayTermID", "MinOrderValue", "Inactive");
+        private static readonly doTable discount = new doTable("POA_SupplierDiscount", true, "SupplierID", "EntryType", "EntryID", "UOMID",
+            "MinQuantity", "StartingDate", "EndingDate", "Discount");
+
+        /// <summary>Tables Supplier and PSupplier, with the codes and names they refer to; SupplierDiscount too in mode 1 (boSupplierEditMode.Discount).</summary>
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT S.*, C.[Code] AS [CurrencyCode] FROM [Supplier] S LEFT JOIN [Currency] C ON C.[ID] = S.[CurrencyID] WHERE S.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            doTable.Fill(ds.Tables["Supplier"], cmd);
+            cmd.CommandText = @"SELECT P.*, U.[Code] AS [PurchaserCode], U.[Name] AS [PurchaserName], V.[Code] AS [ShipViaCode], V.[Name] AS [ShipViaName],
+                T.[Code] AS [PayTermCode], T.[Name] AS [PayTermName] FROM [POA_Supplier] P LEFT JOIN [POA_Purchaser] U ON U.[ID] = P.[PurchaserID]
+                LEFT JOIN [POA_ShipVia] V ON V.[ID] = P.[ShipViaID] LEFT JOIN [POA_PayTerm] T ON T.[ID] = P.[PayTermID] WHERE P.[ID] = @ID";
+            doTable.Fill(ds.Tables["PSupplier"], cmd);
+            if (mode != 1)
+                return;
+            // EntryType: SupplierDiscountEntryType (1 department, 2 category, 3 item).
+            cmd.CommandText = @"SELECT S.*, CASE S.[EntryType] WHEN 1 THEN D.[Code] WHEN 2 THEN C.[Code] ELSE I.[ItemLookupCode] END AS [EntryCode],
+                CASE S.[EntryType] WHEN 1 THEN D.[Name] WHEN 2 THEN C.[Name] ELSE I.[Description] END AS [EntryName], U.[Code] AS [UOMCode]
+                FROM [POA_SupplierDiscount] S LEFT JOIN [Department] D ON S.[EntryType] = 1 AND D.[ID] = S.[EntryID]
+                LEFT JOIN [Category] C ON S.[EntryType] = 2 AND C.[ID] = S.[EntryID] LEFT JOIN [Item] I ON S.[EntryType] = 3 AND I.[ID] = S.[EntryID]
+                LEFT JOIN [POA_UOM] U ON U.[ID] = S.[UOMID] WHERE S.[SupplierID] = @ID";
+            doTable.Fill(ds.Tables["SupplierDiscount"], cmd);
         }
 
+        /// <summary>The supplier first, so that a new ID reaches its purchase and discount rows.</summary>
         public void Update(DataSet ds, int mode, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            doTable.UpdateAll(ds, cn, tr, Tuple.Create("Supplier", supplier), Tuple.Create("PSupplier", purchase), Tuple.Create("SupplierDiscount", discount));
         }
 
         public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("DELETE FROM [POA_SupplierDiscount] WHERE [SupplierID] = @ID; DELETE FROM [POA_Supplier] WHERE [ID] = @ID; " +
+                "DELETE FROM [Supplier] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>The suppliers of the items that have that reorder number: ID, Code, SupplierName, ItemID, ReorderNumber.</summary>
         public DataSet GetSupplierByReorderNum(SqlConnection cn, string reorderNumber) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"SELECT S.[ID], S.[Code], S.[SupplierName], L.[ItemID], L.[ReorderNumber] FROM [SupplierList] L
+                INNER JOIN [Supplier] S ON S.[ID] = L.[SupplierID] WHERE L.[ReorderNumber] = @ReorderNumber ORDER BY S.[Code]", cn);
+            cmd.Parameters.AddWithValue("@ReorderNumber", reorderNumber);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
         }
 
         /// <summary>Tables[0]: CurrencyID (int), MinOrderValue (decimal): the supplier's minimum order in its own currency.</summary>
@@ -539,87 +574,42 @@ namespace MELDADEX.POP.DB {
     }
 
     /// <summary>POA_Purchaser (DbApp.DO.Purchaser).</summary>
-    public class doPurchaser {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doPurchaser : doTable {
+        public doPurchaser() : base("POA_Purchaser", true, "Code", "ExtCode", "Name", "EmailAddress", "Telephone", "Inactive") { }
     }
 
     /// <summary>POA_PayTerm (DbApp.DO.PayTerm).</summary>
-    public class doPayTerm {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doPayTerm : doTable {
+        public doPayTerm() : base("POA_PayTerm", true, "Code", "ExtCode", "Name", "Inactive") { }
     }
 
     /// <summary>POA_ShipVia (DbApp.DO.ShipVia).</summary>
-    public class doShipVia {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doShipVia : doTable {
+        public doShipVia() : base("POA_ShipVia", true, "Code", "ExtCode", "Name", "Inactive") { }
     }
 
     /// <summary>POA_Charge (DbApp.DO.Charge).</summary>
-    public class doCharge {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doCharge : doTable {
+        public doCharge() : base("POA_Charge", true, "Code", "ExtCode", "Description", "ExtendedDescription", "TaxGroupID", "Priority", "Assignment", "Inactive") { }
     }
 
     /// <summary>POH_ReqBatch (DbApp.DO.Batch).</summary>
-    public class doBatch {
-
-        public void Load(DataSet ds, int id, SqlConnection cn) {
-            throw new NotImplementedException();
-        }
-
-        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
-
-        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
-        }
+    public class doBatch : doTable {
+        public doBatch() : base("POH_ReqBatch", false, "Code", "Name", "Inactive") { }
     }
 
     /// <summary>RMS Item with the module's POA_Item row (DbApp.DO.Item).</summary>
     public class doItem {
+
+        /// <summary>Tables[0]: SupplierID, CurrencyID of each SupplierList row of the item.</summary>
+        public DataSet GetItemSuppliers(int itemId, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand(@"SELECT SL.[SupplierID], S.[CurrencyID] FROM [SupplierList] SL
+                INNER JOIN [Supplier] S ON S.[ID] = SL.[SupplierID] WHERE SL.[ItemID] = @ItemID", cn);
+            cmd.Parameters.AddWithValue("@ItemID", itemId);
+            DataSet ds = new DataSet();
+            new SqlDataAdapter(cmd).Fill(ds);
+            return ds;
+        }
 
         public void Load(DataSet ds, int id, int mode, SqlConnection cn) {
             throw new NotImplementedException();

@@ -96,11 +96,20 @@ namespace MELDADEX.POP.DB {
 
             /// <summary>Adds the module's purchase fields (POA_Supplier) to an RMS supplier: a tax group marks it tax exempt.</summary>
             public void FillSupplierPurch(recSupplierPO rec, SqlConnection cn) {
-                SqlCommand cmd = new SqlCommand("SELECT [TaxGroupID] FROM [POA_Supplier] WHERE [ID] = @ID", cn);
+                SqlCommand cmd = new SqlCommand("SELECT * FROM [POA_Supplier] WHERE [ID] = @ID", cn);
                 cmd.Parameters.AddWithValue("@ID", rec.ID);
                 DataTable dt = new DataTable();
                 new SqlDataAdapter(cmd).Fill(dt);
                 rec.TaxExempt = dt.Rows.Count > 0 && (int)dt.Rows[0]["TaxGroupID"] != 0;
+                if (dt.Rows.Count > 0) {
+                    DataRow row = dt.Rows[0];
+                    rec.GroupID = (int)row["GroupID"];
+                    rec.PurchaserID = (int)row["PurchaserID"];
+                    rec.ShipViaID = (int)row["ShipViaID"];
+                    rec.PayTermID = (int)row["PayTermID"];
+                    rec.MinOrderValue = (decimal)row["MinOrderValue"];
+                    rec.Inactive = (bool)row["Inactive"];
+                }
             }
 
             /// <summary>A charge by ID (mode 0) or code; ID 0 when there is none (or it is inactive and inactive is false).</summary>
@@ -138,8 +147,10 @@ namespace MELDADEX.POP.DB {
                 return ds;
             }
 
+            /// <summary>A ship-via by ID (mode 0) or code; ID 0 when there is none.</summary>
             public recShipVia GetShipVia(object key, int mode, bool inactive, SqlConnection cn) {
-                throw new NotImplementedException();
+                DataRow row = Lookup("SELECT [ID], [Code], [Name] FROM [POA_ShipVia]", key, mode, inactive, cn);
+                return row == null ? new recShipVia() : new recShipVia { ID = (int)row["ID"], Code = (string)row["Code"], Name = (string)row["Name"] };
             }
 
             /// <summary>The item's SupplierList row for that supplier, with the supplier's currency; ID 0 when there is none.</summary>
@@ -228,14 +239,15 @@ namespace MELDADEX.POP.DB {
                 this.owner = owner;
             }
 
-            /// <summary>The GL account setup: ID, AccountType (NominalAccountType), DepartmentID, AccountNo, Description.
-            /// A null connection opens one of the session.</summary>
+            /// <summary>
+            /// The GL accounts by position: ID, AccountType, SubType, AccountNo, Description. An account's sub-type is the
+            /// department it is set up for (0: all). A null connection reads on one of the session's own.
+            /// </summary>
             public DataSet GLAccountList(SqlConnection cn) {
-                const string sql = "SELECT [ID], [AccountType], [DepartmentID], [AccountNo], [Description] FROM [POE_Accounting] ORDER BY [AccountType], [ID]";
-                if (cn == null)
-                    return MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(owner.session.ConnectionString, CommandType.Text, sql);
+                SqlCommand cmd = new SqlCommand("SELECT [ID], [AccountType], [DepartmentID] AS [SubType], [AccountNo], [Description] FROM [POE_Accounting] ORDER BY [AccountType], [DepartmentID]",
+                    cn ?? new SqlConnection(owner.session.ConnectionString));
                 DataSet ds = new DataSet();
-                new SqlDataAdapter(new SqlCommand(sql, cn)).Fill(ds);
+                new SqlDataAdapter(cmd).Fill(ds);
                 return ds;
             }
 

@@ -8,9 +8,10 @@ namespace MELDADEX.POP.DB {
     /// <summary>
     /// Reads and writes one DataTable of a business object's DataSet against its database table, in the caller's
     /// transaction. Rows keep their changes (the caller accepts them after the commit); an inserted row takes the
-    /// new identity, which the DataSet's cascading keys carry to its child rows, and its timestamp.
+    /// new identity (or the ID it was given), which the DataSet's cascading keys carry to its child rows, and its timestamp.
+    /// Load, Update and Delete serve a master-data object whose DataSet holds the table alone (DbApp.DO.Purchaser ...).
     /// </summary>
-    internal class doTable {
+    public class doTable {
 
         private readonly string table;
         private readonly string[] columns;
@@ -23,6 +24,28 @@ namespace MELDADEX.POP.DB {
             this.table = table;
             this.timeStamp = timeStamp;
             this.columns = columns;
+        }
+
+        /// <summary>The table as T, with the columns it refers to.</summary>
+        protected virtual string Select {
+            get { return "SELECT T.* FROM [" + table + "] T"; }
+        }
+
+        /// <summary>The row of that ID into the DataSet's first table.</summary>
+        public void Load(DataSet ds, int id, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand(Select + " WHERE T.[ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", id);
+            Fill(ds.Tables[0], cmd);
+        }
+
+        public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
+            UpdateAll(ds, cn, tr, Tuple.Create(ds.Tables[0].TableName, this));
+        }
+
+        public void Delete(int id, SqlConnection cn, SqlTransaction tr) {
+            SqlCommand cmd = new SqlCommand("DELETE FROM [" + table + "] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>Fills dt from the select; columns the DataTable does not have are left out.</summary>
@@ -50,12 +73,13 @@ namespace MELDADEX.POP.DB {
                 string name = pair[0], source = pair.Length > 1 ? pair[1] : pair[0];
                 names.Add("[" + name + "]");
                 values.Add("@" + name);
-                sets.Add("[" + name + "] = @" + name);
                 insert.Parameters.Add(new SqlParameter { ParameterName = "@" + name, SourceColumn = source });
+                if (name == "ID") continue;
+                sets.Add("[" + name + "] = @" + name);
                 update.Parameters.Add(new SqlParameter { ParameterName = "@" + name, SourceColumn = source });
             }
             insert.CommandText = "INSERT INTO [" + table + "] (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", values) + "); " +
-                "SELECT [ID]" + (timeStamp ? ", [DBTimeStamp]" : "") + " FROM [" + table + "] WHERE [ID] = SCOPE_IDENTITY()";
+                "SELECT [ID]" + (timeStamp ? ", [DBTimeStamp]" : "") + " FROM [" + table + "] WHERE [ID] = " + (names.Contains("[ID]") ? "@ID" : "SCOPE_IDENTITY()");
             insert.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
             update.CommandText = "UPDATE [" + table + "] SET " + string.Join(", ", sets) + " WHERE [ID] = @ID" + refresh;
             update.Parameters.Add(new SqlParameter { ParameterName = "@ID", SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
