@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
+using MELDADEX.RMSPOP.DB;
 using Xunit;
 
 namespace MELDADEX.POP.BO.Tests {
@@ -178,6 +179,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(70m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Invoice WHERE ID = {id}")));
             Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT TaxAmount FROM POD_InvoiceTax WHERE InvoiceID = {id}")));
             Assert.Equal(10d, Convert.ToDouble(Scalar($"SELECT QtyInvoiced FROM POD_ReceiptEntry WHERE ID = {receiptEntryId}")));
+            Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Receipt WHERE ID = {receiptId}")));
             // The line costs 6.00 plus 1.00 of freight a unit: 2.00 over the receipt, spread over the 10 on hand.
             Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT UnitCostRMS FROM POD_InvoiceEntry WHERE ID = {lineId}")));
             Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT Cost FROM Item WHERE ID = {itemId}")));
@@ -232,6 +234,41 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal("V35", tax["TaxCode"]);
             Assert.Equal(5m, tax["TaxAmount"]);
             br.CloseConnection();
+        }
+
+        [Fact]
+        public void J36_InvoiceCostWorksheetItemCost() {
+            int supplierId = SetupMasters("36");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, Price, Quantity) VALUES ('B36', 'Saw', 10, 19, 20)");
+            int receiptId = Insert($"INSERT INTO POD_Receipt (Number, Status, SupplierID) VALUES ('RC36', 1, {supplierId})");
+            int cheap = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 5, 10, 9)");
+            int dear = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 5, 12, 12)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boInvoiceWksh worksheet = br.Activator.CreateInvoiceWksh();
+            joInvWksh job = br.JobMngt.CreateInvWksh(worksheet);
+            var query = new rrFilterQuery { Where = "[SupplierCode] = @Supplier" };
+            query.Parameters.Add("@Supplier", "SUP36");
+            job.Calulate(new bohInvWkshBatch(boInvoiceWkshTask.ItemCost, query, new rrFilterQuery()));
+
+            Assert.Equal("Task: Item Cost", worksheet.Caption);
+            Assert.Equal(1, worksheet.Items.Count);
+            boInvoiceWksh.borInvWkshItem item = worksheet.Items.Cast<boInvoiceWksh.borInvWkshItem>().Single();
+            Assert.Equal(11m, item.AvgCost);
+            Assert.Equal(10d, item.Quantity);
+            Assert.True(worksheet.Items.Load(item.ID));
+            boInvoiceWksh.borInvWkshItem current = worksheet.Items.Current;
+            Assert.Equal(2, current.Entries.Count);
+            Assert.True(current.Accepted);
+            Assert.True(current.Entries.Load(cheap));
+            current.Entries.Current.ToggleAccepted();
+            Assert.True(current.Accepted);
+
+            Assert.Equal(1, job.Run());
+            Assert.Equal(0, worksheet.Items.Count);
+            // The accepted line (12.00) takes the item's cost, 10.00: 2.00 less on 5 of the 20 on hand.
+            Assert.Equal(9.5m, Convert.ToDecimal(Scalar($"SELECT Cost FROM Item WHERE ID = {itemId}")));
+            Assert.Equal(10m, Convert.ToDecimal(Scalar($"SELECT UnitCostInv FROM POD_ReceiptEntry WHERE ID = {dear}")));
+            Assert.Equal(9m, Convert.ToDecimal(Scalar($"SELECT UnitCostInv FROM POD_ReceiptEntry WHERE ID = {cheap}")));
         }
     }
 }

@@ -321,12 +321,12 @@ namespace MELDADEX.POP.BO
 			ds.Tables.Add(dtEntry);
 
 			// Item entries
-			constraint = new System.Data.ForeignKeyConstraint("FkItemEntry", new System.Data.DataColumn[]{dcItemID}, new System.Data.DataColumn[]{dcItemParentID});
+			constraint = new System.Data.ForeignKeyConstraint("FkItemEntry", new System.Data.DataColumn[]{dt.Columns["ID"]}, new System.Data.DataColumn[]{dcItemParentID});
 			dtEntry.Constraints.Add(constraint);
 				constraint.AcceptRejectRule = System.Data.AcceptRejectRule.None;
 				constraint.DeleteRule = System.Data.Rule.Cascade;
 				constraint.UpdateRule = System.Data.Rule.Cascade;
-			ds.Relations.Add(new System.Data.DataRelation("ItemEntry", new System.Data.DataColumn[]{dcItemID}, new System.Data.DataColumn[]{dcItemParentID}, false));
+			ds.Relations.Add(new System.Data.DataRelation("ItemEntry", new System.Data.DataColumn[]{dt.Columns["ID"]}, new System.Data.DataColumn[]{dcItemParentID}, false));
 
 			// Sets the default sort for views from the default view manager. Items sort by lookup
 			// code, then supplier. Entries sort by parent, then document number.

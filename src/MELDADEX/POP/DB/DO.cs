@@ -314,8 +314,12 @@ namespace MELDADEX.POP.DB {
             return cmd.ExecuteNonQuery() == 1;
         }
 
+        /// <summary>A completed receipt (Status 1) whose item lines are all invoiced is closed for invoicing (Status 2).</summary>
         public void TestReceiptStatus(int id, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"UPDATE [POD_Receipt] SET [Status] = 2 WHERE [ID] = @ID AND [Status] = 1
+                AND NOT EXISTS (SELECT 1 FROM [POD_ReceiptEntry] WHERE [ReceiptID] = @ID AND [EntryType] = 1 AND [QtyInvoiced] <> [Quantity])", tr.Connection, tr);
+            cmd.Parameters.AddWithValue("@ID", id);
+            cmd.ExecuteNonQuery();
         }
     }
 
