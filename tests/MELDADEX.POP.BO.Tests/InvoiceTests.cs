@@ -270,5 +270,38 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(10m, Convert.ToDecimal(Scalar($"SELECT UnitCostInv FROM POD_ReceiptEntry WHERE ID = {dear}")));
             Assert.Equal(9m, Convert.ToDecimal(Scalar($"SELECT UnitCostInv FROM POD_ReceiptEntry WHERE ID = {cheap}")));
         }
+
+        [Fact]
+        public void InvoiceWorksheet_OrderCostTakesSupplierCost() {
+            int supplierId = SetupMasters("OC");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, Price) VALUES ('C36', 'Drill', 5, 9)");
+            Insert($"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({itemId}, {supplierId}, 4)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = br.Activator.CreateOrder();
+            order.Init(PurchaseOrderType.Normal, false, true);
+            order.Current.SetSupplierCode("SUPOC");
+            order.Current.Items.Init(1);
+            order.Current.Items.Current.SetEntryType(OrderEntryType.Item);
+            order.Current.Items.Current.SetEntryCode("C36", false);
+            order.Current.Items.Current.SetQuantity(3);
+            order.Current.Items.Current.SetUnitCost(4.5m);
+            Assert.True(order.Current.Items.Save(true));
+            Assert.True(order.Save());
+            int entryId = Convert.ToInt32(Scalar($"SELECT ID FROM POD_OrderEntry WHERE OrderID = {order.Current.ID}"));
+
+            boInvoiceWksh worksheet = br.Activator.CreateInvoiceWksh();
+            joInvWksh job = br.JobMngt.CreateInvWksh(worksheet);
+            var query = new rrFilterQuery { Where = "[ItemLookupCode] = 'C36'" };
+            job.Calulate(new bohInvWkshBatch(boInvoiceWkshTask.OrderCost, query, new rrFilterQuery()));
+            boInvoiceWksh.borInvWkshItem item = worksheet.Items.Cast<boInvoiceWksh.borInvWkshItem>().Single();
+            boInvoiceWksh.borInvWkshEntry entry = item.Entries.Cast<boInvoiceWksh.borInvWkshEntry>().Single();
+            Assert.Equal(entryId, entry.ID);
+            Assert.Equal(4.5m, entry.UnitCost);
+            Assert.Equal(4m, entry.AdjCost);
+            Assert.True(entry.Accepted);
+
+            Assert.Equal(1, job.Run());
+            Assert.Equal(4m, Convert.ToDecimal(Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE ID = {entryId}")));
+        }
     }
 }
