@@ -176,7 +176,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void RequisitionSupplierChoice() {
+        public void RequisitionSupplierAndItemRules() {
             int box = Uoms();
             int s1 = Supplier("RS1", 0, 0), s2 = Supplier("RS2", 0, 0), s3 = Supplier("RS3", 0, 0);
             int item = Item("RSA", s1, box, 0);
@@ -200,6 +200,13 @@ namespace MELDADEX.POP.BO.Tests {
             ws.Init(new bohReqBatch(DateTime.Today));
             Assert.Equal(0, ws.AddItem(Need(blocked, "RSB", 6), false));
             Assert.NotEqual(0, ws.AddItem(Need(blocked, "RSB", 6), true));
+
+            // An item without the module's purchase data is bought in its base unit at its own cost.
+            int plain = Insert($"INSERT INTO Item (ItemLookupCode, Description, SupplierID, Cost) VALUES ('RSC', 'Plain', {s1}, 2.5)");
+            DataRow e = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(plain, "RSC", 4), false));
+            Assert.Equal("", e["UOMCode"]);
+            Assert.Equal(4d, e["Quantity"]);
+            Assert.Equal(10m, e["ExtendedCost"]);
         }
 
         [Fact]

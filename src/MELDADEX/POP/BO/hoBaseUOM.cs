@@ -30,9 +30,9 @@ namespace MELDADEX.POP.BO {
             return m_Uoms.ContainsKey(id);
         }
 
-        /// <summary>The unit with that ID; null when there is none.</summary>
+        /// <summary>The unit with that ID; null when there is none. ID 0 (no unit, as an item without purchase units has) gives an empty code.</summary>
         public horBaseUOM this[int id] {
-            get { return m_Uoms[id] as horBaseUOM; }
+            get { return id == 0 ? new horBaseUOM { Code = string.Empty } : m_Uoms[id] as horBaseUOM; }
         }
 
         /// <summary>The unit with that code; null when there is none.</summary>
