@@ -1,4 +1,8 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using MELDADEX.POP.DB;
 using MELDADEX.RMSPOP.Common;
 using Xunit;
 
@@ -158,6 +162,105 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(true, Value($"SELECT Inactive FROM POH_ReqBatch WHERE ID = {copy}"));
             Assert.True(bo.Delete());
             Assert.Equal(0, Value($"SELECT COUNT(*) FROM POH_ReqBatch WHERE ID = {copy}"));
+        }
+
+        [Fact]
+        public void J15_GlAccountSetup() {
+            int dept = Insert("INSERT INTO Department (Code, Name) VALUES ('GLD', 'GL department')");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boGlAccount bo = br.Activator.CreateAccount();
+            Assert.True(bo.InitRec());
+            bo.Current.AccountType = NominalAccountType.Purchase;
+            Assert.Throws<ValidationException>(() => bo.Save());
+            bo.Current.AccountNo = "5000";
+            bo.Current.Description = "Purchases";
+            Assert.True(bo.Save());
+            int id = bo.Current.ID;
+            Assert.Equal("5000", Value($"SELECT AccountNo FROM POE_Accounting WHERE ID = {id} AND AccountType = 1"));
+            SqlServerFixture.Exec(cs, $"UPDATE POE_Accounting SET DepartmentID = {dept} WHERE ID = {id}");
+
+            Assert.True(bo.Load(id));
+            Assert.Equal("GLD", bo.Current.DepartmentCode);
+            bo.Current.Description = "Purchases of goods";
+            Assert.True(bo.Save());
+            DataRow purchase = br.DbApp.GW.GLAccountList(null).Tables[0].Select("AccountType = 1")[0];
+            Assert.Equal(new object[] { 1, dept, "5000", "Purchases of goods" }, purchase.ItemArray.Skip(1));
+            Assert.True(bo.InitRec());
+            bo.Current.AccountType = NominalAccountType.Purchase;
+            bo.Current.AccountNo = "5001";
+            Assert.Throws<ValidationException>(() => bo.Save());
+
+            // Saved in the caller's transaction: the account of a type is written over, else added.
+            using (SqlConnection cn = new SqlConnection(cs)) {
+                cn.Open();
+                SqlTransaction tr = cn.BeginTransaction();
+                Assert.True(bo.SaveGLAcc(tr));
+                Assert.True(bo.InitRec());
+                bo.Current.AccountType = NominalAccountType.Stock;
+                bo.Current.AccountNo = "1200";
+                Assert.True(bo.SaveGLAcc(tr));
+                tr.Commit();
+            }
+            Assert.Equal("5001", Value($"SELECT AccountNo FROM POE_Accounting WHERE ID = {id}"));
+            Assert.Equal("1200", Value("SELECT AccountNo FROM POE_Accounting WHERE AccountType = 3"));
+
+            Assert.True(bo.LoadData());
+            Assert.Equal(bo.dsSelectGLAcc.Tables[0].Rows.Count, bo.RecordCount);
+
+            Assert.True(bo.Load(id));
+            Assert.True(bo.Delete());
+            Assert.Equal(0, Value($"SELECT COUNT(*) FROM POE_Accounting WHERE ID = {id}"));
+        }
+
+        [Fact]
+        public void J16_UnitsOfMeasure() {
+            Insert("INSERT INTO Tender (Code, Description) VALUES ('CASH', 'Cash')");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boBaseUom bo = br.Activator.CreateBaseUom();
+            Assert.Throws<ValidationException>(() => bo.InitRec(""));
+            Assert.True(bo.InitRec("box"));
+            bo.Current.Name = "Box";
+            Assert.True(bo.Save());
+            int box = bo.Current.ID;
+            Assert.Equal("Box", Value($"SELECT Name FROM POA_UOM WHERE ID = {box} AND Code = 'BOX'"));
+            Assert.True(bo.InitRec("BOX"));
+            Assert.Throws<ValidationException>(() => bo.Save());
+
+            Assert.True(bo.Load(box));
+            bo.Current.ExtCode = "BX";
+            Assert.True(bo.Save());
+            Assert.Equal("BX", Value($"SELECT ExtCode FROM POA_UOM WHERE ID = {box}"));
+
+            // The screen's grid: rows changed and added are saved, rows taken out deleted, in the caller's transaction.
+            Assert.True(bo.LoadData());
+            Assert.Equal("BOX", bo.Current.Code);
+            DataTable grid = bo.dsSelectUOM.Tables[0];
+            grid.Select($"ID = {box}")[0]["Name"] = "Carton";
+            grid.Rows.Add(0, null, "PAL", "", "Pallet", false);
+            using (SqlConnection cn = new SqlConnection(cs)) {
+                cn.Open();
+                SqlTransaction tr = cn.BeginTransaction();
+                Assert.True(bo.SaveData(bo.dsSelectUOM, tr));
+                tr.Commit();
+            }
+            Assert.Equal("Carton", Value($"SELECT Name FROM POA_UOM WHERE ID = {box}"));
+            int pallet = Convert.ToInt32(Value("SELECT ID FROM POA_UOM WHERE Code = 'PAL' AND Name = 'Pallet'"));
+
+            int item = Insert("INSERT INTO Item (ItemLookupCode) VALUES ('U1')");
+            Insert($"INSERT INTO POA_Item (ID, PurchUOMID2) VALUES ({item}, {box})");
+            Assert.Throws<ValidationException>(() => bo.CheckRelation(box));
+            Assert.True(bo.CheckRelation(pallet));
+            DataTable gone = grid.Clone();
+            gone.Rows.Add(pallet, null, "PAL", "", "Pallet", false);
+            using (SqlConnection cn = new SqlConnection(cs)) {
+                cn.Open();
+                SqlTransaction tr = cn.BeginTransaction();
+                Assert.True(bo.DeleteData(gone, tr));
+                tr.Commit();
+            }
+            Assert.Equal(0, Value($"SELECT COUNT(*) FROM POA_UOM WHERE ID = {pallet}"));
+
+            Assert.Equal("Cash", bo.LoadTender().Select("Code = 'CASH'")[0]["Description"]);
         }
 
         /// <summary>Each code is unique in its table, and a row that an order (or a requisition worksheet) uses stays.</summary>

@@ -10,7 +10,7 @@ namespace MELDADEX.POP.BO
     public class boBaseUom : boBase
     {
         /// <summary>
-        /// Filled by callers outside this class; nothing here reads or writes it.
+        /// Every unit, as LoadData read them for the screen's grid (SaveData and DeleteData take its rows back).
         /// </summary>
         public DataSet dsSelectUOM;
         /// <summary>
@@ -121,6 +121,7 @@ namespace MELDADEX.POP.BO
     {
       this.Clear();
       aoBaseUom.LoadData(this);
+      this.Storage.Merge(dsSelectUOM);
       // Loads every unit and makes the last one current. An empty list returns false.
       return (this.SetCurrentRow(this.RecordCount - 1));
     }

@@ -12,7 +12,7 @@ namespace MELDADEX.POP.BO
     public class boGlAccount : boBase
     {
         /// <summary>
-        /// Filled by callers outside this class; nothing here reads or writes it.
+        /// Every account, as LoadData read them for the screen's list.
         /// </summary>
         public DataSet dsSelectGLAcc;
         /// <summary>
@@ -119,6 +119,7 @@ namespace MELDADEX.POP.BO
         {
             this.Clear();
             aoGlAccount.LoadGLAccountData(this);
+            this.Storage.Merge(dsSelectGLAcc);
             return (this.SetCurrentRow(this.RecordCount - 1));
         }
 

@@ -14,7 +14,7 @@ namespace MELDADEX.POP.DB {
 
         public DataSet SelectUOMData(SqlConnection cn) {
             DataSet ds = new DataSet();
-            new SqlDataAdapter(new SqlCommand("SELECT * FROM [POA_UOM] ORDER BY [Code]", cn)).Fill(ds);
+            new SqlDataAdapter(new SqlCommand("SELECT * FROM [POA_UOM] ORDER BY [Code]", cn)).Fill(ds, "UOM");
             return ds;
         }
 
