@@ -746,13 +746,15 @@ namespace MELDADEX.POP.BO
                 item.OrderNumber = OrderNumber;
                 item.Quantity = QuantityOrdered;
                 item.StoreID = StoreId;
-                // The price is rounded to the configured currency digits on the way to the order.
-                // The stored value is not changed.
-                item.Price = (double)System.Math.Round(Price, CurrencyDecimals.CurrencyDigits);
+                // The line's price is its unit cost (the entry's Price is the item's sales price).
+                // It is rounded to the configured currency digits on the way to the order. The
+                // stored value is not changed.
+                item.UnitCost = System.Math.Round(Price, CurrencyDecimals.CurrencyDigits);
                 item.InventoryOfflineIDInternal = InventoryOfflineId;
-                // The quantity to receive comes from QuantityReceived, not QuantityReceivedToDate.
-                // The to-date total feeds RMSEntries instead.
+                // The quantity to receive comes from QuantityReceived. The to-date total becomes
+                // the entry's received quantity, after FillOrder has taken the delta for RMSEntries.
                 item.iQtyToReceive = QuantityReceived;
+                item.QtyReceived = QuantityReceivedToDate;
             }
 
             /// <summary>

@@ -146,19 +146,31 @@ namespace MELDADEX.POP.DB {
         }
 
         public void DeleteOrder(SqlConnection cn, int orderId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("DELETE FROM [POD_Order] WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Deletes the lines of an order and their serials.</summary>
         public void DeleteOrderEntry(SqlConnection cn, int orderId) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand(@"DELETE FROM [POD_OrderSerial] WHERE [EntryID] IN (SELECT [ID] FROM [POD_OrderEntry] WHERE [OrderID] = @ID);
+                DELETE FROM [POD_OrderEntry] WHERE [OrderID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateOrder(SqlConnection cn, int orderId, int status) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_Order] SET [Status] = @Status WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@Status", status);
+            cmd.Parameters.AddWithValue("@ID", orderId);
+            cmd.ExecuteNonQuery();
         }
 
         public void UpdateOrderEntry(SqlConnection cn, int entryId, double qtyReceived) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("UPDATE [POD_OrderEntry] SET [QtyReceived] = @QtyReceived WHERE [ID] = @ID", cn);
+            cmd.Parameters.AddWithValue("@QtyReceived", qtyReceived);
+            cmd.Parameters.AddWithValue("@ID", entryId);
+            cmd.ExecuteNonQuery();
         }
 
         public void SetInvoicedQty(int orderEntryId, double qty, DateTime lastUpdated, SqlTransaction tr) {
@@ -262,7 +274,9 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Highest receipt sequence of an order, or DBNull.</summary>
         public object GetMaxOrderNo(int orderId, SqlConnection cn, SqlTransaction tr = null) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT MAX([OrderNo]) FROM [POD_Receipt] WHERE [OrderID] = @OrderID", cn, tr);
+            cmd.Parameters.AddWithValue("@OrderID", orderId);
+            return cmd.ExecuteScalar();
         }
 
         public void SetReceiptStatus(int id, ReceiptStatus status, SqlTransaction tr) {
@@ -273,12 +287,36 @@ namespace MELDADEX.POP.DB {
             throw new NotImplementedException();
         }
 
+        /// <summary>Inserts a POD_Receipt row from values keyed by parameter name ("@Column"), with its order sequence and number; returns its ID.</summary>
         public int InsertReceipt(SqlConnection cn, Hashtable values, int orderNo, string number) {
-            throw new NotImplementedException();
+            SqlCommand cmd = InsertCommand("POD_Receipt", values, cn);
+            cmd.Parameters.AddWithValue("@OrderNo", orderNo);
+            cmd.Parameters.AddWithValue("@Number", number);
+            cmd.CommandText = string.Format(cmd.CommandText, ", [OrderNo], [Number]", ", @OrderNo, @Number");
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
+        /// <summary>Inserts a POD_ReceiptEntry row of the receipt from an order line's values keyed by parameter name, for the quantity received.</summary>
         public void InsertReceiptEntry(SqlConnection cn, Hashtable values, int receiptId, double quantity) {
-            throw new NotImplementedException();
+            Hashtable entry = (Hashtable)values.Clone();
+            entry["@Quantity"] = quantity;
+            SqlCommand cmd = InsertCommand("POD_ReceiptEntry", entry, cn);
+            cmd.Parameters.AddWithValue("@ReceiptID", receiptId);
+            cmd.CommandText = string.Format(cmd.CommandText, ", [ReceiptID], [ExtendedCost]", ", @ReceiptID, CAST(@Quantity * @UnitCost * (100 - @LineDiscRate) / 100 AS money)");
+            cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>An INSERT of the values' columns; {0} and {1} take further columns and values. Returns the new ID.</summary>
+        private static SqlCommand InsertCommand(string table, Hashtable values, SqlConnection cn) {
+            List<string> names = new List<string>();
+            SqlCommand cmd = new SqlCommand("", cn);
+            foreach (DictionaryEntry value in values) {
+                names.Add(((string)value.Key).TrimStart('@'));
+                cmd.Parameters.AddWithValue((string)value.Key, value.Value);
+            }
+            cmd.CommandText = "INSERT INTO [" + table + "] ([" + string.Join("], [", names) + "]{0}) VALUES (@" + string.Join(", @", names) +
+                "{1}); SELECT CAST(SCOPE_IDENTITY() AS int)";
+            return cmd;
         }
 
         /// <summary>False when the row changed since it was read (timestamp).</summary>
