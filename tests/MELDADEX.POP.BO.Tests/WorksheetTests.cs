@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.POP.DB;
 using MELDADEX.RMSPOP.Common;
 using MELDADEX.RMSPOP.DB;
@@ -56,6 +57,35 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(3, ws.Suppliers.Count);
             Assert.Throws<ValidationException>(() => ws.AddSupplier(w1));
             Assert.False(ws.AddSupplier(plain + 100));
+        }
+
+        [Fact]
+        public void J38_SupplierWorksheetApply() {
+            int w1 = Supplier("WKC1", 0, 50), w2 = Supplier("WKC2", 0, 80), w3 = Supplier("WKC3", 0, 20);
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boSupplierWksh ws = br.Activator.CreateSupplierWksh();
+            var query = new rrFilterQuery { Where = "[Code] LIKE 'WKC%'" };
+            var job = br.JobMngt.CreateSupplierWksh(ws);
+            job.Run(new bohSupplierBatch(boSupplierWkshTask.MinAmount, query) { MinOrderValue = 75 });
+
+            // The form edits one row and drops another before applying.
+            Assert.True(ws.Suppliers.Load(w2));
+            ws.Suppliers.Current.MinOrderValueNew = 80;   // back to its own value: unchanged
+            Assert.True(ws.Suppliers.Load(w3));
+            Assert.True(ws.Suppliers.Delete());
+            boSupplierWksh copy = br.Activator.CreateSupplierWksh();
+            job.CopyTo(copy);
+            Assert.Equal(2, copy.Suppliers.Count);
+
+            Assert.Equal(1, job.Run());
+            Assert.Equal(0, ws.Suppliers.Count);
+            Assert.Equal(75m, SqlServerFixture.Exec(cs, $"SELECT MinOrderValue FROM POA_Supplier WHERE ID = {w1}"));
+            Assert.Equal(80m, SqlServerFixture.Exec(cs, $"SELECT MinOrderValue FROM POA_Supplier WHERE ID = {w2}"));
+            Assert.Equal(20m, SqlServerFixture.Exec(cs, $"SELECT MinOrderValue FROM POA_Supplier WHERE ID = {w3}"));
+
+            job.Run(new bohSupplierBatch(boSupplierWkshTask.Inactive, query) { Inactive = true });
+            Assert.Equal(3, job.Run());
+            Assert.Equal(true, SqlServerFixture.Exec(cs, $"SELECT Inactive FROM POA_Supplier WHERE ID = {w3}"));
         }
 
         /// <summary>Units EA and BOX; an item bought by the box of 6 (item cost 2.00) from its primary supplier.</summary>
@@ -169,6 +199,58 @@ namespace MELDADEX.POP.BO.Tests {
             ws.Init(new bohReqBatch(DateTime.Today));
             Assert.Equal(0, ws.AddItem(Need(blocked, "RSB", 6), false));
             Assert.NotEqual(0, ws.AddItem(Need(blocked, "RSB", 6), true));
+        }
+
+        [Fact]
+        public void RequisitionJoinsOpenOrders() {
+            int box = Uoms();
+            int sup = Supplier("RO1", 0, 250);
+            int a = Item("ROA", sup, box, 0), b = Item("ROB", sup, box, 0);
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({a}, {sup}, 1.5)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({b}, {sup}, 1.5)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Init(PurchaseOrderType.Normal, false, true));
+            order.Current.SetSupplierCode("RO1");
+            Assert.True(order.Save());
+
+            // The driver's open-order cache: the order, and its line of 2 boxes of item A at 8.00.
+            var open = new DataSet();
+            DataTable orders = open.Tables.Add();
+            foreach (var c in new[] { "ID", "SupplierID", "LocationType", "AllocationID" }) orders.Columns.Add(c, typeof(int));
+            orders.Columns.Add("Number", typeof(string));
+            orders.Columns.Add("RequiredDate", typeof(DateTime));
+            orders.Rows.Add(order.Current.ID, sup, 0, 0, order.Current.Number, DateTime.Today);
+            DataTable lines = open.Tables.Add();
+            foreach (var c in new[] { "ItemID", "SupplierID", "LocationType", "AllocationID", "CurrencyID", "UOMID", "ItemTaxID", "ReferenceID", "ReferenceEntryID" })
+                lines.Columns.Add(c, typeof(int));
+            foreach (var c in new[] { "ExchangeRate", "QtyPerUOM", "LineDiscRate", "Quantity" }) lines.Columns.Add(c, typeof(double));
+            lines.Columns.Add("UnitCost", typeof(decimal));
+            foreach (var c in new[] { "OrderDate", "RequiredDate" }) lines.Columns.Add(c, typeof(DateTime));
+            foreach (var c in new[] { "Description", "OrderNumber", "ReferenceNumber" }) lines.Columns.Add(c, typeof(string));
+            lines.Rows.Add(a, sup, 0, 0, 0, box, 0, order.Current.ID, 77, 1, 6, 0, 2, 8m, DateTime.Today, DateTime.Today, "Item ROA", "R-OLD", order.Current.Number);
+
+            boReqWksh ws = br.Activator.CreateReqWksh();
+            ws.Init(new bohReqBatch(DateTime.Today) { IncludeOpenOrders = true });
+            ws.OpenOrders = open;
+            br.OpenConnection();
+            // 4 more of A: with the 12 already ordered 16, rounded up to 3 boxes, of which 1 is added to the line.
+            DataRow ea = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(a, "ROA", 4), false));
+            Assert.Equal((int)ReqWkshActionType.Add, ea["ActType"]);
+            Assert.Equal(77, ea["ReferenceEntryID"]);
+            Assert.Equal(1d, ea["Quantity"]);
+            Assert.Equal(9m, ea["UnitCost"]);
+            // B has no open line: a new line added to the open order.
+            DataRow eb = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(b, "ROB", 6), false));
+            Assert.Equal((int)ReqWkshActionType.Modify, eb["ActType"]);
+            Assert.Equal(order.Current.ID, eb["ReferenceID"]);
+
+            Assert.Equal(1, ws.Headers.Count);
+            DataRow header = ws.Storage.Tables["ReqHeader"].Rows[0];
+            Assert.Equal(order.Current.Number, header["ReferenceNumber"]);
+            Assert.Equal(250m, header["SupplierMinAmt"]);
+            Assert.Equal(order.Current.TotalAmtTax, header["OrderAmount"]);
+            Assert.Equal(18m, header["TotalAmount"]);
         }
     }
 }
