@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using MELDADEX.APP.Core.Shared.Contracts;
 using Xunit;
 
@@ -21,41 +20,74 @@ namespace MELDADEX.POP.BO.Tests {
             return SqlServerFixture.Exec(cs, sql);
         }
 
-        /// <summary>An RMS purchase order of two lines (10 hammers at 4.50, 4 received; 20 nails at 0.10); its ID.</summary>
-        private int RmsOrder(string number, int supplierId) {
+        private int Supplier() {
+            object id = Scalar("SELECT ID FROM Supplier WHERE Code = 'ACME'");
+            return id != null ? Convert.ToInt32(id) : Insert("INSERT INTO Supplier (Code, SupplierName) VALUES ('ACME', 'Acme Ltd')");
+        }
+
+        /// <summary>An RMS purchase order (made in RMS) of hammers at 4.50 and nails at 0.10, with what RMS has received of each; its ID.</summary>
+        private int RmsOrder(string number, int poType, double hammersReceived, double nailsReceived) {
             int hammer = Insert($"INSERT INTO Item (ItemLookupCode, Description, Cost, Price) VALUES ('H-{number}', 'Hammer', 4.5, 9.99)");
             int nail = Insert($"INSERT INTO Item (ItemLookupCode, Description, Cost, Price) VALUES ('N-{number}', 'Nail', 0.1, 0.25)");
-            int po = Insert($"INSERT INTO PurchaseOrder (StoreID, PONumber, POTitle, Status, SupplierID, DateCreated, RequiredDate, [To], Remarks) " +
-                $"VALUES (1, '{number}', 'From RMS', 4, {supplierId}, '2026-11-02', '2026-11-20', 'Acme Ltd, Leeds', 'Call first')");
-            Insert($"INSERT INTO PurchaseOrderEntry (PurchaseOrderID, StoreID, ItemID, ItemDescription, QuantityOrdered, QuantityReceivedToDate, Price) VALUES ({po}, 1, {hammer}, 'Hammer', 10, 4, 4.5)");
-            Insert($"INSERT INTO PurchaseOrderEntry (PurchaseOrderID, StoreID, ItemID, ItemDescription, QuantityOrdered, Price) VALUES ({po}, 1, {nail}, 'Nail', 20, 0.1)");
+            int po = Insert($"INSERT INTO PurchaseOrder (StoreID, POType, PONumber, POTitle, Status, SupplierID, DateCreated, RequiredDate, [To], Remarks) " +
+                $"VALUES (1, {poType}, '{number}', 'From RMS', 4, {Supplier()}, '2026-11-02', '2026-11-20', 'Acme Ltd, Leeds', 'Call first')");
+            Insert($"INSERT INTO PurchaseOrderEntry (PurchaseOrderID, StoreID, ItemID, ItemDescription, QuantityOrdered, QuantityReceivedToDate, Price) VALUES ({po}, 1, {hammer}, 'Hammer', 10, {hammersReceived}, 4.5)");
+            Insert($"INSERT INTO PurchaseOrderEntry (PurchaseOrderID, StoreID, ItemID, ItemDescription, QuantityOrdered, QuantityReceivedToDate, Price) VALUES ({po}, 1, {nail}, 'Nail', 20, {nailsReceived}, 0.1)");
             return po;
         }
 
+        private joRmsOrder Job(BusinessRule br, List<Exception> errors) {
+            joRmsOrder job = br.JobMngt.CreateRmsOrder();
+            job.Error += (s, e) => errors.Add(e.Error);
+            return job;
+        }
+
         [Fact]
-        public void J27_ImportRmsOrders() {
-            int supplierId = Insert("INSERT INTO Supplier (Code, SupplierName) VALUES ('ACME', 'Acme Ltd')");
-            int po = RmsOrder("R-100", supplierId);
+        public void J27_RmsOrderSync() {
+            int po = RmsOrder("R-100", 0, 4, 0);
+            RmsOrder("R-101", 0, 0, 0);
             BusinessRule br = SqlServerFixture.LogOn(cs);
             br.OpenConnection();
-
-            joRmsOrder job = br.JobMngt.CreateRmsOrder();
             var errors = new List<Exception>();
-            job.Error += (s, e) => errors.Add(e.Error);
-            int imported = job.Import(false);
-            Assert.Empty(errors);
-            Assert.Equal(1, imported);
 
+            // Import: the open RMS orders become module orders, with a receipt for what RMS has received.
+            Assert.True(Job(br, errors).Import(false) >= 2);
+            Assert.Empty(errors);
             int orderId = Convert.ToInt32(Scalar($"SELECT ID FROM POD_Order WHERE RmsID = {po}"));
             Assert.Equal("R-100", Scalar($"SELECT Number FROM POD_Order WHERE ID = {orderId}"));
-            foreach (string q in new[] { $"SELECT * FROM POD_Order WHERE ID = {orderId}", $"SELECT * FROM POD_OrderEntry WHERE OrderID = {orderId}", "SELECT * FROM POD_Receipt", "SELECT * FROM POD_ReceiptEntry", "SELECT * FROM PurchaseOrder", "SELECT * FROM PurchaseOrderEntry", "SELECT * FROM POD_OrderUpdateHistory" }) {
-                var ds = MELDADEX.RMSPOP.DB.SqlHelper.ExecuteDataset(cs, CommandType.Text, q);
-                foreach (DataRow r in ds.Tables[0].Rows) {
-                    var sb = new System.Text.StringBuilder(q + ": ");
-                    foreach (DataColumn c in ds.Tables[0].Columns) sb.Append(c.ColumnName + "=" + r[c] + "; ");
-                    Console.WriteLine(sb);
-                }
-            }
+            Assert.Equal("From RMS", Scalar($"SELECT Reference FROM POD_Order WHERE ID = {orderId}"));
+            Assert.Equal("Acme Ltd, Leeds", Scalar($"SELECT AddrTo FROM POD_Order WHERE ID = {orderId}"));
+            Assert.Equal((int)POAndTransferOrderStatus.PartiallyReceived, Scalar($"SELECT Status FROM POD_Order WHERE ID = {orderId}"));
+            Assert.Equal(4.5m, Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Hammer'"));
+            Assert.Equal(4d, Scalar($"SELECT QtyReceived FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Hammer'"));
+            Assert.Equal("R-100", Scalar($"SELECT Number FROM POD_Receipt WHERE OrderID = {orderId}"));
+            Assert.Equal(18m, Scalar($"SELECT E.ExtendedCost FROM POD_ReceiptEntry E JOIN POD_Receipt R ON R.ID = E.ReceiptID WHERE R.OrderID = {orderId}"));
+            // The RMS order keeps its costs and received quantities.
+            Assert.Equal(4d, Scalar($"SELECT QuantityReceivedToDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {po} AND ItemDescription = 'Hammer'"));
+            Assert.Equal(0, Job(br, errors).Import(false));
+
+            // Update: RMS receives 3 more hammers; the module books them on a second receipt.
+            SqlServerFixture.Exec(cs, $"UPDATE PurchaseOrderEntry SET QuantityReceivedToDate = 7 WHERE PurchaseOrderID = {po} AND ItemDescription = 'Hammer'");
+            Assert.Equal(1, Job(br, errors).UpdateOrder(false));
+            Assert.Equal(7d, Scalar($"SELECT QtyReceived FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Hammer'"));
+            Assert.Equal(3d, Scalar($"SELECT E.Quantity FROM POD_ReceiptEntry E JOIN POD_Receipt R ON R.ID = E.ReceiptID WHERE R.Number = 'R-100-1'"));
+            Assert.Equal((int)POAndTransferOrderStatus.RmsExported, Scalar($"SELECT Status FROM POD_Order WHERE ID = {orderId}"));
+
+            // Update history: RMS changes the order's title; the module order follows.
+            br.OpenConnection();
+            SqlServerFixture.Exec(cs, $"UPDATE PurchaseOrder SET POTitle = 'Changed in RMS', LastUpdated = '2030-01-01' WHERE ID = {po}");
+            Job(br, errors).UpdateOrders();
+            Assert.Empty(errors);
+            Assert.Equal("Changed in RMS", Scalar($"SELECT Reference FROM POD_Order WHERE ID = {orderId}"));
+            Assert.Equal(new DateTime(2030, 1, 1), Scalar($"SELECT LastUpdated FROM POD_OrderUpdateHistory WHERE RmsID = {po}"));
+
+            // Delete: the RMS order is gone; so is the module order.
+            SqlServerFixture.Exec(cs, $"DELETE FROM PurchaseOrderEntry WHERE PurchaseOrderID = {po}; DELETE FROM PurchaseOrder WHERE ID = {po}");
+            joRmsOrder job = Job(br, errors);
+            Assert.Equal(1, job.GetTotalRecordCount(3, br.CN));
+            job.DeleteOrder();
+            Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM POD_Order WHERE ID = {orderId}")));
+            Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM POD_OrderEntry WHERE OrderID = {orderId}")));
         }
     }
 }
