@@ -1,8 +1,10 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
+using MELDADEX.RMSPOP.DB;
 using Xunit;
 
 namespace MELDADEX.POP.BO.Tests {
@@ -126,6 +128,180 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(invoice.Save());
             Assert.StartsWith("CI", invoice.Current.Number);
             br.CloseConnection();
+        }
+
+        [Fact]
+        public void J34_PostInvoiceCostsAndGlLines() {
+            SetupMasters("34");
+            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (InvoiceCheckTotal, FinanceExport) VALUES (1, 1)");
+            for (int type = 0; type <= 6; type++)
+                Insert($"INSERT INTO POE_Accounting (AccountType, AccountNo, Description) VALUES ({type}, '40{type}0', 'GL {type}')");
+            int supplierId = Convert.ToInt32(Scalar("SELECT ID FROM Supplier WHERE Code = 'SUP34'"));
+            int itemTaxId = Convert.ToInt32(Scalar("SELECT ID FROM ItemTax WHERE Code = 'S34'"));
+            int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, TaxID, Cost, Quantity) VALUES ('A34', 'Hammer', {itemTaxId}, 5, 10)");
+            Insert($"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({itemId}, {supplierId}, 4)");
+            int receiptId = Insert($"INSERT INTO POD_Receipt (Number, Status, SupplierID) VALUES ('RC34', 1, {supplierId})");
+            int receiptEntryId = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCost, UnitCostRMS, UnitCostInv) " +
+                $"VALUES ({receiptId}, 1, {itemId}, 10, 5, 5, 5)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            ((SessionRMS)br.Session).Store.PurchaseOrder_UpdateSupplierCostAndTaxRateFromPurchaseOrder = true;
+            br.OpenConnection();
+            boInvoice invoice = br.Activator.CreateInvoice();
+            invoice.Init(InvoiceType.Invoice);
+            invoice.Current.SetSupplierCode("SUP34");
+            invoice.Current.SupplierInvAmt = 80m;
+            Assert.True(invoice.Save());
+            int id = invoice.Current.ID;
+            // The line a receipt import leaves on the invoice: 10 received at 5.00.
+            int lineId = Insert("INSERT INTO POD_InvoiceEntry (InvoiceID, LineType, LineNumber, EntryType, EntryID, Description, Quantity, UnitCost, " +
+                $"ItemTaxID, ReceiptID, ReceiptEntryID) VALUES ({id}, 0, 1, 1, {itemId}, 'Hammer', 10, 5, {itemTaxId}, {receiptId}, {receiptEntryId})");
+
+            Assert.True(invoice.Load(id));
+            Assert.True(invoice.Current.Items.Load(lineId));
+            invoice.Current.Items.Current.SetUnitCost(6m);
+            invoice.Current.Charges.Init(1);
+            invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
+            invoice.Current.Charges.Current.SetEntryCode("F34");
+            invoice.Current.Charges.Current.SetUnitCost(10m);
+            invoice.Current.Charges.Save();
+            Assert.Equal(84m, invoice.Current.TotalAmtTax);
+            string asked = string.Empty;
+            DialogResult answer = DialogResult.Cancel;
+            invoice.ConfirmAction += (s, e) => { asked += e.Number; e.Result = answer; };
+            Assert.Throws<CancellException>(() => invoice.Post(true));
+            Assert.Equal("IH-SA", asked);
+            Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
+
+            answer = DialogResult.OK;
+            Assert.True(invoice.Load(id));
+            Assert.True(invoice.Post(false));
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(70m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT TaxAmount FROM POD_InvoiceTax WHERE InvoiceID = {id}")));
+            Assert.Equal(10d, Convert.ToDouble(Scalar($"SELECT QtyInvoiced FROM POD_ReceiptEntry WHERE ID = {receiptEntryId}")));
+            Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Receipt WHERE ID = {receiptId}")));
+            // The line costs 6.00 plus 1.00 of freight a unit: 2.00 over the receipt, spread over the 10 on hand.
+            Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT UnitCostRMS FROM POD_InvoiceEntry WHERE ID = {lineId}")));
+            Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT Cost FROM Item WHERE ID = {itemId}")));
+            Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT LastCost FROM Item WHERE ID = {itemId}")));
+            Assert.Equal(6m, Convert.ToDecimal(Scalar($"SELECT Cost FROM SupplierList WHERE ItemID = {itemId}")));
+            Assert.Equal(84m, Convert.ToDecimal(Scalar($"SELECT SupplierAmount FROM POE_Invoice WHERE ID = {id}")));
+            Assert.Equal(84m, Convert.ToDecimal(Scalar($"SELECT CreditAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 0")));
+            Assert.Equal(60m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 2")));
+            Assert.Equal(10m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 4")));
+            Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 6")));
+            Assert.Equal(4L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POE_InvoiceDetail WHERE ID = {id}")));
+            Assert.Throws<ValidationException>(() => invoice.Post(false));
+            br.CloseConnection();
+        }
+
+        [Fact]
+        public void J35_PrintInvoice() {
+            SetupMasters("35");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            br.OpenConnection();
+            boInvoice invoice = br.Activator.CreateInvoice();
+            invoice.Init(InvoiceType.Invoice);
+            invoice.Current.SetSupplierCode("SUP35");
+            invoice.Current.Items.Init(1);
+            invoice.Current.Items.Current.Description = "Delivery note 77";
+            invoice.Current.Items.Save();
+            invoice.Current.Charges.Init(1);
+            invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
+            invoice.Current.Charges.Current.SetEntryCode("F35");
+            invoice.Current.Charges.Current.SetUnitCost(25m);
+            invoice.Current.Charges.Save();
+            invoice.Save();
+            Assert.True(invoice.Load(invoice.Current.ID));
+
+            soInvoice print = br.DocMngt.CreateInvoice(InvoiceType.Invoice);
+            print.Copy(invoice);
+            Assert.Equal("PurchaseInvoice", print.TemplateName);
+            Assert.Equal("PurchaseCrNote", br.DocMngt.CreateInvoice(InvoiceType.Credit).TemplateName);
+            DataRow header = print.Storage.Tables["Invoice"].Rows[0];
+            Assert.Equal(invoice.Current.Number, header["Number"]);
+            Assert.Equal("Open", header["StatusText"]);
+            Assert.Equal("Supplies Ltd", header["SupplierName"]);
+            Assert.Equal(25m, header["SubTotal"]);
+            Assert.Equal(5m, header["TaxAmount"]);
+            Assert.Equal(30m, header["TotalAmount"]);
+            DataRow[] lines = print.Storage.Tables["InvoiceEntry"].Select(null, "LineType");
+            Assert.Equal(2, lines.Length);
+            Assert.Equal("T", lines[0]["EntryTypeText"]);
+            Assert.Equal("F35", lines[1]["EntryCode"]);
+            Assert.Equal("C", lines[1]["EntryTypeText"]);
+            DataRow tax = print.Storage.Tables["InvoiceTax"].Rows[0];
+            Assert.Equal("V35", tax["TaxCode"]);
+            Assert.Equal(5m, tax["TaxAmount"]);
+            br.CloseConnection();
+        }
+
+        [Fact]
+        public void J36_InvoiceCostWorksheetItemCost() {
+            int supplierId = SetupMasters("36");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, Price, Quantity) VALUES ('B36', 'Saw', 10, 19, 20)");
+            int receiptId = Insert($"INSERT INTO POD_Receipt (Number, Status, SupplierID) VALUES ('RC36', 1, {supplierId})");
+            int cheap = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 5, 10, 9)");
+            int dear = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 5, 12, 12)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boInvoiceWksh worksheet = br.Activator.CreateInvoiceWksh();
+            joInvWksh job = br.JobMngt.CreateInvWksh(worksheet);
+            var query = new rrFilterQuery { Where = "[SupplierCode] = @Supplier" };
+            query.Parameters.Add("@Supplier", "SUP36");
+            job.Calulate(new bohInvWkshBatch(boInvoiceWkshTask.ItemCost, query, new rrFilterQuery()));
+
+            Assert.Equal("Task: Item Cost", worksheet.Caption);
+            Assert.Equal(1, worksheet.Items.Count);
+            boInvoiceWksh.borInvWkshItem item = worksheet.Items.Cast<boInvoiceWksh.borInvWkshItem>().Single();
+            Assert.Equal(11m, item.AvgCost);
+            Assert.Equal(10d, item.Quantity);
+            Assert.True(worksheet.Items.Load(item.ID));
+            boInvoiceWksh.borInvWkshItem current = worksheet.Items.Current;
+            Assert.Equal(2, current.Entries.Count);
+            Assert.True(current.Accepted);
+            Assert.True(current.Entries.Load(cheap));
+            current.Entries.Current.ToggleAccepted();
+            Assert.True(current.Accepted);
+
+            Assert.Equal(1, job.Run());
+            Assert.Equal(0, worksheet.Items.Count);
+            // The accepted line (12.00) takes the item's cost, 10.00: 2.00 less on 5 of the 20 on hand.
+            Assert.Equal(9.5m, Convert.ToDecimal(Scalar($"SELECT Cost FROM Item WHERE ID = {itemId}")));
+            Assert.Equal(10m, Convert.ToDecimal(Scalar($"SELECT UnitCostInv FROM POD_ReceiptEntry WHERE ID = {dear}")));
+            Assert.Equal(9m, Convert.ToDecimal(Scalar($"SELECT UnitCostInv FROM POD_ReceiptEntry WHERE ID = {cheap}")));
+        }
+
+        [Fact]
+        public void InvoiceWorksheet_OrderCostTakesSupplierCost() {
+            int supplierId = SetupMasters("OC");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, Price) VALUES ('C36', 'Drill', 5, 9)");
+            Insert($"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({itemId}, {supplierId}, 4)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = br.Activator.CreateOrder();
+            order.Init(PurchaseOrderType.Normal, false, true);
+            order.Current.SetSupplierCode("SUPOC");
+            order.Current.Items.Init(1);
+            order.Current.Items.Current.SetEntryType(OrderEntryType.Item);
+            order.Current.Items.Current.SetEntryCode("C36", false);
+            order.Current.Items.Current.SetQuantity(3);
+            order.Current.Items.Current.SetUnitCost(4.5m);
+            Assert.True(order.Current.Items.Save(true));
+            Assert.True(order.Save());
+            int entryId = Convert.ToInt32(Scalar($"SELECT ID FROM POD_OrderEntry WHERE OrderID = {order.Current.ID}"));
+
+            boInvoiceWksh worksheet = br.Activator.CreateInvoiceWksh();
+            joInvWksh job = br.JobMngt.CreateInvWksh(worksheet);
+            var query = new rrFilterQuery { Where = "[ItemLookupCode] = 'C36'" };
+            job.Calulate(new bohInvWkshBatch(boInvoiceWkshTask.OrderCost, query, new rrFilterQuery()));
+            boInvoiceWksh.borInvWkshItem item = worksheet.Items.Cast<boInvoiceWksh.borInvWkshItem>().Single();
+            boInvoiceWksh.borInvWkshEntry entry = item.Entries.Cast<boInvoiceWksh.borInvWkshEntry>().Single();
+            Assert.Equal(entryId, entry.ID);
+            Assert.Equal(4.5m, entry.UnitCost);
+            Assert.Equal(4m, entry.AdjCost);
+            Assert.True(entry.Accepted);
+
+            Assert.Equal(1, job.Run());
+            Assert.Equal(4m, Convert.ToDecimal(Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE ID = {entryId}")));
         }
     }
 }
