@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
@@ -300,6 +301,101 @@ namespace MELDADEX.POP.BO.Tests {
 
             Assert.True(target.Release(true));
             Assert.Throws<ValidationException>(() => target.Copy(source, false, false));
+        }
+
+        [Fact]
+        public void J23_SerialNumbersOfAnOrderLine() {
+            int supplierId = Supplier("ACME");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, ItemType, SerialNumberCount) VALUES ('S200', 'Scanner', 80, 5, 1)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder) VALUES ({itemId}, {supplierId}, 75, 1)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br);
+            var line = AddItem(order, "S200", 3);
+
+            // The serial number screen: three numbers from SN-1, saved into the line.
+            boSerialNumber serials = br.Activator.CreateSerialNumber();
+            Assert.True(serials.Load(line.Serials, 0));
+            serials.Add("SN-", "", "", 1, 0, 0, 3);
+            Assert.True(serials.Save());
+            Assert.Equal(3, line.Serials.Count);
+            Assert.Equal(3d, line.QtyToReceive);
+            Assert.True(order.Save());
+            int entryId = line.ID;
+            Assert.Equal("SN-1,SN-2,SN-3", Scalar($"SELECT group_concat(SerialNumber1) FROM POD_OrderSerial WHERE EntryID = {entryId}"));
+
+            // Reopened: the serials come back with the line; one is taken away.
+            order = Open(br, order.Current.ID);
+            Assert.True(order.Current.Items.Load(entryId));
+            line = order.Current.Items.Current;
+            Assert.Equal(3, line.Serials.Count);
+            serials = br.Activator.CreateSerialNumber();
+            Assert.True(serials.Load(line.Serials, 0));
+            serials.Delete(Convert.ToInt32(Scalar($"SELECT ID FROM POD_OrderSerial WHERE SerialNumber1 = 'SN-2'")));
+            Assert.True(serials.Save());
+            Assert.Equal(2d, line.QtyToReceive);
+            Assert.True(order.Save());
+            Assert.Equal("SN-1,SN-3", Scalar($"SELECT group_concat(SerialNumber1) FROM POD_OrderSerial WHERE EntryID = {entryId}"));
+            Assert.Equal(2, br.DbApp.DO.Order.LoadSerialByID(cs, entryId).Count());
+            soOrder print = br.DocMngt.CreateOrder(PurchaseOrderType.Normal);
+            print.Copy(order);
+            Assert.Equal("SN-1\nSN-3", print.Storage.Tables["OrderEntry"].Rows[0]["SerialNumber1"]);
+        }
+
+        [Fact]
+        public void J26_PrintAnOrder() {
+            Item("A100");
+            SqlServerFixture.Exec(cs, "UPDATE Item SET BinLocation = 'B-12' WHERE ItemLookupCode = 'A100'");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br);
+            AddItem(order, "A100", 10);
+            order.Current.Comment = "Deliver by noon";
+            Assert.True(order.Save());
+            order = Open(br, order.Current.ID);
+
+            soOrder print = br.DocMngt.CreateOrder(PurchaseOrderType.Normal);
+            Assert.Equal("PurchaseOrder", print.TemplateName);
+            print.Copy(order);
+            DataRow head = print.Storage.Tables["Order"].Rows[0];
+            Assert.Equal(order.Current.Number, head["Number"]);
+            Assert.Equal("ACME Ltd", head["SupplierName"]);
+            Assert.Equal("Deliver by noon", head["Comment"]);
+            Assert.Equal(38m, head["SubTotal"]);
+            Assert.Equal(3.8m, head["TaxAmount"]);
+            Assert.Equal(41.8m, head["TotalAmount"]);
+            Assert.Equal(1, print.Storage.Tables["OrderEntry"].Rows.Count);
+            DataRow entry = print.Storage.Tables["OrderEntry"].Rows[0];
+            Assert.Equal("A100", entry["EntryCode"]);
+            Assert.Equal(10d, entry["Quantity"]);
+            Assert.Equal(4m, entry["UnitCost"]);
+            Assert.Equal(38m, entry["ExtendedCost"]);
+            Assert.Equal("VAT", entry["ItemTaxCode"]);
+            Assert.Equal("B-12", entry["BinLocation"]);
+
+            Assert.Equal(0.1f, entry["TaxRate"]);
+
+            // An order in a foreign currency prints its currency.
+            int euro = Insert("INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 2)");
+            boSupplier sup = br.Activator.CreateSupplier();
+            Assert.True(sup.InitRec("EUROS", boSupplierEditMode.Supplier));
+            sup.Current.SupplierName = "Euro Supplies";
+            sup.Current.CurrencyID = euro;
+            Assert.True(sup.Save());
+            boOrder foreign = br.Activator.CreateOrder();
+            Assert.True(foreign.Init(PurchaseOrderType.Normal, false, true));
+            foreign.Current.SetSupplierCode("EUROS");
+            AddItem(foreign, "A100", 1);
+            print = br.DocMngt.CreateOrder(PurchaseOrderType.Normal);
+            print.Copy(foreign);
+            head = print.Storage.Tables["Order"].Rows[0];
+            Assert.Equal("EUR", head["CurrencyCode"]);
+            Assert.Equal(euro, head["CurrencyID"]);
+            Assert.Equal(2d, head["ExchangeRate"]);
+
+            // A return print source takes no purchase order.
+            soOrder returns = br.DocMngt.CreateOrder(PurchaseOrderType.PurchaseReturn);
+            Assert.Equal("ReturnOrder", returns.TemplateName);
+            returns.Copy(order);
+            Assert.True(returns.IsEmpty);
         }
 
         [Fact]

@@ -90,7 +90,7 @@ namespace MELDADEX.POP.BO
             row["PayTermID"] = borOrder.PayTermID;
             row["PayTermCode"] = borOrder.PayTermCode;
             row["PayTermName"] = borOrder.PayTermName;
-            row["CurrencyID"] = 0;
+            row["CurrencyID"] = borOrder.CurrencyID;
             row["CurrencyCode"] = borOrder.CurrencyCode;
             row["ExchangeRate"] = borOrder.ExchangeRate;
             row["Comment"] = borOrder.Comment;

@@ -154,12 +154,22 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Serials of an order: SerialNumber1..3, serial ID, order entry ID.</summary>
         public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByOrderID(string connectionString, int orderId) {
-            throw new NotImplementedException();
+            return ReadSerials(connectionString, "E.[OrderID] = @ID", orderId);
         }
 
         /// <summary>Serials of an order entry: SerialNumber1..3, serial ID, order entry ID.</summary>
         public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByID(string connectionString, int orderEntryId) {
-            throw new NotImplementedException();
+            return ReadSerials(connectionString, "S.[EntryID] = @ID", orderEntryId);
+        }
+
+        private static List<Tuple<string, string, string, int, int>> ReadSerials(string connectionString, string condition, int id) {
+            DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "SELECT S.[SerialNumber1], S.[SerialNumber2], " +
+                "S.[SerialNumber3], S.[SerialID], S.[EntryID] FROM [POD_OrderSerial] S INNER JOIN [POD_OrderEntry] E ON E.[ID] = S.[EntryID] " +
+                "WHERE " + condition + " ORDER BY S.[ID]", new SqlParameter("@ID", id));
+            List<Tuple<string, string, string, int, int>> list = new List<Tuple<string, string, string, int, int>>();
+            foreach (DataRow row in ds.Tables[0].Rows)
+                list.Add(Tuple.Create((string)row[0], (string)row[1], (string)row[2], (int)row[3], (int)row[4]));
+            return list;
         }
 
         public void DeleteOrder(SqlConnection cn, int orderId) {
