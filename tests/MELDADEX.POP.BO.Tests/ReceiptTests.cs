@@ -95,6 +95,94 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
+        public void J25_PostOrderToRms() {
+            int supplierId = Supplier("PR");
+            int itemId = ItemRow("PR1", 0, 4m);
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br, supplierId, "PR1", 10, 4m);
+            Assert.True(order.Save());
+            Assert.True(order.Release(true));
+
+            // A part now: 4 of 10.
+            order.Current.Items.Current.SetQtyToReceive(4);
+            Assert.True(order.Post(boOrderPostMode.Delivery));
+            int rmsId = order.Current.RmsID;
+            int first = order.ReceiptId;
+            Assert.Equal(4d, Value($"SELECT QuantityReceivedToDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
+            Assert.Equal(10d, Value($"SELECT QuantityOrdered FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
+            Assert.Equal(4d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
+            Assert.Equal((int)POAndTransferOrderDeliveryStatus.Received, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));
+            Assert.Equal(0, Value($"SELECT OrderNo FROM POD_Receipt WHERE ID = {first}"));
+
+            // The rest, the delivery completed: the order closes and the receipt takes the next number.
+            order.ConfirmAction += (sender, e) => { if (e.Number == "OP-DC") e.Result = DialogResult.Yes; };
+            order.Current.UpdateQtyToPost(boOrderPostMode.Delivery);
+            Assert.True(order.Post(boOrderPostMode.Delivery));
+            int second = order.ReceiptId;
+            Assert.NotEqual(first, second);
+            Assert.Equal(order.Current.Number + "-1", Value($"SELECT Number FROM POD_Receipt WHERE ID = {second}"));
+            Assert.Equal(6d, Value($"SELECT Quantity FROM POD_ReceiptEntry WHERE ReceiptID = {second}"));
+            Assert.Equal(10d, Value($"SELECT QuantityReceivedToDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
+            Assert.Equal(10d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
+            Assert.Equal(10d, Value($"SELECT SUM(Quantity) FROM InventoryTransferLog WHERE ReferenceID = {rmsId} AND Type = 1"));
+            Assert.Equal((int)POAndTransferOrderDeliveryStatus.Closed, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));
+            Assert.Equal((int)POAndTransferOrderStatus.Closed, Value($"SELECT Status FROM POD_Order WHERE ID = {order.Current.ID}"));
+            Assert.Equal((int)POAndTransferOrderStatus.Closed, Value($"SELECT Status FROM PurchaseOrder WHERE ID = {rmsId}"));
+
+            // A closed order takes no more deliveries.
+            Assert.Throws<ValidationException>(() => order.Post(boOrderPostMode.Delivery));
+        }
+
+        [Fact]
+        public void J29_LoadBrowsePrintReceipt() {
+            int supplierId = Supplier("LP");
+            int deptId = Insert("INSERT INTO Department (Code, Name) VALUES ('NET', 'Networking')");
+            int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, ItemType, SerialNumberCount, DepartmentID, BinLocation, Cost) " +
+                $"VALUES ('LP1', 'Switch', 5, 1, {deptId}, 'B-12', 10)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br, supplierId, "LP1", 2, 12.5m);
+            order.Current.Items.Current.SetLineDiscRate(10);
+            boSerialNumber serials = br.Activator.CreateSerialNumber();
+            serials.Load(order.Current.Items.Current.Serials, 0);
+            serials.Add("S-", "", "", 1, 0, 0, 2);
+            serials.Save();
+            Assert.True(order.Save());
+            Assert.True(order.Release(true));
+            Assert.True(order.Post(boOrderPostMode.Delivery));
+
+            boReceipt receipt = br.Activator.CreateReceipt();
+            Assert.True(receipt.Load(order.ReceiptId));
+            Assert.Equal(0, receipt.CurrentIndex);
+            Assert.Equal("LP", receipt.Current.SupplierCode);
+            Assert.Equal(ReceiptType.PurchaseOrder, receipt.Current.DocType);
+            boReceipt.borReceiptItemEntry line = null;
+            foreach (boReceipt.borReceiptItemEntry entry in receipt.Current.Items) line = entry;
+            Assert.True(receipt.Current.Items.Load(line.ID));
+            line = receipt.Current.Items.Current;
+            Assert.Equal("LP1", line.EntryCode);
+            Assert.Equal(itemId, line.Item.ID);
+            Assert.Equal(11.25m, line.UnitAmount);
+            Assert.Equal(22.5m, line.ExtendedCost);
+            Assert.True(serials.Load(line.Serials, 0));
+            Assert.Equal(2d, serials.QtyBooked);
+            Assert.False(receipt.Current.Items.Load(-5));
+
+            br.strOrderType = OrderType.ReceiveOrder.ToString();
+            soReceipt print = br.DocMngt.CreateReceipt(ReceiptType.PurchaseOrder);
+            print.Copy(order, receipt);
+            Assert.Equal("PurhaseReceipt", print.TemplateName);
+            DataRow header = print.Storage.Tables["Receipt"].Rows[0];
+            Assert.Equal((int)ReceiptType.PurchaseReceive, header["DocType"]);
+            Assert.Equal(order.Current.Number, header["Number"]);
+            Assert.Equal(22.5m, header["Total"]);
+            DataRow printed = print.Storage.Tables["ReceiptEntry"].Rows[0];
+            Assert.Equal("S-1\nS-2", printed["SerialNumber1"]);
+            Assert.Equal("B-12", printed["BinLocation"]);
+            Assert.Equal("Networking", printed["DepartmentName"]);
+            Assert.Equal(22.5m, printed["ExtendedCost"]);
+        }
+
+        [Fact]
         public void ReceiptCosts_UpdateMethods() {
             int supplierId = Supplier("CM");
             int avg = ItemRow("CM1", 10, 2m);

@@ -159,7 +159,13 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Serials of an order entry: SerialNumber1..3, serial ID, order entry ID.</summary>
         public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByID(string connectionString, int orderEntryId) {
-            throw new NotImplementedException();
+            DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text,
+                "SELECT [SerialNumber1], [SerialNumber2], [SerialNumber3], [SerialID], [EntryID] FROM [POD_OrderSerial] WHERE [EntryID] = @EntryID ORDER BY [ID]",
+                new SqlParameter("@EntryID", orderEntryId));
+            List<Tuple<string, string, string, int, int>> serials = new List<Tuple<string, string, string, int, int>>();
+            foreach (DataRow row in ds.Tables[0].Rows)
+                serials.Add(Tuple.Create((string)row["SerialNumber1"], (string)row["SerialNumber2"], (string)row["SerialNumber3"], (int)row["SerialID"], (int)row["EntryID"]));
+            return serials;
         }
 
         public void DeleteOrder(SqlConnection cn, int orderId) {
