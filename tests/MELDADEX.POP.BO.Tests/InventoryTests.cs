@@ -70,7 +70,13 @@ namespace MELDADEX.POP.BO.Tests {
                 Assert.Equal("damaged box", shown.current.Comment);
                 Assert.Equal(3d, shown.current.Quantity);
 
-                int poId = Insert("INSERT INTO PurchaseOrder (PONumber, POType) VALUES ('RET-1', 1)");
+                int supplierId = Insert("INSERT INTO Supplier (Code, SupplierName) VALUES ('RET', 'Returns')");
+                boOrder order = br.Activator.CreateOrder();
+                order.Init(PurchaseOrderType.PurchaseReturn, false, true);
+                order.Current.SetSupplierID(supplierId);
+                Assert.True(order.Save());
+                int poId = order.Current.RmsID;
+                Assert.True(poId > 0);
                 Assert.True(shown.TransferOut(rec.ID, poId));
                 Assert.Equal(poId, Value($"SELECT PurchaseOrderID FROM InventoryOffline WHERE ID = {rec.ID}"));
 

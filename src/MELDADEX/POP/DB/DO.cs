@@ -377,12 +377,34 @@ namespace MELDADEX.POP.DB {
             cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Inserts a receipt from the order's values (keys "@Column", as joRmsOrder.HashTableOrder gives them); returns its ID.</summary>
         public int InsertReceipt(SqlConnection cn, Hashtable values, int orderNo, string number) {
-            throw new NotImplementedException();
+            Hashtable row = new Hashtable(values);
+            row["@OrderNo"] = orderNo;
+            row["@Number"] = number;
+            return Insert("POD_Receipt", row, cn);
         }
 
+        /// <summary>Inserts a receipt line of the quantity received from the order line's values (joRmsOrder.HashTableOrderEntry).</summary>
         public void InsertReceiptEntry(SqlConnection cn, Hashtable values, int receiptId, double quantity) {
-            throw new NotImplementedException();
+            Hashtable row = new Hashtable(values);
+            row["@ReceiptID"] = receiptId;
+            row["@Quantity"] = quantity;
+            Insert("POD_ReceiptEntry", row, cn);
+        }
+
+        /// <summary>INSERT of the keys "@Column" of values into table; returns the new ID.</summary>
+        private static int Insert(string table, Hashtable values, SqlConnection cn) {
+            SqlCommand cmd = new SqlCommand { Connection = cn };
+            List<string> names = new List<string>();
+            foreach (DictionaryEntry value in values) {
+                string key = (string)value.Key;
+                names.Add(key);
+                cmd.Parameters.AddWithValue(key, value.Value ?? DBNull.Value);
+            }
+            cmd.CommandText = "INSERT INTO [" + table + "] (" + string.Join(", ", names.ConvertAll(n => "[" + n.Substring(1) + "]")) + ") VALUES (" +
+                string.Join(", ", names) + "); SELECT CAST(SCOPE_IDENTITY() AS int)";
+            return (int)cmd.ExecuteScalar();
         }
 
         /// <summary>False when the row changed since it was read (timestamp).</summary>
