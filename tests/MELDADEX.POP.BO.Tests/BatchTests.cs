@@ -120,6 +120,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Throws<ValidationException>(() => new boUpdateBatch(brA).GenerateZreport(batch, 500, 6, 2, out _));
             Assert.Throws<ValidationException>(() => new boUpdateBatch(brB).GenerateZreport(batch, 500, -15, 2, out _));
             Assert.Throws<ValidationException>(() => new boUpdateBatch(brB).GenerateZreport(batch, 500, 11, 2, out _));
+            Assert.Throws<ValidationException>(() => new boUpdateBatch(brB).GenerateZreport(batch, 0, -10, 2, out _));
             Assert.Equal(journals, Convert.ToInt32(Value("SELECT COUNT(*) FROM Journal")));
 
             new boUpdateBatch(brA).GenerateZreport(batch, 500, -5, 2, out _);

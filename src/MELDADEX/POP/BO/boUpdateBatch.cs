@@ -246,8 +246,9 @@ namespace MELDADEX.POP.BO
                     if (!overShortAmountIsZero)
                     {
                         // Zero over/short skips the percentage check entirely. The percentage is
-                        // the over/short's share of the closing total, negative for a shortage.
-                        double percent = (double)(overShortAmount / closingTotal) * 100;
+                        // the over/short's share of the closing total, negative for a shortage
+                        // (infinite when nothing was counted, which exceeds any limit).
+                        double percent = (double)overShortAmount / (double)closingTotal * 100;
                         bool overShortPercentIslessThanMaxAllowed = overShortAmount < decimal.Zero && -percent > rule.Login.User.MaxOverShortPercent;
                         if (overShortPercentIslessThanMaxAllowed)
                         {
