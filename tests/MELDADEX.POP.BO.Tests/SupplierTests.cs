@@ -57,9 +57,11 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal("Leeds", sup.Current.City);
             Assert.True(sup.Current.Purchase.TaxExempt);
             sup.Current.SupplierName = "Acme Limited";
+            sup.Current.LastUpdated = new DateTime(2026, 1, 2);
             sup.Current.Purchase.Inactive = true;
             Assert.True(sup.Save());
             Assert.Equal("Acme Limited", Value($"SELECT SupplierName FROM Supplier WHERE ID = {id}"));
+            Assert.Equal(new DateTime(2026, 1, 2), Value($"SELECT LastUpdated FROM Supplier WHERE ID = {id}"));
             Assert.Equal(true, Value($"SELECT Inactive FROM POA_Supplier WHERE ID = {id}"));
 
             // A copy is a new supplier with the same purchase settings; the source keeps its own.
@@ -82,7 +84,8 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(sup.Save());
             Assert.Equal(0, Value($"SELECT COUNT(*) FROM POA_Supplier WHERE ID = {copy}"));
 
-            Assert.True(sup.Load(copy, boSupplierEditMode.Supplier));
+            Assert.True(sup.Load(copy, boSupplierEditMode.NewSupplier));
+            Assert.Null(sup.Current.Discounts);
             Assert.True(sup.Delete());
             Assert.Null(sup.Current);
             Assert.Equal(0, Value($"SELECT COUNT(*) FROM Supplier WHERE ID = {copy}"));

@@ -677,7 +677,7 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
     public class doSupplier {
 
-        private static readonly doTable supplier = new doTable("Supplier", true, "Code", "AccountNumber", "SupplierName", "ContactName",
+        private static readonly doTable supplier = new doTable("Supplier", true, "LastUpdated", "Code", "AccountNumber", "SupplierName", "ContactName",
             "Address1", "Address2", "City", "Zip", "State", "Country", "PhoneNumber", "FaxNumber", "EmailAddress", "WebPageAddress", "TaxNumber",
             "CurrencyID", "Terms", "Notes", "CustomText1", "CustomText2", "CustomText3", "CustomText4", "CustomText5", "CustomNumber1", "CustomNumber2",
             "CustomNumber3", "CustomNumber4", "CustomNumber5", "CustomDate1", "CustomDate2", "CustomDate3", "CustomDate4", "CustomDate5");
