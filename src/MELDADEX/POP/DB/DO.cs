@@ -46,8 +46,8 @@ namespace MELDADEX.POP.DB {
 
             cmd = new SqlCommand(@"SELECT E.*, D.[Code] AS [DepartmentCode], D.[Name] AS [DepartmentName], CA.[Code] AS [CategoryCode],
                 CA.[Name] AS [CategoryName], CASE E.[EntryType] WHEN @Charge THEN CH.[Code] WHEN @Matrix THEN IC.[ItemLookupCode] ELSE I.[ItemLookupCode] END AS [EntryCode],
-                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], I.[RestockLevel] AS [ItemRestockLevel], I.[ReorderPoint] AS [ItemReorderPoint],
-                I.[Quantity] AS [ItemQtyOnHand], I.[QuantityCommitted] AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
+                U.[Code] AS [UOMCode], X.[Code] AS [ItemTaxCode], ISNULL(I.[RestockLevel], 0) AS [ItemRestockLevel], ISNULL(I.[ReorderPoint], 0) AS [ItemReorderPoint],
+                ISNULL(I.[Quantity], 0) AS [ItemQtyOnHand], ISNULL(I.[QuantityCommitted], 0) AS [ItemQtyCommitted], I.[ExtendedDescription], I.[SubDescription1],
                 I.[SubDescription2], I.[SubDescription3], I.[Price], I.[Inactive]
                 FROM [POD_OrderEntry] E LEFT JOIN [Item] I ON I.[ID] = E.[EntryID] AND E.[EntryType] NOT IN (@Charge, @Matrix)
                 LEFT JOIN [POA_Charge] CH ON CH.[ID] = E.[EntryID] AND E.[EntryType] = @Charge
@@ -719,7 +719,7 @@ namespace MELDADEX.POP.DB {
     /// <summary>RMS Supplier with the module's purchase row and discounts (DbApp.DO.Supplier).</summary>
     public class doSupplier {
 
-        private static readonly doTable supplier = new doTable("Supplier", true, "Code", "AccountNumber", "SupplierName", "ContactName",
+        private static readonly doTable supplier = new doTable("Supplier", true, "LastUpdated", "Code", "AccountNumber", "SupplierName", "ContactName",
             "Address1", "Address2", "City", "Zip", "State", "Country", "PhoneNumber", "FaxNumber", "EmailAddress", "WebPageAddress", "TaxNumber",
             "CurrencyID", "Terms", "Notes", "CustomText1", "CustomText2", "CustomText3", "CustomText4", "CustomText5", "CustomNumber1", "CustomNumber2",
             "CustomNumber3", "CustomNumber4", "CustomNumber5", "CustomDate1", "CustomDate2", "CustomDate3", "CustomDate4", "CustomDate5");
