@@ -221,6 +221,20 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(3.2m, Value($"SELECT Cost FROM SupplierList WHERE ItemID = {reset}"));
             Assert.Equal(taxId, Value($"SELECT TaxGroupID FROM POA_Item WHERE ID = {reset}"));
 
+            // Landed cost: an invoice discount of 4.00 over 5 units takes 0.80 off each.
+            store.UseLandedCost = true;
+            int landed = ItemRow("CM5", 0, 2m);
+            order = NewOrder(br, supplierId, "CM5", 5, 3.2m);
+            order.Current.SetInvDiscMode(InvoiceDiscountMode.Amount);
+            order.Current.SetInvDiscValue(4);
+            Assert.True(order.Save());
+            Assert.True(order.Release(true));
+            order.Current.UpdateQtyToPost(boOrderPostMode.Delivery);
+            order.Current.CalculateLandedCost();
+            Assert.True(order.Post(boOrderPostMode.Delivery));
+            Assert.Equal(2.4m, Value($"SELECT Cost FROM Item WHERE ID = {landed}"));
+            store.UseLandedCost = false;
+
             // None: stock moves, costs stay.
             store.CostUpdateMethod = CostUpdateMethodEnum.None;
             SaveAndReceive(NewOrder(br, supplierId, "CM4", 5, 3.2m));
@@ -261,6 +275,14 @@ namespace MELDADEX.POP.BO.Tests {
 
             Assert.True(order.Save());
             Assert.Equal(2, Value($"SELECT COUNT(*) FROM POD_OrderSerial WHERE SerialNumber1 IN ('P-08', 'P-10')"));
+
+            // Inventory action 3 takes serials out: only one in stock will do.
+            serials.Load(NewOrder(br, supplierId, "SN1", 1, 50m).Current.Items.Current.Serials, 3);
+            serials.Add("P-08", "X", "");
+            Assert.Throws<ValidationException>(() => serials.Save());
+            serials.Delete((int)serials.Storage.Tables[0].Rows[0]["ID"]);
+            serials.Add("P-09", "X", "");
+            Assert.True(serials.Save());
         }
 
         [Fact]
@@ -301,6 +323,13 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(again.Release(true));
             Assert.Contains("Number of serial numbers", Assert.Throws<ValidationException>(() => again.Post(boOrderPostMode.Delivery)).Message);
             Assert.Equal(3d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
+
+            // Without numbers, where the store does not ask for them: one unnamed unit each.
+            boOrder unnamed = NewOrder(br, supplierId, "SR1", 2, 45m);
+            SaveAndReceive(unnamed);
+            Assert.Equal(5d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
+            Assert.Equal(2, Value($"SELECT COUNT(*) FROM InventoryTransferLog WHERE ReferenceID = {unnamed.Current.RmsID} AND Quantity = 1 AND DetailID = 0"));
+            Assert.Equal(2, Value($"SELECT COUNT(*) FROM Serial WHERE ItemID = {itemId}"));
         }
     }
 }
