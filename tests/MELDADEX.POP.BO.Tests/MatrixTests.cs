@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.RMSPOP.Common;
 using Xunit;
@@ -17,8 +18,12 @@ namespace MELDADEX.POP.BO.Tests {
             return Convert.ToInt32(SqlServerFixture.Exec(cs, sql + "; SELECT SCOPE_IDENTITY()"));
         }
 
-        /// <summary>A size × colour class (item matrix): S, M, L in Red, and S, M in Blue; returns the class ID.</summary>
-        private int MakeShirtClass(string code) {
+        private object Scalar(string sql) {
+            return SqlServerFixture.Exec(cs, sql);
+        }
+
+        /// <summary>A size × colour class (item matrix) with items M, S, L in Red and S, M in Blue at cost 4; its ID.</summary>
+        private int ShirtClass(string code) {
             int classId = Insert($"INSERT INTO ItemClass (ItemLookupCode, Description, ClassType, Dimensions, Title1, Title2) VALUES ('{code}', 'Shirt', 2, 2, 'Size', 'Colour')");
             foreach (string[] d in new[] { new[] { "M", "Red" }, new[] { "S", "Red" }, new[] { "L", "Red" }, new[] { "S", "Blue" }, new[] { "M", "Blue" } }) {
                 int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, Cost, Price, Quantity) VALUES ('{code}-{d[0]}-{d[1]}', 'Shirt {d[0]} {d[1]}', 4, 9.5, 3)");
@@ -27,62 +32,121 @@ namespace MELDADEX.POP.BO.Tests {
             return classId;
         }
 
+        /// <summary>A saved order of the class's grid: M Red 5, S Red 2, S Blue 3.</summary>
+        private boOrder GridOrder(BusinessRule br, int classId) {
+            if (Scalar("SELECT ID FROM Supplier WHERE Code = 'ACME'") == null) {
+                int supplierId = Insert("INSERT INTO Supplier (Code, SupplierName) VALUES ('ACME', 'Acme Ltd')");
+                SqlServerFixture.Exec(cs, $"INSERT INTO POA_Supplier (ID) VALUES ({supplierId})");
+            }
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Init(PurchaseOrderType.Normal, false, true));
+            order.Current.SetSupplierCode("ACME");
+
+            boMatrix grid = br.Activator.CreateMatrix();
+            Assert.True(grid.Load(order.Current, classId, 0));
+            grid.InitDataSource();
+            grid.UpdateMatrixQty(0, 0, 0, 5, true);
+            grid.UpdateMatrixQty(0, 1, 0, 2, true);
+            grid.UpdateMatrixQty(0, 1, 1, 3, true);
+            Assert.True(grid.Save());
+            Assert.True(order.Save());
+            return order;
+        }
+
         [Fact]
         public void J20_QuantityGrid() {
-            int classId = MakeShirtClass("SHIRT");
+            int classId = ShirtClass("SHIRT");
             BusinessRule br = SqlServerFixture.LogOn(cs);
+            int orderId = GridOrder(br, classId).Current.ID;
 
-            boMatrix bo = br.Activator.CreateMatrix();
-            Assert.True(bo.Load(null, classId, 0));
-            Assert.Equal(2, bo.Matrix.Dimensions);
-            Assert.Equal("Size", bo.Dimension(0).Title.Title);
-            Assert.Equal(new object[] { "M", "S", "L" }, bo.Dimension(0).Fields.ToArray());
-            Assert.Equal(new object[] { "Red", "Blue" }, bo.Dimension(1).Fields.ToArray());
+            // One line per item with a quantity, and the class's line that heads them.
+            Assert.Equal(4, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM POD_OrderEntry WHERE OrderID = {orderId}")));
+            Assert.Equal(3d, Scalar($"SELECT Quantity FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Shirt S Blue'"));
+            Assert.Equal(20m, Scalar($"SELECT ExtendedCost FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Shirt M Red'"));
+            Assert.Equal(classId, Scalar($"SELECT EntryID FROM POD_OrderEntry WHERE OrderID = {orderId} AND EntryType = 2"));
 
-            bo.InitDataSource();
-            Assert.Equal("RowCol", bo.DataMemeber);
-            DataTable grid = bo.Storage.Tables["RowCol"];
-            Assert.Equal(3, grid.Rows.Count);
-            Assert.True(grid.Columns.Contains("Qty1"));
+            // Opened again, the grid shows the order's quantities; a cell set to 0 drops its line.
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Load(orderId, boOrderEditMode.Order));
+            boMatrix grid = br.Activator.CreateMatrix();
+            Assert.True(grid.Load(order.Current, classId, 0));
+            Assert.Equal(2, grid.Matrix.Dimensions);
+            Assert.Equal(new object[] { "M", "S", "L" }, grid.Dimension(0).Fields.ToArray());
+            Assert.Equal(new object[] { "Red", "Blue" }, grid.Dimension(1).Fields.ToArray());
+            grid.InitDataSource();
+            Assert.Equal(3, grid.Storage.Tables["RowCol"].Rows.Count);
+            Assert.Equal(3d, grid.Storage.Tables["RowCol"].Rows.Find(new object[] { 0, 1 })["Qty1"]);
+            Assert.Equal("SHIRT-S-Blue", grid.GetMatrixPointer(0, 1, 1).ItemLookupCode);
+            grid.UpdateMatrixQty(0, 1, 0, 0, true);
+            grid.UpdateMatrixQty(0, 0, 0, 6, true);
+            Assert.True(grid.Save());
+            Assert.True(order.Save());
+            Assert.Null(Scalar($"SELECT ID FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Shirt S Red'"));
+            Assert.Equal(6d, Scalar($"SELECT Quantity FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Shirt M Red'"));
+        }
 
-            bo.UpdateMatrixQty(0, 1, 1, 4, true);
-            horMatrixPointer p = bo.GetMatrixPointer(0, 1, 1);
-            Assert.Equal("SHIRT-S-Blue", p.ItemLookupCode);
-            Assert.Equal(4d, p.Value);
-            Assert.Equal(9.5m, p.Price);
-            Assert.Equal(4d, grid.Rows.Find(new object[] { 0, 1 })["Qty1"]);
+        [Fact]
+        public void J20_MatrixPrint() {
+            int classId = ShirtClass("POLO");
+            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (MatixLayoutCol) VALUES (3)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Load(GridOrder(br, classId).Current.ID, boOrderEditMode.Order));
+
+            soMatrix doc = br.DocMngt.CreateMatrix(PurchaseOrderType.Normal);
+            Assert.Equal("PurchaseOrderMatrix", doc.TemplateName);
+            doc.Copy(order);
+            // The grid's lines merge into the class's line.
+            DataRow line = Assert.Single(doc.Storage.Tables["OrderEntry"].Rows.Cast<DataRow>());
+            Assert.Equal("POLO", line["EntryCode"]);
+            Assert.Equal(10d, line["Quantity"]);
+            Assert.Equal(40m, line["ExtendedCost"]);
+            DataRow header = Assert.Single(doc.Storage.Tables["MatrixHeader"].Rows.Cast<DataRow>());
+            Assert.Equal("Size/Colour", header["Title"]);
+            Assert.Equal(new object[] { "Red", "Blue", "Total" }, new[] { header["Detail1"], header["Detail2"], header["Detail3"] });
+            DataRow[] rows = doc.Storage.Tables["MatrixEntry"].Select(null, "ID");
+            Assert.Equal(new object[] { "M", "S", "Total" }, Array.ConvertAll(rows, r => r["Title"]));
+            Assert.Equal(new object[] { 2d, 3d, 5d }, new[] { rows[1]["Detail1"], rows[1]["Detail2"], rows[1]["Detail3"] });
+            Assert.Equal(new object[] { 7d, 3d, 10d }, new[] { rows[2]["Detail1"], rows[2]["Detail2"], rows[2]["Detail3"] });
+
+            // Pages of one column: a block per colour, with no total column.
+            br.Session.Config.MatixLayoutCol = 2;
+            doc = br.DocMngt.CreateMatrix(PurchaseOrderType.Normal);
+            doc.Copy(order);
+            Assert.Equal(new object[] { "Red", "Blue" }, Array.ConvertAll(doc.Storage.Tables["MatrixHeader"].Select(null, "ID"), r => r["Detail1"]));
+            Assert.Equal(1, doc.Storage.Tables["MatrixHeader"].Rows[1]["Columns"]);
         }
 
         [Fact]
         public void MatrixRules() {
-            int classId = MakeShirtClass("TEE");
+            int classId = ShirtClass("TEE");
             int kitId = Insert("INSERT INTO ItemClass (ItemLookupCode, Description, ClassType, Dimensions) VALUES ('KIT', 'Kit', 1, 1)");
-            SqlServerFixture.Exec(cs, "INSERT INTO POA_MatrixTitle (Title) VALUES ('Size')");
-            SqlServerFixture.Exec(cs, "INSERT INTO POA_MatrixDetail (TitleID, Detail, SortOrder) SELECT ID, 'L', 3 FROM POA_MatrixTitle; " +
-                "INSERT INTO POA_MatrixDetail (TitleID, Detail, SortOrder) SELECT ID, 'XS', 0 FROM POA_MatrixTitle; " +
-                "INSERT INTO POA_MatrixDetail (TitleID, Detail, SortOrder) SELECT ID, 'S', 1 FROM POA_MatrixTitle");
+            int titleId = Insert("INSERT INTO POA_MatrixTitle (Title) VALUES ('Size')");
+            SqlServerFixture.Exec(cs, $"INSERT INTO POA_MatrixDetail (TitleID, Detail, SortOrder) VALUES ({titleId}, 'L', 3); " +
+                $"INSERT INTO POA_MatrixDetail (TitleID, Detail, SortOrder) VALUES ({titleId}, 'XS', 0); " +
+                $"INSERT INTO POA_MatrixDetail (TitleID, Detail, SortOrder) VALUES ({titleId}, 'S', 1)");
             BusinessRule br = SqlServerFixture.LogOn(cs);
-            boMatrix bo = br.Activator.CreateMatrix();
+            boMatrix grid = br.Activator.CreateMatrix();
 
             // Kits and unknown classes give no grid.
-            Assert.False(bo.Load(null, kitId, 0));
-            Assert.False(bo.Load(null, 999, 0));
+            Assert.False(grid.Load(null, kitId, 0));
+            Assert.False(grid.Load(null, 999, 0));
 
             // Advanced matrix: the title's list orders the details it shares with the class, the others follow.
             br.Session.Config.AdvancedMatrix = true;
-            Assert.True(bo.Load(null, classId, 0));
-            Assert.Equal(new object[] { "S", "L", "M" }, bo.Dimension(0).Fields.ToArray());
+            Assert.True(grid.Load(null, classId, 0));
+            Assert.Equal(new object[] { "S", "L", "M" }, grid.Dimension(0).Fields.ToArray());
 
             // Layout "10": colours become rows, sizes columns.
-            bo.Layout.Init("10");
-            Assert.Equal("Colour", bo.Dimension(0).Title.Title);
-            bo.InitDataSource();
-            Assert.Equal(2, bo.Storage.Tables["RowCol"].Rows.Count);
-            Assert.Throws<ValidationException>(() => bo.UpdateMatrixQty(0, 1, 1, 2, true));   // Blue L: no item
-            Assert.Throws<ValidationException>(() => bo.UpdateMatrixQty(0, 0, 0, -1, true));
+            grid.Layout.Init("10");
+            Assert.Equal("Colour", grid.Dimension(0).Title.Title);
+            grid.InitDataSource();
+            Assert.Equal(2, grid.Storage.Tables["RowCol"].Rows.Count);
+            Assert.Throws<ValidationException>(() => grid.UpdateMatrixQty(0, 1, 1, 2, true));   // Blue L: no item
+            Assert.Throws<ValidationException>(() => grid.UpdateMatrixQty(0, 0, 0, -1, true));
 
             // An item's class, as an order line looks it up.
-            Assert.Equal(classId, br.DbApp.GW.MatrixFindClassID(null, bo.GetMatrixPointer(0, 0, 0).ID));
+            Assert.Equal(classId, br.DbApp.GW.MatrixFindClassID(null, grid.GetMatrixPointer(0, 0, 0).ID));
         }
     }
 }

@@ -370,7 +370,7 @@ namespace MELDADEX.POP.BO
 						row["Title"] = dimX.Title.Title;
 					}
 					for (int x = start; x < end; x++)
-						row[string.Format("Detail{0}", x - start + 1)] = ((LabeledCount)qryLines[x]).Count;
+						row[string.Format("Detail{0}", x - start + 1)] = ((LabeledCount)qryLines[x]).Label;
 					if (columns > 1)
 					{
 						row[string.Format("Detail{0}", columns + 1)] = "Total";
