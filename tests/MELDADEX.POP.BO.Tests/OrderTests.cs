@@ -52,6 +52,13 @@ namespace MELDADEX.POP.BO.Tests {
             return itemId;
         }
 
+        /// <summary>A charge taxed as item A100, on first use.</summary>
+        private void Charge(string code) {
+            object vat = Scalar("SELECT ID FROM ItemTax WHERE Code = 'VAT'");
+            if (Scalar($"SELECT ID FROM POA_Charge WHERE Code = '{code}'") == null)
+                SqlServerFixture.Exec(cs, $"INSERT INTO POA_Charge (Code, Description, TaxGroupID) VALUES ('{code}', 'Freight', {vat})");
+        }
+
         /// <summary>A new order of supplier ACME; dialogs not answered keep their default result.</summary>
         private static boOrder NewOrder(BusinessRule br, PurchaseOrderType type = PurchaseOrderType.Normal) {
             boOrder order = br.Activator.CreateOrder();
@@ -151,11 +158,10 @@ namespace MELDADEX.POP.BO.Tests {
         [Fact]
         public void J22_PurchaserPayTermShipViaAndChargeLines() {
             Item("A100");
-            object vat = Scalar("SELECT ID FROM ItemTax WHERE Code = 'VAT'");
+            Charge("FRT");
             SqlServerFixture.Exec(cs, "INSERT INTO POA_Purchaser (Code, Name) VALUES ('JB', 'Jo Buyer');" +
                 "INSERT INTO POA_PayTerm (Code, Name) VALUES ('N30', 'Net 30');" +
-                "INSERT INTO POA_ShipVia (Code, Name) VALUES ('UPS', 'Parcel service');" +
-                $"INSERT INTO POA_Charge (Code, Description, TaxGroupID) VALUES ('FRT', 'Freight', {vat})");
+                "INSERT INTO POA_ShipVia (Code, Name) VALUES ('UPS', 'Parcel service')");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boOrder order = NewOrder(br);
             order.Current.SetPurchaserCode("jb");
@@ -396,6 +402,64 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal("ReturnOrder", returns.TemplateName);
             returns.Copy(order);
             Assert.True(returns.IsEmpty);
+        }
+
+        [Fact]
+        public void J22_LandedCostOfAReleaseOrder() {
+            Item("A100");
+            Charge("FRT");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            ((SessionRMS)br.Session).Store.UseLandedCost = true;
+            boOrder order = NewOrder(br, PurchaseOrderType.Release);
+            AddItem(order, "A100", 10);
+            Assert.True(order.Current.Charges.Init(2));
+            order.Current.Charges.Current.SetEntryCode("FRT");
+            order.Current.Charges.Current.SetUnitCost(12.5m);
+            Assert.True(order.Current.Charges.Save(true));
+            Assert.True(order.Save());
+            Assert.True(order.Release(true));
+
+            // Receiving the released order: freight 12.50 and its tax 1.25 spread over the 10 units received.
+            order = Open(br, order.Current.ID);
+            order.Current.CostDistributionMethod = CostDistributionMethod.Quantity;
+            order.Current.UpdateQtyToPost(boOrderPostMode.Delivery);
+            foreach (boOrder.borOrderItemEntry line in order.Current.Items) {
+                Assert.Equal(10d, line.QtyToReceive);
+                Assert.Equal(1.375m, line.Charges);
+                Assert.Equal(13.75m, line.ExtCharges);
+                // 4.00 less 5% discount, plus 10% tax on 3.80, plus 1.375 charges
+                Assert.Equal(5.555m, line.LandedCost);
+                Assert.Equal(55.55m, line.ExtLandedCost);
+            }
+        }
+
+        [Fact]
+        public void J22_PendingTransferToAnotherStoreIsAnnounced() {
+            Item("A100");
+            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (PlaceOrderOnRelease) VALUES (1)");
+            try {
+                BusinessRule br = SqlServerFixture.LogOn(cs);
+                boOrder order = br.Activator.CreateOrder();
+                Assert.True(order.Init(PurchaseOrderType.InternalTransfer, false, true));
+                order.Current.iOtherStoreId = 2;
+                AddItem(order, "A100", 4);
+                // Placed on saving; without the form's say-so a pending transfer is refused.
+                Assert.Throws<ValidationException>(() => order.Save());
+                order.SetProperty = true;
+                Assert.True(order.Save());
+                int id = order.Current.ID, rmsId = order.Current.RmsID;
+                Assert.Equal(POAndTransferOrderStatus.Pending, order.Current.OrderStatus);
+                Assert.Equal(DateTime.Today, Convert.ToDateTime(Scalar($"SELECT DatePlaced FROM POD_Order WHERE ID = {id}")));
+                Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT OtherStoreID FROM PurchaseOrder WHERE ID = {rmsId}")));
+                Assert.Equal("2:1,3:1", Scalar($"SELECT group_concat(Type || ':' || Status) FROM HQMessage WHERE StoreID = 1 AND OtherStoreID = 2 AND PurchaseOrderID = {rmsId}"));
+                // Saved again: no second message.
+                order.Current.Comment = "Second van";
+                Assert.True(order.Save());
+                Assert.Equal(2L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM HQMessage WHERE PurchaseOrderID = {rmsId}")));
+            }
+            finally {
+                SqlServerFixture.Exec(cs, "DELETE FROM POP_Config");
+            }
         }
 
         [Fact]

@@ -111,8 +111,21 @@ namespace MELDADEX.POP.DB {
             cmd.ExecuteNonQuery();
         }
 
+        /// <summary>The sync GUIDs of the order, of its RMS order, of its lines and of their RMS lines (Guid.Empty where none is stored).</summary>
         public Tuple<Guid, Guid, IEnumerable<Guid>, IEnumerable<Guid>> GetOrderSyncGuid(string connectionString, int orderId) {
-            throw new NotImplementedException();
+            DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, @"SELECT O.[SyncGuid], P.[SyncGuid] FROM [POD_Order] O
+                LEFT JOIN [PurchaseOrder] P ON P.[ID] = O.[RmsID] WHERE O.[ID] = @ID;
+                SELECT E.[SyncGuid], P.[SyncGuid] FROM [POD_OrderEntry] E LEFT JOIN [PurchaseOrderEntry] P ON P.[ID] = E.[RmsID] WHERE E.[OrderID] = @ID",
+                new SqlParameter("@ID", orderId));
+            Func<object, Guid> guid = value => value is Guid ? (Guid)value : Guid.Empty;
+            DataRow order = ds.Tables[0].Rows.Count > 0 ? ds.Tables[0].Rows[0] : null;
+            List<Guid> entries = new List<Guid>(), rmsEntries = new List<Guid>();
+            foreach (DataRow row in ds.Tables[1].Rows) {
+                entries.Add(guid(row[0]));
+                rmsEntries.Add(guid(row[1]));
+            }
+            return Tuple.Create(order == null ? Guid.Empty : guid(order[0]), order == null ? Guid.Empty : guid(order[1]),
+                (IEnumerable<Guid>)entries, (IEnumerable<Guid>)rmsEntries);
         }
 
         /// <summary>Writes the log entry to InventoryTransferLog and sets its ID.</summary>
@@ -136,20 +149,42 @@ namespace MELDADEX.POP.DB {
             log.ID = (int)cmd.ExecuteScalar();
         }
 
+        /// <summary>The other store's order linked to the RMS order (PurchaseOrder.OtherPOID), 0 when none.</summary>
         public int GetOtherPOID(int rmsId, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT [OtherPOID] FROM [PurchaseOrder] WHERE [ID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            return Convert.ToInt32(cmd.ExecuteScalar());
         }
 
+        /// <summary>Whether the store already has a message of that type about the RMS order.</summary>
         public bool SelectFromHQMessage(int storeId, int rmsId, int type, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM [HQMessage] WHERE [StoreID] = @StoreID AND [PurchaseOrderID] = @ID AND [Type] = @Type", cn, tr);
+            cmd.Parameters.AddWithValue("@StoreID", storeId);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.Parameters.AddWithValue("@Type", type);
+            return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
         }
 
+        /// <summary>Whether the store already has a message of that type and status about the RMS order.</summary>
         public bool SelectFromHQMessage2(int storeId, int type, int status, int rmsId, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("SELECT COUNT(*) FROM [HQMessage] WHERE [StoreID] = @StoreID AND [Type] = @Type AND [Status] = @Status " +
+                "AND [PurchaseOrderID] = @ID", cn, tr);
+            cmd.Parameters.AddWithValue("@StoreID", storeId);
+            cmd.Parameters.AddWithValue("@Type", type);
+            cmd.Parameters.AddWithValue("@Status", status);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
         }
 
         public void InsertIntoHQMessage(int status, int type, int storeId, int otherStoreId, int rmsId, SqlConnection cn, SqlTransaction tr) {
-            throw new NotImplementedException();
+            SqlCommand cmd = new SqlCommand("INSERT INTO [HQMessage] ([Status], [Type], [StoreID], [OtherStoreID], [PurchaseOrderID]) " +
+                "VALUES (@Status, @Type, @StoreID, @OtherStoreID, @ID)", cn, tr);
+            cmd.Parameters.AddWithValue("@Status", status);
+            cmd.Parameters.AddWithValue("@Type", type);
+            cmd.Parameters.AddWithValue("@StoreID", storeId);
+            cmd.Parameters.AddWithValue("@OtherStoreID", otherStoreId);
+            cmd.Parameters.AddWithValue("@ID", rmsId);
+            cmd.ExecuteNonQuery();
         }
 
         /// <summary>Serials of an order: SerialNumber1..3, serial ID, order entry ID.</summary>

@@ -7,14 +7,16 @@ namespace MELDADEX.POP.DB {
 
     /// <summary>
     /// Reads and writes one DataTable of a business object's DataSet against its database table, in the caller's
-    /// transaction. Rows keep their changes (the caller accepts them after the commit); an inserted row takes the
-    /// new identity (or the ID it was given), which the DataSet's cascading keys carry to its child rows, and its timestamp.
+    /// transaction. Rows keep their changes (the caller accepts them after the commit, and may retry after a
+    /// rollback); an inserted row takes the new identity, which the DataSet's cascading keys carry to its child
+    /// rows, and its timestamp (or keeps the ID it was given when "ID" is among the columns).
     /// Load, Update and Delete serve a master-data object whose DataSet holds the table alone (DbApp.DO.Purchaser ...).
     /// </summary>
     public class doTable {
 
         private readonly string table;
-        private readonly string[] columns;
+        private readonly string[] names;
+        private readonly string[] sources;
         private readonly bool timeStamp;
 
         /// <param name="table">The database table.</param>
@@ -23,7 +25,13 @@ namespace MELDADEX.POP.DB {
         public doTable(string table, bool timeStamp, params string[] columns) {
             this.table = table;
             this.timeStamp = timeStamp;
-            this.columns = columns;
+            names = new string[columns.Length];
+            sources = new string[columns.Length];
+            for (int i = 0; i < columns.Length; i++) {
+                string[] pair = columns[i].Split('=');
+                names[i] = pair[0];
+                sources[i] = pair.Length > 1 ? pair[1] : pair[0];
+            }
         }
 
         /// <summary>The table as T, with the columns it refers to.</summary>
@@ -57,39 +65,52 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Writes the rows of dt in the given states (Added, ModifiedCurrent or Deleted).</summary>
         public void Update(DataTable dt, DataViewRowState states, SqlConnection cn, SqlTransaction tr) {
-            DataRow[] rows = dt.Select(null, null, states);
-            if (rows.Length == 0)
-                return;
-            SqlDataAdapter da = new SqlDataAdapter();
-            da.AcceptChangesDuringUpdate = false;
-            da.ContinueUpdateOnError = false;
-            string refresh = timeStamp ? "; SELECT [DBTimeStamp] FROM [" + table + "] WHERE [ID] = @ID" : "";
-
-            List<string> names = new List<string>(), values = new List<string>(), sets = new List<string>();
-            SqlCommand insert = new SqlCommand { Connection = cn, Transaction = tr };
-            SqlCommand update = new SqlCommand { Connection = cn, Transaction = tr };
-            foreach (string column in columns) {
-                string[] pair = column.Split('=');
-                string name = pair[0], source = pair.Length > 1 ? pair[1] : pair[0];
-                names.Add("[" + name + "]");
-                values.Add("@" + name);
-                insert.Parameters.Add(new SqlParameter { ParameterName = "@" + name, SourceColumn = source });
-                if (name == "ID") continue;
-                sets.Add("[" + name + "] = @" + name);
-                update.Parameters.Add(new SqlParameter { ParameterName = "@" + name, SourceColumn = source });
+            string refresh = " FROM [" + table + "] WHERE [ID] = ";
+            foreach (DataRow row in dt.Select(null, null, states)) {
+                SqlCommand cmd = new SqlCommand("", cn, tr);
+                if (row.RowState == DataRowState.Deleted) {
+                    cmd.CommandText = "DELETE FROM [" + table + "] WHERE [ID] = @ID";
+                    cmd.Parameters.AddWithValue("@ID", row["ID", DataRowVersion.Original]);
+                    cmd.ExecuteNonQuery();
+                    continue;
+                }
+                bool added = row.RowState == DataRowState.Added, givenId = Array.IndexOf(names, "ID") >= 0;
+                List<string> sets = new List<string>();
+                for (int i = 0; i < names.Length; i++) {
+                    if (names[i] == "ID" && !added)
+                        continue;
+                    cmd.Parameters.AddWithValue("@" + names[i], row[sources[i]]);
+                    sets.Add("[" + names[i] + "] = @" + names[i]);
+                }
+                if (added) {
+                    cmd.CommandText = "INSERT INTO [" + table + "] ([" + string.Join("], [", names) + "]) VALUES (@" + string.Join(", @", names) + "); " +
+                        "SELECT [ID]" + (timeStamp ? ", [DBTimeStamp]" : "") + refresh + (givenId ? "@ID" : "SCOPE_IDENTITY()");
+                }
+                else {
+                    cmd.CommandText = "UPDATE [" + table + "] SET " + string.Join(", ", sets) + " WHERE [ID] = @ID; SELECT [ID]" +
+                        (timeStamp ? ", [DBTimeStamp]" : "") + refresh + "@ID";
+                    cmd.Parameters.AddWithValue("@ID", row["ID", DataRowVersion.Original]);
+                }
+                using (SqlDataReader reader = cmd.ExecuteReader()) {
+                    if (!reader.Read())
+                        throw new DBConcurrencyException("The row " + row["ID"] + " of " + table + " no longer exists.", null, new[] { row });
+                    object id = reader[0], stamp = timeStamp ? reader[1] : null;
+                    reader.Close();
+                    SetReadOnly(row, "ID", id);
+                    if (timeStamp)
+                        SetReadOnly(row, "DBTimeStamp", stamp);
+                }
             }
-            insert.CommandText = "INSERT INTO [" + table + "] (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", values) + "); " +
-                "SELECT [ID]" + (timeStamp ? ", [DBTimeStamp]" : "") + " FROM [" + table + "] WHERE [ID] = " + (names.Contains("[ID]") ? "@ID" : "SCOPE_IDENTITY()");
-            insert.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
-            update.CommandText = "UPDATE [" + table + "] SET " + string.Join(", ", sets) + " WHERE [ID] = @ID" + refresh;
-            update.Parameters.Add(new SqlParameter { ParameterName = "@ID", SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
-            update.UpdatedRowSource = timeStamp ? UpdateRowSource.FirstReturnedRecord : UpdateRowSource.None;
-            SqlCommand delete = new SqlCommand("DELETE FROM [" + table + "] WHERE [ID] = @ID", cn, tr);
-            delete.Parameters.Add(new SqlParameter { ParameterName = "@ID", SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
-            da.InsertCommand = insert;
-            da.UpdateCommand = update;
-            da.DeleteCommand = delete;
-            da.Update(rows);
+        }
+
+        private static void SetReadOnly(DataRow row, string column, object value) {
+            DataColumn col = row.Table.Columns[column];
+            if (col == null || Equals(row[col], value))
+                return;
+            bool readOnly = col.ReadOnly;
+            col.ReadOnly = false;
+            row[col] = value;
+            col.ReadOnly = readOnly;
         }
 
         /// <summary>Writes a DataSet's tables in key order: parents before children, deletes children first.</summary>
