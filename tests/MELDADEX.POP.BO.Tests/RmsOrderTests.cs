@@ -89,5 +89,31 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM POD_Order WHERE ID = {orderId}")));
             Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT COUNT(*) FROM POD_OrderEntry WHERE OrderID = {orderId}")));
         }
+        [Fact]
+        public void RmsOrderImportRules() {
+            RmsOrder("R-300", 0, 10, 20);                                  // fully received
+            RmsOrder("R-301", 0, 0, 0);                                    // open
+            RmsOrder("R-302", (int)PurchaseOrderType.POD, 0, 0);           // made by a stock take
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder own = br.Activator.CreateOrder();
+            Assert.True(own.Init(PurchaseOrderType.Normal, false, true));
+            own.Current.SetSupplierCode("ACME");
+            own.Current.SetNumber("R-303");
+            Assert.True(own.Save());
+            RmsOrder("R-303", 0, 10, 20);                                  // its number is taken in the module
+            br.OpenConnection();
+            var errors = new List<Exception>();
+            joRmsOrder job = Job(br, errors);
+
+            Assert.Equal(1, job.ImportOrdersCreatedFromStockTake());
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM POD_Order WHERE Number = 'R-302'")));
+            Assert.Equal(2, job.GetTotalRecordCount(1, br.CN));
+            Assert.Equal(1, job.Import(true));
+            Assert.Equal(10d, Scalar("SELECT E.QtyReceived FROM POD_OrderEntry E JOIN POD_Order O ON O.ID = E.OrderID WHERE O.Number = 'R-300' AND E.Description = 'Hammer'"));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM POD_Order WHERE Number = 'R-303'")));
+            Assert.Equal(1, job.Import(false));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM POD_Order WHERE Number = 'R-301'")));
+            Assert.Empty(errors);
+        }
     }
 }
