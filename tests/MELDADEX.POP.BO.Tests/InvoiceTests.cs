@@ -90,6 +90,11 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.NotEqual(id, copyId);
             Assert.NotEqual(number, (string)Scalar($"SELECT Number FROM POD_Invoice WHERE ID = {copyId}"));
             Assert.Equal(3L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {copyId}")));
+            Assert.Equal(3L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {id}")));
+            Assert.True(invoice.Current.Items.Load(invoice.Current.Items.Cast<boInvoice.borInvoiceItemEntry>().Single().ID));
+            Assert.True(invoice.Current.Items.Delete());
+            Assert.True(invoice.Save());
+            Assert.Equal(2L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {copyId}")));
 
             Assert.True(invoice.Delete());
             Assert.Null(invoice.Current);

@@ -133,9 +133,11 @@ namespace MELDADEX.POP.BO
             // The copy is a new open invoice that draws its own number.
             newRow["Number"] = string.Empty;
             newRow["Status"] = (int)InvoiceStatus.Open;
-            foreach (DataRow child in newRow.GetChildRows("InvoiceEntry")) child.SetAdded();
             foreach (DataRow tax in newRow.GetChildRows("TaxEntry")) tax.SetAdded();
-            return MoveTo(this.RecordCount - 1);
+            bool moved = MoveTo(this.RecordCount - 1);
+            // The lines are marked new only now, because wrapping the header accepts them as it feeds them to the calculator.
+            foreach (DataRow child in newRow.GetChildRows("InvoiceEntry")) child.SetAdded();
+            return moved;
         }
 
         /// <summary>
