@@ -308,5 +308,40 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(1, job.Run());
             Assert.Equal(4m, Convert.ToDecimal(Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE ID = {entryId}")));
         }
+
+        [Fact]
+        public void InvoicePost_AsksForTheNewExchangeRate() {
+            SetupMasters("CR");
+            int euro = Insert("INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 1.25)");
+            Insert($"INSERT INTO Supplier (Code, SupplierName, CurrencyID) VALUES ('EURO', 'Euro Ltd', {euro})");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            br.OpenConnection();
+            boInvoice invoice = br.Activator.CreateInvoice();
+            invoice.Init(InvoiceType.Invoice);
+            invoice.Current.SetSupplierCode("EURO");
+            Assert.Equal("EUR", invoice.Current.CurrencyCode);
+            Assert.Equal(1.25, invoice.Current.ExchangeRate);
+            invoice.Current.Charges.Init(1);
+            invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
+            invoice.Current.Charges.Current.SetEntryCode("FCR");
+            invoice.Current.Charges.Current.SetUnitCost(10m);
+            invoice.Current.Charges.Save();
+            Assert.True(invoice.Save());
+            int id = invoice.Current.ID;
+            SqlServerFixture.Exec(cs, $"UPDATE Currency SET ExchangeRate = 1.5 WHERE ID = {euro}");
+
+            boInvoice reopened = br.Activator.CreateInvoice();
+            Assert.True(reopened.Load(id));
+            string asked = string.Empty;
+            DialogResult answer = DialogResult.Cancel;
+            reopened.ConfirmAction += (s, e) => { asked += e.Number; e.Result = answer; };
+            Assert.Throws<CancellException>(() => reopened.Post(false));
+            Assert.Equal("IH-CR", asked);
+            answer = DialogResult.Yes;
+            Assert.True(reopened.Post(false));
+            Assert.Equal(1.5, Convert.ToDouble(Scalar($"SELECT ExchangeRate FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
+            br.CloseConnection();
+        }
     }
 }
