@@ -30,8 +30,12 @@ namespace MELDADEX.POP.BO.Tests {
 
         /// <summary>A new order, its lines entered as the order form does it: item code, quantity, unit cost.</summary>
         private boOrder NewOrder(BusinessRule br, int supplierId, params object[] lines) {
+            return NewOrder(br, PurchaseOrderType.StandardOrder, supplierId, lines);
+        }
+
+        private boOrder NewOrder(BusinessRule br, PurchaseOrderType type, int supplierId, params object[] lines) {
             boOrder order = br.Activator.CreateOrder();
-            order.Init(PurchaseOrderType.StandardOrder, false, true);
+            order.Init(type, false, true);
             // A second line of one item is wanted; a completed delivery stays open; other questions take their default.
             order.ConfirmAction += (sender, e) => {
                 if (e.Number == "IE-DI") e.Result = DialogResult.Yes;
@@ -234,6 +238,12 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(order.Post(boOrderPostMode.Delivery));
             Assert.Equal(2.4m, Value($"SELECT Cost FROM Item WHERE ID = {landed}"));
             store.UseLandedCost = false;
+
+            // A credit takes the stock out and leaves the costs.
+            SaveAndReceive(NewOrder(br, PurchaseOrderType.CreditInvoice, supplierId, "CM5", 2, 3m));
+            Assert.Equal(3d, Value($"SELECT Quantity FROM Item WHERE ID = {landed}"));
+            Assert.Equal(2.4m, Value($"SELECT Cost FROM Item WHERE ID = {landed}"));
+            Assert.Equal(-2d, Value($"SELECT Quantity FROM InventoryTransferLog WHERE ItemID = {landed} AND Quantity < 0"));
 
             // None: stock moves, costs stay.
             store.CostUpdateMethod = CostUpdateMethodEnum.None;
