@@ -154,18 +154,22 @@ namespace MELDADEX.POP.DB {
 
         /// <summary>Serials of an order: SerialNumber1..3, serial ID, order entry ID.</summary>
         public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByOrderID(string connectionString, int orderId) {
-            throw new NotImplementedException();
+            return ReadSerials(connectionString, "E.[OrderID] = @ID", orderId);
         }
 
         /// <summary>Serials of an order entry: SerialNumber1..3, serial ID, order entry ID.</summary>
         public IEnumerable<Tuple<string, string, string, int, int>> LoadSerialByID(string connectionString, int orderEntryId) {
-            DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text,
-                "SELECT [SerialNumber1], [SerialNumber2], [SerialNumber3], [SerialID], [EntryID] FROM [POD_OrderSerial] WHERE [EntryID] = @EntryID ORDER BY [ID]",
-                new SqlParameter("@EntryID", orderEntryId));
-            List<Tuple<string, string, string, int, int>> serials = new List<Tuple<string, string, string, int, int>>();
+            return ReadSerials(connectionString, "S.[EntryID] = @ID", orderEntryId);
+        }
+
+        private static List<Tuple<string, string, string, int, int>> ReadSerials(string connectionString, string condition, int id) {
+            DataSet ds = SqlHelper.ExecuteDataset(connectionString, CommandType.Text, "SELECT S.[SerialNumber1], S.[SerialNumber2], " +
+                "S.[SerialNumber3], S.[SerialID], S.[EntryID] FROM [POD_OrderSerial] S INNER JOIN [POD_OrderEntry] E ON E.[ID] = S.[EntryID] " +
+                "WHERE " + condition + " ORDER BY S.[ID]", new SqlParameter("@ID", id));
+            List<Tuple<string, string, string, int, int>> list = new List<Tuple<string, string, string, int, int>>();
             foreach (DataRow row in ds.Tables[0].Rows)
-                serials.Add(Tuple.Create((string)row["SerialNumber1"], (string)row["SerialNumber2"], (string)row["SerialNumber3"], (int)row["SerialID"], (int)row["EntryID"]));
-            return serials;
+                list.Add(Tuple.Create((string)row[0], (string)row[1], (string)row[2], (int)row[3], (int)row[4]));
+            return list;
         }
 
         public void DeleteOrder(SqlConnection cn, int orderId) {
