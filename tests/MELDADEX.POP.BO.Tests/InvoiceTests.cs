@@ -93,8 +93,12 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(3L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {id}")));
             Assert.True(invoice.Current.Items.Load(invoice.Current.Items.Cast<boInvoice.borInvoiceItemEntry>().Single().ID));
             Assert.True(invoice.Current.Items.Delete());
+            Assert.True(invoice.Current.Charges.Load(invoice.Current.Charges.Cast<boInvoice.borInvoiceChargeEntry>().Last().ID));
+            invoice.Current.Charges.Current.SetQuantity(3);
+            Assert.Equal(55m, invoice.Current.Shipping);
             Assert.True(invoice.Save());
             Assert.Equal(2L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {copyId}")));
+            Assert.Equal(30m, Convert.ToDecimal(Scalar($"SELECT ExtendedCost FROM POD_InvoiceEntry WHERE InvoiceID = {copyId} AND EntryType = 1")));
 
             Assert.True(invoice.Delete());
             Assert.Null(invoice.Current);

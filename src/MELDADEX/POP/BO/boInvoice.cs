@@ -167,6 +167,8 @@ namespace MELDADEX.POP.BO
             {
                 this._current.CheckModify();
                 aoInvoice.Update(this, BRule.CN);
+                // New lines now carry their stored IDs, so the calculator is rebuilt on them, as Post does.
+                this._current.RecalculateTaxes();
                 result = true;
             }
             return result;

@@ -63,6 +63,29 @@ namespace MELDADEX.POP.BO
             #region Record Method
 
             /// <summary>
+            /// Makes an existing charge line current, as bocInvoiceItems.Load does for item lines.
+            /// </summary>
+            public bool Load(int ID)
+            {
+                if (this._current != null && this._current.ID == ID) return true;
+                return this.Load(this.dt.Rows.Find(ID));
+            }
+
+            public bool Load(DataRow dr)
+            {
+                if (dr == null) return false;
+                if (this._current != null && this._current.ID == (int)dr["ID"]) return true;
+                this._current = new boInvoice.borInvoiceChargeEntry(dr, _br);
+                return true;
+            }
+
+            public bool Load(DataRowView drv)
+            {
+                if (drv == null) return false;
+                return Load(drv.Row);
+            }
+
+            /// <summary>
             /// A row already in the table returns true without any checks, because its edits were
             /// applied by the setters. A new row is validated before it is added, and it is added
             /// before RecalculateAmounts because that method skips the tax update while the row is
