@@ -90,6 +90,15 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.NotEqual(id, copyId);
             Assert.NotEqual(number, (string)Scalar($"SELECT Number FROM POD_Invoice WHERE ID = {copyId}"));
             Assert.Equal(3L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {copyId}")));
+            Assert.Equal(3L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {id}")));
+            Assert.True(invoice.Current.Items.Load(invoice.Current.Items.Cast<boInvoice.borInvoiceItemEntry>().Single().ID));
+            Assert.True(invoice.Current.Items.Delete());
+            Assert.True(invoice.Current.Charges.Load(invoice.Current.Charges.Cast<boInvoice.borInvoiceChargeEntry>().Last().ID));
+            invoice.Current.Charges.Current.SetQuantity(3);
+            Assert.Equal(55m, invoice.Current.Shipping);
+            Assert.True(invoice.Save());
+            Assert.Equal(2L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POD_InvoiceEntry WHERE InvoiceID = {copyId}")));
+            Assert.Equal(30m, Convert.ToDecimal(Scalar($"SELECT ExtendedCost FROM POD_InvoiceEntry WHERE InvoiceID = {copyId} AND EntryType = 1")));
 
             Assert.True(invoice.Delete());
             Assert.Null(invoice.Current);
@@ -302,6 +311,41 @@ namespace MELDADEX.POP.BO.Tests {
 
             Assert.Equal(1, job.Run());
             Assert.Equal(4m, Convert.ToDecimal(Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE ID = {entryId}")));
+        }
+
+        [Fact]
+        public void InvoicePost_AsksForTheNewExchangeRate() {
+            SetupMasters("CR");
+            int euro = Insert("INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 1.25)");
+            Insert($"INSERT INTO Supplier (Code, SupplierName, CurrencyID) VALUES ('EURO', 'Euro Ltd', {euro})");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            br.OpenConnection();
+            boInvoice invoice = br.Activator.CreateInvoice();
+            invoice.Init(InvoiceType.Invoice);
+            invoice.Current.SetSupplierCode("EURO");
+            Assert.Equal("EUR", invoice.Current.CurrencyCode);
+            Assert.Equal(1.25, invoice.Current.ExchangeRate);
+            invoice.Current.Charges.Init(1);
+            invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
+            invoice.Current.Charges.Current.SetEntryCode("FCR");
+            invoice.Current.Charges.Current.SetUnitCost(10m);
+            invoice.Current.Charges.Save();
+            Assert.True(invoice.Save());
+            int id = invoice.Current.ID;
+            SqlServerFixture.Exec(cs, $"UPDATE Currency SET ExchangeRate = 1.5 WHERE ID = {euro}");
+
+            boInvoice reopened = br.Activator.CreateInvoice();
+            Assert.True(reopened.Load(id));
+            string asked = string.Empty;
+            DialogResult answer = DialogResult.Cancel;
+            reopened.ConfirmAction += (s, e) => { asked += e.Number; e.Result = answer; };
+            Assert.Throws<CancellException>(() => reopened.Post(false));
+            Assert.Equal("IH-CR", asked);
+            answer = DialogResult.Yes;
+            Assert.True(reopened.Post(false));
+            Assert.Equal(1.5, Convert.ToDouble(Scalar($"SELECT ExchangeRate FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
+            br.CloseConnection();
         }
     }
 }

@@ -133,9 +133,11 @@ namespace MELDADEX.POP.BO
             // The copy is a new open invoice that draws its own number.
             newRow["Number"] = string.Empty;
             newRow["Status"] = (int)InvoiceStatus.Open;
-            foreach (DataRow child in newRow.GetChildRows("InvoiceEntry")) child.SetAdded();
             foreach (DataRow tax in newRow.GetChildRows("TaxEntry")) tax.SetAdded();
-            return MoveTo(this.RecordCount - 1);
+            bool moved = MoveTo(this.RecordCount - 1);
+            // The lines are marked new only now, because wrapping the header accepts them as it feeds them to the calculator.
+            foreach (DataRow child in newRow.GetChildRows("InvoiceEntry")) child.SetAdded();
+            return moved;
         }
 
         /// <summary>
@@ -165,6 +167,8 @@ namespace MELDADEX.POP.BO
             {
                 this._current.CheckModify();
                 aoInvoice.Update(this, BRule.CN);
+                // New lines now carry their stored IDs, so the calculator is rebuilt on them, as Post does.
+                this._current.RecalculateTaxes();
                 result = true;
             }
             return result;
