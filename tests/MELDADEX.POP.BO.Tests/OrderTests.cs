@@ -111,6 +111,44 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
+        public void J22_SupplierChangeRecalculatesTheOrder() {
+            int itemId = Item("A100");
+            Charge("FRT");
+            int beta = Supplier("BETA");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder, ReorderNumber) VALUES ({itemId}, {beta}, 3.5, 1, 'B-7')");
+            int tax5 = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('V5', 'Vat 5', 5)");
+            int v5 = Insert($"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('V5', 'Vat 5', {tax5})");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            boOrder order = NewOrder(br);
+            AddItem(order, "A100", 10);
+            Assert.True(order.Current.Charges.Init(2));
+            order.Current.Charges.Current.SetEntryCode("FRT");
+            order.Current.Charges.Current.SetUnitCost(12m);
+            Assert.True(order.Current.Charges.Save(true));
+            Assert.True(order.Save());
+            // The freight charge is now taxed at 5%.
+            SqlServerFixture.Exec(cs, $"UPDATE POA_Charge SET TaxGroupID = {v5} WHERE Code = 'FRT'");
+
+            order = Open(br, order.Current.ID);
+            // An unknown supplier is refused and the order keeps its own.
+            Assert.Throws<ValidationException>(() => order.Current.SetSupplierID(9999));
+            Assert.Equal("ACME", order.Current.SupplierCode);
+            // Another supplier, answering Yes to recalculate: its cost and reorder number, no discount, and the
+            // charge's current tax.
+            order.Current.SetSupplierCode("BETA");
+            foreach (boOrder.borOrderItemEntry line in order.Current.Items) {
+                Assert.Equal(3.5m, line.UnitCost);
+                Assert.Equal(0d, line.LineDiscRate);
+                Assert.Equal("B-7", line.OrderNumber);
+            }
+            foreach (boOrder.borOrderChargeEntry charge in order.Current.Charges)
+                Assert.Equal("V5", charge.ItemTaxCode);
+            // 10 x 3.50 + 12 freight; tax 3.50 + 0.60
+            Assert.Equal(47m, order.Current.TotalAmount);
+            Assert.Equal(4.1m, order.Current.TotalTax);
+        }
+
+        [Fact]
         public void J22_HeaderEditsDiscountAndCopy() {
             Item("A100");
             int customerId = Insert("INSERT INTO Customer (AccountNumber, Company, Address, City) VALUES ('C-7', 'Corner Shop', '7 High St', 'York')");
@@ -486,6 +524,8 @@ namespace MELDADEX.POP.BO.Tests {
 
             boOrder order = br.Activator.CreateOrder();
             Assert.True(order.Init(PurchaseOrderType.Normal, false, true));
+            // An unknown supplier ID is refused.
+            Assert.Throws<ValidationException>(() => order.Current.SetSupplierID(9999));
             order.Current.SetSupplierCode("ACME");
             order.Current.Reference = "Spring stock";
             order.Current.SetRequiredDate(new DateTime(2027, 3, 1));

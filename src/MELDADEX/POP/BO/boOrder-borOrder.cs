@@ -173,7 +173,7 @@ namespace MELDADEX.POP.BO
                 recSupplierPO rec = BO.BRule.DbRul.Record.GetSupplier(val, (int)RecordType.ID);
                 // An unknown id throws only on a Standard Order. Other document types get false
                 // and keep the current supplier.
-                if (rec == null)
+                if (rec == null || rec.ID == 0)
                 {
                     if (DocType == PurchaseOrderType.StandardOrder)
                         throw new ValidationException(

@@ -73,7 +73,7 @@ namespace MELDADEX.POP.BO
 							break;
 
 						case OrderEntryType.Service:
-							recCharge	rowC	= this.Parent.BO.BRule.DbApp.Record.GetCharge(this.ID, 0, true, null);
+							recCharge	rowC	= this.Parent.BO.BRule.DbApp.Record.GetCharge(this.EntryID, 0, true, null);
 
 							if (rowC != null)
 								taxID		= rowC.TaxID == 0 ? this.ItemTaxID : rowC.TaxID;
