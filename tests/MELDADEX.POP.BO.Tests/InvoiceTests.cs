@@ -347,5 +347,30 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
             br.CloseConnection();
         }
+
+        [Fact]
+        public void InvoicePost_QuantitiesMustFitTheReceipt() {
+            int supplierId = SetupMasters("RQ");
+            int itemId = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, Quantity) VALUES ('D36', 'Plane', 5, 10)");
+            int receiptId = Insert($"INSERT INTO POD_Receipt (Number, Status, SupplierID) VALUES ('RCRQ', 1, {supplierId})");
+            int entryId = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, QtyInvoiced, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 10, 4, 5)");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            br.OpenConnection();
+            foreach (InvoiceType type in new[] { InvoiceType.Invoice, InvoiceType.Credit }) {
+                boInvoice invoice = br.Activator.CreateInvoice();
+                invoice.Init(type);
+                invoice.Current.SetSupplierCode("SUPRQ");
+                invoice.Save();
+                // 7 is more than the 6 still to invoice; a credit note (2 at -5.00) counts against the receipt reversed.
+                Insert("INSERT INTO POD_InvoiceEntry (InvoiceID, LineType, EntryType, EntryID, Quantity, UnitCost, ReceiptID, ReceiptEntryID) " +
+                    $"VALUES ({invoice.Current.ID}, 0, 1, {itemId}, {(type == InvoiceType.Invoice ? "7, 5" : "2, -5")}, {receiptId}, {entryId})");
+                Assert.True(invoice.Load(invoice.Current.ID));
+                var error = Assert.Throws<ValidationException>(() => invoice.Post(false));
+                Assert.Contains(type == InvoiceType.Invoice ? "greater than received" : "same sign", error.Message);
+                Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {invoice.Current.ID}")));
+            }
+            Assert.Equal(4d, Convert.ToDouble(Scalar($"SELECT QtyInvoiced FROM POD_ReceiptEntry WHERE ID = {entryId}")));
+            br.CloseConnection();
+        }
     }
 }
