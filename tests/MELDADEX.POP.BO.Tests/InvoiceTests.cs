@@ -365,6 +365,7 @@ namespace MELDADEX.POP.BO.Tests {
                 Insert("INSERT INTO POD_InvoiceEntry (InvoiceID, LineType, EntryType, EntryID, Quantity, UnitCost, ReceiptID, ReceiptEntryID) " +
                     $"VALUES ({invoice.Current.ID}, 0, 1, {itemId}, {(type == InvoiceType.Invoice ? "7, 5" : "2, -5")}, {receiptId}, {entryId})");
                 Assert.True(invoice.Load(invoice.Current.ID));
+                invoice.ConfirmAction += (s, e) => e.Result = DialogResult.OK;
                 var error = Assert.Throws<ValidationException>(() => invoice.Post(false));
                 Assert.Contains(type == InvoiceType.Invoice ? "greater than received" : "same sign", error.Message);
                 Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {invoice.Current.ID}")));
