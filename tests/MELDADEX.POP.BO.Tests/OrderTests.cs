@@ -52,6 +52,21 @@ namespace MELDADEX.POP.BO.Tests {
             return itemId;
         }
 
+        /// <summary>Supplier EUROS, buying in EUR (rate 2), on first use; the currency's ID.</summary>
+        private int EuroSupplier(BusinessRule br) {
+            object euro = Scalar("SELECT ID FROM Currency WHERE Code = 'EUR'");
+            if (euro == null)
+                euro = Insert("INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 2)");
+            if (Scalar("SELECT ID FROM Supplier WHERE Code = 'EUROS'") == null) {
+                boSupplier sup = br.Activator.CreateSupplier();
+                Assert.True(sup.InitRec("EUROS", boSupplierEditMode.Supplier));
+                sup.Current.SupplierName = "Euro Supplies";
+                sup.Current.CurrencyID = Convert.ToInt32(euro);
+                Assert.True(sup.Save());
+            }
+            return Convert.ToInt32(euro);
+        }
+
         /// <summary>A charge taxed as item A100, on first use.</summary>
         private void Charge(string code) {
             object vat = Scalar("SELECT ID FROM ItemTax WHERE Code = 'VAT'");
@@ -146,6 +161,40 @@ namespace MELDADEX.POP.BO.Tests {
             // 10 x 3.50 + 12 freight; tax 3.50 + 0.60
             Assert.Equal(47m, order.Current.TotalAmount);
             Assert.Equal(4.1m, order.Current.TotalTax);
+        }
+
+        [Fact]
+        public void J22_ForeignCurrencyOrder() {
+            Item("A100");
+            BusinessRule br = SqlServerFixture.LogOn(cs);
+            int euro = EuroSupplier(br);
+            SqlServerFixture.Exec(cs, "UPDATE Currency SET ExchangeRate = 2 WHERE Code = 'EUR'");
+            br.Shared.Currency.Refresh(false);
+            boOrder order = br.Activator.CreateOrder();
+            Assert.True(order.Init(PurchaseOrderType.Normal, false, true));
+            order.Current.SetSupplierCode("EUROS");
+            Assert.Equal(euro, order.Current.CurrencyID);
+            Assert.Equal("EUR", order.Current.CurrencyCode);
+            Assert.Equal(2d, order.Current.ExchangeRate);
+            // The rate moves: the order takes the new one on request.
+            SqlServerFixture.Exec(cs, "UPDATE Currency SET ExchangeRate = 2.5 WHERE Code = 'EUR'");
+            order.Current.UpdateExchRate();
+            Assert.Equal(2.5d, order.Current.ExchangeRate);
+            // Shown in euros, the item's local cost of 5 is 2 EUR; saved in local currency it is 5 again.
+            order.ViewInLocalCurrency = false;
+            try {
+                var line = AddItem(order, "A100", 1);
+                Assert.Equal(2m, line.UnitCost);
+                Assert.True(order.Save(true));
+                Assert.Equal(2m, line.UnitCost);
+                int id = order.Current.ID;
+                Assert.Equal(5m, Convert.ToDecimal(Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE OrderID = {id}")));
+                Assert.Equal(2.5d, Convert.ToDouble(Scalar($"SELECT ExchangeRate FROM POD_Order WHERE ID = {id}")));
+                Assert.Equal(euro, Convert.ToInt32(Scalar($"SELECT CurrencyID FROM PurchaseOrder WHERE ID = {order.Current.RmsID}")));
+            }
+            finally {
+                order.ViewInLocalCurrency = true;
+            }
         }
 
         [Fact]
@@ -418,12 +467,9 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(0.1f, entry["TaxRate"]);
 
             // An order in a foreign currency prints its currency.
-            int euro = Insert("INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 2)");
-            boSupplier sup = br.Activator.CreateSupplier();
-            Assert.True(sup.InitRec("EUROS", boSupplierEditMode.Supplier));
-            sup.Current.SupplierName = "Euro Supplies";
-            sup.Current.CurrencyID = euro;
-            Assert.True(sup.Save());
+            int euro = EuroSupplier(br);
+            SqlServerFixture.Exec(cs, "UPDATE Currency SET ExchangeRate = 2 WHERE Code = 'EUR'");
+            br.Shared.Currency.Refresh(false);
             boOrder foreign = br.Activator.CreateOrder();
             Assert.True(foreign.Init(PurchaseOrderType.Normal, false, true));
             foreign.Current.SetSupplierCode("EUROS");

@@ -19,9 +19,9 @@ namespace MELDADEX.POP.BO {
         public void Load() {
             DataSet ds = SqlHelper.ExecuteDataset(((SessionRMS)BRule.Session).ConnectionString, CommandType.Text,
                 "SELECT [ID], [Code], [ExchangeRate] FROM [Currency]");
-            m_Currencies.Clear();
             foreach (DataRow row in ds.Tables[0].Rows) {
-                horCurrency currency = new horCurrency();
+                // A currency already held keeps its object, so a record holding it sees the new rate.
+                horCurrency currency = m_Currencies[(int)row["ID"]] as horCurrency ?? new horCurrency();
                 currency.ID = (int)row["ID"];
                 currency.Code = (string)row["Code"];
                 currency.ExchangeRate = (double)row["ExchangeRate"];
@@ -31,9 +31,10 @@ namespace MELDADEX.POP.BO {
             m_Loaded = true;
         }
 
-        /// <summary>Reloads when forced or not loaded yet.</summary>
+        /// <summary>Reloads the rates; when forced (or not loaded yet) the cache starts afresh.</summary>
         public void Refresh(bool force) {
-            if (force || !m_Loaded) Load();
+            if (force || !m_Loaded) m_Currencies.Clear();
+            Load();
         }
 
         /// <summary>The currency with that ID; null when there is none.</summary>
