@@ -123,6 +123,16 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(loaded.Current.Items.Load(Convert.ToInt32(Scalar($"SELECT ID FROM POD_OrderEntry WHERE OrderID = {id}"))));
             Assert.Equal("A100", loaded.Current.Items.Current.EntryCode);
             Assert.Equal("VAT", loaded.Current.Items.Current.ItemTaxCode);
+
+            // Opened by number; a clone is edited apart from its original.
+            boOrder byNumber = br.Activator.CreateOrder();
+            Assert.True(byNumber.Load(order.Current.Number.ToLower(), boOrderEditMode.Order));
+            Assert.Equal(id, byNumber.Current.ID);
+            boOrder clone = loaded.Clone();
+            foreach (boOrder.borOrderItemEntry cloned in clone.Current.Items)
+                cloned.SetQuantity(20);
+            Assert.Equal(10d, loaded.Current.Items.Current.Quantity);
+            Assert.Equal(38m, clone.Current.OrderTotalAmount);
         }
 
         [Fact]
@@ -191,6 +201,12 @@ namespace MELDADEX.POP.BO.Tests {
                 Assert.Equal(5m, Convert.ToDecimal(Scalar($"SELECT UnitCost FROM POD_OrderEntry WHERE OrderID = {id}")));
                 Assert.Equal(2.5d, Convert.ToDouble(Scalar($"SELECT ExchangeRate FROM POD_Order WHERE ID = {id}")));
                 Assert.Equal(euro, Convert.ToInt32(Scalar($"SELECT CurrencyID FROM PurchaseOrder WHERE ID = {order.Current.RmsID}")));
+                // The order remembers to be shown in local currency.
+                using (var cn = new System.Data.SqlClient.SqlConnection(cs)) {
+                    cn.Open();
+                    order.MemorizeViewLocalCurrency(cn, id, true);
+                }
+                Assert.True(Open(br, id).ViewInLocalCurrency);
             }
             finally {
                 order.ViewInLocalCurrency = true;
