@@ -295,6 +295,12 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal("Parcel service", Scalar($"SELECT ShipVia FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
             Assert.Equal("Net 30", Scalar($"SELECT Terms FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
             Assert.Equal(12.5m, Convert.ToDecimal(Scalar($"SELECT Shipping FROM PurchaseOrder WHERE ID = {order.Current.RmsID}")));
+
+            // Ship via cleared on the reopened order.
+            loaded.Current.SetShipViaCode("");
+            Assert.True(loaded.Save());
+            Assert.Equal(0, Convert.ToInt32(Scalar($"SELECT ShipViaID FROM POD_Order WHERE ID = {order.Current.ID}")));
+            Assert.Equal("", Scalar($"SELECT ShipVia FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
         }
 
         /// <summary>A saved order of supplier ACME with one line of 10 x A100; its ID.</summary>

@@ -27,6 +27,7 @@ namespace MELDADEX.POP.BO
 					ShipViaID_ = 0;
 					ShipViaCode_ = null;
 					ShipViaName_ = null;
+					Row.EndEdit();
 				}
 				else
 				{
