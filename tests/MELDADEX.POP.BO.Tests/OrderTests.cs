@@ -227,6 +227,10 @@ namespace MELDADEX.POP.BO.Tests {
             order.Current.SetLocationCode("C-7");
             Assert.Equal(customerId, order.Current.LocationID);
             Assert.Contains("7 High St", order.Current.ShipTo);
+            int dock = Insert($"INSERT INTO ShipTo (CustomerID, Name, Address, City) VALUES ({customerId}, 'Back dock', '9 Mill Yard', 'York')");
+            Assert.True(order.Current.SetShippingAddressID(dock));
+            Assert.StartsWith("Back dock", order.Current.ShipTo);
+            Assert.Contains("9 Mill Yard", order.Current.ShipTo);
             order.Current.SetOrderDate(new DateTime(2027, 1, 10));
             order.Current.SetNumber("po-loc-1");
 
