@@ -609,6 +609,8 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(supplierId, Convert.ToInt32(Scalar($"SELECT SupplierID FROM POD_Order WHERE ID = {id}")));
             int rmsId = order.Current.RmsID;
             Assert.Equal(order.Current.Number, Scalar($"SELECT PONumber FROM PurchaseOrder WHERE ID = {rmsId}"));
+            // A new purchase order is its own origin.
+            Assert.Equal(rmsId, Convert.ToInt32(Scalar($"SELECT OriginPOID FROM PurchaseOrder WHERE ID = {rmsId}")));
 
             boOrder loaded = br.Activator.CreateOrder();
             Assert.True(loaded.Load(id, boOrderEditMode.Order));
