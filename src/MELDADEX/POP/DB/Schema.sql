@@ -14,7 +14,7 @@ CREATE TABLE [dbo].[POP_Config] (
     [AdvancedMatrix] bit NOT NULL DEFAULT 0,
     [MatixLayout2] int NOT NULL DEFAULT 0,
     [MatixLayout3] int NOT NULL DEFAULT 0,
-    [MatixLayoutCol] int NOT NULL DEFAULT 0
+    [MatixLayoutCol] int NOT NULL DEFAULT 17
 );
 GO
 -- Typed configuration rows: Type 100 holds the price-rounding rules (Data, "CEM;e0;...;e4"), Type 101 the
