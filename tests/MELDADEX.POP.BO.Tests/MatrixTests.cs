@@ -68,6 +68,9 @@ namespace MELDADEX.POP.BO.Tests {
             // Opened again, the grid shows the order's quantities; a cell set to 0 drops its line.
             boOrder order = br.Activator.CreateOrder();
             Assert.True(order.Load(orderId, boOrderEditMode.Order));
+            // The class of an order line's item, as the order form looks it up.
+            int itemId = Convert.ToInt32(Scalar($"SELECT EntryID FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Shirt M Red'"));
+            Assert.Equal(classId, order.Current.Items.GetMatrixClassID(itemId));
             boMatrix grid = br.Activator.CreateMatrix();
             Assert.True(grid.Load(order.Current, classId, 0));
             Assert.Equal(2, grid.Matrix.Dimensions);
@@ -86,7 +89,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J20_MatrixPrint() {
+        public void MatrixPrint() {
             int classId = ShirtClass("POLO");
             SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (MatixLayoutCol) VALUES (3)");
             BusinessRule br = SqlServerFixture.LogOn(cs);
@@ -144,9 +147,6 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(2, grid.Storage.Tables["RowCol"].Rows.Count);
             Assert.Throws<ValidationException>(() => grid.UpdateMatrixQty(0, 1, 1, 2, true));   // Blue L: no item
             Assert.Throws<ValidationException>(() => grid.UpdateMatrixQty(0, 0, 0, -1, true));
-
-            // An item's class, as an order line looks it up.
-            Assert.Equal(classId, br.DbApp.GW.MatrixFindClassID(null, grid.GetMatrixPointer(0, 0, 0).ID));
         }
     }
 }

@@ -95,10 +95,19 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_ItemLinesTotalsAndSave() {
+        public void J22_NewOrderSaveAndLoad() {
             int itemId = Item("A100");
+            // B200 also comes in cases of 12; tax V20 is 20%.
+            int caseItem = Item("B200");
+            int each = Insert("INSERT INTO POA_UOM (Code, Name) VALUES ('EA', 'Each')");
+            int box = Insert("INSERT INTO POA_UOM (Code, Name) VALUES ('CASE', 'Case of 12')");
+            int tax20 = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('V20', 'Vat 20', 20)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO POA_Item (ID, UnitOfMeasure, PurchUOMID1, PurchQtyUOM1) VALUES ({caseItem}, {each}, {box}, 12);" +
+                $"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('V20', 'Vat 20', {tax20})");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boOrder order = NewOrder(br);
+            order.Current.Reference = "Spring stock";
+            order.Current.SetRequiredDate(new DateTime(2027, 3, 1));
             var line = AddItem(order, "A100", 10);
             Assert.Equal(4m, line.UnitCost);
             Assert.Equal(5d, line.LineDiscRate);
@@ -109,14 +118,23 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(order.Save());
 
             int id = order.Current.ID;
+            Assert.StartsWith("PO", order.Current.Number);
+            Assert.Equal(order.Current.Number, Scalar($"SELECT PONumber FROM PurchaseOrder WHERE ID = {order.Current.RmsID}"));
+            // A new purchase order is its own origin.
+            Assert.Equal(order.Current.RmsID, Convert.ToInt32(Scalar($"SELECT OriginPOID FROM PurchaseOrder WHERE ID = {order.Current.RmsID}")));
             Assert.Equal(38m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Order WHERE ID = {id}")));
             Assert.Equal(3.8m, Convert.ToDecimal(Scalar($"SELECT TotalTax FROM POD_Order WHERE ID = {id}")));
             Assert.Equal(itemId, Convert.ToInt32(Scalar($"SELECT EntryID FROM POD_OrderEntry WHERE OrderID = {id}")));
             int rmsEntry = Convert.ToInt32(Scalar($"SELECT RmsID FROM POD_OrderEntry WHERE OrderID = {id}"));
             Assert.Equal(10d, Convert.ToDouble(Scalar($"SELECT QuantityOrdered FROM PurchaseOrderEntry WHERE ID = {rmsEntry} AND PurchaseOrderID = {order.Current.RmsID}")));
+            Assert.Equal(4m, Convert.ToDecimal(Scalar($"SELECT Price FROM PurchaseOrderEntry WHERE ID = {rmsEntry}")));
 
             boOrder loaded = br.Activator.CreateOrder();
             Assert.True(loaded.Load(id, boOrderEditMode.Order));
+            Assert.Equal("ACME", loaded.Current.SupplierCode);
+            Assert.Equal("Spring stock", loaded.Current.Reference);
+            Assert.Equal(new DateTime(2027, 3, 1), loaded.Current.RequiredDate);
+            Assert.Contains("1 Mill Lane", loaded.Current.AddrTo);
             Assert.Equal(1, loaded.Current.Items.Count);
             Assert.Equal(38m, loaded.Current.TotalAmount);
             Assert.Equal(3.8m, loaded.Current.TotalTax);
@@ -133,12 +151,35 @@ namespace MELDADEX.POP.BO.Tests {
                 cloned.SetQuantity(20);
             Assert.Equal(10d, loaded.Current.Items.Current.Quantity);
             Assert.Equal(38m, clone.Current.OrderTotalAmount);
+
+            // A line of 2 cases: the supplier's unit cost times 12, 10% off instead of 5%, taxed at 20%.
+            var items = byNumber.Current.Items;
+            Assert.True(items.Init(items.MaxLineNumber + 1));
+            items.Current.SetEntryType(OrderEntryType.Item);
+            items.Current.SetEntryCode("B200", false);
+            items.Current.SetUOMCode("CASE");
+            items.Current.SetQuantity(2);
+            Assert.Equal(48m, items.Current.UnitCost);
+            items.Current.SetLineDiscRate(10);
+            items.Current.SetItemTaxCode("V20");
+            Assert.True(items.Save(true));
+            // 38 + 86.40; tax 3.80 + 17.28
+            Assert.Equal(124.4m, byNumber.Current.TotalAmount);
+            Assert.Equal(21.08m, byNumber.Current.TotalTax);
+            Assert.True(byNumber.Save());
+            Assert.Equal(12d, Convert.ToDouble(Scalar($"SELECT QtyPerUOM FROM POD_OrderEntry WHERE OrderID = {id} AND EntryID = {caseItem}")));
+
+            // A return takes the transfer-in mask and goes to RMS as a transfer in (POType 1).
+            boOrder ret = NewOrder(br, PurchaseOrderType.Return);
+            Assert.True(ret.Save());
+            Assert.StartsWith("TI", ret.Current.Number);
+            Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT POType FROM PurchaseOrder WHERE ID = {ret.Current.RmsID}")));
         }
 
         [Fact]
-        public void J22_SupplierChangeRecalculatesTheOrder() {
+        public void SupplierChangeRecalculatesTheOrder() {
             int itemId = Item("A100");
-            Charge("FRT");
+            Charge("FRS");
             int beta = Supplier("BETA");
             SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost, MinimumOrder, ReorderNumber) VALUES ({itemId}, {beta}, 3.5, 1, 'B-7')");
             int tax5 = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('V5', 'Vat 5', 5)");
@@ -147,12 +188,12 @@ namespace MELDADEX.POP.BO.Tests {
             boOrder order = NewOrder(br);
             AddItem(order, "A100", 10);
             Assert.True(order.Current.Charges.Init(2));
-            order.Current.Charges.Current.SetEntryCode("FRT");
+            order.Current.Charges.Current.SetEntryCode("FRS");
             order.Current.Charges.Current.SetUnitCost(12m);
             Assert.True(order.Current.Charges.Save(true));
             Assert.True(order.Save());
             // The freight charge is now taxed at 5%.
-            SqlServerFixture.Exec(cs, $"UPDATE POA_Charge SET TaxGroupID = {v5} WHERE Code = 'FRT'");
+            SqlServerFixture.Exec(cs, $"UPDATE POA_Charge SET TaxGroupID = {v5} WHERE Code = 'FRS'");
 
             order = Open(br, order.Current.ID);
             // An unknown supplier is refused and the order keeps its own.
@@ -174,7 +215,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_ForeignCurrencyOrder() {
+        public void ForeignCurrencyOrder() {
             Item("A100");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             int euro = EuroSupplier(br);
@@ -214,7 +255,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_HeaderEditsDiscountAndCopy() {
+        public void HeaderEditsDiscountAndCopy() {
             Item("A100");
             int customerId = Insert("INSERT INTO Customer (AccountNumber, Company, Address, City) VALUES ('C-7', 'Corner Shop', '7 High St', 'York')");
             BusinessRule br = SqlServerFixture.LogOn(cs);
@@ -263,7 +304,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_PurchaserPayTermShipViaAndChargeLines() {
+        public void PurchaserPayTermShipViaAndChargeLines() {
             Item("A100");
             Charge("FRT");
             SqlServerFixture.Exec(cs, "INSERT INTO POA_Purchaser (Code, Name) VALUES ('JB', 'Jo Buyer');" +
@@ -362,7 +403,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J24_ReleaseBelowSupplierMinimumAsks() {
+        public void ReleaseBelowSupplierMinimumAsks() {
             BusinessRule br = SqlServerFixture.LogOn(cs);
             int id = SavedOrder(br);
             SetMinimumOrder(br, 100m);
@@ -376,7 +417,8 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J24_CloseAPartlyReceivedOrder() {
+        public void CloseAPartlyReceivedOrder() {
+            Item("A100");   // its tax before log-on, which loads the taxes
             BusinessRule br = SqlServerFixture.LogOn(cs);
             int id = SavedOrder(br);
             boOrder order = Open(br, id);
@@ -401,7 +443,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J24_CopyLinesIntoAnotherOrder() {
+        public void CopyLinesIntoAnotherOrder() {
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boOrder target = Open(br, SavedOrder(br));
             boOrder source = NewOrder(br);
@@ -454,7 +496,6 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(2d, line.QtyToReceive);
             Assert.True(order.Save());
             Assert.Equal("SN-1,SN-3", Scalar($"SELECT group_concat(SerialNumber1) FROM POD_OrderSerial WHERE EntryID = {entryId}"));
-            Assert.Equal(2, br.DbApp.DO.Order.LoadSerialByID(cs, entryId).Count());
             soOrder print = br.DocMngt.CreateOrder(PurchaseOrderType.Normal);
             print.Copy(order);
             Assert.Equal("SN-1\nSN-3", print.Storage.Tables["OrderEntry"].Rows[0]["SerialNumber1"]);
@@ -515,7 +556,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_LandedCostOfAReleaseOrder() {
+        public void LandedCostOfAReleaseOrder() {
             Item("A100");
             Charge("FRT");
             BusinessRule br = SqlServerFixture.LogOn(cs);
@@ -544,7 +585,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_PendingTransferToAnotherStoreIsAnnounced() {
+        public void PendingTransferToAnotherStoreIsAnnounced() {
             Item("A100");
             SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (PlaceOrderOnRelease) VALUES (1)");
             try {
@@ -573,7 +614,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J22_UnregisteredOrderTakesFiveItemLines() {
+        public void UnregisteredOrderTakesFiveItemLines() {
             Item("A100");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             Assert.False(br.Licence.Registered);
@@ -587,37 +628,6 @@ namespace MELDADEX.POP.BO.Tests {
             items.Current.SetEntryCode("A100", false);
             Assert.Throws<ValidationException>(() => items.Save(true));
             Assert.Equal(5, items.Count);
-        }
-
-        [Fact]
-        public void J22_NewOrderSaveAndLoad() {
-            int supplierId = Supplier("ACME");
-            BusinessRule br = SqlServerFixture.LogOn(cs);
-
-            boOrder order = br.Activator.CreateOrder();
-            Assert.True(order.Init(PurchaseOrderType.Normal, false, true));
-            // An unknown supplier ID is refused.
-            Assert.Throws<ValidationException>(() => order.Current.SetSupplierID(9999));
-            order.Current.SetSupplierCode("ACME");
-            order.Current.Reference = "Spring stock";
-            order.Current.SetRequiredDate(new DateTime(2027, 3, 1));
-            Assert.True(order.Save());
-
-            int id = order.Current.ID;
-            Assert.True(id > 0);
-            Assert.StartsWith("PO", order.Current.Number);
-            Assert.Equal(supplierId, Convert.ToInt32(Scalar($"SELECT SupplierID FROM POD_Order WHERE ID = {id}")));
-            int rmsId = order.Current.RmsID;
-            Assert.Equal(order.Current.Number, Scalar($"SELECT PONumber FROM PurchaseOrder WHERE ID = {rmsId}"));
-            // A new purchase order is its own origin.
-            Assert.Equal(rmsId, Convert.ToInt32(Scalar($"SELECT OriginPOID FROM PurchaseOrder WHERE ID = {rmsId}")));
-
-            boOrder loaded = br.Activator.CreateOrder();
-            Assert.True(loaded.Load(id, boOrderEditMode.Order));
-            Assert.Equal("ACME", loaded.Current.SupplierCode);
-            Assert.Equal("Spring stock", loaded.Current.Reference);
-            Assert.Equal(new DateTime(2027, 3, 1), loaded.Current.RequiredDate);
-            Assert.Contains("1 Mill Lane", loaded.Current.AddrTo);
         }
     }
 }

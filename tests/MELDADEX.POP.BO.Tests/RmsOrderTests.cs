@@ -51,7 +51,7 @@ namespace MELDADEX.POP.BO.Tests {
             var errors = new List<Exception>();
 
             // Import: the open RMS orders become module orders, with a receipt for what RMS has received.
-            Assert.True(Job(br, errors).Import(false) >= 2);
+            Assert.Equal(2, Job(br, errors).Import(false));
             Assert.Empty(errors);
             int orderId = Convert.ToInt32(Scalar($"SELECT ID FROM POD_Order WHERE RmsID = {po}"));
             Assert.Equal("R-100", Scalar($"SELECT Number FROM POD_Order WHERE ID = {orderId}"));
