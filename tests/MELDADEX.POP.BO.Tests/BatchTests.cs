@@ -80,7 +80,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J39_XZAndZZReports() {
+        public void BatchReports_XZAndZZJournalRows() {
             BusinessRule br = SqlServerFixture.LogOn(cs);
             int batch = NewBatch((short)Enumerations.BatchStatus.BatchReadyForClosing, out _, out _);
             var report = new boUpdateBatch(br);

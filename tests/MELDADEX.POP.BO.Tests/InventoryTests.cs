@@ -182,6 +182,11 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal("EA", item.PurchUOMText(0));
             Assert.Equal("", item.PurchUOMText(1));
             Assert.True(item.Modified);
+
+            wksh.Init(new bohInvtBatch(boInvtWkshTask.Tax, null) { PurchTaxID = 7 });
+            Assert.True(wksh.AddItem(boxed));
+            Assert.Equal(3, wksh.Items.Current.PurchTaxID);
+            Assert.Equal(7, wksh.Items.Current.PurchTaxIDNew);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J38_SupplierWorksheetLoad() {
+        public void SupplierWorksheet_LoadByFilterAndBySupplier() {
             int w1 = Supplier("WKA1", 0, 50), w2 = Supplier("WKA2", 3, 0);
             int plain = Insert("INSERT INTO Supplier (Code, SupplierName) VALUES ('WKB1', 'No purchase row')");
             BusinessRule br = SqlServerFixture.LogOn(cs);

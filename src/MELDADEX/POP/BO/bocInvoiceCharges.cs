@@ -79,12 +79,6 @@ namespace MELDADEX.POP.BO
                 return true;
             }
 
-            public bool Load(DataRowView drv)
-            {
-                if (drv == null) return false;
-                return Load(drv.Row);
-            }
-
             /// <summary>
             /// A row already in the table returns true without any checks, because its edits were
             /// applied by the setters. A new row is validated before it is added, and it is added
