@@ -127,6 +127,13 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(6.40m, calc[1].Amount);
             Assert.Equal(1.90m, calc[2].Amount);
             Assert.Equal(38m, calc[2].BaseAmt);
+            // A line taken out takes its taxes out with it.
+            var extra = AddLine(order, ItemId("T3"), 1);
+            Assert.Equal(8.70m, order.Current.TotalTax);
+            Assert.True(order.Current.Items.Load(extra.ID));
+            Assert.True(order.Current.Items.Delete(true));
+            Assert.Equal(64m, order.Current.TotalAmount);
+            Assert.Equal(8.30m, order.Current.TotalTax);
 
             // 10 % off the order is spread over the lines and the taxes follow: 3 x (0.90 + 5 % of 4.90) + 2.70 + 1.00 + 0.36.
             order.Current.SetInvDiscMode(InvoiceDiscountMode.Percentage);

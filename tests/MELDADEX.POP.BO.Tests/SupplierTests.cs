@@ -114,7 +114,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J10_SupplierDiscounts() {
+        public void Supplier_DiscountRules() {
             int dept = Insert("INSERT INTO Department (Code, Name) VALUES ('HW', 'Hardware')");
             int cat = Insert($"INSERT INTO Category (DepartmentID, Code, Name) VALUES ({dept}, 'NAILS', 'Nails')");
             int item = Insert($"INSERT INTO Item (ItemLookupCode, Description, DepartmentID, CategoryID) VALUES ('N100', 'Nail 100', {dept}, {cat})");
@@ -180,7 +180,7 @@ namespace MELDADEX.POP.BO.Tests {
         }
 
         [Fact]
-        public void J10_SupplierScreenHelpers() {
+        public void Supplier_ScreenHelpers() {
             Insert("INSERT INTO Currency (Code, Description) VALUES ('USD', 'US Dollar')");
             Insert("INSERT INTO CustomCaption (Style, Caption) VALUES (18, 'Not a supplier field')");
             Insert("INSERT INTO CustomCaption (Style, Caption) VALUES (19, 'Region')");
