@@ -210,7 +210,7 @@ sealed class Db : IDisposable
 	static void SetType(Col c, string decl, List<object[]> rows, int i)
 	{
 		var m = Regex.Match((decl ?? "").ToLowerInvariant(), @"^\s*([a-z_0-9 ]*?)\s*(?:\(\s*(-?\d+|max)\s*(?:,\s*(\d+))?\s*\))?\s*$");
-		string b = m.Groups[1].Value; int a1 = m.Groups[2].Value == "max" ? -1 : int.TryParse(m.Groups[2].Value, out var x) ? x : 0;
+		string b = m.Groups[1].Value.Replace(" float", ""); int a1 = m.Groups[2].Value == "max" ? -1 : int.TryParse(m.Groups[2].Value, out var x) ? x : 0;
 		int a2 = int.TryParse(m.Groups[3].Value, out var y) ? y : 0;
 		(c.Kind, c.Size) = b switch
 		{

@@ -389,6 +389,8 @@ static class Sql
 			ts = c[0].U; int nn = c.FindIndex(x => x.W("NOT")); if (nn > 0 && c[nn + 1].W("NULL")) c.RemoveRange(nn, 2);
 		}
 		else if ((IsChar(ty) || ty == "uniqueidentifier") && !c.Any(x => x.W("COLLATE"))) c.InsertRange(te, [W("COLLATE"), W("NOCASE")]);
+		// money and decimal get REAL affinity, so that whole amounts are not stored (and divided) as integers
+		else if (ty is "money" or "smallmoney" or "decimal" or "numeric") c.Insert(2, W("float"));
 		return c;
 	}
 

@@ -56,6 +56,7 @@ namespace MELDADEX.POP.BO.Tests {
             DataTable grid = wzd.FillItemGrid(Department("HW")).Tables["Item"];
             Assert.Equal(2, grid.Rows.Count);
             Assert.Equal(150.0, (double)Row(grid, "W-HAM")["% Cost"], 6);
+            Assert.Equal(1100.0 / 9, (double)Row(grid, "W-SAW")["% Cost"], 6);
             Assert.Equal("R-W-SAW", Row(grid, "W-SAW")["Reorder Number"]);
 
             Row(grid, "W-HAM")["New Price"] = 11.5m;
