@@ -490,15 +490,15 @@ namespace MELDADEX.POP.DB {
     /// <summary>Invoices: POD_Invoice, POD_InvoiceEntry, POD_InvoiceTax (DbApp.DO.Invoice).</summary>
     public class doInvoice {
 
-        private static readonly string[] InvoiceColumns = { "StoreID", "LastUpdated", "DocType", "DocOption", "Number", "Status", "OrderID",
+        private static readonly doTable invoiceTable = new doTable("POD_Invoice", false, "StoreID", "LastUpdated", "DocType", "DocOption", "Number", "Status", "OrderID",
             "OrderNo", "SupplierID", "SupplierTaxID", "UserID", "DateCreated", "DatePosted", "Reference", "AddrTo", "ShipTo", "PurchaserID",
             "PayTermID", "CurrencyID", "ExchangeRate", "InvDiscMode", "InvDiscValue", "ExternalDocNo", "SupplierInvNo", "SupplierInvDate",
-            "SupplierInvAmt", "Comment", "TotalAmount", "TotalTax" };
-        private static readonly string[] EntryColumns = { "StoreID", "InvoiceID", "LineType", "LastUpdated", "LineNumber", "EntryType", "EntryID",
+            "SupplierInvAmt", "Comment", "TotalAmount", "TotalTax");
+        private static readonly doTable entryTable = new doTable("POD_InvoiceEntry", false, "StoreID", "InvoiceID", "LineType", "LastUpdated", "LineNumber", "EntryType", "EntryID",
             "ItemType", "OrderNumber", "Description", "UOMID", "Quantity", "QtyPerUOM", "UnitCost", "LineDiscRate", "BIDPrice", "UnitCharge",
             "UnitCostRMS", "UnitCostInv", "ExtendedCost", "ItemTaxID", "OrderType", "OrderID", "OrderEntryID", "ReceiptID", "ReceiptEntryID",
-            "InvoiceEntryID", "Comment" };
-        private static readonly string[] TaxColumns = { "InvoiceID", "TaxID", "TaxAmount", "TaxBaseAmt", "Modified" };
+            "InvoiceEntryID", "Comment");
+        private static readonly doTable taxTable = new doTable("POD_InvoiceTax", false, "InvoiceID", "TaxID", "TaxAmount", "TaxBaseAmt", "Modified");
 
         /// <summary>Fills Invoice, InvoiceEntry and TaxEntry with the invoice and the codes and receipt figures its lines show.</summary>
         public void Load(DataSet ds, int id, SqlConnection cn) {
@@ -520,9 +520,7 @@ namespace MELDADEX.POP.DB {
         private static void Fill(DataSet ds, string table, string sql, int id, SqlConnection cn) {
             SqlCommand cmd = new SqlCommand(sql, cn);
             cmd.Parameters.AddWithValue("@ID", id);
-            SqlDataAdapter da = new SqlDataAdapter(cmd);
-            da.MissingSchemaAction = MissingSchemaAction.Ignore;
-            da.Fill(ds, table);
+            doTable.Fill(ds.Tables[table], cmd);
         }
 
         /// <summary>
@@ -532,35 +530,11 @@ namespace MELDADEX.POP.DB {
         /// </summary>
         public void Update(DataSet ds, SqlConnection cn, SqlTransaction tr) {
             DataTable inv = ds.Tables["Invoice"], entry = ds.Tables["InvoiceEntry"], tax = ds.Tables["TaxEntry"];
-            Adapter("POD_InvoiceEntry", EntryColumns, cn, tr).Update(entry.Select(null, null, DataViewRowState.Deleted));
-            Adapter("POD_InvoiceTax", TaxColumns, cn, tr).Update(tax.Select(null, null, DataViewRowState.Deleted));
-            Adapter("POD_Invoice", InvoiceColumns, cn, tr).Update(inv.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent | DataViewRowState.Deleted));
-            Adapter("POD_InvoiceEntry", EntryColumns, cn, tr).Update(entry.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent));
-            Adapter("POD_InvoiceTax", TaxColumns, cn, tr).Update(tax.Select(null, null, DataViewRowState.Added | DataViewRowState.ModifiedCurrent));
-        }
-
-        /// <summary>Insert, update and delete by ID for the named columns; an insert reads its new ID back into the row.</summary>
-        private static SqlDataAdapter Adapter(string table, string[] columns, SqlConnection cn, SqlTransaction tr) {
-            bool header = table == "POD_Invoice";
-            string names = "[" + string.Join("], [", columns) + "]";
-            string values = "@" + string.Join(", @", columns);
-            SqlDataAdapter da = new SqlDataAdapter();
-            da.AcceptChangesDuringUpdate = false;
-            da.InsertCommand = new SqlCommand(string.Format("INSERT INTO [{0}] ({1}{2}) VALUES ({3}{4}); SELECT CAST(SCOPE_IDENTITY() AS int) AS [ID]",
-                table, names, header ? ", [SyncGuid]" : "", values, header ? ", @SyncGuid" : ""), cn, tr);
-            da.InsertCommand.UpdatedRowSource = UpdateRowSource.FirstReturnedRecord;
-            if (header)
-                da.InsertCommand.Parameters.AddWithValue("@SyncGuid", Guid.NewGuid());
-            da.UpdateCommand = new SqlCommand(string.Format("UPDATE [{0}] SET {1} WHERE [ID] = @ID", table,
-                string.Join(", ", Array.ConvertAll(columns, c => "[" + c + "] = @" + c))), cn, tr);
-            da.DeleteCommand = new SqlCommand(string.Format("DELETE FROM [{0}] WHERE [ID] = @ID", table), cn, tr);
-            foreach (string c in columns) {
-                da.InsertCommand.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
-                da.UpdateCommand.Parameters.Add(new SqlParameter("@" + c, null) { SourceColumn = c });
-            }
-            da.UpdateCommand.Parameters.Add(new SqlParameter("@ID", null) { SourceColumn = "ID" });
-            da.DeleteCommand.Parameters.Add(new SqlParameter("@ID", null) { SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
-            return da;
+            entryTable.Update(entry, DataViewRowState.Deleted, cn, tr);
+            taxTable.Update(tax, DataViewRowState.Deleted, cn, tr);
+            invoiceTable.Update(inv, DataViewRowState.Added | DataViewRowState.ModifiedCurrent | DataViewRowState.Deleted, cn, tr);
+            entryTable.Update(entry, DataViewRowState.Added | DataViewRowState.ModifiedCurrent, cn, tr);
+            taxTable.Update(tax, DataViewRowState.Added | DataViewRowState.ModifiedCurrent, cn, tr);
         }
 
         /// <summary>Removes an invoice with its lines and taxes.</summary>

@@ -418,7 +418,7 @@ CREATE TABLE [dbo].[POD_Invoice] (
     [Comment] nvarchar(255) NOT NULL DEFAULT '',
     [TotalAmount] money NOT NULL DEFAULT 0,
     [TotalTax] money NOT NULL DEFAULT 0,
-    [SyncGuid] uniqueidentifier NULL
+    [SyncGuid] uniqueidentifier NULL DEFAULT NEWID()
 );
 GO
 CREATE TABLE [dbo].[POD_InvoiceEntry] (
