@@ -18,7 +18,7 @@ namespace MELDADEX.POP.BO.Tests {
                 "INSERT INTO Tax (Code, Description, Percentage) VALUES ('VAT', 'Value added', 20); SELECT SCOPE_IDENTITY()"));
             int itemTaxID = Convert.ToInt32(SqlServerFixture.Exec(cs,
                 $"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('STD', 'Standard', {taxID}); SELECT SCOPE_IDENTITY()"));
-            SqlServerFixture.Exec(cs, "INSERT INTO POP_Config (FinanceExport, MatixLayout2) VALUES (1, 3)");
+            SqlServerFixture.Exec(cs, "UPDATE POP_Config SET FinanceExport = 1, MatixLayout2 = 3");
             SqlServerFixture.Exec(cs, "INSERT INTO POP_FBConfig (Type, Data) VALUES (100, '112')");
             SqlServerFixture.Exec(cs, "INSERT INTO POP_Mask (Type, Seperator, StartNumber) VALUES (0, '-', 40)");
 

@@ -142,7 +142,7 @@ namespace MELDADEX.POP.BO.Tests {
         [Fact]
         public void J34_PostInvoiceCostsAndGlLines() {
             SetupMasters("34");
-            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (InvoiceCheckTotal, FinanceExport) VALUES (1, 1)");
+            SqlServerFixture.Exec(cs, "UPDATE POP_Config SET InvoiceCheckTotal = 1, FinanceExport = 1");
             for (int type = 0; type <= 6; type++)
                 Insert($"INSERT INTO POE_Accounting (AccountType, AccountNo, Description) VALUES ({type}, '40{type}0', 'GL {type}')");
             int supplierId = Convert.ToInt32(Scalar("SELECT ID FROM Supplier WHERE Code = 'SUP34'"));

@@ -69,6 +69,8 @@ namespace MELDADEX.POP.BO.Tests {
                 "INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({0}, {2}, 10, 1.5);" +
                 "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES ({1}, 3, {0}, 10, 10);" +
                 "INSERT INTO POA_SupplierDiscount (SupplierID, EntryType, EntryID, MinQuantity, Discount) VALUES ({1}, 1, 1, 0, 5)", c1, sl, sf));
+            SqlServerFixture.Exec(cs, "INSERT INTO POA_UOM (Code, Name) VALUES ('BOX', 'Box of 12');" +
+                $"INSERT INTO POA_Item (ID, PurchUOMID1, PurchQtyUOM1) VALUES ({c1}, (SELECT ID FROM POA_UOM WHERE Code = 'BOX'), 12)");
             BusinessRule br = SqlServerFixture.LogOn(cs);
 
             // Local supplier: the supplier cost below the first break, then the break the quantity reaches;
@@ -86,16 +88,28 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(2.50m, line.UnitCost);
             Assert.Equal(0d, line.LineDiscRate);
 
-            // Foreign supplier (rate 3): its own cost stays in its currency, or is shown in local currency;
-            // local costs are converted and rounded to four digits (2.50 / 3 and 1.50 / 3).
+            // A box of 12 reaches the base-unit break of 10 and costs 12 of its units.
+            var items = order.Current.Items;
+            Assert.True(items.Init(items.Count + 1));
+            items.Current.SetEntryType(OrderEntryType.Item);
+            items.Current.SetEntryCode("C1", false);
+            items.Current.SetUOMCode("BOX");
+            items.Current.SetQuantity(1);
+            Assert.Equal(24.00m, items.Current.UnitCost);
+
+            // Foreign supplier (rate 3): its own cost stays in its currency; local costs are converted and
+            // rounded to four digits (2.50 / 3 and 1.50 / 3). Shown in local currency, every cost is local.
             order = NewOrder(br, "SF");
             Assert.Equal(1, order.Current.CurrencyID);
-            Assert.Equal(6.75m, AddLine(order, c1, 1).UnitCost);
             order.ViewInLocalCurrency = false;
             Assert.Equal(2.25m, AddLine(order, c1, 1).UnitCost);
-            order.ViewInLocalCurrency = true;
             Assert.Equal(0.50m, AddLine(order, c1, 10).UnitCost);
             Assert.Equal(0.8333m, AddLine(order, c2, 1).UnitCost);
+            order = NewOrder(br, "SF");
+            order.ViewInLocalCurrency = true;
+            Assert.Equal(6.75m, AddLine(order, c1, 1).UnitCost);
+            Assert.Equal(1.50m, AddLine(order, c1, 10).UnitCost);
+            Assert.Equal(2.50m, AddLine(order, c2, 1).UnitCost);
         }
 
         [Fact]

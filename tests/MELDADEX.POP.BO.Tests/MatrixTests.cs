@@ -91,7 +91,7 @@ namespace MELDADEX.POP.BO.Tests {
         [Fact]
         public void MatrixPrint() {
             int classId = ShirtClass("POLO");
-            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (MatixLayoutCol) VALUES (3)");
+            SqlServerFixture.Exec(cs, "UPDATE POP_Config SET MatixLayoutCol = 3");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boOrder order = br.Activator.CreateOrder();
             Assert.True(order.Load(GridOrder(br, classId).Current.ID, boOrderEditMode.Order));

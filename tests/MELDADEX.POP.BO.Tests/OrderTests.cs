@@ -492,6 +492,10 @@ namespace MELDADEX.POP.BO.Tests {
             serials = br.Activator.CreateSerialNumber();
             Assert.True(serials.Load(line.Serials, 0));
             serials.Delete(Convert.ToInt32(Scalar($"SELECT ID FROM POD_OrderSerial WHERE SerialNumber1 = 'SN-2'")));
+            // A serial line without a number is refused.
+            int blank = serials.Add("", "", "", 0, 0);
+            Assert.Throws<ValidationException>(() => serials.Save());
+            serials.Delete(blank);
             Assert.True(serials.Save());
             Assert.Equal(2d, line.QtyToReceive);
             Assert.True(order.Save());
@@ -587,7 +591,7 @@ namespace MELDADEX.POP.BO.Tests {
         [Fact]
         public void PendingTransferToAnotherStoreIsAnnounced() {
             Item("A100");
-            SqlServerFixture.Exec(cs, "DELETE FROM POP_Config; INSERT INTO POP_Config (PlaceOrderOnRelease) VALUES (1)");
+            SqlServerFixture.Exec(cs, "UPDATE POP_Config SET PlaceOrderOnRelease = 1");
             try {
                 BusinessRule br = SqlServerFixture.LogOn(cs);
                 boOrder order = br.Activator.CreateOrder();
@@ -609,7 +613,7 @@ namespace MELDADEX.POP.BO.Tests {
                 Assert.Equal(2L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM HQMessage WHERE PurchaseOrderID = {rmsId}")));
             }
             finally {
-                SqlServerFixture.Exec(cs, "DELETE FROM POP_Config");
+                SqlServerFixture.Exec(cs, "UPDATE POP_Config SET PlaceOrderOnRelease = 0");
             }
         }
 

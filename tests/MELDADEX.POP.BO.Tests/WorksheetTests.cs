@@ -182,16 +182,24 @@ namespace MELDADEX.POP.BO.Tests {
             int item = Item("RSA", s1, box, 0);
             int blocked = Item("RSB", s1, box, 0, doNotOrder: true);
             SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({item}, {s1}, 1.5)");
-            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({item}, {s2}, 1.2)");
+            // The second supplier sells in EUR at 1.25: 1.00 EUR is 1.25 in local money.
+            int eur = Insert("INSERT INTO Currency (Code, Description, ExchangeRate) VALUES ('EUR', 'Euro', 1.25)");
+            SqlServerFixture.Exec(cs, $"UPDATE Supplier SET CurrencyID = {eur} WHERE ID = {s2}");
+            SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, Cost) VALUES ({item}, {s2}, 1.0)");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boReqWksh ws = br.Activator.CreateReqWksh();
             br.OpenConnection();   // as the worksheet's driver does around its items
 
-            // Lowest cost: the second supplier's 1.20 wins over the primary's 1.50.
+            // Lowest cost: the second supplier's 1.25 in local money wins over the primary's 1.50; the line
+            // keeps the supplier's currency, a box of 6 at 6.00 EUR.
             ws.Init(new bohReqBatch(DateTime.Today, ReqWkshItemSelect.Selected, ReqWkshSupplierSelect.LowerCost, null));
             int id = ws.AddItem(Need(item, "RSA", 6), false);
-            Assert.Equal(s2, ws.Storage.Tables["ReqEntry"].Rows.Find(id)["SupplierID"]);
-            Assert.Equal(7.2m, ws.Storage.Tables["ReqEntry"].Rows.Find(id)["UnitCost"]);
+            DataRow line = ws.Storage.Tables["ReqEntry"].Rows.Find(id);
+            Assert.Equal(s2, line["SupplierID"]);
+            Assert.Equal(eur, line["CurrencyID"]);
+            Assert.Equal(6m, line["UnitCost"]);
+            Assert.True(ws.Entries.Load(id));
+            Assert.Equal(1.25m, ws.Entries.Current.UnitCostRms);
 
             // A chosen supplier that does not supply the item, and a do-not-order item, add nothing.
             var chosen = new bohReqBatch(DateTime.Today, ReqWkshItemSelect.Selected, ReqWkshSupplierSelect.Specify_Supplier, null) { SupplierID = s3 };

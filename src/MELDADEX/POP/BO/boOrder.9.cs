@@ -232,11 +232,11 @@ namespace MELDADEX.POP.BO
 				DataView	viewSelectedSN		= new DataView(tbl, "", "", DataViewRowState.CurrentRows);
 
 				isMissingSN						= false;
-				// Every remaining row must carry a value in column 3. Deleted rows are skipped
+				// Every remaining row must carry a serial number (column 4, SerialNumber1). Deleted rows are skipped
 				// because their fields cannot be read.
 				for	(int f = 0; f < tbl.Rows.Count; f++)
 					if	((tbl.Rows[f].RowState != DataRowState.Deleted)
-						&& (String.IsNullOrEmpty(tbl.Rows[f].ItemArray[3].ToString())))
+						&& (String.IsNullOrEmpty(tbl.Rows[f].ItemArray[4].ToString())))
 					{
 						isMissingSN	= true;
 						break;

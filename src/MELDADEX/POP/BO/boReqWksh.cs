@@ -1623,7 +1623,7 @@ namespace MELDADEX.POP.BO
 				// with FixedCost keeps its cost and discount.
 				if (!FixedCost)
 				{
-					iUnitCost = BO.supplier.FindCost(UOMID, newQty, QtyPerUOM, true);
+					iUnitCost = BO.supplier.FindCost(UOMID, newQty, QtyPerUOM);
 					iLineDiscRate = BO.supplier.FindDiscount(UOMID, newQty, QtyPerUOM);
 				}
 

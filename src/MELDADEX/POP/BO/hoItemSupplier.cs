@@ -228,6 +228,9 @@ namespace MELDADEX.POP.BO
                     if (dQuantity <= Quantity)
                     {
                         decTemp = (decimal)RPrice["UnitCost"];
+                        // A base-unit break's cost is per base unit, so the requested unit costs QtyPerUOM of them.
+                        if (iUOM == 0 && UOMID != 0)
+                            decTemp = decTemp * (decimal)QtyPerUOM;
                         iCurrency = (int)RPrice["CurrencyID"];
                         // Local-currency rows are turned into the pricing currency with
                         // m_ExchangeRate before they are compared.
@@ -266,7 +269,7 @@ namespace MELDADEX.POP.BO
                 // When no break reaches the quantity, the supplier item cost or item cost is used
                 // instead.
                 if (found)
-                    return Math.Round(Cost, Rounding.COST);
+                    return Math.Round(localCurrency && m_PricingCurrencyID != 0 ? BRule.Shared.Currency.ExchangeAmtFCtoLC(m_ExchangeRate, Cost) : Cost, Rounding.COST);
             }
 
             if (m_SupplierItem != null)
@@ -303,7 +306,7 @@ namespace MELDADEX.POP.BO
                 return result;  
 
             }
-            else if (this.m_PricingCurrencyID != 0)
+            else if (this.m_PricingCurrencyID != 0 && !localCurrency)
                 return Math.Round(BRule.Shared.Currency.ExchangeAmtLCtoFC(m_ExchangeRate, (decimal)m_Cost * (decimal)QtyPerUOM), Rounding.COST);
             else
                 return Math.Round((decimal)m_Cost * (decimal)QtyPerUOM, Rounding.COST);

@@ -17,6 +17,9 @@ CREATE TABLE [dbo].[POP_Config] (
     [MatixLayoutCol] int NOT NULL DEFAULT 17
 );
 GO
+-- The one options row, read by Init; the options start at their defaults.
+INSERT INTO [dbo].[POP_Config] DEFAULT VALUES;
+GO
 -- Typed configuration rows: Type 100 holds the price-rounding rules (Data, "CEM;e0;...;e4"), Type 101 the
 -- PO-to-invoice options (XML <Configuration><Options>).
 CREATE TABLE [dbo].[POP_FBConfig] (
