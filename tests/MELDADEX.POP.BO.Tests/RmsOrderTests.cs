@@ -91,7 +91,8 @@ namespace MELDADEX.POP.BO.Tests {
         }
         [Fact]
         public void RmsOrderImportRules() {
-            RmsOrder("R-300", 0, 10, 20);                                  // fully received
+            int done = RmsOrder("R-300", 0, 10, 20);                       // fully received, completed in RMS
+            Scalar($"UPDATE PurchaseOrder SET Status = {(int)POAndTransferOrderStatus.Completed} WHERE ID = {done}");
             RmsOrder("R-301", 0, 0, 0);                                    // open
             RmsOrder("R-302", (int)PurchaseOrderType.POD, 0, 0);           // made by a stock take
             BusinessRule br = SqlServerFixture.LogOn(cs);
@@ -110,6 +111,11 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(2, job.GetTotalRecordCount(1, br.CN));
             Assert.Equal(1, job.Import(true));
             Assert.Equal(10d, Scalar("SELECT E.QtyReceived FROM POD_OrderEntry E JOIN POD_Order O ON O.ID = E.OrderID WHERE O.Number = 'R-300' AND E.Description = 'Hammer'"));
+            // A completed order is stored with its totals (10 x 4.50 + 20 x 0.10), and opened with them.
+            Assert.Equal(47m, Scalar("SELECT TotalAmount FROM POD_Order WHERE Number = 'R-300'"));
+            boOrder completed = br.Activator.CreateOrder();
+            Assert.True(completed.Load(Convert.ToInt32(Scalar("SELECT ID FROM POD_Order WHERE Number = 'R-300'")), boOrderEditMode.Order));
+            Assert.Equal(47m, completed.Current.TotalAmount);
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM POD_Order WHERE Number = 'R-303'")));
             Assert.Equal(1, job.Import(false));
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM POD_Order WHERE Number = 'R-301'")));

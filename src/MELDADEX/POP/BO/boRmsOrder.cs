@@ -426,7 +426,7 @@ namespace MELDADEX.POP.BO
                     case POAndTransferOrderStatus.Completed:
                         // Totals are recalculated and stored only when the store reports the order
                         // completed.
-                        order.CalcTotal();
+                        order.CalcTotalV2();
                         order.TotalAmount_ = order.TotalAmount;
                         order.TotalTax_ = order.TotalTax;
                         order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.FullyReceived;
