@@ -220,7 +220,7 @@ namespace MELDADEX.POP.BO {
                             foreach (var part in asmCat.Parts) {
                                 foreach (var export in part.ExportDefinitions) {
                                     if (export.ContractName == "MELDADEX.APP.Core.Shared.Contracts.IRMHCustomExtension") {
-                                        assembliesList.Add(asmCat);
+                                        if (!assembliesList.Contains(asmCat)) assembliesList.Add(asmCat);
                                     }
                                 }
                             }
