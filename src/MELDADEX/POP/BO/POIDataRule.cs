@@ -68,8 +68,10 @@ namespace MELDADEX.POP.BO {
                 ItemCount = brule.DbRms.Record.GetItemCount(Code, Inactive, this.brule.CN);
             }
 
-            using (SqlConnection cn = new SqlConnection(((SessionRMS)this.brule.Session).ConnectionString)) {
-                ItemCount = brule.DbRms.Record.GetItemCount(Code, Inactive, cn);
+            else {
+                using (SqlConnection cn = new SqlConnection(((SessionRMS)this.brule.Session).ConnectionString)) {
+                    ItemCount = brule.DbRms.Record.GetItemCount(Code, Inactive, cn);
+                }
             }
 
             return ItemCount;
