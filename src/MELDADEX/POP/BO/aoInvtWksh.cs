@@ -140,7 +140,7 @@ namespace MELDADEX.POP.BO
                
 						switch (batch.UpdateMode)
 						{
-							case boReset.Reset:
+							case boPurchUOMOnly.Reset:
 
 								item.SetPurchUOM(0);
 
