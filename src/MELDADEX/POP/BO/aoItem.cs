@@ -180,7 +180,8 @@ namespace MELDADEX.POP.BO
             }
             finally
             {
-                cn.Close();
+                tn.Dispose();
+                cn.Dispose();
             }
 
 
