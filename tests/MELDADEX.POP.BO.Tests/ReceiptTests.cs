@@ -135,6 +135,14 @@ namespace MELDADEX.POP.BO.Tests {
 
             // A closed order takes no more deliveries.
             Assert.Throws<ValidationException>(() => order.Post(boOrderPostMode.Delivery));
+
+            // An internal transfer of two items out of their offline stock uses up the offline rows of both.
+            int ta = ItemRow("PR2", 0, 2m), tb = ItemRow("PR3", 0, 2m);
+            SqlServerFixture.Exec(cs, $"INSERT INTO InventoryOffline (StoreID, ItemID, Quantity) VALUES (1, {ta}, 2); INSERT INTO InventoryOffline (StoreID, ItemID, Quantity) VALUES (1, {tb}, 3)");
+            boOrder transfer = NewOrder(br, PurchaseOrderType.InternalTransfer, supplierId, "PR2", 2, 2m, "PR3", 3, 2m);
+            transfer.Current.iOtherStoreId = 2;
+            SaveAndReceive(transfer);
+            Assert.Equal(0, Value($"SELECT COUNT(*) FROM InventoryOffline WHERE ItemID IN ({ta}, {tb})"));
         }
 
         [Fact]

@@ -506,7 +506,7 @@ namespace MELDADEX.POP.BO
                     #region "Manipulate inventory offline"
                     if (orderEntry.ItemQtyOnHand < orderEntry.QtyToReceive & order.Current.DocType == PurchaseOrderType.InternalTransfer)
                     {
-                       OffQuery = aoOrder.GetOfflineInventoryStatements(order.BRule.Login.User.ID, ((SessionRMS)order.BRule.Session).ConnectionString, ((SessionRMS)order.BRule.Session).Store.ID, orderEntry.Item.ID, Math.Abs(orderEntry.QtyToReceive - orderEntry.ItemQtyOnHand));
+                       OffQuery.AddRange(aoOrder.GetOfflineInventoryStatements(order.BRule.Login.User.ID, ((SessionRMS)order.BRule.Session).ConnectionString, ((SessionRMS)order.BRule.Session).Store.ID, orderEntry.Item.ID, Math.Abs(orderEntry.QtyToReceive - orderEntry.ItemQtyOnHand)));
                     }
                     #endregion
 
