@@ -181,6 +181,11 @@ namespace MELDADEX.POP.BO
             {
                 throw ex;
             }
+            finally
+            {
+                if (cmd != null) cmd.Dispose();
+                if (cn != null) cn.Dispose();
+            }
             return dtbl;
         }
 
