@@ -209,6 +209,11 @@ namespace MELDADEX.POP.BO
                 myTrans.Rollback();
                 throw Ex;
             }
+            finally
+            {
+                myTrans.Dispose();
+                myConnection.Close();
+            }
         }
 
         /// <summary>
@@ -305,6 +310,11 @@ namespace MELDADEX.POP.BO
             {
                 myTrans.Rollback();
                 throw Ex;
+            }
+            finally
+            {
+                myTrans.Dispose();
+                myConnection.Close();
             }
         }
 
