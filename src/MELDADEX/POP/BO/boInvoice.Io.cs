@@ -133,8 +133,8 @@ namespace MELDADEX.POP.BO
 
 			foreach(boInvoice.borInvoiceItemEntry iitem in invoice.Items)
 			{
-				// Zero-quantity lines and lines not tied to a receipt entry are skipped.
-				if(iitem.Quantity == 0 || iitem.ReceiptEntryID == 0)
+				// Zero-quantity lines are skipped.
+				if(iitem.Quantity == 0)
 					continue;
 
 				int itemid = iitem.entryID;
