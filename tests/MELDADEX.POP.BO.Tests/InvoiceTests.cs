@@ -77,12 +77,16 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.StartsWith("PI", number);
             Assert.NotEqual(Guid.Empty, invoice.ReadInvoiceSyncGuid(id));
 
+            // An invoice of another store keeps its store when it is opened and saved here.
+            SqlServerFixture.Exec(cs, $"UPDATE POD_Invoice SET StoreID = 7 WHERE ID = {id}");
             Assert.True(invoice.Load(id));
             Assert.Equal(number, invoice.Current.Number);
             Assert.Equal("REF-1", invoice.Current.Reference);
             Assert.Equal(54m, invoice.Current.TotalAmtTax);
             Assert.Equal(2, invoice.Current.Charges.Count);
             Assert.Equal("F33", invoice.Current.Charges.Cast<boInvoice.borInvoiceChargeEntry>().First().EntryCode);
+            Assert.True(invoice.Save());
+            Assert.Equal(7, Convert.ToInt32(Scalar($"SELECT StoreID FROM POD_Invoice WHERE ID = {id}")));
 
             Assert.True(invoice.InitCopy(id));
             Assert.True(invoice.Save());

@@ -22,9 +22,10 @@ namespace MELDADEX.POP.BO
                 : base(dr)
             {
                 this._bo = bo;
-                // Every wrapper writes the configured StoreID into its row, including wrappers
-                // built around loaded rows.
-                StoreID = ApplicationSession.Configuration.StoreID;
+                // Wrappers around new rows write the configured StoreID into the row; rows loaded
+                // from storage keep their stored StoreID.
+                if (dr.RowState == DataRowState.Detached || dr.RowState == DataRowState.Added)
+                    StoreID = ApplicationSession.Configuration.StoreID;
             }
 
             public boInvoice Business
