@@ -738,7 +738,7 @@ namespace MELDADEX.POP.BO
 
                     return UnitAmtFormated;
                 }
-                set { UnitAmount = value; }
+                set { this.Row["UnitAmount"] = value; }
             }
 
             /// <summary>
@@ -897,7 +897,7 @@ namespace MELDADEX.POP.BO
                 this.EntryIDInternal = entry.EntryID;
                 this.EntryCodeInternal = entry.EntryCode;
                 this.ItemTypeInternal = entry.ItemType;
-                this.ClassTypeInternal = entry.ClassType;
+                this.ClassTypeInternal = entry.ClassTypeInternal;
                 this.ItemTaxIDInternal = entry.ItemTaxID;
                 this.ItemTaxCodeInternal = entry.ItemTaxCode;
                 this.OrderNumber = entry.OrderNumber;
