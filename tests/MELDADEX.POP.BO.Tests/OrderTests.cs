@@ -174,6 +174,13 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(ret.Save());
             Assert.StartsWith("TI", ret.Current.Number);
             Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT POType FROM PurchaseOrder WHERE ID = {ret.Current.RmsID}")));
+
+            // ACME sells C300 at 3.60 from 12 up: a line of 10 raised to 12 is costed again.
+            SqlServerFixture.Exec(cs, $"INSERT INTO POA_ItemPrice (ItemID, SupplierID, MinQuantity, UnitCost) VALUES ({Item("C300")}, {Supplier("ACME")}, 12, 3.6)");
+            var tiered = AddItem(NewOrder(br), "C300", 10);
+            Assert.Equal(4m, tiered.UnitCost);
+            tiered.SetQuantity(12);
+            Assert.Equal(3.6m, tiered.UnitCost);
         }
 
         [Fact]

@@ -370,6 +370,8 @@ namespace MELDADEX.POP.BO
 					this.QtyToInvoiceInternal = quantity;
 				}
 				base.Quantity = quantity;
+				base.UnitCost = this.ItemSupplier.FindCost(this.UOMID, base.Quantity, this.QtyPerUOM, this.Parent.BO.ViewInLocalCurrency);
+				this.LineDiscRateInternal = this.ItemSupplier.FindDiscount(this.UOMID, base.Quantity, this.QtyPerUOM);
 				base.RecalculateAmounts(true);
 				base.Row.EndEdit();
 				this.UpdateTableFields(new string[]
