@@ -395,9 +395,11 @@ namespace MELDADEX.POP.BO
 				}
 				else
 				{
-					// Here fixed supplier mode rejects the item unless the batch supplier is the
-					// item's default supplier.
-					if (bo.Batch.SupplierSelect == ReqWkshSupplierSelect.Supplier && ip.SupplierID != SupplierID) return 0;
+					// Here fixed supplier mode rejects the item unless
+					// GetItemForSelectedSupplier lists the batch supplier.
+					if (bo.Batch.SupplierSelect == ReqWkshSupplierSelect.Supplier &&
+						Array.IndexOf(bo.BRule.DbRul.Record.GetItemForSelectedSupplier(ip.ID, ip.SupplierID), SupplierID) == -1)
+						return 0;
 
 					e.iSupplierID = sp.ID;
 					e.iSupplierCode = sp.Code;
