@@ -290,9 +290,9 @@ namespace MELDADEX.POP.BO
             if (CurrentTable.Rows.Find(ID) is DataRow dr)
             {
                 if (dr.RowState == DataRowState.Added)
-                    dr.AcceptChanges();
-
-                dr.Delete();
+                    CurrentTable.Rows.Remove(dr);
+                else
+                    dr.Delete();
                 _boSerialQuantityUsed--;
             }
         }
