@@ -469,7 +469,7 @@ namespace MELDADEX.POP.BO
 			public bool Load(int ID)
 			{
 				// Asking again for the loaded supplier returns true without searching the table.
-				if (mCurrent != null && mCurrent.ID == ID)
+				if (mCurrent != null && !mCurrent.Row.IsNull("ID") && mCurrent.ID == ID)
 					return true;
 
 				DataTable dt = this.SuppliersTable;
@@ -492,7 +492,7 @@ namespace MELDADEX.POP.BO
 					return false;
 
 				// Casts the row's ID to int, so the row needs an integer ID column.
-				if (mCurrent != null && mCurrent.ID == (int)dr["ID"])
+				if (mCurrent != null && !mCurrent.Row.IsNull("ID") && mCurrent.ID == (int)dr["ID"])
 					return true;
 
 				if (mCurrent == null)
