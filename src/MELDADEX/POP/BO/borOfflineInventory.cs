@@ -140,6 +140,7 @@ namespace MELDADEX.POP.BO
                 }
                 catch (Exception)
                 {
+                    throw;
                    
                 }
             }
