@@ -901,10 +901,10 @@ internal class ReqWkshItemProcessor
 			}
 		else
 			{
-			// This check is stricter than in the other methods: a chosen supplier must equal the
-			// item's own SupplierID, otherwise nothing is added.
+			// As in the other methods, a chosen supplier must be one that GetItemForSelectedSupplier
+			// lists for the item, otherwise nothing is added.
 			if (b.Batch.SupplierSelect == ReqWkshSupplierSelect.Selected
-				&& item.SupplierID != supplierID)
+				&& Array.IndexOf(b.BRule.DbRul.Record.GetItemForSelectedSupplier(item.ID, item.SupplierID), supplierID) == -1)
 				{
 				return 0;
 				}

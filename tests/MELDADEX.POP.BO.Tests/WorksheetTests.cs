@@ -205,6 +205,9 @@ namespace MELDADEX.POP.BO.Tests {
             var chosen = new bohReqBatch(DateTime.Today, ReqWkshItemSelect.Selected, ReqWkshSupplierSelect.Specify_Supplier, null) { SupplierID = s3 };
             ws.Init(chosen);
             Assert.Equal(0, ws.AddItem(Need(item, "RSA", 6), false));
+            // A chosen supplier that supplies the item besides its own is taken, also with a quantity given.
+            ws.Init(new bohReqBatch(DateTime.Today, ReqWkshItemSelect.Selected, ReqWkshSupplierSelect.Specify_Supplier, null) { SupplierID = s2 });
+            Assert.NotEqual(0, ws.AddItem(Need(item, "RSA", 6), 6d));
             ws.Init(new bohReqBatch(DateTime.Today));
             Assert.Equal(0, ws.AddItem(Need(blocked, "RSB", 6), false));
             Assert.NotEqual(0, ws.AddItem(Need(blocked, "RSB", 6), true));
