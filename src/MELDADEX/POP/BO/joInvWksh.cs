@@ -85,23 +85,22 @@ namespace MELDADEX.POP.BO
       }
       this.DoProgress(0, string.Empty);
       boInvoiceWksh.borInvWkshItem borInvWkshItem = new boInvoiceWksh.borInvWkshItem(null, this.INT);
-      DataRow[] tableAccept = ((bocBase) this.INT.Items).Rows;
+      DataRow[] tableAccept = this.INT.Items.Rows;
       // The loaded table is no longer needed, and a fresh set is used as the buffer for each
       // item's receipts.
       v_InvTable = new DataSet();
       length = tableAccept.Length;
       this.INT.DataObject.BuildReceipt(this.INT.Batch.DocQuery);
-      for (int index1 = 0; index1 < length; ++index1)
+      for (int itemIdx = 0; itemIdx < length; ++itemIdx)
       {
-        borInvWkshItem.ReplaceRow(tableAccept[index1]);
+        borInvWkshItem.ReplaceRow(tableAccept[itemIdx]);
         borInvWkshItem.RoundAvgCost();
-        this.DoProgress((index1 + 1) * 100 / length, borInvWkshItem.ItemLookupCode);
-        int num1 = this.INT.DataObject.LoadReceipt(v_InvTable, borInvWkshItem.ItemID, borInvWkshItem.SupplierID, this.INT.BRule.CN);
-        for (int index2 = 0; index2 < num1; ++index2)
-          InvoiceWorksheetLoader.LoadEntry(borInvWkshItem, v_InvTable.Tables[0].Rows[index2]);
+        this.DoProgress((itemIdx + 1) * 100 / length, borInvWkshItem.ItemLookupCode);
+        int receiptCount = this.INT.DataObject.LoadReceipt(v_InvTable, borInvWkshItem.ItemID, borInvWkshItem.SupplierID, this.INT.BRule.CN);
+        for (int receiptIdx = 0; receiptIdx < receiptCount; ++receiptIdx)
+          InvoiceWorksheetLoader.LoadEntry(borInvWkshItem, v_InvTable.Tables[0].Rows[receiptIdx]);
         borInvWkshItem.ToggleAccepted();
-        bool flag = !borInvWkshItem.Accepted;
-        if (flag)
+        if (!borInvWkshItem.Accepted)
           borInvWkshItem.Row.Delete();
       }
     }
@@ -120,10 +119,10 @@ namespace MELDADEX.POP.BO
       Decimal v_IncGST;
       DataSet v_OrderTable = new DataSet();
       this.INT.DataObject.BuildOrder(this.INT.Batch.DocQuery);
-      for (int v_RowIdx_1 = 0; v_RowIdx_1 < v_TableRows; v_RowIdx_1++)
+      for (int v_ItemIdx = 0; v_ItemIdx < v_TableRows; v_ItemIdx++)
       {
-        v_Item = v_InvTable.Tables[0].Rows[v_RowIdx_1];
-        this.DoProgress((v_RowIdx_1 + 1) * 100 / v_TableRows, Convert.ToString(v_Item["ItemLookupCode"]));
+        v_Item = v_InvTable.Tables[0].Rows[v_ItemIdx];
+        this.DoProgress((v_ItemIdx + 1) * 100 / v_TableRows, Convert.ToString(v_Item["ItemLookupCode"]));
         recSupplierItemPO v_RecSupplierItemPO = new recSupplierItemPO();
         v_RecSupplierItemPO.ItemID = Convert.ToInt32(v_Item["ItemID"]);
         v_RecSupplierItemPO.SupplierID = Convert.ToInt32(v_Item["SupplierID"]);
@@ -132,9 +131,9 @@ namespace MELDADEX.POP.BO
         this.INT.Items.ClearCurrent();
 
         v_ItemOrders = this.INT.DataObject.LoadOrderNew(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.CN, ((SessionRMS)this.INT.BRule.Session).Store.IsHQControlled);
-        for (int v_RowIdx_2 = 0; v_RowIdx_2 < v_ItemOrders; v_RowIdx_2++)
+        for (int v_OrderIdx = 0; v_OrderIdx < v_ItemOrders; v_OrderIdx++)
         {
-          v_Order = v_OrderTable.Tables[0].Rows[v_RowIdx_2];
+          v_Order = v_OrderTable.Tables[0].Rows[v_OrderIdx];
           // The supplier item is set again for each order with that order's currency, rate and
           // date, so each cost is evaluated for its own order.
           v_ItemSupplier.SetSupplierItem(v_RecSupplierItemPO, Convert.ToInt32(v_Order["CurrencyID"]), Convert.ToDouble(v_Order["ExchangeRate"]), Convert.ToDateTime(v_Order["OrderDate"]));
@@ -177,10 +176,10 @@ namespace MELDADEX.POP.BO
       Decimal v_IncGST;
       DataSet v_OrderTable = new DataSet();
       this.INT.DataObject.BuildOrder(this.INT.Batch.DocQuery);
-      for (int v_RowIdx_1 = 0; v_RowIdx_1 < v_TableRows; v_RowIdx_1++)
+      for (int v_ItemIdx = 0; v_ItemIdx < v_TableRows; v_ItemIdx++)
       {
-        v_Item = v_InvTable.Tables[0].Rows[v_RowIdx_1];
-        this.DoProgress((v_RowIdx_1 + 1) * 100 / v_TableRows, Convert.ToString(v_Item["ItemLookupCode"]));
+        v_Item = v_InvTable.Tables[0].Rows[v_ItemIdx];
+        this.DoProgress((v_ItemIdx + 1) * 100 / v_TableRows, Convert.ToString(v_Item["ItemLookupCode"]));
         recSupplierItemPO v_RecSupplierItemPO = new recSupplierItemPO();
         v_RecSupplierItemPO.ItemID = Convert.ToInt32(v_Item["ItemID"]);
         v_RecSupplierItemPO.SupplierID = Convert.ToInt32(v_Item["SupplierID"]);
@@ -189,9 +188,9 @@ namespace MELDADEX.POP.BO
         this.INT.Items.ClearCurrent();
 
         v_ItemOrders = this.INT.DataObject.LoadOrder(v_OrderTable, v_RecSupplierItemPO.ItemID, v_RecSupplierItemPO.SupplierID, this.INT.BRule.CN);
-        for (int v_RowIdx_2 = 0; v_RowIdx_2 < v_ItemOrders; v_RowIdx_2++)
+        for (int v_OrderIdx = 0; v_OrderIdx < v_ItemOrders; v_OrderIdx++)
         {
-          v_Order = v_OrderTable.Tables[0].Rows[v_RowIdx_2];
+          v_Order = v_OrderTable.Tables[0].Rows[v_OrderIdx];
           v_ItemSupplier.SetSupplierItem(v_RecSupplierItemPO, Convert.ToInt32(v_Order["CurrencyID"]), Convert.ToDouble(v_Order["ExchangeRate"]), Convert.ToDateTime(v_Order["OrderDate"]));
           bool v_UOMPrice = v_ItemSupplier.HasPriceForQuantity(Convert.ToInt32(v_Order["UOMID"]), Convert.ToDouble(v_Order["Quantity"]), Convert.ToDouble(v_Order["QtyPerUOM"]));
           if (!v_UOMPrice) continue;
@@ -222,18 +221,18 @@ namespace MELDADEX.POP.BO
       List<boUpdateCostExt> v_ListUpdatedOrder = new List<boUpdateCostExt>();
       this.AppSession = (ApplicationSession) ServiceProvider.Instance.GetObject(typeof (ApplicationSession));
 
-      int num1 = 0;
-      double num2 = 0.0;
+      int nothingWritten = 0;
+      double lastWeightedQty = 0.0;
       if (this.INT.Task == boInvoiceWkshTask.None)
-        return num1;
+        return nothingWritten;
       int items = this.INT.Items.Count;
       if (items == 0)
-        return num1;
-      bool flag1 = false;
-      int num3 = 0;
-      int num4 = 1;
-      int num5 = 0;
-      int num6 = items / 10;
+        return nothingWritten;
+      bool completed = false;
+      int visited = 0;
+      int progressStep = 1;
+      int written = 0;
+      int nextProgressAt = items / 10;
       DateTime now = DateTime.Now;
       this.DoProgress(0, string.Empty);
       try
@@ -250,8 +249,7 @@ namespace MELDADEX.POP.BO
             {
               try
               {
-                boInvoiceWkshTask task = this.INT.Task;
-                switch (task)
+                switch (this.INT.Task)
                 {
                   case boInvoiceWkshTask.OrderCost:
                   case boInvoiceWkshTask.OrderCostWithoutInvoice:
@@ -263,19 +261,19 @@ namespace MELDADEX.POP.BO
                         v_ListUpdatedOrder.Add(new boUpdateCostExt() { ID = borInvWkshEntry.ID, Cost = borInvWkshEntry.AdjCost, LastUpdated = now });
                       }
                     }
-                    ++num5;
+                    ++written;
                     break;
                   case boInvoiceWkshTask.ItemCost:
                     recInventoryCost recInventoryCost = this.BRule.DbApp.DO.RmsInventory.GetItemCost(borInvWkshItem.ItemID, sqlTransaction);
                     // The average-cost step divides by Quantity, so the item is skipped when it
                     // has no cost row, a different ID, or no stock on hand. The break comes before
-                    // ++num5, so a skipped item is not counted in the result, but its empty
+                    // ++written, so a skipped item is not counted in the result, but its empty
                     // transaction still commits and its row is still deleted.
-                    bool flag2 = recInventoryCost != null && recInventoryCost.ID == borInvWkshItem.ItemID && recInventoryCost.Quantity > 0.0;
-                    if (!flag2)
+                    bool hasStockToAverage = recInventoryCost != null && recInventoryCost.ID == borInvWkshItem.ItemID && recInventoryCost.Quantity > 0.0;
+                    if (!hasStockToAverage)
                       break;
-                    double num7 = 0.0;
-                    Decimal num8 = new Decimal();
+                    double weightedQty = 0.0;
+                    Decimal avgCostDiff = new Decimal();
                     foreach (boInvoiceWksh.borInvWkshEntry borInvWkshEntry in borInvWkshItem.Entries)
                     {
                       if (borInvWkshEntry.Accepted)
@@ -284,11 +282,11 @@ namespace MELDADEX.POP.BO
                         // weight or making the divisor zero.
                         double absQty = Math.Abs(borInvWkshEntry.Quantity);
                         Decimal costNew = borInvWkshItem.Cost - borInvWkshEntry.UnitCost;
-                        if (num7 > 0.0)
-                          num8 = (costNew * (Decimal) absQty + num8 * (Decimal) num7) / (Decimal) (absQty + num7);
+                        if (weightedQty > 0.0)
+                          avgCostDiff = (costNew * (Decimal) absQty + avgCostDiff * (Decimal) weightedQty) / (Decimal) (absQty + weightedQty);
                         else
-                          num8 = costNew;
-                        num7 += absQty;
+                          avgCostDiff = costNew;
+                        weightedQty += absQty;
                         // A false result means the receipt line could not be updated as expected.
                         // Throwing rolls back this item's transaction only, because earlier items
                         // are already committed.
@@ -299,17 +297,17 @@ namespace MELDADEX.POP.BO
                         mListUpdated.Add(new boUpdateCostExt() { ID = borInvWkshEntry.ID, Cost = borInvWkshItem.Cost, LastUpdated = recInventoryCost.LastUpdated });
                       }
                     }
-                    if (num7 > 0.0)
+                    if (weightedQty > 0.0)
                     {
-                      num2 = num7;
+                      lastWeightedQty = weightedQty;
                       // The new average adds the weighted cost difference to the on-hand value and
-                      // divides by the on-hand quantity. With Cost 10.00, Quantity 20, num8 1.60
-                      // and num7 5, the result is (200 + 8) / 20 = 10.40, rounded to CostDigits.
-                      recInventoryCost.Cost = Math.Round((recInventoryCost.Cost * (Decimal) recInventoryCost.Quantity + num8 * (Decimal) num7) / (Decimal) recInventoryCost.Quantity, CurrencyDecimals.CostDigits);
+                      // divides by the on-hand quantity. With Cost 10.00, Quantity 20, avgCostDiff 1.60
+                      // and weightedQty 5, the result is (200 + 8) / 20 = 10.40, rounded to CostDigits.
+                      recInventoryCost.Cost = Math.Round((recInventoryCost.Cost * (Decimal) recInventoryCost.Quantity + avgCostDiff * (Decimal) weightedQty) / (Decimal) recInventoryCost.Quantity, CurrencyDecimals.CostDigits);
                       this.BRule.DbApp.DO.RmsInventory.SetItemAvgCost(recInventoryCost.ID, recInventoryCost.Cost, recInventoryCost.Cost, now, sqlTransaction);
                       v_ListUpdatedItem.Add(new boUpdateCostExt() { ID = recInventoryCost.ID, Cost = recInventoryCost.Cost, LastUpdated = recInventoryCost.LastUpdated });
                     }
-                    ++num5;
+                    ++written;
                     break;
                 }
                 sqlTransaction.Commit();
@@ -329,14 +327,14 @@ namespace MELDADEX.POP.BO
           // Every visited row is deleted, accepted or not, so the worksheet shrinks as the run
           // goes on.
           borInvWkshItem.Row.Delete();
-          ++num3;
-          // Progress moves in steps of ten. With 50 items, num6 starts at 5, so 10% is reported at
-          // the 4th item, then num6 becomes 10 and 20% is reported at the 9th.
-          if (num3 > num6 - 2)
+          ++visited;
+          // Progress moves in steps of ten. With 50 items, nextProgressAt starts at 5, so 10% is reported at
+          // the 4th item, then nextProgressAt becomes 10 and 20% is reported at the 9th.
+          if (visited > nextProgressAt - 2)
           {
-            this.DoProgress(num4 * 10);
-            ++num4;
-            num6 = items * num4 / 10;
+            this.DoProgress(progressStep * 10);
+            ++progressStep;
+            nextProgressAt = items * progressStep / 10;
           }
         }
         switch (this.INT.Task)
@@ -347,10 +345,9 @@ namespace MELDADEX.POP.BO
             break;
           case boInvoiceWkshTask.ItemCost:
             this.AppSession.RaiseEvent_onPOD_ReceiptEntryCostAdjustmentEditedAfter(mListUpdated);
-            // num2 is never reset, so it is above zero once any item's average cost was written.
+            // lastWeightedQty is never reset, so it is above zero once any item's average cost was written.
             // The item event fires only in that case.
-            bool diff = num2 > 0.0;
-            if (diff)
+            if (lastWeightedQty > 0.0)
             {
               this.AppSession.RaiseEvent_onItemCostAdjustmentEditedAfter(v_ListUpdatedItem, this.BRule.DbRms.Session.Store.ID);
             }
@@ -358,14 +355,14 @@ namespace MELDADEX.POP.BO
           default:
             break;
         }
-        flag1 = true;
+        completed = true;
       }
       finally
       {
         this.INT.BRule.CloseConnection();
         // The worksheet is cleared only when the whole loop and the events have finished. After a
         // failure its storage is left as is, so unprocessed items remain.
-        if (flag1)
+        if (completed)
         {
           this.INT.Clear();
           this.INT.Items.ClearCurrent();
@@ -373,7 +370,7 @@ namespace MELDADEX.POP.BO
           this.INT.Storage.AcceptChanges();
         }
       }
-      return num5;
+      return written;
     }
 
     public override int RunReq()
