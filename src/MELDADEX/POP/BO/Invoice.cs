@@ -36,24 +36,19 @@ namespace MELDADEX.POP.BO
                 {
                     // Numbering rules apply only to new invoices. Edited ones keep their number
                     // unchecked.
-                    bool flag = bo.Current.Row.RowState == DataRowState.Added;
-
-                    if (flag)
+                    if (bo.Current.Row.RowState == DataRowState.Added)
                     {
                         // A number typed by the user is kept, but it must not already exist.
-                        bool flag2 = bo.Current.Number.Length > 0;
-                        if (flag2)
+                        if (bo.Current.Number.Length > 0)
                         {
-                            bool flag3 = bo.BRule.DbApp.DO.Invoice.CheckInvoiceNo(bo.Current.Number, cn, tran) != 0;
-                            if (flag3)
+                            if (bo.BRule.DbApp.DO.Invoice.CheckInvoiceNo(bo.Current.Number, cn, tran) != 0)
                                 throw new ValidationException(AppResource.INVOICECARD_DUPLICATE_INNUMBER, null);
                         }
                         else
                         {
                             // Supplier invoices draw from the Invoice mask. Every other
                             // DocType draws from the CreditInvoice mask.
-                            bool flag5 = bo.Current.DocType == InvoiceType.Invoice;
-                            if (flag5) {
+                            if (bo.Current.DocType == InvoiceType.Invoice) {
                                 // A generated number is written to the row before saving. If the
                                 // save fails, the row keeps it, so a retry goes through the
                                 // duplicate check instead.
@@ -172,49 +167,47 @@ internal class InvoiceWorksheetLoader
     /// </summary>
     internal static bool LoadItems(boInvoiceWksh bo, DataRow r)
     {
-        bool flag = bo.Items.LoadByItemAndSupplier((int)r["ItemID"], (int)r["SupplierID"]);
         bool result;
-        if (flag)
+        if (bo.Items.LoadByItemAndSupplier((int)r["ItemID"], (int)r["SupplierID"]))
         {
-            boInvoiceWksh.borInvWkshItem i2 = bo.Items.Current;
+            boInvoiceWksh.borInvWkshItem item = bo.Items.Current;
             // The quantity is converted to base units and made positive. For example, -2 units
             // with QtyPerUOM 12 gives 24. The columns must hold non-null doubles, or the unboxing
             // cast throws.
-            i2.UpdateAverageCost(Math.Abs((double)r["Quantity"] * (double)r["QtyPerUOM"]), (decimal)r["UnitCostRMS"]);
+            item.UpdateAverageCost(Math.Abs((double)r["Quantity"] * (double)r["QtyPerUOM"]), (decimal)r["UnitCostRMS"]);
             result = true;
         }
         else
         {
             // Returns false only when a new row cannot be added. A located row always returns
             // true.
-            bool flag2 = !bo.Items.AddNew();
-            if (flag2)
+            if (!bo.Items.AddNew())
             {
                 result = false;
             }
             else
             {
-                boInvoiceWksh.borInvWkshItem i2 = bo.Items.Current;
-                i2.Row.BeginEdit();
-                i2.Row["ItemID"] = r["ItemID"];
-                i2.Row["ItemLookupCode"] = r["ItemLookupCode"];
-                i2.Row["ItemType"] = r["ItemType"];
-                i2.Row["Description"] = r["Description"];
-                i2.Row["DepartmentID"] = r["DepartmentID"];
-                i2.Row["DepartmentCode"] = r["DepartmentCode"];
-                i2.Row["DepartmentName"] = r["DepartmentName"];
-                i2.Row["CategoryID"] = r["CategoryID"];
-                i2.Row["CategoryCode"] = r["CategoryCode"];
-                i2.Row["CategoryName"] = r["CategoryName"];
-                i2.Row["SupplierID"] = r["SupplierID"];
-                i2.Row["SupplierCode"] = r["SupplierCode"];
-                i2.Row["SupplierName"] = r["SupplierName"];
-                i2.Row["BinLocation"] = r["BinLocation"];
-                i2.Row["Cost"] = r["Cost"];
-                i2.Row["Price"] = r["Price"];
+                boInvoiceWksh.borInvWkshItem item = bo.Items.Current;
+                item.Row.BeginEdit();
+                item.Row["ItemID"] = r["ItemID"];
+                item.Row["ItemLookupCode"] = r["ItemLookupCode"];
+                item.Row["ItemType"] = r["ItemType"];
+                item.Row["Description"] = r["Description"];
+                item.Row["DepartmentID"] = r["DepartmentID"];
+                item.Row["DepartmentCode"] = r["DepartmentCode"];
+                item.Row["DepartmentName"] = r["DepartmentName"];
+                item.Row["CategoryID"] = r["CategoryID"];
+                item.Row["CategoryCode"] = r["CategoryCode"];
+                item.Row["CategoryName"] = r["CategoryName"];
+                item.Row["SupplierID"] = r["SupplierID"];
+                item.Row["SupplierCode"] = r["SupplierCode"];
+                item.Row["SupplierName"] = r["SupplierName"];
+                item.Row["BinLocation"] = r["BinLocation"];
+                item.Row["Cost"] = r["Cost"];
+                item.Row["Price"] = r["Price"];
                 // The average cost is set inside the edit, before EndNew adds the row.
-                i2.UpdateAverageCost(Math.Abs((double)r["Quantity"] * (double)r["QtyPerUOM"]), (decimal)r["UnitCostRMS"]);
-                i2.Row.EndEdit();
+                item.UpdateAverageCost(Math.Abs((double)r["Quantity"] * (double)r["QtyPerUOM"]), (decimal)r["UnitCostRMS"]);
+                item.Row.EndEdit();
                 result = bo.Items.Save();
             }
         }
@@ -224,16 +217,14 @@ internal class InvoiceWorksheetLoader
     internal static bool LoadEntry(boInvoiceWksh.borInvWkshItem p, DataRow r)
     {
         // A null parent item yields false and adds nothing.
-        bool flag = p == null;
         bool result;
-        if (flag)
+        if (p == null)
         {
             result = false;
         }
         else
         {
-            bool flag2 = !p.Entries.AddNew();
-            if (flag2)
+            if (!p.Entries.AddNew())
             {
                 result = false;
             }
@@ -257,8 +248,7 @@ internal class InvoiceWorksheetLoader
                 e.Row.EndEdit();
                 // The entry is ended with EndNew only when its cost differs from the item's
                 // average cost. An equal cost returns false.
-                bool flag3 = e.UnitCost != p.AvgCost;
-                if (flag3)
+                if (e.UnitCost != p.AvgCost)
                 {
                     result = p.Entries.Save();
                 }
@@ -276,35 +266,34 @@ internal class InvoiceWorksheetLoader
     /// </summary>
     internal static bool LoadItemFields(boInvoiceWksh bo, DataRow r)
     {
-        bool flag = !bo.Items.AddNew();
         bool result;
-        if (flag)
+        if (!bo.Items.AddNew())
         {
             result = false;
         }
         else
         {
-            boInvoiceWksh.borInvWkshItem i = bo.Items.Current;
-            i.Row.BeginEdit();
-            i.Row["ItemID"] = r["ItemID"];
-            i.Row["ItemLookupCode"] = r["ItemLookupCode"];
-            i.Row["ItemType"] = r["ItemType"];
-            i.Row["Description"] = r["Description"];
-            i.Row["DepartmentID"] = r["DepartmentID"];
-            i.Row["DepartmentCode"] = r["DepartmentCode"];
-            i.Row["DepartmentName"] = r["DepartmentName"];
-            i.Row["CategoryID"] = r["CategoryID"];
-            i.Row["CategoryCode"] = r["CategoryCode"];
-            i.Row["CategoryName"] = r["CategoryName"];
-            i.Row["SupplierID"] = r["SupplierID"];
-            i.Row["SupplierCode"] = r["SupplierCode"];
-            i.Row["SupplierName"] = r["SupplierName"];
-            i.Row["CurrencyID"] = r["CurrencyID"];
-            i.Row["CurrencyCode"] = r["CurrencyCode"];
-            i.Row["BinLocation"] = r["BinLocation"];
-            i.Row["Cost"] = r["Cost"];
-            i.Row["Price"] = r["Price"];
-            i.Row.EndEdit();
+            boInvoiceWksh.borInvWkshItem item = bo.Items.Current;
+            item.Row.BeginEdit();
+            item.Row["ItemID"] = r["ItemID"];
+            item.Row["ItemLookupCode"] = r["ItemLookupCode"];
+            item.Row["ItemType"] = r["ItemType"];
+            item.Row["Description"] = r["Description"];
+            item.Row["DepartmentID"] = r["DepartmentID"];
+            item.Row["DepartmentCode"] = r["DepartmentCode"];
+            item.Row["DepartmentName"] = r["DepartmentName"];
+            item.Row["CategoryID"] = r["CategoryID"];
+            item.Row["CategoryCode"] = r["CategoryCode"];
+            item.Row["CategoryName"] = r["CategoryName"];
+            item.Row["SupplierID"] = r["SupplierID"];
+            item.Row["SupplierCode"] = r["SupplierCode"];
+            item.Row["SupplierName"] = r["SupplierName"];
+            item.Row["CurrencyID"] = r["CurrencyID"];
+            item.Row["CurrencyCode"] = r["CurrencyCode"];
+            item.Row["BinLocation"] = r["BinLocation"];
+            item.Row["Cost"] = r["Cost"];
+            item.Row["Price"] = r["Price"];
+            item.Row.EndEdit();
             result = bo.Items.Save();
         }
         return result;
@@ -316,16 +305,14 @@ internal class InvoiceWorksheetLoader
     /// </summary>
     internal static bool LoadEntryWithCost(boInvoiceWksh.borInvWkshItem p, DataRow r, decimal d)
     {
-        bool flag = p == null;
         bool result;
-        if (flag)
+        if (p == null)
         {
             result = false;
         }
         else
         {
-            bool flag2 = !p.Entries.AddNew();
-            if (flag2)
+            if (!p.Entries.AddNew())
             {
                 result = false;
             }
