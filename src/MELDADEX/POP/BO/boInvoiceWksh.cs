@@ -343,7 +343,7 @@ namespace MELDADEX.POP.BO
 		{
 			get
 			{
-				return (_Header == null ? boInvoiceWkshTask.None : (boInvoiceWkshTask)_Header.Task);
+				return (_Header == null ? boInvoiceWkshTask.None : _Header.Task);
 			}
 		}
 		/// <summary>
@@ -565,9 +565,7 @@ namespace MELDADEX.POP.BO
 
 				this._countTotal = count;
 
-				bool _acceptedParent = _accepted;
-
-				if(_acceptedParent) 
+				if(_accepted) 
 				{
 					this._countAccept = count;
 				}
@@ -636,7 +634,7 @@ namespace MELDADEX.POP.BO
 			/// </summary>
 			private void countChange()
 			{
-				bool flag;
+				bool allAccepted;
 
 				if(this._countAccept == 0 || this._countTotal == 0)
 				{
@@ -644,9 +642,9 @@ namespace MELDADEX.POP.BO
 					return;
 				}
 
-				flag = this._countAccept == this._countTotal;
+				allAccepted = this._countAccept == this._countTotal;
 
-				if(!flag)
+				if(!allAccepted)
 				{
 					this.SetAcceptedNull();
 					return;
