@@ -368,10 +368,10 @@ namespace MELDADEX.POP.BO
                 get
                 {
                     Decimal _unitCost = this.UnitCost;
-                    decimal dec2 = System.Convert.ToDecimal(this.lineDiscRate);
-                    if (dec2 != decimal.Zero)
+                    decimal discountRate = System.Convert.ToDecimal(this.lineDiscRate);
+                    if (discountRate != decimal.Zero)
                     {
-                        _unitCost -= ((_unitCost * dec2) / 100M);
+                        _unitCost -= ((_unitCost * discountRate) / 100M);
                     }
                     return Math.Round(_unitCost, CurrencyDecimals.CostDigits);
                 }
@@ -387,19 +387,18 @@ namespace MELDADEX.POP.BO
                 if (this.EntryType >= OrderEntryType.Item)
                 {
                     double extnLineQuantity = Quantity;
-                    decimal num2 = UnitAmount;
+                    decimal unitAmount = UnitAmount;
 
                     // For example, 11.25 × 3 = 33.75, rounded to DisplayDigits. The cast from
                     // double throws OverflowException outside the decimal range.
-                    this.extendCost = Math.Round(num2 * (decimal)extnLineQuantity, CurrencyDecimals.DisplayDigits);
+                    this.extendCost = Math.Round(unitAmount * (decimal)extnLineQuantity, CurrencyDecimals.DisplayDigits);
 
                     // A detached row is a line not yet saved. Save adds the row first and then
                     // calls this method again.
-                    bool invStatusPosted = ((this.Row.RowState == DataRowState.Detached) || Parent.Status == InvoiceStatus.Posted);
-                    if (invStatusPosted)
+                    if ((this.Row.RowState == DataRowState.Detached) || Parent.Status == InvoiceStatus.Posted)
                         return;
 
-                    int num3 = this.itemTaxID;
+                    int taxID = this.itemTaxID;
 
                     bool isItemChrg = EntryType == OrderEntryType.Item && this.lineType == OrderLineType.Item;
 
@@ -411,12 +410,11 @@ namespace MELDADEX.POP.BO
                     // is rebuilt.
                     if (withTax)
                     {
-                        bool isAutoAdd = Parent.TaxCalc.UpdateLineWithDiscountAndReport(this.ID, num3, extnLineQuantity, extnLineQuantity, unitCost, num2, lineDiscRate, isItemChrg);
-                        if (isAutoAdd)
+                        if (Parent.TaxCalc.UpdateLineWithDiscountAndReport(this.ID, taxID, extnLineQuantity, extnLineQuantity, unitCost, unitAmount, lineDiscRate, isItemChrg))
                             taxChanged = true;
                         return;
                     }
-                    Parent.TaxCalc.SetLineWithDiscount(this.ID, num3, extnLineQuantity, extnLineQuantity, unitCost, num2, lineDiscRate, isItemChrg);
+                    Parent.TaxCalc.SetLineWithDiscount(this.ID, taxID, extnLineQuantity, extnLineQuantity, unitCost, unitAmount, lineDiscRate, isItemChrg);
                 }
             }
 
