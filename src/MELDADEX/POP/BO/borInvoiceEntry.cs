@@ -60,7 +60,7 @@ namespace MELDADEX.POP.BO
             internal Int32 invID
             {
                 get { return (Int32)this.Row["InvoiceID"]; }
-                set { this.Row["InvoiceID"] = (Int32)value; }
+                set { this.Row["InvoiceID"] = value; }
             }
 
             internal OrderLineType lineType
@@ -77,7 +77,7 @@ namespace MELDADEX.POP.BO
             public Int32 LineNumber
             {
                 get { return (Int32)this.Row["LineNumber"]; }
-                set { this.Row["LineNumber"] = (Int32)value; }
+                set { this.Row["LineNumber"] = value; }
             }
 
             internal OrderEntryType entryType
@@ -94,7 +94,7 @@ namespace MELDADEX.POP.BO
             internal Int32 entryID
             {
                 get { return (Int32)this.Row["EntryID"]; }
-                set { this.Row["EntryID"] = (Int32)value; }
+                set { this.Row["EntryID"] = value; }
             }
 
             internal string entryCode
@@ -128,7 +128,7 @@ namespace MELDADEX.POP.BO
             internal Int32 itemTaxID
             {
                 get { return (Int32)this.Row["ItemTaxID"]; }
-                set { this.Row["ItemTaxID"] = (Int32)value; }
+                set { this.Row["ItemTaxID"] = value; }
             }
 
             internal string itemTaxCode
@@ -140,19 +140,19 @@ namespace MELDADEX.POP.BO
             public string OrderNumber
             {
                 get { return (string)this.Row["OrderNumber"]; }
-                set { this.Row["OrderNumber"] = (string)value; }
+                set { this.Row["OrderNumber"] = value; }
             }
 
             public string Description
             {
                 get { return (string)this.Row["Description"]; }
-                set { this.Row["Description"] = (string)value; }
+                set { this.Row["Description"] = value; }
             }
 
             internal Int32 uomID
             {
                 get { return (Int32)this.Row["UOMID"]; }
-                set { this.Row["UOMID"] = (Int32)value; }
+                set { this.Row["UOMID"] = value; }
             }
 
             internal string uomCode
@@ -164,7 +164,7 @@ namespace MELDADEX.POP.BO
             internal Double quantity
             {
                 get { return (Double)this.Row["Quantity"]; }
-                set { this.Row["Quantity"] = (Double)value; }
+                set { this.Row["Quantity"] = value; }
             }
 
             public Double Quantity
@@ -175,25 +175,25 @@ namespace MELDADEX.POP.BO
             internal Double qtyReceived
             {
                 get { return (Double)this.Row["QtyReceived"]; }
-                set { this.Row["QtyReceived"] = (Double)value; }
+                set { this.Row["QtyReceived"] = value; }
             }
 
             internal Double qtyRecNotInv
             {
                 get { return (Double)this.Row["QtyRecNotInv"]; }
-                set { this.Row["QtyRecNotInv"] = (Double)value; }
+                set { this.Row["QtyRecNotInv"] = value; }
             }
 
             internal Double qtyPerUOM
             {
                 get { return (Double)this.Row["QtyPerUOM"]; }
-                set { this.Row["QtyPerUOM"] = (Double)value; }
+                set { this.Row["QtyPerUOM"] = value; }
             }
 
             internal Decimal unitCost
             {
                 get { return (Decimal)this.Row["UnitCost"]; }
-                set { this.Row["UnitCost"] = (Decimal)value; }
+                set { this.Row["UnitCost"] = value; }
             }
 
             public Decimal UnitCost
@@ -204,25 +204,25 @@ namespace MELDADEX.POP.BO
             internal Double lineDiscRate
             {
                 get { return (Double)this.Row["LineDiscRate"]; }
-                set { this.Row["LineDiscRate"] = (Double)value; }
+                set { this.Row["LineDiscRate"] = value; }
             }
 
             internal Decimal unitCharge
             {
                 get { return (Decimal)this.Row["UnitCharge"]; }
-                set { this.Row["UnitCharge"] = (Decimal)value; }
+                set { this.Row["UnitCharge"] = value; }
             }
 
             internal Decimal unitRMSCost
             {
                 get { return (Decimal)this.Row["UnitCostRMS"]; }
-                set { this.Row["UnitCostRMS"] = (Decimal)value; }
+                set { this.Row["UnitCostRMS"] = value; }
             }
 
             internal Decimal unitInvCost
             {
                 get { return (Decimal)this.Row["UnitCostInv"]; }
-                set { this.Row["UnitCostInv"] = (Decimal)value; }
+                set { this.Row["UnitCostInv"] = value; }
             }
 
             public Decimal UnitCostRMSRec
@@ -233,7 +233,7 @@ namespace MELDADEX.POP.BO
             internal Decimal extendCost
             {
                 get { return (Decimal)this.Row["ExtendedCost"]; }
-                set { this.Row["ExtendedCost"] = (Decimal)value; }
+                set { this.Row["ExtendedCost"] = value; }
             }
 
             internal PurchaseOrderType orderType
@@ -250,7 +250,7 @@ namespace MELDADEX.POP.BO
             internal Int32 poID
             {
                 get { return (Int32)this.Row["OrderID"]; }
-                set { this.Row["OrderID"] = (Int32)value; }
+                set { this.Row["OrderID"] = value; }
             }
 
             public Int32 OrderID
@@ -261,7 +261,7 @@ namespace MELDADEX.POP.BO
             internal Int32 poEntryID
             {
                 get { return (Int32)this.Row["OrderEntryID"]; }
-                set { this.Row["OrderEntryID"] = (Int32)value; }
+                set { this.Row["OrderEntryID"] = value; }
             }
 
             public Int32 OrderEntryID
@@ -272,7 +272,7 @@ namespace MELDADEX.POP.BO
             internal Int32 receiptID
             {
                 get { return (Int32)this.Row["ReceiptID"]; }
-                set { this.Row["ReceiptID"] = (Int32)value; }
+                set { this.Row["ReceiptID"] = value; }
             }
 
             public Int32 ReceiptID
@@ -283,7 +283,7 @@ namespace MELDADEX.POP.BO
             internal Int32 receiptEntryID
             {
                 get { return (Int32)this.Row["ReceiptEntryID"]; }
-                set { this.Row["ReceiptEntryID"] = (Int32)value; }
+                set { this.Row["ReceiptEntryID"] = value; }
             }
 
             public Int32 ReceiptEntryID
@@ -300,7 +300,7 @@ namespace MELDADEX.POP.BO
             internal Int32 invEntryID
             {
                 get { return (Int32)this.Row["InvoiceEntryID"]; }
-                set { this.Row["InvoiceEntryID"] = (Int32)value; }
+                set { this.Row["InvoiceEntryID"] = value; }
             }
 
             public Int32 InvoiceEntryID
@@ -311,7 +311,7 @@ namespace MELDADEX.POP.BO
             public string Comment
             {
                 get { return (string)this.Row["Comment"]; }
-                set { this.Row["Comment"] = (string)value; }
+                set { this.Row["Comment"] = value; }
             }
 
             public Boolean BIDPrice
