@@ -89,10 +89,10 @@ namespace MELDADEX.POP.BO
                 int itemTaxID = 0;
                 if ((val != null) && (val.Length > 0))
                 {
-                    horItemTax obj = Parent.Business.BRule.Shared.ItemTax[val.ToUpper()];
-                    if ((obj == null) || (obj.ID == 0))
+                    horItemTax itemTax = Parent.Business.BRule.Shared.ItemTax[val.ToUpper()];
+                    if ((itemTax == null) || (itemTax.ID == 0))
                         throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Tax", "Code", val), "ItemTaxCode");
-                    itemTaxID = obj.ID;
+                    itemTaxID = itemTax.ID;
                 }
                 ApplyTax(itemTaxID);
             }
@@ -146,9 +146,7 @@ namespace MELDADEX.POP.BO
             public override void CheckModify()
             {
                 base.CheckModify();
-                bool bt1 = (EntryType != OrderEntryType.Text && entryID == 0);
-
-                if (bt1)
+                if (EntryType != OrderEntryType.Text && entryID == 0)
                     throw new ValidationException(((SessionRMS)Parent.Business.BRule.Session).TextRms["MSG_NOT_BLANK", "Entry Code"], "EntryCode");
 
             }
