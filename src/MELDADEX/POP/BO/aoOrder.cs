@@ -41,22 +41,22 @@ namespace MELDADEX.POP.BO
 
         public static void LoadOrderAndCurrency(boOrder order, int orderId)
         {
-            SqlConnection sqlConnection2;
+            SqlConnection ownConnection;
             // The RMS order is loaded only on this path, where no shared connection is set.
             if (order.BRule.CN == null)
             {
-                using (sqlConnection2 = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
+                using (ownConnection = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
                 {
-                    sqlConnection2.Open();
-                    aoOrder.LoadOrder(order, orderId, sqlConnection2);
+                    ownConnection.Open();
+                    aoOrder.LoadOrder(order, orderId, ownConnection);
                     // This reads the Order table's fifth column by position. Rows[0] requires that
                     // the order was found, otherwise it throws.
                     aoOrder.LoadRmsOrder(order.RmsOrder, Convert.ToInt32(order.Storage.Tables["Order"].Rows[0].ItemArray[4]));
                     int rmsOrderId = Convert.ToInt32(order.Storage.Tables[0].Rows[0]["RmsID"]);
-                    aoOrder.CheckPurchaseIdExists(order, rmsOrderId, sqlConnection2);
-                    bool? nullable = order.BRule.DbApp.DO.Order.GetOption_ViewLocalCurrency(sqlConnection2, orderId);
-                    if (nullable.HasValue)
-                        ViewLocalCurrency = nullable.Value;
+                    aoOrder.CheckPurchaseIdExists(order, rmsOrderId, ownConnection);
+                    bool? viewLocalCurrencyOption = order.BRule.DbApp.DO.Order.GetOption_ViewLocalCurrency(ownConnection, orderId);
+                    if (viewLocalCurrencyOption.HasValue)
+                        ViewLocalCurrency = viewLocalCurrencyOption.Value;
                     return;
                 }
             }
@@ -82,8 +82,8 @@ namespace MELDADEX.POP.BO
                     order.CheckInvOffRefExit = false;
                 }
             }
-            catch (Exception exception1) {
-                throw exception1;
+            catch (Exception ex) {
+                throw ex;
             }
         }
 
@@ -92,13 +92,13 @@ namespace MELDADEX.POP.BO
         }
 
         public static void LoadOrderByNumber(boOrder order, string orderNumber) {
-            SqlConnection sqlConnection2;
+            SqlConnection ownConnection;
             if (order.BRule.CN == null)
             {
-                using (sqlConnection2 = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
+                using (ownConnection = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
                 {
-                    sqlConnection2.Open();
-                    aoOrder.LoadOrderIfNumberExists(order, orderNumber, sqlConnection2);
+                    ownConnection.Open();
+                    aoOrder.LoadOrderIfNumberExists(order, orderNumber, ownConnection);
                     return;
                 }
             }
@@ -106,13 +106,13 @@ namespace MELDADEX.POP.BO
         }
 
         public static void LoadRmsOrder(boRmsOrder rmsOrder, int rmsOrderId) {
-            SqlConnection sqlConnection2;
+            SqlConnection ownConnection;
             if (rmsOrder.BRule.CN == null)
             {
-                using (sqlConnection2 = new SqlConnection(((SessionRMS)rmsOrder.BRule.Session).ConnectionString))
+                using (ownConnection = new SqlConnection(((SessionRMS)rmsOrder.BRule.Session).ConnectionString))
                 {
-                    sqlConnection2.Open();
-                    aoOrder.LoadRmsOrderRecord(rmsOrder, rmsOrderId, sqlConnection2);
+                    ownConnection.Open();
+                    aoOrder.LoadRmsOrderRecord(rmsOrder, rmsOrderId, ownConnection);
                     return;
                 }
             }
@@ -137,13 +137,13 @@ namespace MELDADEX.POP.BO
         /// the loaders.
         /// </summary>
         public static void LoadOrderByMode(boOrder order, ResultKind mode) {
-            SqlConnection sqlConnection2;
+            SqlConnection ownConnection;
             if (order.BRule.CN == null)
             {
-                using (sqlConnection2 = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
+                using (ownConnection = new SqlConnection(((SessionRMS)order.BRule.Session).ConnectionString))
                 {
-                    sqlConnection2.Open();
-                    aoOrder.SaveOrder(order, mode, sqlConnection2);
+                    ownConnection.Open();
+                    aoOrder.SaveOrder(order, mode, ownConnection);
                     return;
                 }
             }
@@ -256,10 +256,10 @@ namespace MELDADEX.POP.BO
                         if (order.Current.SupplierID == 0 && order.Current.OtherStoreId > 0) {
 
                             if (order.SetProperty) {
-                                int cnt = 0;
-                                cnt = order.BRule.DbApp.DO.Order.GetOtherPOID(order.Current.RmsID, connection, sqlTransaction);
+                                int otherPoId = 0;
+                                otherPoId = order.BRule.DbApp.DO.Order.GetOtherPOID(order.Current.RmsID, connection, sqlTransaction);
 
-                                if (cnt == 0) {
+                                if (otherPoId == 0) {
                                     // Each message is inserted only if no matching one exists, so
                                     // saving the same pending transfer again does not add
                                     // duplicates.
@@ -319,13 +319,13 @@ namespace MELDADEX.POP.BO
             
                 string Del_Query = " DELETE FROM InventoryOffline WHERE ID=@Id";
 
-                var  count = Convert.ToDouble(SqlHelper.ExecuteScalar(ConnectionString, CommandType.Text, query_Check,
+                var  offlineQuantity = Convert.ToDouble(SqlHelper.ExecuteScalar(ConnectionString, CommandType.Text, query_Check,
                     new SqlParameter("@ItemId", ID), new SqlParameter("@Storeid", StoreID)));
 
                 // Statements are built only when the total offline quantity for the item in this
                 // store is positive and covers qty. Otherwise the method returns an empty list,
                 // which callers take as "cannot be covered".
-                if (count > 0 && count >= qty)
+                if (offlineQuantity > 0 && offlineQuantity >= qty)
                 { 
                     ITQuery = ITQuery.Replace("@ItemID", ID.ToString());
                     ITQuery = ITQuery.Replace("@StoreID", StoreID.ToString());
@@ -334,7 +334,7 @@ namespace MELDADEX.POP.BO
                     string Del_q = "";
                     double Allocated_qty = 0;
 
-                    double temp_qty = 0;
+                    double rowQuantity = 0;
 
                     string cost = "";
                     DataSet InvOffDat = new DataSet();
@@ -347,18 +347,18 @@ namespace MELDADEX.POP.BO
                     // both rows get a log insert and a delete, and 7 is allocated.
                     foreach (DataRow ir in InvOffDat.Tables[0].Rows)
                     {
-                        temp_qty = (double)ir["Quantity"];
+                        rowQuantity = (double)ir["Quantity"];
                         cost = Convert.ToString((Decimal)ir["cost"]);
                         ITq = ITQuery;
                         Del_q = Del_Query;
                         // Each row works on fresh copies of the templates, so values are replaced
                         // into ITq and Del_q and never into ITQuery or Del_Query.
-                        ITq = ITq.Replace("@Quantity", temp_qty.ToString());
+                        ITq = ITq.Replace("@Quantity", rowQuantity.ToString());
                         ITq = ITq.Replace("@Cost", cost);
                         list.Add(ITq);
                         Del_q = Del_q.Replace("@Id", Convert.ToString((int)ir["id"]));
                         list.Add(Del_q);
-                        Allocated_qty = Allocated_qty + temp_qty;
+                        Allocated_qty = Allocated_qty + rowQuantity;
                         if (Allocated_qty >= qty)
                         {
                             break;
@@ -388,7 +388,7 @@ namespace MELDADEX.POP.BO
         {
             ItemQuantityMap = new Dictionary<int, double>();
 
-            bool flag1 = false;
+            bool dialogShown = false;
             boOrder.borOrder Current = order.Current;
             ArrayList OffQuery = new ArrayList();
             // The answer is cleared first so that a choice from an earlier call is not reused
@@ -411,19 +411,17 @@ namespace MELDADEX.POP.BO
 
                     // Only the count of the result is checked here. The statements are built but
                     // not run, and an empty list blocks the line only when BlockShippingTO is set.
-                    bool flag2 = OffQuery.Count == 0 && order.BRule.Session.Config.BlockShippingTO;
-
-                    if (flag2)
+                    if (OffQuery.Count == 0 && order.BRule.Session.Config.BlockShippingTO)
                     {
-                        // flag1 makes the dialog appear at most once per call, and that single
+                        // dialogShown makes the dialog appear at most once per call, and that single
                         // answer in intMsgOption then applies to every later line. The transfer
                         // check and the over-receipt check need different DocTypes, so for one
                         // order only one of the two dialogs can ever be shown.
-                        if (!flag1) {
+                        if (!dialogShown) {
                             
                             frmMessageBox frmMessageBox = new frmMessageBox(order.BRule);
                             frmMessageBox.ShowDialog();
-                            flag1 = true;
+                            dialogShown = true;
                         }
                         if (order.BRule.intMsgOption == 1)
                         {
@@ -449,16 +447,15 @@ namespace MELDADEX.POP.BO
 
                 // This applies only to Normal purchase orders when BlockPurchaseOrder is set, and
                 // checks whether receiving would go past the ordered quantity.
-                bool flag3 = orderEntry.QtyToReceive + orderEntry.QtyReceived > orderEntry.Quantity & order.Current.DocType == PurchaseOrderType.Normal & order.BRule.Session.Config.BlockPurchaseOrder;
-                if (flag3)
+                if (orderEntry.QtyToReceive + orderEntry.QtyReceived > orderEntry.Quantity & order.Current.DocType == PurchaseOrderType.Normal & order.BRule.Session.Config.BlockPurchaseOrder)
                 {
-                    if (!flag1) {
+                    if (!dialogShown) {
                         frmMessageBoxPO frmMessageBoxPO = new frmMessageBoxPO(order.BRule);
                         if (((boOrder.borOrderEntry)orderEntry).ItemTypeInternal == ItemType.Matrix) {
                             frmMessageBoxPO.itemcheck = true;
                         }
                         frmMessageBoxPO.ShowDialog();
-                        flag1 = true;
+                        dialogShown = true;
                     }
 
                     if (order.BRule.intMsgOption == 1)
@@ -658,13 +655,13 @@ namespace MELDADEX.POP.BO
                             // maximum of 2, OrderNo becomes 3 and the number "PO100-3". For a
                             // first receipt the result is null or DBNull, and the numbering set by
                             // Init stays as it is.
-                            object obj = (object)order.BRule.DbApp.DO.Receipt.GetMaxOrderNo(Current.ID, sqlConnection1, sqlTransaction);
-                            if (obj != null && !Convert.IsDBNull(obj))
+                            object maxOrderNo = order.BRule.DbApp.DO.Receipt.GetMaxOrderNo(Current.ID, sqlConnection1, sqlTransaction);
+                            if (maxOrderNo != null && !Convert.IsDBNull(maxOrderNo))
                             {
                                 var borReceipt = boReceipt.Current;
-                                int nextOrderNo = Convert.ToInt32(obj) + 1;
+                                int nextOrderNo = Convert.ToInt32(maxOrderNo) + 1;
                                 borReceipt.OrderNo = nextOrderNo;
-                                borReceipt.Number = string.Format("{0}-{1}", (object)borReceipt.Number, (object)borReceipt.OrderNo);
+                                borReceipt.Number = string.Format("{0}-{1}", borReceipt.Number, borReceipt.OrderNo);
                             }
                             aoOrder.SyncRmsOrder(order, ResultKind.Primary, sqlConnection1, sqlTransaction);
                             order.BRule.DbApp.DO.Order.Update(order.Storage, sqlConnection1, sqlTransaction);
@@ -713,7 +710,7 @@ namespace MELDADEX.POP.BO
                 aoOrder.RaiseItemPricesSaved(receiptProcessor.CostEntries, applicationSession, ((SessionRMS)order.BRule.Session).Store.CostUpdateMethod);
                 applicationSession.RaiseEvent_OnOrderReceiptCreated((IOrderReceipt)boReceipt.Current);
                 if (transferLogs != null && transferLogs.Count > 0)
-                    applicationSession.RaiseEvent_onInventoryTransferLogEntriesSaved((IEnumerable<IInventoryTransferLog>)transferLogs);
+                    applicationSession.RaiseEvent_onInventoryTransferLogEntriesSaved(transferLogs);
             }
             catch (Exception ex)
             {
@@ -743,7 +740,7 @@ namespace MELDADEX.POP.BO
                         ++invoicedCount;
                 }
             }
-            bool flag = false;
+            bool updateQuantities = false;
             // The prompt appears only when some line is short. The default No keeps the ordered
             // quantities.
             if (receivedCount != lineCount)
@@ -754,13 +751,13 @@ namespace MELDADEX.POP.BO
                                                 DialogResult.No);
 
                 order.RaiseConfirmAction(confirmActionEventArgs);
-                flag = confirmActionEventArgs.Result == DialogResult.Yes;
+                updateQuantities = confirmActionEventArgs.Result == DialogResult.Yes;
             }
 
             try
             {
                ((boOrder.borOrderBase)Current).DeliveryStatus_ = POAndTransferOrderDeliveryStatus.Closed;
-                if (flag)
+                if (updateQuantities)
                 {
                     // With Yes, every line whose received quantity differs gets its ordered
                     // quantity set to it: ordered 10 and received 6 becomes 6.
@@ -810,8 +807,8 @@ namespace MELDADEX.POP.BO
 
         public static void SetOrderStatus(boOrder order, POAndTransferOrderStatus status)
         {
-            SqlConnection cn = (SqlConnection)null;
-            bool flag = order.BRule.CN == null;
+            SqlConnection cn = null;
+            bool ownsConnection = order.BRule.CN == null;
             try
             {
                 boOrder.borOrder Current = order.Current;
@@ -821,11 +818,11 @@ namespace MELDADEX.POP.BO
                 // Moving to Pending stamps today's date only if no date placed exists yet.
                 if (status == POAndTransferOrderStatus.Pending && Current.IsDatePlacedNull())
                     Current.SetDatePlaced(DateTime.Today);
-                if (flag)
+                if (ownsConnection)
                     cn = new SqlConnection(((MELDADEX.RMSPOP.Common.SessionRMS)order.BRule.Session).ConnectionString);
                 else
                     cn = order.BRule.CN;
-                if (flag)
+                if (ownsConnection)
                     cn.Open();
                 using (SqlTransaction sqlTransaction = cn.BeginTransaction())
                 {
@@ -844,7 +841,7 @@ namespace MELDADEX.POP.BO
                     }
                 }
                 // Only a connection opened here is closed, and a shared one stays open.
-                if (!flag)
+                if (!ownsConnection)
                     return;
                 cn.Close();
                 cn.Dispose();
@@ -893,11 +890,9 @@ namespace MELDADEX.POP.BO
         {
             // Secondary never syncs. Unspecified syncs only when there are pending changes, and
             // Primary always syncs.
-            bool flag1 = mode == ResultKind.Secondary;
-            if (flag1)
+            if (mode == ResultKind.Secondary)
                 return;
-            bool flag2 = mode == ResultKind.Unspecified && !order.HasChanges;
-            if (flag2)
+            if (mode == ResultKind.Unspecified && !order.HasChanges)
                 return;
             boRmsOrder rmsOrder = order.RmsOrder;
             // The storage is cleared before loading so it holds only this order's RMS record. A
@@ -920,8 +915,7 @@ namespace MELDADEX.POP.BO
                 if (order.Current.DocType == PurchaseOrderType.Normal)
                 {
                     // The origin lookup runs only where the database has the Originpoid column.
-                    bool flag3 = DataAccess.IsColumnExists(transaction, "Originpoid", "purchaseorder");
-                    if (flag3)
+                    if (DataAccess.IsColumnExists(transaction, "Originpoid", "purchaseorder"))
                     {
                         int result = order.BRule.DbApp.DO.RmsOrder.SelectOrderDetails(transaction, order.Current.RmsID);
                         int originId = 0;
@@ -952,7 +946,7 @@ namespace MELDADEX.POP.BO
         public static bool ApplyMatrixToOrderItems(boOrder order, horMatrix matrix, int quantityMode)
         {
             boOrder.borOrderItemEntry Entry = null;
-            bool flag = true;
+            bool cellPending = true;
 
             boOrder.borOrder Current=order.Current;
             try
@@ -961,17 +955,16 @@ namespace MELDADEX.POP.BO
                 int index = 0;
                 foreach (horMatrixPointer particularItem in matrix)
                 {
-                    flag = true;
+                    cellPending = true;
                     // Each cell's quantity is Value minus Value1.
                     double quantity = particularItem.Value - particularItem.Value1;
-                    bool cond = particularItem.RefID != 0 && Current.Items.Load(particularItem.RefID);
-                    if (flag && (cond))
+                    bool lineLoaded = particularItem.RefID != 0 && Current.Items.Load(particularItem.RefID);
+                    if (cellPending && (lineLoaded))
                     {
-                        flag = false;
+                        cellPending = false;
                         // An existing line is kept when its quantity is positive or the order is
                         // not in the default status. Otherwise it is deleted.
-                        bool two_cond = quantity > 0 || Current.OrderStatus != default(POAndTransferOrderStatus);
-                        if (two_cond)
+                        if (quantity > 0 || Current.OrderStatus != default(POAndTransferOrderStatus))
                         {
                             Entry = Current.Items.Current;
                             // Mode 0 compares against the ordered quantity, and other modes
@@ -1002,7 +995,7 @@ namespace MELDADEX.POP.BO
                             Current.Items.Delete(true);
                         }
                     }
-                    else if (flag && quantity > 0)
+                    else if (cellPending && quantity > 0)
                     {
                         recItemPO item = order.BRule.DbRul.Record.GetItem(particularItem.ID, false, false);
                         if (item != null && item.ID != 0)
@@ -1049,38 +1042,38 @@ namespace MELDADEX.POP.BO
 
         public static void CopyOrderContents(boOrder target, boOrder source, bool copyHeader, bool refreshItemCost)
         {
-            boOrder.borOrder Current1 = source.Current;
-            boOrder.borOrder Current2 = target.Current;
+            boOrder.borOrder sourceRecord = source.Current;
+            boOrder.borOrder targetRecord = target.Current;
             try
             {
                 target.BRule.OpenConnection();
                 // The header is copied when requested, or when the target has no supplier yet.
-                if (copyHeader || Current2.SupplierID == 0)
-                    Current2.CopyFrom(Current1);
-                foreach (boOrder.borOrderItemEntry Entry1 in Current1.Items)
+                if (copyHeader || targetRecord.SupplierID == 0)
+                    targetRecord.CopyFrom(sourceRecord);
+                foreach (boOrder.borOrderItemEntry sourceEntry in sourceRecord.Items)
                 {
                     // Lines are matched by LineNumber. Source lines with no counterpart in the
                     // target are skipped, not added.
-                    if (Current2.Items.FindByLineNumber(Entry1.LineNumber))
+                    if (targetRecord.Items.FindByLineNumber(sourceEntry.LineNumber))
                     {
-                        boOrder.borOrderItemEntry Entry2 = Current2.Items.Current;
-                        ((borBase)Entry2).Row.BeginEdit();
-                        ((boOrder.borOrderEntry)Entry2).CopyFrom((boOrder.borOrderEntry)Entry1);
+                        boOrder.borOrderItemEntry targetEntry = targetRecord.Items.Current;
+                        ((borBase)targetEntry).Row.BeginEdit();
+                        ((boOrder.borOrderEntry)targetEntry).CopyFrom((boOrder.borOrderEntry)sourceEntry);
                         if (refreshItemCost)
-                            Entry2.RefreshItemCost();
-                        ((boOrder.borOrderEntry)Entry2).RecalculateAmounts(false);
-                        ((borBase)Entry2).Row.EndEdit();
+                            targetEntry.RefreshItemCost();
+                        ((boOrder.borOrderEntry)targetEntry).RecalculateAmounts(false);
+                        ((borBase)targetEntry).Row.EndEdit();
                     }
                 }
-                foreach (boOrder.borOrderChargeEntry Entry1 in Current1.Charges)
+                foreach (boOrder.borOrderChargeEntry sourceEntry in sourceRecord.Charges)
                 {
-                    if (Current2.Charges.FindByLineNumber(Entry1.LineNumber))
+                    if (targetRecord.Charges.FindByLineNumber(sourceEntry.LineNumber))
                     {
-                        boOrder.borOrderChargeEntry Entry2 = Current2.Charges.Current;
-                        ((borBase)Entry2).Row.BeginEdit();
-                        ((boOrder.borOrderEntry)Entry2).CopyFrom((boOrder.borOrderEntry)Entry1);
-                        Entry2.RecalculateAmounts(false);
-                        ((borBase)Entry2).Row.EndEdit();
+                        boOrder.borOrderChargeEntry targetEntry = targetRecord.Charges.Current;
+                        ((borBase)targetEntry).Row.BeginEdit();
+                        ((boOrder.borOrderEntry)targetEntry).CopyFrom((boOrder.borOrderEntry)sourceEntry);
+                        targetEntry.RecalculateAmounts(false);
+                        ((borBase)targetEntry).Row.EndEdit();
                     }
                 }
             }
@@ -1088,7 +1081,7 @@ namespace MELDADEX.POP.BO
             {
                 target.BRule.CloseConnection();
                 // Totals are recalculated even when copying fails partway.
-                Current2.CalcTotal();
+                targetRecord.CalcTotal();
             }
         }
 
