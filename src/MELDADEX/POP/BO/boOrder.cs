@@ -173,12 +173,12 @@ namespace MELDADEX.POP.BO
         }
         internal bool SetCurrentRecord(int intParam, boOrderEditMode boordereditmode)
         {
-            bool flag;
+            bool recordSelected;
             // An out-of-range index leaves the current record, index and edit mode unchanged and
             // returns false.
             if (intParam < 0 || intParam >= this.RecordCount)
             {
-                flag = false;
+                recordSelected = false;
             }
             else
             {
@@ -190,9 +190,9 @@ namespace MELDADEX.POP.BO
                 this.recordIndex = intParam;
                 // Each record that becomes current starts with a fresh ExtendOrder.
                 this.extendOrder = new ExtendOrder();
-                flag = true;
+                recordSelected = true;
             }
-            return flag;
+            return recordSelected;
         }
 
         public bool Init(PurchaseOrderType orderType, bool Is_ItemFrom_Offline = false, bool newRecord = false)
@@ -225,8 +225,7 @@ namespace MELDADEX.POP.BO
             string strsql = "select Name, Address1, Address2, City, Country, State, Zip, PhoneNumber from store where id =  @ID";
             DataSet ds = SqlHelper.ExecuteDataset(this.BRule.DbRms.Session.ConnectionString, CommandType.Text, strsql, new SqlParameter("@ID", (this.BRule.Session as SessionRMS).Store.ID));
             // An unknown store yields an address with every field left at its default.
-            bool flag = ds.Tables[0].Rows.Count > 0;
-            if (flag)
+            if (ds.Tables[0].Rows.Count > 0)
             {
                 DataRow dr = ds.Tables[0].Rows[0];
                 objAddress.Address1 = Convert.ToString(dr[1]);
@@ -310,8 +309,7 @@ namespace MELDADEX.POP.BO
 
         public bool CheckOrderNumber()
         {
-            bool flag = false;
-            return flag = currentRecord.checkOrderNum();
+            return currentRecord.checkOrderNum();
         }
         public Tuple<bool, string> CheckReorderPointAndRestockLevels()
         {
@@ -395,8 +393,7 @@ namespace MELDADEX.POP.BO
             Current.SetDatePlaced(DateTime.Today);
             this.currentRecord.TotalAmount_ = this.currentRecord.TotalAmount;
             this.currentRecord.TotalTax_ = this.currentRecord.TotalTax;
-            bool flag = update;
-            if (flag)
+            if (update)
             {
                 aoOrder.LoadOrderByMode(this, ResultKind.Unspecified);
             }
