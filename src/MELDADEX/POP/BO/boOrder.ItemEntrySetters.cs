@@ -172,7 +172,7 @@ namespace MELDADEX.POP.BO
 			{
 				this.RequireItemEntry("UnitofMeasure");
 				this.CheckNoReceivedOrInvoiced("UnitofMeasure");
-				int num;
+				int uomId;
 				if (val != null && val.Length > 0)
 				{
 					// The code is upper-cased before lookup. A null or empty code clears the UOM,
@@ -182,13 +182,13 @@ namespace MELDADEX.POP.BO
 					{
 						throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "UOM", "Code", val), "UnitofMeasure");
 					}
-					num = horBaseUOM.ID;
+					uomId = horBaseUOM.ID;
 				}
 				else
 				{
-					num = 0;
+					uomId = 0;
 				}
-				this.ApplyUOMSelection(num);
+				this.ApplyUOMSelection(uomId);
 			}
 
 			public void SetUOMID(int val)
@@ -265,17 +265,17 @@ namespace MELDADEX.POP.BO
 
 			private void SetUOMDetails(int UOMID)
 			{
-				int num;
-				double num2;
-				this.Item.GetUOM(UOMID, out num, out num2);
+				int uomId;
+				double qtyPerUom;
+				this.Item.GetUOM(UOMID, out uomId, out qtyPerUom);
 				// GetUOM returning 0 means no UOM for that slot. The line then falls back to no
 				// UOM with QtyPerUOM 1, so divisions by QtyPerUOM stay defined.
-				if (num != 0)
+				if (uomId != 0)
 				{
-					horBaseUOM horBaseUOM = this.Parent.BO.baseUom[num];
+					horBaseUOM horBaseUOM = this.Parent.BO.baseUom[uomId];
 					this.UOMIDInternal = horBaseUOM.ID;
 					this.UOMCodeInternal = horBaseUOM.Code;
-					this.QtyPerUOMInternal = num2;
+					this.QtyPerUOMInternal = qtyPerUom;
 					return;
 				}
 				this.UOMIDInternal = 0;
@@ -306,12 +306,12 @@ namespace MELDADEX.POP.BO
 						// Purchase units that make up one master pack, rounded up. With
 						// MasterPackQuantity 24 and QtyPerUOM 6 this is 4, and with QtyPerUOM 5 it
 						// is ceil(4.8) = 5.
-						double num = Math.Ceiling(this.ItemSupplier.SupplierItem.MasterPackQuantity / this.QtyPerUOM);
+						double unitsPerPack = Math.Ceiling(this.ItemSupplier.SupplierItem.MasterPackQuantity / this.QtyPerUOM);
 						// The quantity rounded up to the next whole number of packs. With a pack
 						// of 4 units, 10 becomes 4 * ceil(2.5) = 12, while 12 stays 12 and raises
 						// no prompt.
-						double num2 = num * Math.Ceiling(quantity / num);
-						if (num2 != quantity)
+						double roundedQuantity = unitsPerPack * Math.Ceiling(quantity / unitsPerPack);
+						if (roundedQuantity != quantity)
 						{
 							if (state == 2)
 							{
@@ -319,7 +319,7 @@ namespace MELDADEX.POP.BO
 							}
 							else
 							{
-								boConfirmActionEventArgs boConfirmActionEventArgs = new boConfirmActionEventArgs("IE-MP", string.Format("Quantity is not in Supplier's MPQ. Change to {0}?", num2), MessageBoxButtons.YesNoCancel, DialogResult.No);
+								boConfirmActionEventArgs boConfirmActionEventArgs = new boConfirmActionEventArgs("IE-MP", string.Format("Quantity is not in Supplier's MPQ. Change to {0}?", roundedQuantity), MessageBoxButtons.YesNoCancel, DialogResult.No);
 								this.Parent.BO.RaiseConfirmAction(boConfirmActionEventArgs);
 								// Cancel aborts the edit, Yes takes the rounded quantity, and No
 								// keeps the quantity as entered.
@@ -331,7 +331,7 @@ namespace MELDADEX.POP.BO
 								{
 									if (boConfirmActionEventArgs.Result == DialogResult.Yes)
 									{
-										quantity = num2;
+										quantity = roundedQuantity;
 									}
 								}
 							}
@@ -400,19 +400,17 @@ namespace MELDADEX.POP.BO
 			{
 				// Landed cost is recalculated only for New or Partial orders of Normal or
 				// KExchange type, and only in stores that use landed cost.
-				bool flag = (this.Parent.OrderStatus == POAndTransferOrderStatus.New || this.Parent.OrderStatus == POAndTransferOrderStatus.Partial) && (this.Parent.DocType == PurchaseOrderType.KExchange || this.Parent.DocType == PurchaseOrderType.Normal) && ((SessionRMS)this.Parent.BO.BRule.Session).Store.UseLandedCost;
-				if (!flag)
+				bool landedCostApplies = (this.Parent.OrderStatus == POAndTransferOrderStatus.New || this.Parent.OrderStatus == POAndTransferOrderStatus.Partial) && (this.Parent.DocType == PurchaseOrderType.KExchange || this.Parent.DocType == PurchaseOrderType.Normal) && ((SessionRMS)this.Parent.BO.BRule.Session).Store.UseLandedCost;
+				if (!landedCostApplies)
 				{
 					return;
 				}
-				bool flag2 = this.Parent.CostDistributionMethod == CostDistributionMethod.Manual;
 				// Under manual distribution, a zero quantity clears this line's charges and landed
 				// cost instead of redistributing. Other methods always recalculate the whole
 				// order.
-				if (flag2)
+				if (this.Parent.CostDistributionMethod == CostDistributionMethod.Manual)
 				{
-					bool flag3 = quantity > 0.0;
-					if (flag3)
+					if (quantity > 0.0)
 					{
 						this.Parent.CalculateLandedCost();
 					}
@@ -512,7 +510,7 @@ namespace MELDADEX.POP.BO
 			public void SetItemTaxCode(string val)
 			{
 				this.RequireItemEntry("ItemTaxCode");
-				int num;
+				int taxId;
 				if (val != null && val.Length > 0)
 				{
 					horItemTax horItemTax = this.Parent.BO.BRule.Shared.ItemTax[val];
@@ -522,13 +520,13 @@ namespace MELDADEX.POP.BO
 					{
 						throw new ValidationException(string.Format("Invalid {0} {1}: {2}.", "Tax", "Code", val), "ItemTaxCode");
 					}
-					num = horItemTax.ID;
+					taxId = horItemTax.ID;
 				}
 				else
 				{
-					num = 0;
+					taxId = 0;
 				}
-				this.ApplyItemTax(num);
+				this.ApplyItemTax(taxId);
 			}
 
 			public void SetItemTaxID(int val)
