@@ -111,51 +111,51 @@ namespace MELDADEX.POP.BO
             /// </summary>
             public bool LoadMatrix(horMatrix matrix, int mode)
             {
-                int refid0 = 0;
+                int maxLineNumber = 0;
                 horMatrixPointer ptr;
                 foreach (borOrderItemEntry entry in Items)
                 {
                     if (entry.IsItemEntry && (ptr = matrix.GetPointer(entry.EntryID)) != null)
                     {
-                        double num;
+                        double quantity;
                         // Mode 0 reads ordered quantity and any other mode reads quantity to
                         // receive. TestMatrixQty uses the same split.
                         if (mode == 0)
-                            num = entry.Quantity;
+                            quantity = entry.Quantity;
                         else
-                            num = entry.QtyToReceive;
-                        bool flag = false;
+                            quantity = entry.QtyToReceive;
+                        bool becomesReference = false;
                         if (ptr.RefID != 0)
                         {
                             if (entry.ID <= 0)
                             {
                                 if (ptr.RefID < 0 && entry.ID > ptr.RefID)
-                                    flag = true;
+                                    becomesReference = true;
                             }
                             else if (ptr.RefID > 0)
                             {
                                 if (entry.ID < ptr.RefID)
-                                    flag = true;
+                                    becomesReference = true;
                             }
                             else
-                                flag = true;
+                                becomesReference = true;
                         }
                         else
-                            flag = true;
+                            becomesReference = true;
                         // Value always holds the full total for the cell. Value1 holds the part
                         // that comes from lines other than the reference line.
-                        ptr.Value += num;
-                        if (flag)
+                        ptr.Value += quantity;
+                        if (becomesReference)
                         {
                             if (ptr.RefID != 0)
                                 ptr.AddRef(ptr.RefID);
-                            ptr.Value1 = ptr.Value - num;
+                            ptr.Value1 = ptr.Value - quantity;
                             ptr.RefID = entry.ID;
                         }
                         else
                         {
                             ptr.AddRef(entry.ID);
-                            ptr.Value1 += num;
+                            ptr.Value1 += quantity;
                         }
                     }
                     if (entry.EntryType == OrderEntryType.Matrix && entry.EntryID == matrix.ID)
@@ -163,13 +163,13 @@ namespace MELDADEX.POP.BO
                         matrix.RefID = entry.ID;
                         matrix.LineNumber = entry.LineNumber;
                     }
-                    if (entry.LineNumber > refid0)
-                        refid0 = entry.LineNumber;
+                    if (entry.LineNumber > maxLineNumber)
+                        maxLineNumber = entry.LineNumber;
                 }
                 // When no matrix line matched, the matrix gets one past the highest line number on
                 // the order, so it lands at the end.
                 if (matrix.RefID == 0)
-                    matrix.LineNumber = refid0 + 1;
+                    matrix.LineNumber = maxLineNumber + 1;
                 return true;
             }
 
@@ -282,7 +282,7 @@ namespace MELDADEX.POP.BO
             {
                 horTaxSourceEntryBase entry;
 
-                Action<horTaxSourceEntryBase, borOrderEntry> x =
+                Action<horTaxSourceEntryBase, borOrderEntry> convertLine =
                     (e, z) =>
                     {
                         decimal cost;
@@ -323,13 +323,13 @@ namespace MELDADEX.POP.BO
                 foreach (borOrderItemEntry item in itemList)
                 {
                     entry = TaxCalc.GetEntry(item.ID);
-                    x(entry, item);
+                    convertLine(entry, item);
                 }
 
                 foreach (borOrderChargeEntry charge in chargeList)
                 {
                     entry = TaxCalc.GetEntry(charge.ID);
-                    x(entry, charge);
+                    convertLine(entry, charge);
                 }
 
 
@@ -452,18 +452,18 @@ namespace MELDADEX.POP.BO
             {
                 // When the requested ID is already the current line, that line is reused without
                 // looking up the row again.
-                bool flag;
+                bool loaded;
                 if (current != null && current.ID == ID)
-                    flag = true;
+                    loaded = true;
                 else
                 {
                     DataRow row = _source.Rows.Find(ID);
                     if (row == null)
-                        flag = false;
+                        loaded = false;
                     else
-                        flag = TryBindRow(row);
+                        loaded = TryBindRow(row);
                 }
-                return flag;
+                return loaded;
             }
 
             public bool LoadGMROI(int ID, GMROIViewOption viewOption)
@@ -504,14 +504,14 @@ namespace MELDADEX.POP.BO
                     result = false;
                 else
                 {
-                    borOrderItemEntry r = new borOrderItemEntry(a, order);
+                    borOrderItemEntry entry = new borOrderItemEntry(a, order);
                     // Rows of another order or non-item lines are refused, and current then keeps
                     // its earlier value.
-                    if (r.OrderID != order.ID || r.LineType != OrderLineType.Item)
+                    if (entry.OrderID != order.ID || entry.LineType != OrderLineType.Item)
                         result = false;
                     else
                     {
-                        current = r;
+                        current = entry;
                         result = current != null;
                     }
                 }
