@@ -729,11 +729,10 @@ namespace MELDADEX.POP.BO
                     decimal DiscPercent = Convert.ToDecimal(LineDiscRate);
                     // The discount step runs only when the rate is non-zero. A zero rate returns
                     // the unit cost unchanged, apart from rounding.
-                    bool DiscPercentZero = DiscPercent != 0;
                     // The discount is a percentage of the unit cost. For example, cost 10.00 at
                     // rate 15 gives 10.00 - 1.50 = 8.50. The result is then rounded to
                     // CurrencyDecimals.CostDigits.
-                    if (DiscPercentZero) UnitAmt = UnitAmt - ((UnitAmt * DiscPercent) / 100);
+                    if (DiscPercent != 0) UnitAmt = UnitAmt - ((UnitAmt * DiscPercent) / 100);
                     decimal UnitAmtFormated = Math.Round(UnitAmt, CurrencyDecimals.CostDigits);
 
                     return UnitAmtFormated;
@@ -756,13 +755,11 @@ namespace MELDADEX.POP.BO
             {
                 // Entry types ordered below Item in the enum are skipped entirely. This relies on
                 // the numeric order of OrderEntryType.
-                bool s = EntryType < OrderEntryType.Item;
-                if (s) { return; }
+                if (EntryType < OrderEntryType.Item) { return; }
                 double Qty = useReceived ? QtyReceived : Quantity;
                 // Charge lines always price on the ordered Quantity, even when useReceived asks
                 // for the received quantity.
-                bool t =(this.EntryType == OrderEntryType.Charge);
-                if (t) { Qty = Quantity; }
+                if (this.EntryType == OrderEntryType.Charge) { Qty = Quantity; }
                 decimal UnitAmt = UnitAmount;
                 double BaseQty = Qty;
                 // The edit mode decides the quantity that is extended. Invoice mode uses
@@ -780,38 +777,34 @@ namespace MELDADEX.POP.BO
                 this.ExtendedCostInternal = Math.Round(UnitAmt * (decimal)BaseQty, CurrencyDecimals.CostDigits);
                 // Detached rows and lines of a closed order get their extended cost but are never
                 // pushed to the tax calculator.
-                bool v =Row.RowState == DataRowState.Detached || (Parent.OrderStatus == POAndTransferOrderStatus.Closed);
-                if (v) { return; }
+                if (Row.RowState == DataRowState.Detached || (Parent.OrderStatus == POAndTransferOrderStatus.Closed)) { return; }
                 int TaxID = ItemTaxID;
                 // Only item entries on merchandise lines are flagged to the tax calculator with
                 // this value.
-                bool p = (EntryType == OrderEntryType.Item && LineType == OrderLineType.Merchandise);
+                bool isMerchandiseItem = (EntryType == OrderEntryType.Item && LineType == OrderLineType.Merchandise);
                 decimal UC = UnitCost;
                 double DiscRate = LineDiscRate;
-                bool w = report;
-                if (w)
+                if (report)
                 {
                     // With reporting on, a true result marks the extended amount as changed so
                     // NotifyExtAmountChanged will refresh it.
-                    bool y =this.Parent.TaxCalc.UpdateLineWithDiscountAndReport(this.ID, TaxID, Qty, BaseQty, UC, UnitAmt, DiscRate, p);
-                    if (y) { ExtAmountDirty = true; }
+                    if (this.Parent.TaxCalc.UpdateLineWithDiscountAndReport(this.ID, TaxID, Qty, BaseQty, UC, UnitAmt, DiscRate, isMerchandiseItem)) { ExtAmountDirty = true; }
                     // The line's stored tax rate is taken from the calculator entry keyed by this
                     // row's ID. This keeps the row in step with the rate the calculator applied.
-                    horTaxSourceEntryBase x =this.Parent.TaxCalc.GetEntry(this.ID);
-                    this.TaxRateInternal = x.TaxRate;
+                    horTaxSourceEntryBase taxEntry =this.Parent.TaxCalc.GetEntry(this.ID);
+                    this.TaxRateInternal = taxEntry.TaxRate;
                 }
                 else
                 {
                     // Without reporting, the calculator is updated silently. Neither the dirty
                     // flag nor the stored TaxRate changes.
-                    this.Parent.TaxCalc.SetLineWithDiscount(this.ID, TaxID, Qty, BaseQty, UC, UnitAmt, DiscRate,p);
+                    this.Parent.TaxCalc.SetLineWithDiscount(this.ID, TaxID, Qty, BaseQty, UC, UnitAmt, DiscRate,isMerchandiseItem);
                 }
             }
             internal void NotifyExtAmountChanged()
             {
                 // This does nothing unless a reported tax update marked the amount dirty.
-                bool l = ExtAmountDirty;
-                if (!l) { return; }
+                if (!ExtAmountDirty) { return; }
                 // The flag is cleared before the refresh, so each change raises at most one
                 // refresh of ExtAmount.
                 ExtAmountDirty = false;
@@ -819,15 +812,15 @@ namespace MELDADEX.POP.BO
             }
             internal void ApplyItemTax(int taxID, bool useOrderSetting)
             {
-                int ID = taxID;
+                int itemTaxId = taxID;
                 // A non-zero tax ID is discarded in favour of 0 when the order setting is
                 // requested and the parent's SupplierTaxExempt_ is true.
-                if (ID != 0 && useOrderSetting && ((boOrder.borOrderBase)(this.Parent)).SupplierTaxExempt_) { ID = 0; }
-                this.ItemTaxIDInternal = ID;
+                if (itemTaxId != 0 && useOrderSetting && ((boOrder.borOrderBase)(this.Parent)).SupplierTaxExempt_) { itemTaxId = 0; }
+                this.ItemTaxIDInternal = itemTaxId;
                 // A tax ID of 0 clears the code to DBNull and skips the ItemTax lookup. The lookup
                 // is only done for non-zero IDs.
-                if (ID == 0) { this.ItemTaxCodeInternal = null; return; }
-                this.ItemTaxCodeInternal = Parent.BO.BRule.Shared.ItemTax[ID].Code;
+                if (itemTaxId == 0) { this.ItemTaxCodeInternal = null; return; }
+                this.ItemTaxCodeInternal = Parent.BO.BRule.Shared.ItemTax[itemTaxId].Code;
             }
 
             internal double CurrentTaxRate
