@@ -1093,18 +1093,18 @@ namespace MELDADEX.POP.BO
             var collection = entries.Where(i => i.Quantity > 0).Select(i =>
             {
 
-                var temp = new borRmsItem
+                var itemPrices = new borRmsItem
                 {
                     ID = i.ItemId,
                 };
 
                 if (costUpdateMethod != CostUpdateMethodEnum.DoNotUpdateCost)
-                    temp.Cost = i.AverageCost;
+                    itemPrices.Cost = i.AverageCost;
 
                 if(i.NewPrice.HasValue)
-                temp.Price = (decimal)i.NewPrice.Value;
+                itemPrices.Price = (decimal)i.NewPrice.Value;
 
-                return (decimal.Zero != temp.Cost || decimal.Zero != temp.Price) ? temp : null;
+                return (decimal.Zero != itemPrices.Cost || decimal.Zero != itemPrices.Price) ? itemPrices : null;
 
             }).Where(i => i != null).Cast<IItemPrices>().ToList();
 
