@@ -111,14 +111,14 @@ namespace MELDADEX.POP.BO
 			private void ApplyItemClass(recItemClass itemClass)
 			{
 				// Rejects a second line on this order with the same entry type and entry ID.
-				DataRow[] array = base.EntryTable.Select(string.Format("OrderID = {0} AND EntryType = {1} AND EntryID = {2} AND LineType = {3}", new object[]
+				DataRow[] duplicateRows = base.EntryTable.Select(string.Format("OrderID = {0} AND EntryType = {1} AND EntryID = {2} AND LineType = {3}", new object[]
 				{
 					this.Parent.ID,
 					(int)this.EntryType,
 					itemClass.ID,
 					(int)ItemType.Item
 				}));
-				if (array != null && array.Length != 0)
+				if (duplicateRows != null && duplicateRows.Length != 0)
 				{
 					throw new ValidationException(((SessionRMS)this.Parent.BO.BRule.Session).TextRms["MSG_VAL_DUPLICATE"], "EntryCode");
 				}
