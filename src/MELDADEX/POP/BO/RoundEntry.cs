@@ -63,22 +63,19 @@ namespace MELDADEX.POP.BO
                     switch (x)
                     {
                         case 0:
-                            bool bChk1 = ProgReference.IsNumeric(ss) & WithStart;
-                            if (bChk1)
+                            if (ProgReference.IsNumeric(ss) & WithStart)
                             {
                                 this.RangeFrom = Convert.ToDecimal(ss, System.Threading.Thread.CurrentThread.CurrentCulture);
                             }
                             break;
                         case 1:
-                            bool bChk2 = ProgReference.IsNumeric(ss);
-                            if (bChk2)
+                            if (ProgReference.IsNumeric(ss))
                             {
                                 this.RangeTo = Convert.ToDecimal(ss, System.Threading.Thread.CurrentThread.CurrentCulture);
                             }
                             break;
                         case 2:
-                            bool bChk3 = ProgReference.IsNumeric(ss);
-                            if (bChk3)
+                            if (ProgReference.IsNumeric(ss))
                             {
                                 this.MultipleOf = Convert.ToDecimal(ss, System.Threading.Thread.CurrentThread.CurrentCulture);
                                 // MultipleOf keeps at most two decimals: 0.125 becomes 0.12.
@@ -86,15 +83,13 @@ namespace MELDADEX.POP.BO
                             }
                             break;
                         case 3:
-                            bool bChk4 = ProgReference.IsNumeric(ss);
                             decimal d;
-                            if (bChk4)
+                            if (ProgReference.IsNumeric(ss))
                             {
                                 // The separator is chosen from the text itself, so "0,99" and
                                 // "0.99" both give 0.99 in any culture. The result is then rounded
                                 // to the machine's currency decimal digits.
-                                bool bComma = ss.Contains(",");
-                                if (bComma)
+                                if (ss.Contains(","))
                                 {
                                     d = Convert.ToDecimal(ss, new System.Globalization.NumberFormatInfo()
                                     {
@@ -115,14 +110,12 @@ namespace MELDADEX.POP.BO
                         case 4:
                             // The first character sets DoMultiple and the second sets DoEndPrice.
                             // A missing character leaves its flag unchanged.
-                            long j = (long)ss.Length;
-                            bool isAdd = j > 0L;
-                            if (isAdd)
+                            long length = ss.Length;
+                            if (length > 0L)
                             {
                                 this.DoMultiple = ss.Substring(0, 1) == "1";
                             }
-                            bool isComp = j > 1L;
-                            if (isComp)
+                            if (length > 1L)
                             {
                                 this.DoEndPrice = ss.Substring(1, 1) == "1";
                             }
