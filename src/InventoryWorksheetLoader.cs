@@ -17,9 +17,8 @@ internal class InventoryWorksheetLoader
     public static bool LoadByID(boInvtWksh bo, int itemID )
     {
         //Load returns true if itemID already exists in the PO 
-        bool flag = bo.Items.Load(itemID);
         bool result;
-        if (flag)
+        if (bo.Items.Load(itemID))
         {
             throw new ValidationException(((SessionRMS)bo.BRule.Session).TextRms["MSG_VAL_DUPLICATE"]);
         }
@@ -32,8 +31,7 @@ internal class InventoryWorksheetLoader
 
                 DataSet ds = bo.doInvtWksh.LoadItem(itemID, cn);
 
-                bool flag2 = ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0;
-                if (flag2)
+                if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
                     // Only the first row of the first table is used.
                     result = InventoryWorksheetLoader.ApplyItemRow(bo, ds.Tables[0].Rows[0]);
@@ -50,9 +48,8 @@ internal class InventoryWorksheetLoader
     /// </summary>
     internal static bool ApplyItemRow(boInvtWksh bo, DataRow r)
     {
-        bool flag = !bo.Items.AddNew();
         bool result;
-        if (flag)
+        if (!bo.Items.AddNew())
         {
             result = false;
         }
@@ -82,8 +79,7 @@ internal class InventoryWorksheetLoader
             item.Row["DoNotOrderNew"] = r["DoNotOrder"];
             // The tax group and unit-of-measure columns are copied only when ID2 is non-null.
             // Otherwise they keep their defaults.
-            bool flag2 = !Convert.IsDBNull(r["ID2"]);
-            if (flag2)
+            if (!Convert.IsDBNull(r["ID2"]))
             {
                 item.Row["TaxGroupID"] = r["TaxGroupID"];
                 item.Row["TaxGroupIDNew"] = r["TaxGroupID"];
@@ -108,8 +104,7 @@ internal class InventoryWorksheetLoader
             item.SyncPurchUOMIDNew();
             bohInvtBatch act = bo.Batch;
             // In a manual update no batch task is applied, and the row keeps the loaded values.
-            bool flag3 = !act.ManualUpdate;
-            if (flag3)
+            if (!act.ManualUpdate)
             {
                 boInvtWkshTask task = act.Task;
                 if (task != boInvtWkshTask.Tax)
