@@ -77,10 +77,9 @@ namespace MELDADEX.POP.BO
             _iSign = 0;
 
             // check round and set rounding flag
-            bool isRound = _SetFormula.Contains("{");
             // Rounding is stripped first so the fixed offsets below line up: "ROUND{PRICE+(1)}"
             // becomes "PRICE+(1)".
-            if (isRound)
+            if (_SetFormula.Contains("{"))
             {
                 _iRounding = 1;
                 _SetFormula = _SetFormula.Replace("{", "");
@@ -89,12 +88,10 @@ namespace MELDADEX.POP.BO
             }
 
             //check if it is price
-            bool isPrice = _SetFormula.Contains("[");
-            if (isPrice)
+            if (_SetFormula.Contains("["))
             {
                 //check if it is "-"
-                bool iMinus = _SetFormula.Contains("-");
-                if (iMinus)
+                if (_SetFormula.Contains("-"))
                 {
                     _iOP = 1;
                     // "PRICE-[PRICE*" is 13 characters, so the number starts at index 13:
@@ -120,8 +117,7 @@ namespace MELDADEX.POP.BO
             //check if it is mathmatix statment. After remove sign for price
             //formula like +(1), -0.01, *(0.98)
 
-            bool isNoZero = _SetFormula.Contains("(");
-            if (isNoZero)
+            if (_SetFormula.Contains("("))
             {
                 //check first sign is +
                 _iOP = 3;
@@ -130,26 +126,22 @@ namespace MELDADEX.POP.BO
                 String strSign = _SetFormula.Substring(5, 1);
 
                 //for +(0.01)
-                bool isPlus = strSign == "+";
-                if (isPlus)
+                if (strSign == "+")
                     _iSign = 0;//_iSign is form index so + index is 0
                 else
                 {
                     //for -(1)
-                    bool isSub = strSign == "-";
-                    if (isSub)
+                    if (strSign == "-")
                         _iSign = 1;
                     else
                     {
                         //for *(0.98)
-                        bool isNo = strSign == "*";
-                        if (isNo)
+                        if (strSign == "*")
                             _iSign = 2;
                         else
                         {
                             //for /(0.5)
-                            bool isD = strSign == "/";
-                            if (isD)
+                            if (strSign == "/")
                                 _iSign = 3;
                         }
                     }
@@ -198,9 +190,8 @@ namespace MELDADEX.POP.BO
                             iCal = Price * this.Value;
                             break;
                         case 3:
-                            Boolean zero = this.Value == 0;
                             // Dividing by zero yields 0 instead of throwing DivideByZeroException.
-                            if (zero) { iCal = 0; }
+                            if (this.Value == 0) { iCal = 0; }
                             else iCal = Price / this.Value;
                             break;
                         default:
