@@ -172,8 +172,7 @@ namespace MELDADEX.POP.BO
             string receiptText = xReport.Receipt_GenerateXReport(((SessionRMS)rule.Session).ConnectionString, batchNumber, registerNnumber, rule.Login.User.ID);
             // A null or empty receipt means no template. It throws before any connection opens, so
             // no history or journal row is written.
-            bool blank = string.IsNullOrEmpty(receiptText);
-            if (blank)
+            if (string.IsNullOrEmpty(receiptText))
                 throw new ValidationException("Receipt template not found,can not generate report");
 
             using (SqlConnection sqlconn = new SqlConnection(((SessionRMS)rule.Session).ConnectionString))
@@ -242,23 +241,20 @@ namespace MELDADEX.POP.BO
             switch (overShortLimitType)
             {
                 case 2://Percentage
-                    bool overShortAmountIsZero = overShortAmount == 0;
-                    if (!overShortAmountIsZero)
+                    if (overShortAmount != 0)
                     {
                         // Zero over/short skips the percentage check entirely. The percentage is
                         // the over/short's share of the closing total, negative for a shortage
                         // (infinite when nothing was counted, which exceeds any limit).
                         double percent = (double)overShortAmount / (double)closingTotal * 100;
-                        bool overShortPercentIslessThanMaxAllowed = overShortAmount < decimal.Zero && -percent > rule.Login.User.MaxOverShortPercent;
-                        if (overShortPercentIslessThanMaxAllowed)
+                        if (overShortAmount < decimal.Zero && -percent > rule.Login.User.MaxOverShortPercent)
                         {
                             maxLimitEx = true;
                             overShortStr = MELDADEX.APP.Resources.AppResource.LBL_SHORT1;
                         }
                         else
                         {
-                            bool overShortPercentIsgreatrThanMaxAllowed = percent > rule.Login.User.MaxOverShortPercent;
-                            if (overShortPercentIsgreatrThanMaxAllowed)
+                            if (percent > rule.Login.User.MaxOverShortPercent)
                             {
                                 maxLimitEx = true;
                                 overShortStr = MELDADEX.APP.Resources.AppResource.LBL_OVER1;
@@ -272,16 +268,14 @@ namespace MELDADEX.POP.BO
                     // A shortage is negative and fails only when its magnitude is strictly above
                     // the limit. With a limit of 5.00, -7.50 fails as short, 6.00 fails as over,
                     // and -5.00 or 5.00 passes.
-                    bool overShortIsLessthanMaxallowed = overShortAmount < decimal.Zero && Math.Abs(overShortAmount) > rule.Login.User.MaxOverShortAmount;
-                    if (overShortIsLessthanMaxallowed)
+                    if (overShortAmount < decimal.Zero && Math.Abs(overShortAmount) > rule.Login.User.MaxOverShortAmount)
                     {
                         overShortStr = MELDADEX.APP.Resources.AppResource.LBL_SHORT1;
                         maxLimitEx = true;
                     }
                     else
                     {
-                        bool overShortIsgreaterthanMaxAllowed = overShortAmount > rule.Login.User.MaxOverShortAmount;
-                        if (overShortIsgreaterthanMaxAllowed)
+                        if (overShortAmount > rule.Login.User.MaxOverShortAmount)
                         {
                             overShortStr = MELDADEX.APP.Resources.AppResource.LBL_OVER1;
                             maxLimitEx = true;
@@ -295,8 +289,7 @@ namespace MELDADEX.POP.BO
 
             // The Z receipt is generated only after the over/short limit passes.
             string receiptText = zReport.Receipt_GenerateZReport(((SessionRMS)rule.Session).ConnectionString, batchNumber, registerNnumber, rule.Login.User.ID);
-            bool blank = string.IsNullOrEmpty(receiptText);
-            if (blank)
+            if (string.IsNullOrEmpty(receiptText))
                 throw new ValidationException("Receipt template not found,can not generate report");
 
             using (SqlConnection sqlconn = new SqlConnection(((SessionRMS)rule.Session).ConnectionString))
