@@ -80,8 +80,7 @@ namespace MELDADEX.POP.BO
         internal bool MoveTo(int ix)
         {
             bool functionReturnValue = false;
-            bool goodIndex = ix >= 0 && ix < this.RecordCount;
-            if (goodIndex)
+            if (ix >= 0 && ix < this.RecordCount)
             {
                 this._current = new boInvoice.borInvoice(base.CurrentTable.Rows[ix], this);
                 this._currentIndex = ix;
