@@ -104,14 +104,13 @@ namespace MELDADEX.POP.BO
         /// </summary>
         internal bool LoadRow(int index)
         {
-            bool rv = false;
-            bool inRange = index >= 0 && index < RecordCount;
-            if (inRange)
+            bool loaded = false;
+            if (index >= 0 && index < RecordCount)
             {
                 current = new borRmsOrder(CurrentTable.Rows[index], this);
-                rv = true;
+                loaded = true;
             }
-            return rv;
+            return loaded;
         }
 
         internal void SaveFromOrder(boOrder.borOrder order, bool forceSave)
@@ -122,8 +121,7 @@ namespace MELDADEX.POP.BO
             if (RecordCount > 0)
                 dr = CurrentTable.Rows[0];
             
-            bool isNewRow = dr == null;
-            if (isNewRow)
+            if (dr == null)
             {
                 dr = CurrentTable.NewRow();
                 CurrentTable.Rows.Add(dr);
@@ -136,30 +134,25 @@ namespace MELDADEX.POP.BO
             // tax rate or shipping differ from the stored values, even if the order row itself is
             // unchanged. Tax rate is compared after the cast to float because the column holds a
             // float.
-            bool changed = forceSave || order.Row.RowState != DataRowState.Unchanged || br.TaxRate != (float)order.TaxRate || br.Shipping != order.Shipping;
-            if (changed)
+            if (forceSave || order.Row.RowState != DataRowState.Unchanged || br.TaxRate != (float)order.TaxRate || br.Shipping != order.Shipping)
             {
                 br.Row.BeginEdit();
                 br.StoreID = ((SessionRMS)BRule.Session).Store.ID;
                 // AccessoryOrder and Transfer2 both map to TransferIn. Any other DocType leaves
                 // POType as it was, which is 0 on a new row.
-                bool isAccessoryOrder = order.DocType == PurchaseOrderType.AccessoryOrder;
-                if (isAccessoryOrder)
+                if (order.DocType == PurchaseOrderType.AccessoryOrder)
                     br.POType = PurchOrderType.TransferIn;
                 else
                 {
-                    bool isOrder = order.DocType == PurchaseOrderType.Order;
-                    if (isOrder)
+                    if (order.DocType == PurchaseOrderType.Order)
                         br.POType = PurchOrderType.PurchaseOrder;
                     else
                     {
-                        bool isTransfer = order.DocType == PurchaseOrderType.Transfer;
-                        if (isTransfer)
+                        if (order.DocType == PurchaseOrderType.Transfer)
                             br.POType = PurchOrderType.TransferOut;
                         else
                         {
-                            bool isTransfer2 = order.DocType == PurchaseOrderType.Transfer2;
-                            if (isTransfer2)
+                            if (order.DocType == PurchaseOrderType.Transfer2)
                                 br.POType = PurchOrderType.TransferIn;
                         }
                     }
@@ -170,8 +163,7 @@ namespace MELDADEX.POP.BO
                 br.SupplierID = order.SupplierID;
                 br.DateCreated = order.DateCreated;
                 br.SetRequiredDate(order.RequiredDate);
-                bool datePlacedNull = order.IsDatePlacedNull();
-                if (datePlacedNull)
+                if (order.IsDatePlacedNull())
                     br.SetDatePlacedNull();
                 else
                     br.SetDatePlaced(order.DatePlaced);
@@ -206,8 +198,7 @@ namespace MELDADEX.POP.BO
             // ArrayList.Contains.
             foreach (RmsPurchaseOrderItem rmsItem in br.Items)
             {
-                bool removed = !savedIds.Contains(rmsItem.Id);
-                if (removed)
+                if (!savedIds.Contains(rmsItem.Id))
                     rmsItem.Row.Delete();
             }
             current = br;
@@ -269,14 +260,14 @@ namespace MELDADEX.POP.BO
             }
             // Same item pass as the overload without a transaction, but the transaction and
             // connection are handed to each line save.
-            ArrayList keyList1 = new ArrayList();
+            ArrayList savedIds = new ArrayList();
             foreach (boOrder.borOrderItemEntry orderItemEntry in order.Items)
                 if (orderItemEntry.EntryType == OrderEntryType.RMSItem)
-                    keyList1.Add(br.Items.SaveItem(orderItemEntry, forceSave, transaction, connection));
+                    savedIds.Add(br.Items.SaveItem(orderItemEntry, forceSave, transaction, connection));
             
             foreach (RmsPurchaseOrderItem item in br.Items)
             {
-                if (!keyList1.Contains(item.Id))
+                if (!savedIds.Contains(item.Id))
                     item.Row.Delete();
             }
             current = br;
@@ -289,7 +280,7 @@ namespace MELDADEX.POP.BO
             bool missing = order == null || rmsOrder == null;
             if (!missing)
             {
-                recSupplierPO supplier = BRule.DbRul.Record.GetSupplier((object) rmsOrder.SupplierID, 0);
+                recSupplierPO supplier = BRule.DbRul.Record.GetSupplier(rmsOrder.SupplierID, 0);
                 order.Row.BeginEdit();
                 // Store types without a case leave DocType_ unchanged. Issued and POS variants
                 // fold into the same document type as their base type.
@@ -317,11 +308,9 @@ namespace MELDADEX.POP.BO
                 order.iOtherStoreId = rmsOrder.OtherStoreID;
                 // The source is set to IMS only for orders not yet linked to a store header. POS
                 // transfer types then override it whether the order is new or not.
-                bool isNew = order.RmsID == 0;
-                if (isNew)
+                if (order.RmsID == 0)
                     order.DocSource_ = OrderSourceType.IMS;
-                bool fromPos = rmsOrder.POType == PurchOrderType.PosTransferOut || rmsOrder.POType == PurchOrderType.PosTransferIn;
-                if (fromPos)
+                if (rmsOrder.POType == PurchOrderType.PosTransferOut || rmsOrder.POType == PurchOrderType.PosTransferIn)
                     order.DocSource_ = OrderSourceType.POS;
                 order.RmsID_ = rmsOrder.ID;
                 order.Number_ = rmsOrder.PONumber;
@@ -331,15 +320,13 @@ namespace MELDADEX.POP.BO
                 order.ExchangeRate_ = rmsOrder.ExchangeRate;
                 order.DateCreatedRaw = rmsOrder.DateCreated;
                 order.OrderDate_ = rmsOrder.DateCreated;
-                bool requiredDateNull = rmsOrder.IsRequiredDateNull();
                 // A missing required date falls back to the creation date, so the order never ends
                 // up without one.
-                if (requiredDateNull)
+                if (rmsOrder.IsRequiredDateNull())
                     order.iRequiredDate = rmsOrder.DateCreated;
                 else
                     order.iRequiredDate = rmsOrder.RequiredDate;
-                bool datePlacedNull = rmsOrder.IsDatePlacedNull();
-                if (datePlacedNull)
+                if (rmsOrder.IsDatePlacedNull())
                     order.SetDatePlacedNull();
                 else
                     order.SetDatePlaced(rmsOrder.DatePlaced);
@@ -353,8 +340,7 @@ namespace MELDADEX.POP.BO
                 order.RMSEntries = new Dictionary<int, double>(order.Items.Count);
                 foreach (RmsPurchaseOrderItem item in rmsOrder.Items)
                 {
-                    bool hasItem = item.ItemId != 0;
-                    if (hasItem)
+                    if (item.ItemId != 0)
                     {
                         recItemPO itemRecord = BRule.DbRul.Record.GetItem(item.ItemId, true, false);
                         // Order entries are matched to store lines through their RMSID column in
@@ -362,16 +348,13 @@ namespace MELDADEX.POP.BO
                         // is used.
                         DataRow[] rows = order.BO.Storage.Tables["OrderEntry"].Select($"RMSID={item.Id}");
                         boOrder.borOrderItemEntry OrderItem = null;
-                        bool found = rows != null && rows.Length != 0;
-                        if (found)
+                        if (rows != null && rows.Length != 0)
                         {
                             int ID = System.Convert.ToInt32(rows[0]["ID"]);
-                            bool loaded = order.Items.Load(ID);
-                            if (loaded)
+                            if (order.Items.Load(ID))
                                 OrderItem = order.Items.Current;
                         }
-                        bool exists = OrderItem != null;
-                        if (exists)
+                        if (OrderItem != null)
                         {
                             // The delta is taken before CopyToOrderItem overwrites the entry, so
                             // it is measured against the quantity the entry held before this
@@ -393,8 +376,7 @@ namespace MELDADEX.POP.BO
                         }
                         else
                         {
-                            bool added = order.Items.TryAddRow(0);
-                            if (added)
+                            if (order.Items.TryAddRow(0))
                             {
                                 // A line with no matching order entry is new on this side, so its
                                 // whole received-to-date quantity is recorded as the delta.
@@ -416,8 +398,7 @@ namespace MELDADEX.POP.BO
                         }
                     }
                 }
-                POAndTransferOrderStatus status = rmsOrder.Status;
-                switch (status)
+                switch (rmsOrder.Status)
                 {
                     case POAndTransferOrderStatus.PartiallyReceived:
                         order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.PartiallyReceived;
@@ -443,14 +424,12 @@ namespace MELDADEX.POP.BO
                     // Delivery always goes back to Pending.
                     case POAndTransferOrderStatus.Pending:
                         order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.Pending;
-                        bool wasPartiallyReceived = order.OrderStatus == POAndTransferOrderStatus.PartiallyReceived;
-                        if (wasPartiallyReceived)
+                        if (order.OrderStatus == POAndTransferOrderStatus.PartiallyReceived)
                         {
                             order.OrderStatus_ = POAndTransferOrderStatus.PartiallyReceived;
                             break;
                         }
-                        bool wasClosed = order.OrderStatus == POAndTransferOrderStatus.Closed;
-                        if (wasClosed)
+                        if (order.OrderStatus == POAndTransferOrderStatus.Closed)
                         {
                             order.OrderStatus_ = POAndTransferOrderStatus.Closed;
                             break;
@@ -468,8 +447,7 @@ namespace MELDADEX.POP.BO
             foreach (DictionaryEntry dictionaryEntry in current.Keys)
                 order.Items.SetRmsID((int)dictionaryEntry.Key, ((RmsPurchaseOrderItem)dictionaryEntry.Value).Id);
             // The order's RmsID is written only when it differs from the header ID.
-            bool sameId = order.RmsID == current.ID;
-            if (!sameId)
+            if (order.RmsID != current.ID)
                 order.RmsID_ = current.ID;
         }
         #endregion
@@ -477,217 +455,217 @@ namespace MELDADEX.POP.BO
         public override DataSet GetSchema()
         {
             DataSet schemaDataSet = new DataSet("PurchOrder");
-            DataTable dataTable1 = new DataTable("Order");
-            DataColumn column1 = new DataColumn("ID", typeof(int));
-            dataTable1.Columns.Add(column1);
+            DataTable orderTable = new DataTable("Order");
+            DataColumn colOrderID = new DataColumn("ID", typeof(int));
+            orderTable.Columns.Add(colOrderID);
             // The last argument makes ID the primary key, which Rows.Find in SaveItem depends on.
-            dataTable1.Constraints.Add((Constraint) new UniqueConstraint("OrderKey", new DataColumn[1]
+            orderTable.Constraints.Add(new UniqueConstraint("OrderKey", new DataColumn[1]
             {
-                column1
+                colOrderID
             }, true));
-            column1.AutoIncrement = true;
-            column1.AllowDBNull = false;
-            column1.ReadOnly = true;
-            column1.Unique = true;
-            DataColumn column2 = new DataColumn("StoreID", typeof(int));
-            column2.AllowDBNull = false;
-            column2.DefaultValue = 0;
-            dataTable1.Columns.Add(column2);
-            DataColumn column3 = new DataColumn("LastUpdated", typeof(DateTime));
-            column3.AllowDBNull = false;
+            colOrderID.AutoIncrement = true;
+            colOrderID.AllowDBNull = false;
+            colOrderID.ReadOnly = true;
+            colOrderID.Unique = true;
+            DataColumn colStoreID = new DataColumn("StoreID", typeof(int));
+            colStoreID.AllowDBNull = false;
+            colStoreID.DefaultValue = 0;
+            orderTable.Columns.Add(colStoreID);
+            DataColumn colLastUpdated = new DataColumn("LastUpdated", typeof(DateTime));
+            colLastUpdated.AllowDBNull = false;
             // DateTime.Now is read once, when the schema is built. Every row created afterwards
             // gets that same timestamp unless it is set explicitly.
-            column3.DefaultValue = DateTime.Now;
-            dataTable1.Columns.Add(column3);
-            DataColumn column4 = new DataColumn("POType", typeof(int));
-            column4.AllowDBNull = false;
-            column4.DefaultValue = 0;
-            dataTable1.Columns.Add(column4);
-            DataColumn column5 = new DataColumn("WorksheetID", typeof(int));
-            column5.AllowDBNull = false;
-            column5.DefaultValue = 0;
-            dataTable1.Columns.Add(column5);
-            DataColumn column6 = new DataColumn("PONumber", typeof(string));
-            column6.AllowDBNull = false;
-            column6.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column6);
-            DataColumn column7 = new DataColumn("POTitle", typeof(string));
-            column7.AllowDBNull = false;
-            column7.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column7);
-            DataColumn column8 = new DataColumn("Status", typeof(int));
-            column8.AllowDBNull = false;
-            column8.DefaultValue = 0;
-            dataTable1.Columns.Add(column8);
-            DataColumn column9 = new DataColumn("SupplierID", typeof(int));
-            column9.AllowDBNull = false;
-            column9.DefaultValue = 0;
-            dataTable1.Columns.Add(column9);
-            DataColumn column10 = new DataColumn("DateCreated", typeof(DateTime));
-            column10.AllowDBNull = false;
-            column10.DefaultValue = DateTime.Now;
-            dataTable1.Columns.Add(column10);
+            colLastUpdated.DefaultValue = DateTime.Now;
+            orderTable.Columns.Add(colLastUpdated);
+            DataColumn colPOType = new DataColumn("POType", typeof(int));
+            colPOType.AllowDBNull = false;
+            colPOType.DefaultValue = 0;
+            orderTable.Columns.Add(colPOType);
+            DataColumn colWorksheetID = new DataColumn("WorksheetID", typeof(int));
+            colWorksheetID.AllowDBNull = false;
+            colWorksheetID.DefaultValue = 0;
+            orderTable.Columns.Add(colWorksheetID);
+            DataColumn colPONumber = new DataColumn("PONumber", typeof(string));
+            colPONumber.AllowDBNull = false;
+            colPONumber.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colPONumber);
+            DataColumn colPOTitle = new DataColumn("POTitle", typeof(string));
+            colPOTitle.AllowDBNull = false;
+            colPOTitle.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colPOTitle);
+            DataColumn colStatus = new DataColumn("Status", typeof(int));
+            colStatus.AllowDBNull = false;
+            colStatus.DefaultValue = 0;
+            orderTable.Columns.Add(colStatus);
+            DataColumn colSupplierID = new DataColumn("SupplierID", typeof(int));
+            colSupplierID.AllowDBNull = false;
+            colSupplierID.DefaultValue = 0;
+            orderTable.Columns.Add(colSupplierID);
+            DataColumn colDateCreated = new DataColumn("DateCreated", typeof(DateTime));
+            colDateCreated.AllowDBNull = false;
+            colDateCreated.DefaultValue = DateTime.Now;
+            orderTable.Columns.Add(colDateCreated);
             // RequiredDate and DatePlaced may be null, which the Is…Null and Set…Null accessors
             // rely on.
-            DataColumn column11 = new DataColumn("RequiredDate", typeof(DateTime));
-            dataTable1.Columns.Add(column11);
-            DataColumn column12 = new DataColumn("DatePlaced", typeof(DateTime));
-            dataTable1.Columns.Add(column12);
-            DataColumn column13 = new DataColumn("IsPlaced", typeof(bool));
-            column13.AllowDBNull = false;
-            column13.DefaultValue = false;
-            dataTable1.Columns.Add(column13);
-            DataColumn column14 = new DataColumn("AddrTo", typeof(string));
-            column14.AllowDBNull = false;
-            column14.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column14);
-            DataColumn column15 = new DataColumn("ShipTo", typeof(string));
-            column15.AllowDBNull = false;
-            column15.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column15);
-            DataColumn column16 = new DataColumn("ConfirmingTo", typeof(string));
-            column16.AllowDBNull = false;
-            column16.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column16);
-            DataColumn column17 = new DataColumn("Requisitioner", typeof(string));
-            column17.AllowDBNull = false;
-            column17.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column17);
-            DataColumn column18 = new DataColumn("ShipVia", typeof(string));
-            column18.AllowDBNull = false;
-            column18.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column18);
-            DataColumn column19 = new DataColumn("FOBPoint", typeof(string));
-            column19.AllowDBNull = false;
-            column19.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column19);
-            DataColumn column20 = new DataColumn("Freight", typeof(string));
-            column20.AllowDBNull = false;
-            column20.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column20);
-            DataColumn column21 = new DataColumn("Terms", typeof(string));
-            column21.AllowDBNull = false;
-            column21.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column21);
-            DataColumn column22 = new DataColumn("CurrencyID", typeof(int));
-            column22.AllowDBNull = false;
-            column22.DefaultValue = 0;
-            dataTable1.Columns.Add(column22);
+            DataColumn colRequiredDate = new DataColumn("RequiredDate", typeof(DateTime));
+            orderTable.Columns.Add(colRequiredDate);
+            DataColumn colDatePlaced = new DataColumn("DatePlaced", typeof(DateTime));
+            orderTable.Columns.Add(colDatePlaced);
+            DataColumn colIsPlaced = new DataColumn("IsPlaced", typeof(bool));
+            colIsPlaced.AllowDBNull = false;
+            colIsPlaced.DefaultValue = false;
+            orderTable.Columns.Add(colIsPlaced);
+            DataColumn colAddrTo = new DataColumn("AddrTo", typeof(string));
+            colAddrTo.AllowDBNull = false;
+            colAddrTo.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colAddrTo);
+            DataColumn colShipTo = new DataColumn("ShipTo", typeof(string));
+            colShipTo.AllowDBNull = false;
+            colShipTo.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colShipTo);
+            DataColumn colConfirmingTo = new DataColumn("ConfirmingTo", typeof(string));
+            colConfirmingTo.AllowDBNull = false;
+            colConfirmingTo.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colConfirmingTo);
+            DataColumn colRequisitioner = new DataColumn("Requisitioner", typeof(string));
+            colRequisitioner.AllowDBNull = false;
+            colRequisitioner.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colRequisitioner);
+            DataColumn colShipVia = new DataColumn("ShipVia", typeof(string));
+            colShipVia.AllowDBNull = false;
+            colShipVia.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colShipVia);
+            DataColumn colFOBPoint = new DataColumn("FOBPoint", typeof(string));
+            colFOBPoint.AllowDBNull = false;
+            colFOBPoint.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colFOBPoint);
+            DataColumn colFreight = new DataColumn("Freight", typeof(string));
+            colFreight.AllowDBNull = false;
+            colFreight.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colFreight);
+            DataColumn colTerms = new DataColumn("Terms", typeof(string));
+            colTerms.AllowDBNull = false;
+            colTerms.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colTerms);
+            DataColumn colCurrencyID = new DataColumn("CurrencyID", typeof(int));
+            colCurrencyID.AllowDBNull = false;
+            colCurrencyID.DefaultValue = 0;
+            orderTable.Columns.Add(colCurrencyID);
             // Exchange rate, header tax rate and shipping all default to 1, not 0. The cost
             // distribution method defaults to -1.
-            DataColumn column23 = new DataColumn("ExchangeRate", typeof(double));
-            column23.AllowDBNull = false;
-            column23.DefaultValue = 1;
-            dataTable1.Columns.Add(column23);
-            DataColumn column24 = new DataColumn("Remarks", typeof(string), null);
-            column24.AllowDBNull = false;
-            column24.DefaultValue = string.Empty;
-            dataTable1.Columns.Add(column24);
-            DataColumn column25 = new DataColumn("OtherStoreID", typeof(int));
-            column25.AllowDBNull = false;
-            column25.DefaultValue = 0;
-            dataTable1.Columns.Add(column25);
-            DataColumn column26 = new DataColumn("OtherPOID", typeof(int));
-            column26.AllowDBNull = false;
-            column26.DefaultValue = 0;
-            dataTable1.Columns.Add(column26);
-            DataColumn column27 = new DataColumn("OriginPOID", typeof(int));
-            column27.AllowDBNull = false;
-            column27.DefaultValue = 0;
-            dataTable1.Columns.Add(column27);
-            DataColumn column28 = new DataColumn("InventoryLocation", typeof(int));
-            column28.AllowDBNull = false;
-            column28.DefaultValue = 0;
-            dataTable1.Columns.Add(column28);
-            DataColumn column29 = new DataColumn("BatchNumber", typeof(int));
-            column29.AllowDBNull = false;
-            column29.DefaultValue = 0;
-            dataTable1.Columns.Add(column29);
-            DataColumn column30 = new DataColumn("TaxRate", typeof(float));
-            column30.AllowDBNull = false;
-            column30.DefaultValue = 1;
-            dataTable1.Columns.Add(column30);
-            DataColumn column31 = new DataColumn("Shipping", typeof(Decimal));
-            column31.AllowDBNull = false;
-            column31.DefaultValue = 1;
-            dataTable1.Columns.Add(column31);
-            DataColumn column32 = new DataColumn("CostDistributionMethod", typeof(int));
-            column32.AllowDBNull = false;
-            column32.DefaultValue = -1;
-            dataTable1.Columns.Add(column32);
-            DataTable dataTable2 = new DataTable("OrderEntry");
-            DataColumn column33 = new DataColumn("ID", typeof(int));
-            dataTable2.Columns.Add(column33);
-            dataTable2.Constraints.Add((Constraint) new UniqueConstraint("OrderEntryKey", new DataColumn[1]
+            DataColumn colExchangeRate = new DataColumn("ExchangeRate", typeof(double));
+            colExchangeRate.AllowDBNull = false;
+            colExchangeRate.DefaultValue = 1;
+            orderTable.Columns.Add(colExchangeRate);
+            DataColumn colRemarks = new DataColumn("Remarks", typeof(string), null);
+            colRemarks.AllowDBNull = false;
+            colRemarks.DefaultValue = string.Empty;
+            orderTable.Columns.Add(colRemarks);
+            DataColumn colOtherStoreID = new DataColumn("OtherStoreID", typeof(int));
+            colOtherStoreID.AllowDBNull = false;
+            colOtherStoreID.DefaultValue = 0;
+            orderTable.Columns.Add(colOtherStoreID);
+            DataColumn colOtherPOID = new DataColumn("OtherPOID", typeof(int));
+            colOtherPOID.AllowDBNull = false;
+            colOtherPOID.DefaultValue = 0;
+            orderTable.Columns.Add(colOtherPOID);
+            DataColumn colOriginPOID = new DataColumn("OriginPOID", typeof(int));
+            colOriginPOID.AllowDBNull = false;
+            colOriginPOID.DefaultValue = 0;
+            orderTable.Columns.Add(colOriginPOID);
+            DataColumn colInventoryLocation = new DataColumn("InventoryLocation", typeof(int));
+            colInventoryLocation.AllowDBNull = false;
+            colInventoryLocation.DefaultValue = 0;
+            orderTable.Columns.Add(colInventoryLocation);
+            DataColumn colBatchNumber = new DataColumn("BatchNumber", typeof(int));
+            colBatchNumber.AllowDBNull = false;
+            colBatchNumber.DefaultValue = 0;
+            orderTable.Columns.Add(colBatchNumber);
+            DataColumn colTaxRate = new DataColumn("TaxRate", typeof(float));
+            colTaxRate.AllowDBNull = false;
+            colTaxRate.DefaultValue = 1;
+            orderTable.Columns.Add(colTaxRate);
+            DataColumn colShipping = new DataColumn("Shipping", typeof(Decimal));
+            colShipping.AllowDBNull = false;
+            colShipping.DefaultValue = 1;
+            orderTable.Columns.Add(colShipping);
+            DataColumn colCostDistributionMethod = new DataColumn("CostDistributionMethod", typeof(int));
+            colCostDistributionMethod.AllowDBNull = false;
+            colCostDistributionMethod.DefaultValue = -1;
+            orderTable.Columns.Add(colCostDistributionMethod);
+            DataTable entryTable = new DataTable("OrderEntry");
+            DataColumn colEntryID = new DataColumn("ID", typeof(int));
+            entryTable.Columns.Add(colEntryID);
+            entryTable.Constraints.Add(new UniqueConstraint("OrderEntryKey", new DataColumn[1]
             {
-                column33
+                colEntryID
             }, true));
-            column33.AutoIncrement = true;
+            colEntryID.AutoIncrement = true;
             // Lines added locally get IDs -1, -2, -3 and so on, which cannot collide with positive
             // IDs loaded from the store.
-            column33.AutoIncrementSeed = (long) -1;
-            column33.AutoIncrementStep = (long) -1;
-            column33.AllowDBNull = false;
-            column33.ReadOnly = true;
-            column33.Unique = true;
-            var column34 = new DataColumn("PurchaseOrderID", typeof(int));
-            column34.AllowDBNull = false;
-            dataTable2.Columns.Add(column34);
-            DataColumn column35 = new DataColumn("LastUpdated", typeof(DateTime));
-            column35.AllowDBNull = false;
-            column35.DefaultValue = DateTime.Now;
-            dataTable2.Columns.Add(column35);
-            DataColumn column36 = new DataColumn("StoreID", typeof(int));
-            column36.AllowDBNull = false;
-            column36.DefaultValue = 0;
-            dataTable2.Columns.Add(column36);
-            DataColumn column37 = new DataColumn("ItemID", typeof(int));
-            column37.AllowDBNull = false;
-            column37.DefaultValue = 0;
-            dataTable2.Columns.Add(column37);
-            DataColumn column38 = new DataColumn("ItemDescription", typeof(string));
-            column38.AllowDBNull = false;
-            column38.DefaultValue = string.Empty;
-            dataTable2.Columns.Add(column38);
-            DataColumn column39 = new DataColumn("OrderNumber", typeof(string));
-            dataTable2.Columns.Add(column39);
-            DataColumn column40 = new DataColumn("QuantityOrdered", typeof(double));
-            column40.AllowDBNull = false;
-            column40.DefaultValue = 0;
-            dataTable2.Columns.Add(column40);
-            DataColumn column41 = new DataColumn("QuantityReceived", typeof(double));
-            column41.AllowDBNull = false;
-            column41.DefaultValue = 0;
-            dataTable2.Columns.Add(column41);
-            DataColumn column42 = new DataColumn("QuantityReceivedToDate", typeof(double));
-            column42.AllowDBNull = false;
-            column42.DefaultValue = 0;
-            dataTable2.Columns.Add(column42);
-            DataColumn column43 = new DataColumn("LastQuantityReceived", typeof(double));
-            column43.AllowDBNull = false;
-            column43.DefaultValue = 0;
-            dataTable2.Columns.Add(column43);
-            DataColumn column44 = new DataColumn("LastReceivedDate", typeof(DateTime));
-            column44.AllowDBNull = true;
-            dataTable2.Columns.Add(column44);
-            DataColumn column45 = new DataColumn("Price", typeof(Decimal));
-            column45.AllowDBNull = false;
-            column45.DefaultValue = 0;
-            dataTable2.Columns.Add(column45);
-            DataColumn column46 = new DataColumn("TaxRate", typeof(double));
-            column46.AllowDBNull = false;
-            column46.DefaultValue = 0;
-            dataTable2.Columns.Add(column46);
-            DataColumn column47 = new DataColumn("InventoryOfflineID", typeof(int));
-            column47.AllowDBNull = false;
-            column47.DefaultValue = 0;
-            dataTable2.Columns.Add(column47);
-            schemaDataSet.Tables.Add(dataTable1);
-            schemaDataSet.Tables.Add(dataTable2);
+            colEntryID.AutoIncrementSeed = -1;
+            colEntryID.AutoIncrementStep = -1;
+            colEntryID.AllowDBNull = false;
+            colEntryID.ReadOnly = true;
+            colEntryID.Unique = true;
+            var colEntryPurchaseOrderID = new DataColumn("PurchaseOrderID", typeof(int));
+            colEntryPurchaseOrderID.AllowDBNull = false;
+            entryTable.Columns.Add(colEntryPurchaseOrderID);
+            DataColumn colEntryLastUpdated = new DataColumn("LastUpdated", typeof(DateTime));
+            colEntryLastUpdated.AllowDBNull = false;
+            colEntryLastUpdated.DefaultValue = DateTime.Now;
+            entryTable.Columns.Add(colEntryLastUpdated);
+            DataColumn colEntryStoreID = new DataColumn("StoreID", typeof(int));
+            colEntryStoreID.AllowDBNull = false;
+            colEntryStoreID.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryStoreID);
+            DataColumn colEntryItemID = new DataColumn("ItemID", typeof(int));
+            colEntryItemID.AllowDBNull = false;
+            colEntryItemID.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryItemID);
+            DataColumn colEntryItemDescription = new DataColumn("ItemDescription", typeof(string));
+            colEntryItemDescription.AllowDBNull = false;
+            colEntryItemDescription.DefaultValue = string.Empty;
+            entryTable.Columns.Add(colEntryItemDescription);
+            DataColumn colEntryOrderNumber = new DataColumn("OrderNumber", typeof(string));
+            entryTable.Columns.Add(colEntryOrderNumber);
+            DataColumn colEntryQuantityOrdered = new DataColumn("QuantityOrdered", typeof(double));
+            colEntryQuantityOrdered.AllowDBNull = false;
+            colEntryQuantityOrdered.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryQuantityOrdered);
+            DataColumn colEntryQuantityReceived = new DataColumn("QuantityReceived", typeof(double));
+            colEntryQuantityReceived.AllowDBNull = false;
+            colEntryQuantityReceived.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryQuantityReceived);
+            DataColumn colEntryQuantityReceivedToDate = new DataColumn("QuantityReceivedToDate", typeof(double));
+            colEntryQuantityReceivedToDate.AllowDBNull = false;
+            colEntryQuantityReceivedToDate.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryQuantityReceivedToDate);
+            DataColumn colEntryLastQuantityReceived = new DataColumn("LastQuantityReceived", typeof(double));
+            colEntryLastQuantityReceived.AllowDBNull = false;
+            colEntryLastQuantityReceived.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryLastQuantityReceived);
+            DataColumn colEntryLastReceivedDate = new DataColumn("LastReceivedDate", typeof(DateTime));
+            colEntryLastReceivedDate.AllowDBNull = true;
+            entryTable.Columns.Add(colEntryLastReceivedDate);
+            DataColumn colEntryPrice = new DataColumn("Price", typeof(Decimal));
+            colEntryPrice.AllowDBNull = false;
+            colEntryPrice.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryPrice);
+            DataColumn colEntryTaxRate = new DataColumn("TaxRate", typeof(double));
+            colEntryTaxRate.AllowDBNull = false;
+            colEntryTaxRate.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryTaxRate);
+            DataColumn colEntryInventoryOfflineID = new DataColumn("InventoryOfflineID", typeof(int));
+            colEntryInventoryOfflineID.AllowDBNull = false;
+            colEntryInventoryOfflineID.DefaultValue = 0;
+            entryTable.Columns.Add(colEntryInventoryOfflineID);
+            schemaDataSet.Tables.Add(orderTable);
+            schemaDataSet.Tables.Add(entryTable);
             ForeignKeyConstraint foreignKeyConstraint = new ForeignKeyConstraint("OrderOrderEntry", new DataColumn[1]
             {
-                column1
-            }, new DataColumn[1] {column34})
+                colOrderID
+            }, new DataColumn[1] {colEntryPurchaseOrderID})
             {
                 // With AcceptRejectRule.None, AcceptChanges or RejectChanges on a header does not
                 // cascade to its lines. Delete and key updates still cascade.
@@ -695,13 +673,13 @@ namespace MELDADEX.POP.BO
                 DeleteRule = Rule.Cascade,
                 UpdateRule = Rule.Cascade
             };
-            dataTable2.Constraints.Add((Constraint) foreignKeyConstraint);
+            entryTable.Constraints.Add(foreignKeyConstraint);
             // createConstraints is false because the foreign key above is added by hand. The
             // relation name is what bocRmsOrderItems.Rows passes to GetChildRows.
             schemaDataSet.Relations.Add(new DataRelation("OrderEntry", new DataColumn[1]
             {
-                column1
-            }, new DataColumn[1] {column34}, false));
+                colOrderID
+            }, new DataColumn[1] {colEntryPurchaseOrderID}, false));
             return schemaDataSet;
         }
 
@@ -807,72 +785,62 @@ namespace MELDADEX.POP.BO
 
             internal int SaveItem(boOrder.borOrderItemEntry item, bool forceSave)
             {
-                int rv = 0;
-                bool hasRmsId = item.RmsID != 0;
                 DataRow dr = null;
-                if (hasRmsId)
-                    dr = Table.Rows.Find((object)item.RmsID);
+                if (item.RmsID != 0)
+                    dr = Table.Rows.Find(item.RmsID);
                     
-                bool notFound = dr == null;
-                if (notFound)
+                if (dr == null)
                 {
                     dr = Table.NewRow();
                     forceSave = true;
                 }
                 RmsPurchaseOrderItem rmsItem = new RmsPurchaseOrderItem(dr, parent);
-                bool changed = forceSave || item.Row.RowState != DataRowState.Unchanged;
-                if (changed)
+                if (forceSave || item.Row.RowState != DataRowState.Unchanged)
                 {
                     // BeginEdit and EndEdit hold column-change validation until every field from
                     // the order entry is copied.
                     rmsItem.Row.BeginEdit();
                     rmsItem.CopyFromOrderItem(item);
                     rmsItem.Row.EndEdit();
-                    bool detached = rmsItem.Row.RowState == DataRowState.Detached;
-                    if (detached)
+                    if (rmsItem.Row.RowState == DataRowState.Detached)
                     {
                         Table.Rows.Add(rmsItem.Row);
                         // Keys only gets lines added in this call, keyed by order entry ID. A
                         // second add for the same entry ID without a Clear throws, because
                         // Hashtable rejects duplicate keys.
-                        parent.Keys.Add((object) item.ID, (object) rmsItem);
+                        parent.Keys.Add(item.ID, rmsItem);
                     }
                 }
-                // A new row is always added, since notFound forces the change branch. An unchanged
+                // A new row is always added, since a row not found forces the change branch. An unchanged
                 // existing line just returns its current ID.
-                return rv = rmsItem.Id;
+                return rmsItem.Id;
             }
             internal int SaveItem(boOrder.borOrderItemEntry item, bool forceSave, SqlTransaction transaction, SqlConnection connection)
             {
-                int rv = 0;
-                bool hasRmsId = item.RmsID != 0;
                 DataRow dr = null;
-                if (hasRmsId)
-                    dr = Table.Rows.Find((object) item.RmsID);
+                if (item.RmsID != 0)
+                    dr = Table.Rows.Find(item.RmsID);
                     
-                bool notFound = dr == null;
-                if (notFound)
+                if (dr == null)
                 {
                     dr = Table.NewRow();
                     forceSave = true;
                 }
                 RmsPurchaseOrderItem rmsItem = new RmsPurchaseOrderItem(dr, parent);
-                bool changed = forceSave || item.Row.RowState != DataRowState.Unchanged;
-                if (changed)
+                if (forceSave || item.Row.RowState != DataRowState.Unchanged)
                 {
                     rmsItem.Row.BeginEdit();
                     rmsItem.CopyFromOrderItem(item, transaction, connection);
                     rmsItem.Row.EndEdit();
                     // A detached row is new and is only added to the table after it has been
                     // filled, so it is never in the table half-populated.
-                    bool detached = rmsItem.Row.RowState == DataRowState.Detached;
-                    if (detached)
+                    if (rmsItem.Row.RowState == DataRowState.Detached)
                     {
                         Table.Rows.Add(rmsItem.Row);
-                        parent.Keys.Add((object) item.ID, (object) rmsItem);
+                        parent.Keys.Add(item.ID, rmsItem);
                     }
                 }
-                return rv = rmsItem.Id;
+                return rmsItem.Id;
             }
         }
         #endregion
