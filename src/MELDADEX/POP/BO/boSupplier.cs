@@ -154,11 +154,11 @@ namespace MELDADEX.POP.BO
             DataTable	tb;
 
             DataColumn	cSID;
-            DataColumn	cSTyp;
-            DataColumn	cSEID;
-            DataColumn	cSEDate;
-            DataColumn	cSEUOM;
-            DataColumn	cSMinQ;
+            DataColumn	colSupplierID;
+            DataColumn	colEntryType;
+            DataColumn	colStartingDate;
+            DataColumn	colUOMID;
+            DataColumn	colMinQuantity;
 
             DataSet	aSet	= new DataSet("Supplier");
 
@@ -261,7 +261,7 @@ namespace MELDADEX.POP.BO
 
             col				= new DataColumn("CurrencyID", typeof(Int32), null, MappingType.Element);
             col.AllowDBNull	= false;
-            col.DefaultValue = (int)0;
+            col.DefaultValue = 0;
             tb.Columns.Add(col);
 
             col				= new DataColumn("CurrencyCode", typeof(string), null, MappingType.Element);
@@ -443,15 +443,15 @@ namespace MELDADEX.POP.BO
             col.ReadOnly	= true;
             sTb.Columns.Add(col);
 
-            cSTyp				= new DataColumn("SupplierID", typeof(Int32), null, MappingType.Element);
-            cSTyp.AllowDBNull	= false;
-            cSTyp.DefaultValue = 0;
-            sTb.Columns.Add(cSTyp);
+            colSupplierID				= new DataColumn("SupplierID", typeof(Int32), null, MappingType.Element);
+            colSupplierID.AllowDBNull	= false;
+            colSupplierID.DefaultValue = 0;
+            sTb.Columns.Add(colSupplierID);
 
-            cSEID				= new DataColumn("EntryType", typeof(Int32));
-            cSEID.AllowDBNull	= false;
-            cSEID.DefaultValue = 0;
-            sTb.Columns.Add(cSEID);
+            colEntryType				= new DataColumn("EntryType", typeof(Int32));
+            colEntryType.AllowDBNull	= false;
+            colEntryType.DefaultValue = 0;
+            sTb.Columns.Add(colEntryType);
 
             cSID				= new DataColumn("EntryID", typeof(Int32), null, MappingType.Element);
             cSID.AllowDBNull	= false;
@@ -464,21 +464,21 @@ namespace MELDADEX.POP.BO
             col				= new DataColumn("EntryName", typeof(string));
             sTb.Columns.Add(col);
 
-            cSEUOM				= new DataColumn("UOMID", typeof(Int32));
-            cSEUOM.AllowDBNull	= false;
-            cSEUOM.DefaultValue = 0;
-            sTb.Columns.Add(cSEUOM);
+            colUOMID				= new DataColumn("UOMID", typeof(Int32));
+            colUOMID.AllowDBNull	= false;
+            colUOMID.DefaultValue = 0;
+            sTb.Columns.Add(colUOMID);
 
             col				= new DataColumn("UOMCode", typeof(string));
             sTb.Columns.Add(col);
 
-            cSMinQ				= new DataColumn("MinQuantity", typeof(Double));
-            cSMinQ.AllowDBNull	= false;
-            cSMinQ.DefaultValue = 0;
-            sTb.Columns.Add(cSMinQ);
+            colMinQuantity				= new DataColumn("MinQuantity", typeof(Double));
+            colMinQuantity.AllowDBNull	= false;
+            colMinQuantity.DefaultValue = 0;
+            sTb.Columns.Add(colMinQuantity);
 
-            cSEDate				= new DataColumn("StartingDate", typeof(DateTime));
-            sTb.Columns.Add(cSEDate);
+            colStartingDate				= new DataColumn("StartingDate", typeof(DateTime));
+            sTb.Columns.Add(colStartingDate);
 
             col				= new DataColumn("EndingDate", typeof(DateTime));
             sTb.Columns.Add(col);
@@ -508,7 +508,7 @@ namespace MELDADEX.POP.BO
 
             fk = new ForeignKeyConstraint("SupplierSupplierDiscount",
                 new DataColumn[]{tb.Columns["ID"]},
-                new DataColumn[]{cSTyp});
+                new DataColumn[]{colSupplierID});
             sTb.Constraints.Add(fk);
             // As for the purchase row: accept and reject stay per row, while delete and ID changes
             // cascade to the supplier's discounts.
@@ -518,7 +518,7 @@ namespace MELDADEX.POP.BO
 
             {
                 UniqueConstraint	pk;
-                pk = new UniqueConstraint(new DataColumn[]{cSTyp, cSEID, cSID, cSEDate, cSEUOM, cSMinQ});
+                pk = new UniqueConstraint(new DataColumn[]{colSupplierID, colEntryType, cSID, colStartingDate, colUOMID, colMinQuantity});
             }
 
             // createConstraints is false because the foreign keys above already exist.
@@ -529,7 +529,7 @@ namespace MELDADEX.POP.BO
                 false));
             aSet.Relations.Add(new DataRelation("SupplierDiscount",
                 new DataColumn[]{tb.Columns["ID"]},
-                new DataColumn[]{cSTyp},
+                new DataColumn[]{colSupplierID},
                 false));
 
             // This sort applies to views made through DefaultViewManager. GetChildRows does not
@@ -584,13 +584,13 @@ namespace MELDADEX.POP.BO
 
             public Int32		ID
             {	get { return	(Int32)Row["ID"];	}
-                set { Row["ID"] = (Int32)0;			}
+                set { Row["ID"] = 0;			}
             }	//Auto-Inc. PK
 
             public DateTime     LastUpdated
             {
                 get { return (DateTime)Row["LastUpdated"]; }
-                set { Row["LastUpdated"] = (DateTime)value; }
+                set { Row["LastUpdated"] = value; }
             }
 
             public string		Code
@@ -851,7 +851,7 @@ namespace MELDADEX.POP.BO
                 {
                     // Need add this record into the recordset.
                     // The EnforceConstraints = false is used to adding the RI, because the current row is still in Detached state.
-                    if(!(bool)(_Purchase.Row.RowState == DataRowState.Detached))
+                    if(!(_Purchase.Row.RowState == DataRowState.Detached))
                         return;
 
                     // The flag applies to the whole DataSet and stays false after this method
@@ -1023,7 +1023,7 @@ namespace MELDADEX.POP.BO
 
                 // A row already in the table is changed in place. Only a detached row is validated
                 // and added.
-                if(!(bool)(_Current.Row.RowState == DataRowState.Detached))
+                if(!(_Current.Row.RowState == DataRowState.Detached))
                     return true;
 
                 // Validating before Add keeps a failed row detached and out of the table.
