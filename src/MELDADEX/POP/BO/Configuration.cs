@@ -293,11 +293,9 @@ namespace MELDADEX.POP.BO
         /// </summary>
         public bool IsNumeric(object Expression)
         {
-            bool isNum;
             double retNum;
 
-            isNum = Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
-            return isNum;
+            return Double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
         }
         #region ***CreditOptions***
 
@@ -502,7 +500,7 @@ namespace MELDADEX.POP.BO
             string SetColor = "";
             string Size = "";
             
-            string strmaskp_s = "";
+            string token = "";
 
 
             System.Text.StringBuilder strMask = new System.Text.StringBuilder();
@@ -539,9 +537,9 @@ namespace MELDADEX.POP.BO
                     strMask.Append(strMaskSepP);
                 }
 
-                strmaskp_s = strMaskP.Substring(0, 2);
+                token = strMaskP.Substring(0, 2);
 
-                switch (strmaskp_s)
+                switch (token)
                 {
 
                     case "C1":		//Constant1
@@ -557,8 +555,7 @@ namespace MELDADEX.POP.BO
                         
                         // A SeqNumber of 0 asks the database for a number. Any other value is
                         // written unpadded, so 42 stays 42.
-                        bool Lastpart = SeqNumber == 0;
-                        if (Lastpart)
+                        if (SeqNumber == 0)
                         {
                             strMask.Append(b_r.DbApp.DO.CommandBBConfig.GetUniqueNumberSimple(conn));
                         }
@@ -712,13 +709,13 @@ namespace MELDADEX.POP.BO
 			}
 
 			//Loop to get the Unique no;
-			bool checkingFlag = false;
+			bool isUnique = false;
 			// The uniqueness check matches Number only, with no DocType filter, so a candidate is
 			// skipped when any document type in the same table already uses it.
 			string strSelectCount = string.Format("SELECT Count([ID]) FROM {0} WHERE [NUMBER]=@Number", BlnInv ? "POD_Invoice" : "POD_Order");
 			string newNumber = string.Empty;
 
-			while( !checkingFlag ) 
+			while( !isUnique ) 
 			{
 				//Mask
 				
@@ -726,15 +723,15 @@ namespace MELDADEX.POP.BO
 				
 				if( trans != null )
 				{
-					checkingFlag = Convert.ToInt32( MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar( trans, CommandType.Text, strSelectCount,new SqlParameter("@Number",newNumber) ) )==0;
+					isUnique = Convert.ToInt32( MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar( trans, CommandType.Text, strSelectCount,new SqlParameter("@Number",newNumber) ) )==0;
 				}
 				else if( conn != null )
 				{
-					checkingFlag = Convert.ToInt32( MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar( conn, CommandType.Text, strSelectCount,new SqlParameter("@Number",newNumber) ) )==0;
+					isUnique = Convert.ToInt32( MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar( conn, CommandType.Text, strSelectCount,new SqlParameter("@Number",newNumber) ) )==0;
 				}
 				else
 				{
-					checkingFlag = Convert.ToInt32(MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar(((SessionRMS)b_r.Session).ConnectionString, CommandType.Text, strSelectCount, new SqlParameter("@Number", newNumber))) == 0;
+					isUnique = Convert.ToInt32(MELDADEX.RMSPOP.DB.SqlHelper.ExecuteScalar(((SessionRMS)b_r.Session).ConnectionString, CommandType.Text, strSelectCount, new SqlParameter("@Number", newNumber))) == 0;
 				}
 
 				// NumberPart moves on after every check, including the one that succeeded, so
@@ -769,9 +766,9 @@ namespace MELDADEX.POP.BO
 					strMask.Append( strMaskSepP );
 				}
 
-				string strmaskp_s = strMaskP.Substring(0,2);
+				string token = strMaskP.Substring(0,2);
 
-				switch ( strmaskp_s )
+				switch ( token )
 				{
 
 					case "C1":		//Constant1
@@ -812,10 +809,7 @@ namespace MELDADEX.POP.BO
 
 		public int GetNewSequenceNumber( SqlConnection cn)
 		{
-			int rv=b_r.DbApp.DO.CommandBBConfig.GetUniqueNumberWithTr(cn);	
-		
-			
-			return rv;
+			return b_r.DbApp.DO.CommandBBConfig.GetUniqueNumberWithTr(cn);
 
 		}
 
@@ -1198,9 +1192,9 @@ namespace MELDADEX.POP.BO
 		/// </summary>
 		public string Getsqlmask(Mask objMask, bool blnSep)
 		{
-			string rv = "";
+			string pattern = "";
 			bool blSep = blnSep;
-			string strMaskP, strmaskp_s;
+			string strMaskP, token;
 			strMaskP = objMask.MaskS;
 
 			if(blSep)
@@ -1208,41 +1202,41 @@ namespace MELDADEX.POP.BO
 
 			while ( strMaskP.Length > 0 )
 			{
-				strmaskp_s = strMaskP.Substring( 0, 2 );
-				switch (strmaskp_s)
+				token = strMaskP.Substring( 0, 2 );
+				switch (token)
 				{
 					case "C1":		//Constant1
-						rv += objMask.Constant1;
+						pattern += objMask.Constant1;
 						break;
 					case "C2":		//Constant2
-						rv += objMask.Constant2;
+						pattern += objMask.Constant2;
 						break;
 					case "C3":		//Constant3
-						rv += objMask.Constant3;
+						pattern += objMask.Constant3;
 						break;
 					case "SN":  //SeqNumber
-						rv += strEightSNMask;
+						pattern += strEightSNMask;
 						break;
 					case "SI":  //Store ID
-						rv += strThreeInvMask;
+						pattern += strThreeInvMask;
 						break;
 					case "DA"		//Date
 						:
-						rv += strFourSNMask;
+						pattern += strFourSNMask;
 						break;
 					case "TI"		//Tine
 						:
-						rv += strFourSNMask;
+						pattern += strFourSNMask;
 						break;
 
 				}
 
 				strMaskP = strMaskP.Remove(0,2);
 				if( blSep && strMaskP.Length>0)
-					rv += objMask.Seperator;
+					pattern += objMask.Seperator;
 			}
 
-			return rv;
+			return pattern;
 		}
 
 		/// <summary>
@@ -1254,15 +1248,15 @@ namespace MELDADEX.POP.BO
 		public int FindLength(string strMask,bool blnSep, Mask objMask)
 		{
 			bool blSep = blnSep;
-			string strMaskP, strmaskp_s;
+			string strMaskP, token;
 			strMaskP = strMask;
 			int intLength=0;
 
 			while ( strMaskP.Length > 0 )
 			{
-				strmaskp_s = strMaskP.Substring( 0, 2 );
+				token = strMaskP.Substring( 0, 2 );
 
-				switch (strmaskp_s)
+				switch (token)
 				{
 					case "C1":		//Constant1
 						intLength += objMask.Constant1.Length;
@@ -1278,8 +1272,8 @@ namespace MELDADEX.POP.BO
 					case "SI":  //Store ID
                         // This matches the 000 format in GetNewMaskOrder: store 7 counts 3 and
                         // store 1234 counts 4. Without a session or store, 3 is used.
-                        int Num = this.b_r != null && this.b_r.Session != null && ((SessionRMS)this.b_r.Session).Store != null ? ((SessionRMS)this.b_r.Session).Store.ID.ToString().Length : 1;
-						intLength += Num > 3 ? Num : 3;
+                        int storeIdLength = this.b_r != null && this.b_r.Session != null && ((SessionRMS)this.b_r.Session).Store != null ? ((SessionRMS)this.b_r.Session).Store.ID.ToString().Length : 1;
+						intLength += storeIdLength > 3 ? storeIdLength : 3;
 						break;
 					case "DA"		//Date
 						:
