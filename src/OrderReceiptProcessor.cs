@@ -306,16 +306,11 @@ internal class OrderReceiptProcessor : BusinessRuleHost
     /// </summary>
     public IEnumerable<IInventoryTransferLog> PostInventoryTransfers(int receiptID, SqlTransaction SqlTransaction, boOrder.borOrder receipt, OrderSourceType docSource)
     {
-        Action<int, decimal> SetItemCost;
         recInventoryCost itemLogModel;
         decimal unitCost;
         decimal itemCost;
-        bool canSaveItemCost;
-        CostUpdateMethodEnum itemCostMethod;
 
         var logger = new List<IInventoryTransferLog>();
-
-        SetItemCost = this.SetItemCost;
 
         foreach (CostEntry receiptItemModel in _mapItemCostLogs.Values)
         {
@@ -336,8 +331,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
                 // update method is applied.
                 receiptItemModel.AverageCost = itemCost;
 
-                itemCostMethod = ((SessionRMS)BusinessRule.Session).Store.CostUpdateMethod;
-                switch (itemCostMethod)
+                switch (((SessionRMS)BusinessRule.Session).Store.CostUpdateMethod)
                 {
                     case CostUpdateMethodEnum.None:
                         // DO nothing.
@@ -394,8 +388,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
 
             // On credit invoices the transfer records keep the receipt's unit cost instead of the
             // computed average.
-            canSaveItemCost = ((receipt.DocType != PurchaseOrderType.CreditInvoice));
-            if (canSaveItemCost)
+            if (receipt.DocType != PurchaseOrderType.CreditInvoice)
             {
                 SetItemCost(receiptItemModel.ItemId, receiptItemModel.AverageCost);
             }
@@ -463,7 +456,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
             }
 
             // This is read before the nulls are replaced with empty strings below.
-            var setTransferedSerialEmptyFlag = (inventoryTransfer.SerialNumber == null) && (inventoryTransfer.SerialNumber2 == null) && (inventoryTransfer.SerialNumber3 == null);
+            var serialNumbersAllNull = (inventoryTransfer.SerialNumber == null) && (inventoryTransfer.SerialNumber2 == null) && (inventoryTransfer.SerialNumber3 == null);
 
             // Serial credits that do not come from the virtual store skip this step. They are
             // written below with quantity -1 instead.
@@ -480,7 +473,7 @@ internal class OrderReceiptProcessor : BusinessRuleHost
 
             if (inventoryTransfer.ItemType == ItemType.Serial)
             {
-                if (setTransferedSerialEmptyFlag)
+                if (serialNumbersAllNull)
                     inventoryTransfer.SerialNumber = inventoryTransfer.SerialNumber2 = inventoryTransfer.SerialNumber3 = "";
 
                 if ((receipt.DocType == PurchaseOrderType.CreditInvoice) &&
@@ -500,9 +493,8 @@ internal class OrderReceiptProcessor : BusinessRuleHost
 
                 // This keeps the in-memory SerialEntry row in step with the SerialID just posted.
                 var serialEntry = receipt.BO.Storage.Tables["SerialEntry"].Select($"ID={inventoryTransfer.SerialEntryID}");
-                bool hasExistingSerialEntry = serialEntry.Length > 0;
 
-                if (hasExistingSerialEntry)
+                if (serialEntry.Length > 0)
                 {
                     serialEntry[0]["SerialID"] = inventoryTransfer.SerialID;
                 }
