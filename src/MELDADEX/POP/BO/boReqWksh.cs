@@ -1009,16 +1009,16 @@ namespace MELDADEX.POP.BO
 			public void ToggleAccepted()
 			{
 				bool accept = IsAcceptedNull() || !IsAccepted;
-				int c = 0;
+				int count = 0;
 				foreach (borReqEntry entry in Entries)
 				{
 					entry.iAccepted = accept;
-					c++;
+					count++;
 				}
-				countTotal = c;
+				countTotal = count;
 				if (accept)
 				{
-					countAccept = c;
+					countAccept = count;
 				}
 				else
 				{
@@ -1033,24 +1033,24 @@ namespace MELDADEX.POP.BO
 			/// </summary>
 			internal void AddEntry(bool accept)
 			{
-				int c = countTotal;
-				countTotal = c + 1;
+				int count = countTotal;
+				countTotal = count + 1;
 				if (accept)
 				{
-					c = countAccept;
-					countAccept = c + 1;
+					count = countAccept;
+					countAccept = count + 1;
 				}
 				iRaiseHeaderAccepted();
 			}
 
 			internal void RemoveEntry(bool accept)
 			{
-				int c = countTotal;
-				countTotal = c - 1;
+				int count = countTotal;
+				countTotal = count - 1;
 				if (accept)
 				{
-					c = countAccept;
-					countAccept = c - 1;
+					count = countAccept;
+					countAccept = count - 1;
 				}
 				iRaiseHeaderAccepted();
 			}
@@ -1440,10 +1440,10 @@ namespace MELDADEX.POP.BO
 			{
 				get
 				{
-					decimal temp = iUnitCost;
+					decimal amount = iUnitCost;
 					if (iLineDiscRate != 0)
-						temp = temp - ((temp * (decimal)iLineDiscRate)) / 100;
-					return Math.Round(temp, CurrencyDecimals.CostDigits);
+						amount = amount - ((amount * (decimal)iLineDiscRate)) / 100;
+					return Math.Round(amount, CurrencyDecimals.CostDigits);
 				}
 			}
 
@@ -1456,12 +1456,12 @@ namespace MELDADEX.POP.BO
 			{
 				get
 				{
-					decimal temp = UnitAmount;
+					decimal cost = UnitAmount;
 					if (CurrencyID != 0)
-						temp = BO.BRule.Shared.Currency.ExchangeAmtFCtoLC(CurrencyID, temp);
+						cost = BO.BRule.Shared.Currency.ExchangeAmtFCtoLC(CurrencyID, cost);
 					if (UOMID != 0)
-						temp = temp / (decimal)QtyPerUOM;
-					return Math.Round(temp, CurrencyDecimals.CostDigits);
+						cost = cost / (decimal)QtyPerUOM;
+					return Math.Round(cost, CurrencyDecimals.CostDigits);
 				}
 			}
 
@@ -1501,9 +1501,9 @@ namespace MELDADEX.POP.BO
 				if (val < 0.0)
 					throw new ValidationException(String.Format(errPositive, "Quantity"), "Quantity");
 
-				double a = iQuantity;
+				double oldQuantity = iQuantity;
 				iQuantity = val;
-				AddItemQuantity((iQuantity - a) * QtyPerUOM);
+				AddItemQuantity((iQuantity - oldQuantity) * QtyPerUOM);
 				RecalculateAmounts();
 			}
 
@@ -1715,20 +1715,20 @@ namespace MELDADEX.POP.BO
 				TimeSpan span_orderDate = current.Subtract(orderDate);
 				TimeSpan span_requiredDate = current.Subtract(requiredDate);
 
-				bool temp;
+				bool isWithin;
 				if (span_orderDate.Ticks > 0 && span_requiredDate.Ticks <= 0)
 				{
-					temp = true;
+					isWithin = true;
 				}
 				else if (span_orderDate.Ticks <= 0 && span_requiredDate.Ticks > 0)
 				{
-					temp = false;
+					isWithin = false;
 				}
 				else
 				{
-					temp = (Math.Abs(span_orderDate.Ticks) > Math.Abs(span_requiredDate.Ticks));
+					isWithin = (Math.Abs(span_orderDate.Ticks) > Math.Abs(span_requiredDate.Ticks));
 				}
-				return temp;
+				return isWithin;
 			}
 
 			/// <summary>
@@ -1963,7 +1963,7 @@ namespace MELDADEX.POP.BO
 					return 0;
 				}
 
-				int beg = 0;
+				int result = 0;
 
 
 				borReqHeader entity;
@@ -2028,20 +2028,20 @@ namespace MELDADEX.POP.BO
 					// The header row is added before ChangeHeader so the entry's HeaderEntry
 					// parent lookup and foreign key can find it.
 					HeaderTable.Rows.Add(dr);
-					beg = 1;
+					result = 1;
 				}
 				else
 				{
 					entity.ReplaceRow(dr);
 
-					beg = 2;
+					result = 2;
 				}
 
 				entry.ChangeHeader(entity.ID);
 
 				current = entity;
 
-				return current != null ? beg : 0;
+				return current != null ? result : 0;
 			}
 
 			/// <summary>
@@ -2049,8 +2049,7 @@ namespace MELDADEX.POP.BO
 			/// </summary>
 			public bool Load(int ID)
 			{
-				bool flag = current != null && current.ID == ID;
-				if (flag)
+				if (current != null && current.ID == ID)
 				{
 					return true;
 				}
@@ -2068,9 +2067,7 @@ namespace MELDADEX.POP.BO
 				{
 					current.ReplaceRow(dr);
 				}
-				flag = (current != null);
-
-				return flag;
+				return current != null;
 			}
 		}
 		#endregion
@@ -2157,16 +2154,13 @@ namespace MELDADEX.POP.BO
 
 				current = entry;
 
-				bool temp = current != null;
-
-				return temp;
+				return current != null;
 			}
 
 			public bool Load(int ID)
 			{
 				// The cached entry is reused only when it is not deleted and has the same ID.
-				bool flag = current != null && current.Row.RowState != DataRowState.Deleted && current.ID == ID;
-				if (flag)
+				if (current != null && current.Row.RowState != DataRowState.Deleted && current.ID == ID)
 				{
 					return true;
 				}
@@ -2184,9 +2178,7 @@ namespace MELDADEX.POP.BO
 				{
 					current.ReplaceRow(dr);
 				}
-				flag = (current != null);
-
-				return flag;
+				return current != null;
 			}
 
 			public int Save()
@@ -2293,8 +2285,7 @@ namespace MELDADEX.POP.BO
 				item.QtyPurchReleased = ri.QtyPurchReleased;
 				item.QtyPurchStanding = ri.QtyPurchStanding;
 				item.QtyReturn = ri.QtyReturn;
-				bool hasLastSold = ri.LastSold != null;
-				if (hasLastSold)
+				if (ri.LastSold != null)
 				{
 					item.SetLastSold((DateTime)ri.LastSold);
 				}
@@ -2305,15 +2296,12 @@ namespace MELDADEX.POP.BO
 				current = item;
 
 
-				bool temp = current != null;
-
-				return temp;
+				return current != null;
 			}
 
 			public bool Load(int ID)
 			{
-				bool flag = current != null && current.ItemID == ID;
-				if (flag)
+				if (current != null && current.ItemID == ID)
 				{
 					return true;
 				}
@@ -2331,9 +2319,7 @@ namespace MELDADEX.POP.BO
 				{
 					current.ReplaceRow(dr);
 				}
-				flag = (current != null);
-
-				return flag;
+				return current != null;
 			}
 
 			/// <summary>
