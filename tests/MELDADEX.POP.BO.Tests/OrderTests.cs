@@ -435,7 +435,9 @@ namespace MELDADEX.POP.BO.Tests {
             // 4 of the 10 received.
             SqlServerFixture.Exec(cs, $"UPDATE POD_Order SET DelStatus = {(int)POAndTransferOrderDeliveryStatus.PartiallyReceived} WHERE ID = {id};" +
                 $"UPDATE POD_OrderEntry SET QtyReceived = 4 WHERE OrderID = {id}");
-            order = Open(br, id);
+            // Closed from the order opened for delivery.
+            order = br.Activator.CreateOrder();
+            Assert.True(order.Load(id, boOrderEditMode.Delivery));
             order.ConfirmAction += (s, e) => { if (e.Number == "OP-QU") e.Result = DialogResult.Yes; };
             Assert.True(order.Complete(boOrderPostMode.Delivery, true));
 

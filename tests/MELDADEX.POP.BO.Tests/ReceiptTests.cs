@@ -118,7 +118,11 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal((int)POAndTransferOrderDeliveryStatus.Received, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));
             Assert.Equal(0, Value($"SELECT OrderNo FROM POD_Receipt WHERE ID = {first}"));
 
-            // The rest, the delivery completed: the order closes and the receipt takes the next number.
+            // The rest, on the order opened for delivery, the delivery completed: the order closes with its whole
+            // total and the receipt takes the next number.
+            int id = order.Current.ID;
+            order = br.Activator.CreateOrder();
+            Assert.True(order.Load(id, boOrderEditMode.Delivery));
             order.ConfirmAction += (sender, e) => { if (e.Number == "OP-DC") e.Result = DialogResult.Yes; };
             order.Current.UpdateQtyToPost(boOrderPostMode.Delivery);
             Assert.True(order.Post(boOrderPostMode.Delivery));
@@ -132,6 +136,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal((int)POAndTransferOrderDeliveryStatus.Closed, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));
             Assert.Equal((int)POAndTransferOrderStatus.Closed, Value($"SELECT Status FROM POD_Order WHERE ID = {order.Current.ID}"));
             Assert.Equal((int)POAndTransferOrderStatus.Closed, Value($"SELECT Status FROM PurchaseOrder WHERE ID = {rmsId}"));
+            Assert.Equal(40m, Value($"SELECT TotalAmount FROM POD_Order WHERE ID = {id}"));
 
             // A closed order takes no more deliveries.
             Assert.Throws<ValidationException>(() => order.Post(boOrderPostMode.Delivery));

@@ -571,8 +571,7 @@ namespace MELDADEX.POP.BO
                         hoeTaxCalcMode mode = Current.TaxCalc.CalcMode;
                         // The tax mode is switched to Order for a moment to snapshot TotalAmount
                         // and TotalTax into TotalAmount_ and TotalTax_, then put back.
-                        // Delivery mode is left as it is.
-                        if (mode != hoeTaxCalcMode.Delivery)
+                        if (mode != hoeTaxCalcMode.Order)
                             Current.TaxCalc.SetCalcMode(hoeTaxCalcMode.Order);
 
                         ((boOrder.borOrderBase)Current).TotalAmount_ = Current.TotalAmount;
@@ -771,7 +770,7 @@ namespace MELDADEX.POP.BO
                 if (invoicedCount == lineCount)
                     ((boOrder.borOrderBase)Current).InvoiceStatus_ = InvoiceStatus.Closed;
                 hoeTaxCalcMode mode = Current.TaxCalc.CalcMode;
-                if (mode != hoeTaxCalcMode.Delivery)
+                if (mode != hoeTaxCalcMode.Order)
                     Current.TaxCalc.SetCalcMode(hoeTaxCalcMode.Order);
                 ((boOrder.borOrderBase)Current).TotalAmount_ = Current.TotalAmount;
                 ((boOrder.borOrderBase)Current).TotalTax_ = Current.TotalTax;
