@@ -372,13 +372,19 @@ namespace MELDADEX.POP.BO.Tests {
 
         [Fact]
         public void J24_ReleaseShipReopenAndDelete() {
+            Item("A100");   // its tax before log-on, which loads the taxes
             BusinessRule br = SqlServerFixture.LogOn(cs);
             int id = SavedOrder(br);
             boOrder order = Open(br, id);
             int rmsId = order.Current.RmsID;
             Assert.Throws<ValidationException>(() => order.Ship(true));
 
+            // Released with its line raised to 20: 20 x 3.80 and its tax are stored.
+            foreach (boOrder.borOrderItemEntry line in order.Current.Items)
+                line.SetQuantity(20);
             Assert.True(order.Release(true));
+            Assert.Equal(76m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Order WHERE ID = {id}")));
+            Assert.Equal(7.6m, Convert.ToDecimal(Scalar($"SELECT TotalTax FROM POD_Order WHERE ID = {id}")));
             Assert.Equal(POAndTransferOrderStatus.Released, order.Current.OrderStatus);
             Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Order WHERE ID = {id}")));
             Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM PurchaseOrder WHERE ID = {rmsId}")));
@@ -392,7 +398,7 @@ namespace MELDADEX.POP.BO.Tests {
             order = Open(br, id);
             Assert.Equal(POAndTransferOrderStatus.Open, order.Current.OrderStatus);
             Assert.True(order.Current.IsDatePlacedNull());
-            Assert.Equal(38m, order.Current.TotalAmount);
+            Assert.Equal(76m, order.Current.TotalAmount);
 
             Assert.True(order.Delete());
             Assert.Null(order.Current);

@@ -423,6 +423,7 @@ namespace MELDADEX.POP.BO
                 }
 
                 this.currentRecord.TotalAmount_ = this.currentRecord.TotalAmount;
+                this.currentRecord.TotalTax_ = this.currentRecord.TotalTax;
                 aoOrder.LoadOrderByMode(this, ResultKind.Unspecified);
 
                 if (Current.CurrencyID != 0 && !ViewInLocalCurrency)
