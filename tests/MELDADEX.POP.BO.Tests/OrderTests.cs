@@ -146,6 +146,7 @@ namespace MELDADEX.POP.BO.Tests {
             boOrder byNumber = br.Activator.CreateOrder();
             Assert.True(byNumber.Load(order.Current.Number.ToLower(), boOrderEditMode.Order));
             Assert.Equal(id, byNumber.Current.ID);
+            Assert.Equal(order.Current.RmsID, byNumber.Current.OriginPOID);
             boOrder clone = loaded.Clone();
             foreach (boOrder.borOrderItemEntry cloned in clone.Current.Items)
                 cloned.SetQuantity(20);

@@ -124,8 +124,7 @@ namespace MELDADEX.POP.BO
         }
         public void ValidateLinkedOrderBeforeSave()
         {
-            // Without a loaded RMS order the closed-status check is skipped, so an order loaded by
-            // number passes unchecked.
+            // Without a loaded RMS order the closed-status check is skipped.
             if (!LoadRMSOrderCurrent())
                 return;
 
@@ -262,8 +261,8 @@ namespace MELDADEX.POP.BO
 
             aoOrder.LoadOrderAndCurrency(this, ID);
             bool isLoad = this.SetCurrentRecord(this.RecordCount - 1, em);
-            // The RMS side is loaded only when a local record was found. Load by number does not
-            // load it.
+            // The RMS side is loaded only when a local record was found. Load by number does the
+            // same.
             if (isLoad)
                 this.LoadRMS(this.Current.RmsID,em);
             
@@ -304,7 +303,10 @@ namespace MELDADEX.POP.BO
             Clear();
 
             aoOrder.LoadOrderByNumber(this, number);
-            return this.SetCurrentRecord(this.RecordCount - 1, em);
+            bool isLoad = this.SetCurrentRecord(this.RecordCount - 1, em);
+            if (isLoad)
+                this.LoadRMS(this.Current.RmsID, em);
+            return isLoad;
         }
 
         public bool CheckOrderNumber()
