@@ -182,6 +182,12 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(4m, tiered.UnitCost);
             tiered.SetQuantity(12);
             Assert.Equal(3.6m, tiered.UnitCost);
+
+            // An order without a supplier takes a line added without asking: no supplier, so none that does not carry it.
+            boOrder open = br.Activator.CreateOrder();
+            Assert.True(open.Init(PurchaseOrderType.Normal, false, true));
+            open.Current.Items.BatchAdd(0, br.DbRul.Record.GetItem("A100", false), 3, 1, 2);
+            Assert.Equal(1, open.Current.Items.Count);
         }
 
         [Fact]

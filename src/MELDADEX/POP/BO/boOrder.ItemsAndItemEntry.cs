@@ -133,9 +133,8 @@ namespace MELDADEX.POP.BO {
                     }
                 }
             } else {
-                // Interactively the question is asked only when a supplier is chosen, so with no
-                // supplier the quantity passes unchanged. The non-interactive branch throws even
-                // with no supplier.
+                // The question is asked, or the non-interactive branch throws, only when a supplier
+                // is chosen, so with no supplier the quantity passes unchanged.
                 if (confirm) {
                     if ((order.BO.Current.Supplier != null) && (order.BO.Current.Supplier.ID > 0)) {
                         boConfirmActionEventArgs args = new boConfirmActionEventArgs("OH-SI",
@@ -144,7 +143,7 @@ namespace MELDADEX.POP.BO {
                         order.BO.RaiseConfirmAction(args);
                         if (args.Result != DialogResult.OK) throw new CancellException(null);
                     }
-                } else {
+                } else if ((order.BO.Current.Supplier != null) && (order.BO.Current.Supplier.ID > 0)) {
                     throw new ValidationException(string.Format("The selected supplier does not carry item {0}.", item.ItemLookupCode));
                 }
             }
