@@ -226,6 +226,12 @@ namespace MELDADEX.POP.BO.Tests {
             // 10 x 3.50 + 12 freight; tax 3.50 + 0.60
             Assert.Equal(47m, order.Current.TotalAmount);
             Assert.Equal(4.1m, order.Current.TotalTax);
+
+            // An empty code clears the supplier of an order without lines.
+            boOrder empty = NewOrder(br);
+            empty.Current.SetSupplierCode("");
+            Assert.Equal(0, empty.Current.SupplierID);
+            Assert.Equal("", empty.Current.SupplierCode);
         }
 
         [Fact]

@@ -144,8 +144,7 @@ namespace MELDADEX.POP.BO
             {
                 RequireOpenStatus("SupplierCode");
 
-                // An empty code clears through the ID path with 0. On a Standard Order that throws
-                // if the lookup returns nothing for 0.
+                // An empty code clears through the ID path with 0.
                 if (val == null || val.Length == 0)
                 {
                     SetSupplierID(0);
@@ -171,9 +170,9 @@ namespace MELDADEX.POP.BO
                 RequireOpenStatus("SupplierCode");
 
                 recSupplierPO rec = BO.BRule.DbRul.Record.GetSupplier(val, (int)RecordType.ID);
-                // An unknown id throws only on a Standard Order. Other document types get false
-                // and keep the current supplier.
-                if (rec == null || rec.ID == 0)
+                // An unknown non-zero id throws only on a Standard Order. Other document types get
+                // false and keep the current supplier. 0 clears the supplier.
+                if (rec == null || (val != 0 && rec.ID == 0))
                 {
                     if (DocType == PurchaseOrderType.StandardOrder)
                         throw new ValidationException(
