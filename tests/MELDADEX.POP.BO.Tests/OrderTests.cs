@@ -472,8 +472,14 @@ namespace MELDADEX.POP.BO.Tests {
 
         [Fact]
         public void CopyLinesIntoAnotherOrder() {
+            Item("A100");   // its tax before log-on, which loads the taxes
+            int tax15 = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('V15', 'Vat 15', 15)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('V15', 'Vat 15', {tax15})");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boOrder target = Open(br, SavedOrder(br));
+            // The target's line is taxed at 15%; the copied line brings its item's 10%.
+            foreach (boOrder.borOrderItemEntry line in target.Current.Items)
+                line.SetItemTaxCode("V15");
             boOrder source = NewOrder(br);
             source.ConfirmAction += (s, e) => { if (e.Number == "IE-DI") e.Result = DialogResult.Yes; };
             AddItem(source, "A100", 3);
@@ -487,6 +493,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(11.4m, target.Current.TotalAmount);
             Assert.True(target.Save());
             Assert.Equal(3d, Convert.ToDouble(Scalar($"SELECT Quantity FROM POD_OrderEntry WHERE OrderID = {target.Current.ID}")));
+            Assert.Equal(0.1d, Convert.ToDouble(Scalar($"SELECT TaxRate FROM POD_OrderEntry WHERE OrderID = {target.Current.ID}")), 4);
 
             Assert.True(target.Release(true));
             Assert.Throws<ValidationException>(() => target.Copy(source, false, false));

@@ -1060,7 +1060,7 @@ namespace MELDADEX.POP.BO
                         ((boOrder.borOrderEntry)targetEntry).CopyFrom((boOrder.borOrderEntry)sourceEntry);
                         if (refreshItemCost)
                             targetEntry.RefreshItemCost();
-                        ((boOrder.borOrderEntry)targetEntry).RecalculateAmounts(false);
+                        ((boOrder.borOrderEntry)targetEntry).RecalculateAmounts(true);
                         ((borBase)targetEntry).Row.EndEdit();
                     }
                 }
@@ -1071,7 +1071,7 @@ namespace MELDADEX.POP.BO
                         boOrder.borOrderChargeEntry targetEntry = targetRecord.Charges.Current;
                         ((borBase)targetEntry).Row.BeginEdit();
                         ((boOrder.borOrderEntry)targetEntry).CopyFrom((boOrder.borOrderEntry)sourceEntry);
-                        targetEntry.RecalculateAmounts(false);
+                        targetEntry.RecalculateAmounts(true);
                         ((borBase)targetEntry).Row.EndEdit();
                     }
                 }
