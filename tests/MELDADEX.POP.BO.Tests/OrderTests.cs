@@ -188,6 +188,12 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(open.Init(PurchaseOrderType.Normal, false, true));
             open.Current.Items.BatchAdd(0, br.DbRul.Record.GetItem("A100", false), 3, 1, 2);
             Assert.Equal(1, open.Current.Items.Count);
+
+            // A receipt order without a supplier, of an item without one: no supplier found, so it is taxed (10 x 5.00 at 10%).
+            boOrder receipt = br.Activator.CreateOrder();
+            Assert.True(receipt.Init(PurchaseOrderType.Rcpt_SE, false, true));
+            AddItem(receipt, "A100", 10);
+            Assert.Equal(5m, receipt.Current.TotalTax);
         }
 
         [Fact]

@@ -345,7 +345,7 @@ namespace MELDADEX.POP.BO {
             // True only on Rcpt_SE or Return_SE documents and only when the item's supplier record
             // is found. Then the line is exempt if that supplier is tax exempt, or if the order
             // has no supplier or another store.
-            return (_docType && _condition && supp != null && !supp.TaxExempt) || (_docType && (supp != null && supp.TaxExempt));
+            return (_docType && _condition && supp.ID != 0 && !supp.TaxExempt) || (_docType && (supp.ID != 0 && supp.TaxExempt));
         }
         #endregion
 
