@@ -71,6 +71,8 @@ namespace MELDADEX.POP.BO.Tests {
         public void J28_ReceiveOrder() {
             int supplierId = Supplier("RC");
             int itemId = ItemRow("RC1", 10, 2m);
+            int tax = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('RC10', 'Vat 10', 10)");
+            SqlServerFixture.Exec(cs, $"UPDATE Item SET TaxID = {Insert($"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('RC10', 'Vat 10', {tax})")} WHERE ID = {itemId}");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             ((SessionRMS)br.Session).Store.CostUpdateMethod = CostUpdateMethodEnum.UpdateAverage;
             boOrder order = NewOrder(br, supplierId, "RC1", 5, 3.2m);
@@ -80,6 +82,8 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(order.Current.Number, Value($"SELECT Number FROM POD_Receipt WHERE ID = {receiptId}"));
             Assert.Equal(order.Current.ID, Value($"SELECT OrderID FROM POD_Receipt WHERE ID = {receiptId}"));
             Assert.Equal(16m, Value($"SELECT TotalAmount FROM POD_Receipt WHERE ID = {receiptId}"));
+            Assert.Equal(1.6m, Value($"SELECT TotalTax FROM POD_Receipt WHERE ID = {receiptId}"));
+            Assert.Equal(16m, Value($"SELECT ExtendedCost FROM POD_ReceiptEntry WHERE ReceiptID = {receiptId}"));
             Assert.Equal(5d, Value($"SELECT Quantity FROM POD_ReceiptEntry WHERE ReceiptID = {receiptId}"));
             Assert.Equal(3.2m, Value($"SELECT UnitCost FROM POD_ReceiptEntry WHERE ReceiptID = {receiptId}"));
             Assert.Equal(5d, Value($"SELECT QtyReceived FROM POD_OrderEntry WHERE OrderID = {order.Current.ID}"));
@@ -117,6 +121,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(4d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
             Assert.Equal((int)POAndTransferOrderDeliveryStatus.Received, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));
             Assert.Equal(0, Value($"SELECT OrderNo FROM POD_Receipt WHERE ID = {first}"));
+            Assert.Equal(16m, Value($"SELECT TotalAmount FROM POD_Receipt WHERE ID = {first}"));
 
             // The rest, on the order opened for delivery, the delivery completed: the order closes with its whole
             // total and the receipt takes the next number.

@@ -120,7 +120,7 @@ namespace MELDADEX.POP.BO
 			o = order.DocType == PurchaseOrderType.DirectPurchaseOrder; if (o) n.DocType = ReceiptType.DirectPurchase;else n.DocType = ReceiptType.PurchaseOrder;
 			// A null supplier delivery date on the order is kept as DBNull rather than converted
 			// to a date.
-			n.DocOption = order.DocOption; n.Number = order.Number; n.OrderID = order.ID; n.SupplierID = order.SupplierID; n.UserID = BRule.Login.User.ID; n.iOrderDate = order.OrderDate; n.iRequiredDate = order.RequiredDate; n.LocationType = order.LocationType; n.LocationID = order.LocationID; n.Reference = order.Reference; n.AddrTo = order.AddrTo; n.ShipTo = order.ShipTo; n.PurchaserID = order.PurchaserID; n.Requisitioner = order.Requisitioner; n.ShipViaID = order.ShipViaID; n.FOBPoint = order.FOBPoint; n.Freight = order.Freight; n.CurrencyID = order.CurrencyID; n.ExchangeRate = order.ExchangeRate; n.InvDiscValue = (double)order.InvDiscRate; n.SupplierDocNo = order.SupplierDocNo; n.SupplierDelNo = order.SupplierDelNo; p = order.IsSupplierDelDateNull(); if (p) n.ClearSupplierDelDate(); else n.SetSupplierDelDate(order.SupplierDelDate); n.PostingComment = order.PostingComment; n.TotalAmount = order.TotalAmount; n.Row.EndEdit() ;
+			n.DocOption = order.DocOption; n.Number = order.Number; n.OrderID = order.ID; n.SupplierID = order.SupplierID; n.UserID = BRule.Login.User.ID; n.iOrderDate = order.OrderDate; n.iRequiredDate = order.RequiredDate; n.LocationType = order.LocationType; n.LocationID = order.LocationID; n.Reference = order.Reference; n.AddrTo = order.AddrTo; n.ShipTo = order.ShipTo; n.PurchaserID = order.PurchaserID; n.Requisitioner = order.Requisitioner; n.ShipViaID = order.ShipViaID; n.FOBPoint = order.FOBPoint; n.Freight = order.Freight; n.CurrencyID = order.CurrencyID; n.ExchangeRate = order.ExchangeRate; n.InvDiscValue = (double)order.InvDiscRate; n.SupplierDocNo = order.SupplierDocNo; n.SupplierDelNo = order.SupplierDelNo; p = order.IsSupplierDelDateNull(); if (p) n.ClearSupplierDelDate(); else n.SetSupplierDelDate(order.SupplierDelDate); n.PostingComment = order.PostingComment; n.Row.EndEdit() ;
 			// The receipt row must be in the table before Items.Copy adds lines. The
 			// ReceiptReceiptEntry foreign key rejects child rows whose parent is not present.
 			l.Rows.Add(n.Row) ;
@@ -1037,7 +1037,11 @@ namespace MELDADEX.POP.BO
 					l.Comment = n.Comment;
 					l.BIDPrice = n.BIDPrice;
 					l.ItemTaxRate = ((boOrder.borOrderEntry)n).ItemTaxRate;
+					l.UpdateExtendedCost();
 					l.Row.EndEdit() ;
+					// The receipt's totals are those of its lines.
+					ux.TotalAmount += l.ExtendedCost;
+					ux.TotalTax += Math.Round(l.ExtendedCost * (decimal)l.ItemTaxRate, CurrencyDecimals.DisplayDigits);
 					// Lines are added in the order of the order's items. Display order comes from
 					// the LineNumber sort on the view.
 					EntryTable.Rows.Add(l.Row) ;
