@@ -159,10 +159,13 @@ namespace MELDADEX.POP.BO.Tests {
         public void J29_LoadBrowsePrintReceipt() {
             int supplierId = Supplier("LP");
             int deptId = Insert("INSERT INTO Department (Code, Name) VALUES ('NET', 'Networking')");
-            int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, ItemType, SerialNumberCount, DepartmentID, BinLocation, Cost) " +
-                $"VALUES ('LP1', 'Switch', 5, 1, {deptId}, 'B-12', 10)");
+            int tax = Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('LP10', 'Vat 10', 10)");
+            int taxId = Insert($"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('LP10', 'Vat 10', {tax})");
+            int itemId = Insert($"INSERT INTO Item (ItemLookupCode, Description, ItemType, SerialNumberCount, DepartmentID, BinLocation, Cost, TaxID) " +
+                $"VALUES ('LP1', 'Switch', 5, 1, {deptId}, 'B-12', 10, {taxId})");
             BusinessRule br = SqlServerFixture.LogOn(cs);
-            boOrder order = NewOrder(br, supplierId, "LP1", 2, 12.5m);
+            // 3 ordered, 2 received (the serials booked).
+            boOrder order = NewOrder(br, supplierId, "LP1", 3, 12.5m);
             order.Current.Items.Current.SetLineDiscRate(10);
             boSerialNumber serials = br.Activator.CreateSerialNumber();
             serials.Load(order.Current.Items.Current.Serials, 0);
@@ -196,7 +199,8 @@ namespace MELDADEX.POP.BO.Tests {
             DataRow header = print.Storage.Tables["Receipt"].Rows[0];
             Assert.Equal((int)ReceiptType.PurchaseReceive, header["DocType"]);
             Assert.Equal(order.Current.Number, header["Number"]);
-            Assert.Equal(22.5m, header["Total"]);
+            Assert.Equal(2.25m, header["TotalTax"]);
+            Assert.Equal(24.75m, header["Total"]);
             DataRow printed = print.Storage.Tables["ReceiptEntry"].Rows[0];
             Assert.Equal("S-1\nS-2", printed["SerialNumber1"]);
             Assert.Equal("B-12", printed["BinLocation"]);

@@ -95,11 +95,11 @@ namespace MELDADEX.POP.BO {
             R["PostingComment"] = r.PostingComment;
             R["TotalAmount"] = r.TotalAmount;
             R["Comment"] = r.Comment;
-            // Tax and charges come from the order, not the receipt.
-            R["TotalTax"] = order.Current.TaxAmount;
+            // The tax is the receipt's; charges come from the order.
+            R["TotalTax"] = r.TotalTax;
             R["TotalCharges"] = order.Current.ChargesAmount;
             // Grand total, e.g. amount 100.00 + tax 8.25 + charges 5.00 = 113.25.
-            R["Total"] = r.TotalAmount + order.Current.TaxAmount + order.Current.ChargesAmount;
+            R["Total"] = r.TotalAmount + r.TotalTax + order.Current.ChargesAmount;
 
             // DocType comes from the business rule's order type name, compared case-sensitively,
             // not from r.DocType. Any other name prints as PurchaseOrder.
