@@ -119,6 +119,7 @@ namespace MELDADEX.POP.BO.Tests {
             new OfflineInventory(br).ToMain(back, 0);
             Assert.Equal(3d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
             Assert.Equal(0, Value($"SELECT Status FROM Serial WHERE ID = {s2}"));
+            Assert.Equal(s2, Value($"SELECT DetailID FROM InventoryTransferLog WHERE ItemID = {itemId} AND Quantity > 0"));
             Assert.Equal(2, Value($"SELECT Status FROM Serial WHERE ID = {s1}"));
         }
 

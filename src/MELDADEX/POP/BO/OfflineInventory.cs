@@ -185,7 +185,7 @@ namespace MELDADEX.POP.BO
                         iRowsAffected = BRule.DbRms.DO.CommandOfflineInv.UpdateSerialStatus(tran, DetailID, serialStatus);                       
                         // Fills htTransferLog, which the next insert reads, so these two calls
                         // must stay in this order.
-                        LogInventoryTransfer(ID, CashierID, currentItemQty, reasonCodeID, itemCost, quantity);
+                        LogInventoryTransfer(ID, CashierID, currentItemQty, reasonCodeID, itemCost, quantity, DetailID);
                         int InvTransLogID = BRule.DbRms.DO.CommandItem.InsertInventoryTransferLog(tran, htTransferLog);
 
                         // Logged as an absolute quantity, the same value the hashtable holds.
@@ -278,9 +278,9 @@ namespace MELDADEX.POP.BO
         #endregion
         #region Log Trans
         /// <summary>
-        /// Stores the absolute quantity and adds no DetailID key, unlike the overload used by Save.
+        /// Stores the absolute quantity and, as the overload used by Save does, the serial's DetailID.
         /// </summary>
-        private void LogInventoryTransfer(int ItemID, int CashierID, double Quantity, int ReasonCodeID, decimal Cost, double ComputedQuantity)
+        private void LogInventoryTransfer(int ItemID, int CashierID, double Quantity, int ReasonCodeID, decimal Cost, double ComputedQuantity, int DetailID)
         {
             htTransferLog = new Hashtable();
             htTransferLog.Add("ItemID", ItemID);
@@ -290,6 +290,7 @@ namespace MELDADEX.POP.BO
             htTransferLog.Add("ReasonCodeID", ReasonCodeID);
             htTransferLog.Add("Type", (int)InventoryTransferType.StockAdjust);
             htTransferLog.Add("Cost", Cost);
+            htTransferLog.Add("DetailID", DetailID);
             htTransferLog.Add("ComputedQuantity", ComputedQuantity);
         }
         #endregion
