@@ -347,12 +347,11 @@ internal class OrderReceiptProcessor : BusinessRuleHost
                             // item.
                             if ((itemLogModel != null) && (itemLogModel.ID == receiptItemModel.ItemId))
                             {
-                                if ((itemLogModel.Quantity + receiptItemModel.Quantity) > 0)
+                                if (itemLogModel.Quantity > 0)
                                 {
                                     // Stock-weighted average. For example, 10 in stock at 2.00
                                     // plus 5 received at 3.20 gives (20 + 16) / 15 = 2.40. When
-                                    // stock plus receipt is not positive, the receipt cost is used
-                                    // as is.
+                                    // nothing is on hand, the receipt cost is used as is.
                                     receiptItemModel.AverageCost = Math.Round(((itemLogModel.Cost * (decimal)itemLogModel.Quantity) + (itemCost * (decimal)receiptItemModel.Quantity)) / (decimal)(itemLogModel.Quantity + receiptItemModel.Quantity), CurrencyDecimals.CostDigits);
                                 }
                                 else

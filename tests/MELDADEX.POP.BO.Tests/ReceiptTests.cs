@@ -212,7 +212,7 @@ namespace MELDADEX.POP.BO.Tests {
         public void ReceiptCosts_UpdateMethods() {
             int supplierId = Supplier("CM");
             int avg = ItemRow("CM1", 10, 2m);
-            int negative = ItemRow("CM2", -5, 2m);
+            int negative = ItemRow("CM2", -4, 2m);
             int reset = ItemRow("CM3", 10, 2m);
             int child = Insert($"INSERT INTO Item (ItemLookupCode, Description, Cost, ParentItem, ParentQuantity) VALUES ('CM3S', 'Single', 0.5, {reset}, 4)");
             int taxId = Insert("INSERT INTO ItemTax (Code, Description) VALUES ('VAT', 'Standard')");
@@ -223,7 +223,7 @@ namespace MELDADEX.POP.BO.Tests {
             recStore store = ((SessionRMS)br.Session).Store;
 
             // Average with full invoicing: two lines of one item make one receipt cost, (2 x 2.90 + 3 x 3.40) / 5 = 3.20,
-            // then (10 x 2.00 + 5 x 3.20) / 15 = 2.40. With stock and receipt at 0 or less, the receipt cost stands.
+            // then (10 x 2.00 + 5 x 3.20) / 15 = 2.40. With no stock on hand (-4), the receipt cost stands.
             store.CostUpdateMethod = CostUpdateMethodEnum.UpdateAverage;
             br.Session.Config.FullInvoicing = true;
             SaveAndReceive(NewOrder(br, supplierId, "CM1", 2, 2.9m, "CM1", 3, 3.4m, "CM2", 5, 3.2m));
@@ -231,7 +231,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(2m, Value($"SELECT LastCost FROM Item WHERE ID = {avg}"));
             Assert.Equal(15d, Value($"SELECT Quantity FROM Item WHERE ID = {avg}"));
             Assert.Equal(3.2m, Value($"SELECT Cost FROM Item WHERE ID = {negative}"));
-            Assert.Equal(0d, Value($"SELECT Quantity FROM Item WHERE ID = {negative}"));
+            Assert.Equal(1d, Value($"SELECT Quantity FROM Item WHERE ID = {negative}"));
 
             // Reset: cost and last cost take the receipt's, the single (a quarter of it) too; the supplier's cost,
             // the item's purchase tax and the new price are taken from the order.
