@@ -113,6 +113,9 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(10d, Scalar("SELECT E.QtyReceived FROM POD_OrderEntry E JOIN POD_Order O ON O.ID = E.OrderID WHERE O.Number = 'R-300' AND E.Description = 'Hammer'"));
             // A completed order is stored with its totals (10 x 4.50 + 20 x 0.10), and opened with them.
             Assert.Equal(47m, Scalar("SELECT TotalAmount FROM POD_Order WHERE Number = 'R-300'"));
+            // Its receipt lines point at the module's order lines (not the RMS lines, whose IDs differ here).
+            Assert.Equal(Scalar("SELECT E.ID FROM POD_OrderEntry E JOIN POD_Order O ON O.ID = E.OrderID WHERE O.Number = 'R-300' AND E.Description = 'Hammer'"),
+                Scalar("SELECT E.OrderEntryID FROM POD_ReceiptEntry E JOIN POD_Receipt R ON R.ID = E.ReceiptID WHERE R.Number = 'R-300' AND E.Description = 'Hammer'"));
             boOrder completed = br.Activator.CreateOrder();
             Assert.True(completed.Load(Convert.ToInt32(Scalar("SELECT ID FROM POD_Order WHERE Number = 'R-300'")), boOrderEditMode.Order));
             Assert.Equal(47m, completed.Current.TotalAmount);

@@ -644,8 +644,7 @@ namespace MELDADEX.POP.BO
 			hasTable.Add("@QtyPerUOM", rowOrdEntry["QtyPerUOM"] == System.DBNull.Value ? 0 : rowOrdEntry["QtyPerUOM"]);
 			hasTable.Add("@UnitCost", rowOrdEntry["UnitCost"] == System.DBNull.Value ? 0 : rowOrdEntry["UnitCost"]);
 			hasTable.Add("@LineDiscRate", rowOrdEntry["LineDiscRate"] == System.DBNull.Value ? 0 : rowOrdEntry["LineDiscRate"]);
-			// The parameter is named OrderEntryID but is filled from the RMSID column.
-			hasTable.Add("@OrderEntryID", rowOrdEntry["RMSID"] == System.DBNull.Value ? 0 : rowOrdEntry["RMSID"]);
+			hasTable.Add("@OrderEntryID", rowOrdEntry["ID"] == System.DBNull.Value ? 0 : rowOrdEntry["ID"]);
 			hasTable.Add("@InventoryOfflineID", rowOrdEntry["InventoryOfflineID"] == System.DBNull.Value ? 0 : rowOrdEntry["InventoryOfflineID"]);
 			hasTable.Add("@Comment", rowOrdEntry["Comment"] == System.DBNull.Value ? "" : rowOrdEntry["Comment"]);
 			// UnitCost feeds @UnitCost, @UnitCostRMS and @UnitCostInv alike.
