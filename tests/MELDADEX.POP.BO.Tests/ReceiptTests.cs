@@ -117,6 +117,8 @@ namespace MELDADEX.POP.BO.Tests {
             int rmsId = order.Current.RmsID;
             int first = order.ReceiptId;
             Assert.Equal(4d, Value($"SELECT QuantityReceivedToDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
+            Assert.Equal(4d, Value($"SELECT LastQuantityReceived FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
+            Assert.IsType<DateTime>(Value($"SELECT LastReceivedDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
             Assert.Equal(10d, Value($"SELECT QuantityOrdered FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
             Assert.Equal(4d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
             Assert.Equal((int)POAndTransferOrderDeliveryStatus.Received, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));
@@ -136,6 +138,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(order.Current.Number + "-1", Value($"SELECT Number FROM POD_Receipt WHERE ID = {second}"));
             Assert.Equal(6d, Value($"SELECT Quantity FROM POD_ReceiptEntry WHERE ReceiptID = {second}"));
             Assert.Equal(10d, Value($"SELECT QuantityReceivedToDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
+            Assert.Equal(6d, Value($"SELECT LastQuantityReceived FROM PurchaseOrderEntry WHERE PurchaseOrderID = {rmsId}"));
             Assert.Equal(10d, Value($"SELECT Quantity FROM Item WHERE ID = {itemId}"));
             Assert.Equal(10d, Value($"SELECT SUM(Quantity) FROM InventoryTransferLog WHERE ReferenceID = {rmsId} AND Type = 1"));
             Assert.Equal((int)POAndTransferOrderDeliveryStatus.Closed, Value($"SELECT DelStatus FROM POD_Order WHERE ID = {order.Current.ID}"));

@@ -749,10 +749,13 @@ namespace MELDADEX.POP.BO
                 OrderNumber = item.OrderNumber;
                 QuantityOrdered = item.Quantity;
                 QuantityReceived = item.QtyToReceive;
+                // The last receipt is the rise in the received quantity over the row's.
+                if (item.QtyReceived > QuantityReceivedToDate)
+                {
+                    LastQuantityReceived = item.QtyReceived - QuantityReceivedToDate;
+                    LastReceivedDate = DateTime.Now;
+                }
                 QuantityReceivedToDate = item.QtyReceived;
-                LastQuantityReceived = item.LastQuantityReceived;
-                if (item.LastReceivedDate.HasValue)
-                    LastReceivedDate = item.LastReceivedDate;
                 Price = item.UnitCost;
                 TaxRate = item.ItemTaxRate;
                 InventoryOfflineId = item.InventoryOfflineID;
