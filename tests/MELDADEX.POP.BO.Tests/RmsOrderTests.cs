@@ -45,7 +45,8 @@ namespace MELDADEX.POP.BO.Tests {
         [Fact]
         public void J27_RmsOrderSync() {
             int po = RmsOrder("R-100", 0, 4, 0);
-            RmsOrder("R-101", 0, 0, 0);
+            int closed = RmsOrder("R-101", 0, 0, 0);
+            Scalar($"UPDATE PurchaseOrder SET Status = {(int)POAndTransferOrderStatus.Closed} WHERE ID = {closed}");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             br.OpenConnection();
             var errors = new List<Exception>();
@@ -62,6 +63,8 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(4d, Scalar($"SELECT QtyReceived FROM POD_OrderEntry WHERE OrderID = {orderId} AND Description = 'Hammer'"));
             Assert.Equal("R-100", Scalar($"SELECT Number FROM POD_Receipt WHERE OrderID = {orderId}"));
             Assert.Equal(18m, Scalar($"SELECT E.ExtendedCost FROM POD_ReceiptEntry E JOIN POD_Receipt R ON R.ID = E.ReceiptID WHERE R.OrderID = {orderId}"));
+            // An order closed in RMS is closed for delivery too.
+            Assert.Equal((int)POAndTransferOrderDeliveryStatus.Closed, Scalar($"SELECT DelStatus FROM POD_Order WHERE RmsID = {closed}"));
             // The RMS order keeps its costs and received quantities.
             Assert.Equal(4d, Scalar($"SELECT QuantityReceivedToDate FROM PurchaseOrderEntry WHERE PurchaseOrderID = {po} AND ItemDescription = 'Hammer'"));
             Assert.Equal(0, Job(br, errors).Import(false));

@@ -414,9 +414,8 @@ namespace MELDADEX.POP.BO
                         order.OrderStatus_ = POAndTransferOrderStatus.Completed;
                         break;
                     case POAndTransferOrderStatus.Closed:
-                        // A closed order is reported as partially received for delivery, whatever
-                        // was actually received.
-                        order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.PartiallyReceived;
+                        // A closed order is closed for delivery too, as aoOrder's close paths set it.
+                        order.DeliveryStatus_ = POAndTransferOrderDeliveryStatus.Closed;
                         order.OrderStatus_ = POAndTransferOrderStatus.Closed;
                         break;
                     // For a store Pending status, a PartiallyReceived or Closed order status
