@@ -173,6 +173,10 @@ namespace MELDADEX.POP.BO.Tests {
 
             Assert.True(ws.Entries.Delete());
             Assert.Equal(0d, ws.Storage.Tables["ReqItem"].Rows.Find(a)["QtyOrder"]);
+            // The line leaves its header too: B's box of 3.00 is left, its one line accepted.
+            Assert.Equal(3m, header["TotalAmount"]);
+            Assert.Equal(1, header["countTotal"]);
+            Assert.True((bool)header["Accepted"]);
         }
 
         [Fact]

@@ -2217,6 +2217,7 @@ namespace MELDADEX.POP.BO
 				// (Added) row is detached by Delete, which AddItemQuantity ignores.
 				double quantity = -current.QuantityBase;
 				current.AddItemQuantity(quantity);
+				current.ChangeHeader(0);
 				current.Row.Delete();
 
 				current = null;
