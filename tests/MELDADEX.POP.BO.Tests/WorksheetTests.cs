@@ -114,6 +114,9 @@ namespace MELDADEX.POP.BO.Tests {
             int a = Item("RQA", sup, box, 4), b = Item("RQB", sup, box, 0);
             SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, ReorderNumber, MasterPackQuantity, MinimumOrder, Cost) VALUES ({a}, {sup}, 'R-A', 12, 10, 1.5)");
             SqlServerFixture.Exec(cs, $"INSERT INTO SupplierList (ItemID, SupplierID, ReorderNumber, Cost) VALUES ({b}, {sup}, 'R-B', 0.5)");
+            // A third item taxed 20 %, bought in its base unit at 5.00.
+            int tax = Insert($"INSERT INTO ItemTax (Code, Description, TaxID01) VALUES ('RQT', 'Tax', {Insert("INSERT INTO Tax (Code, Description, Percentage) VALUES ('RQT', 'Tax', 20)")})");
+            int c = Insert($"INSERT INTO Item (ItemLookupCode, Description, SupplierID, Cost, TaxID) VALUES ('RQC', 'Item RQC', {sup}, 5, {tax})");
             BusinessRule br = SqlServerFixture.LogOn(cs);
 
             boReqWksh ws = br.Activator.CreateReqWksh();
@@ -177,6 +180,11 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(3m, header["TotalAmount"]);
             Assert.Equal(1, header["countTotal"]);
             Assert.True((bool)header["Accepted"]);
+
+            // A taxed line takes its item's rate before it joins the header: 2 at 5.00 plus 20 % is 12.00.
+            DataRow ec = ws.Storage.Tables["ReqEntry"].Rows.Find(ws.AddItem(Need(c, "RQC", 2), false));
+            Assert.Equal(20d, ec["TaxRate"]);
+            Assert.Equal(15m, header["TotalAmount"]);
         }
 
         [Fact]

@@ -1161,7 +1161,11 @@ namespace MELDADEX.POP.BO
 			internal int ItemTaxID
 			{
 				get { return (int)Row["ItemTaxID"]; }
-				set { Row["ItemTaxID"] = value; }
+				set
+				{
+					Row["ItemTaxID"] = value;
+					TaxRate = (double)BO.BRule.Shared.ItemTax.TaxRate(value);
+				}
 			}
 
 			internal string ItemCode
