@@ -62,6 +62,11 @@ namespace MELDADEX.POP.BO.Tests {
             rounding.Load("010");
             Assert.Equal(0m, rounding.Calculate(12.37m, true));
             Assert.Equal(11.99m, rounding.Calculate(12.37m, false));
+
+            // A table whose first range starts at 5.00 has no range for a lower price.
+            rounding.Load("110;5:99.99:0.05:0:10");
+            Assert.Equal(0m, rounding.Calculate(2.37m, true));
+            Assert.Equal(12.35m, rounding.Calculate(12.37m, true));
         }
 
         [Fact]

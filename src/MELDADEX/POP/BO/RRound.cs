@@ -62,8 +62,8 @@ namespace MELDADEX.POP.BO
 			while (i < 5)
 			{
 				oEntry = Entry(i);
-				// Only the second entry's RangeFrom is checked as a lower limit.
-				if (i == 1)
+				// Only the first entry's RangeFrom is kept, and it is checked as the table's lower limit.
+				if (i == 0)
 				{
 					if (cVal < oEntry.RangeFrom)
 						return aVal;
