@@ -27,7 +27,8 @@ namespace MELDADEX.POP.BO.Tests {
 
             RRound rounding = br.Configuration.PriceRounding;
             Assert.Equal(12.35m, rounding.Calculate(12.37m, true));
-            Assert.Equal(1299m, rounding.Calculate(1234m, true));
+            Assert.Equal(1199m, rounding.Calculate(1234m, true));
+            Assert.Equal(1199m, rounding.Calculate(1201m, true));
             Assert.Equal(0m, rounding.Calculate(10000m, true));
             Assert.Equal("110;0:99.99:0.05:0:10;:9999:0:99:01;:0:0:0:00;:0:0:0:00;:0:0:0:00", rounding.Encode());
 
@@ -48,6 +49,7 @@ namespace MELDADEX.POP.BO.Tests {
             rounding.Load("112;0:99.99:0.05:0:10;:9999:0:99:01");
             Assert.Equal(12.35m, rounding.Calculate(12.37m, true));
             Assert.Equal(12.35m, rounding.Calculate(12.40m, true));
+            Assert.Equal(1199m, rounding.Calculate(1234m, true));
 
             rounding.Load("111;0:99.99:0.05:0:10;:9999:0:99:01");
             Assert.Equal(12.40m, rounding.Calculate(12.37m, true));

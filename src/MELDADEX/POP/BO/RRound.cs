@@ -249,12 +249,12 @@ namespace MELDADEX.POP.BO
 				}
 				else
 				{
-					intPart = Conversion.Fix(value).ToString().Substring(0, intLen - endLen);
+					intPart = Convert.ToString(Convert.ToInt16(Conversion.Fix(value).ToString().Substring(0, intLen - endLen)) - 1);
 					decPart = Convert.ToString(Convert.ToInt16(Convert.ToInt16(intPart) + 2));
 				}
 
 				// For endPrice 99 and value 1234, the factor is 100 and the search runs from
-				// 1200.00 to 1400.00, giving candidates 1299.00 and 1399.00.
+				// 1100.00 to 1300.00, giving candidates 1199.00 and 1299.00.
 				s = "1";
 				for (i = 0; i < endLen; i++)
 					s += "0";
