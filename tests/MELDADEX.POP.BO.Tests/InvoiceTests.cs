@@ -172,6 +172,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(invoice.Load(id));
             Assert.True(invoice.Current.Items.Load(lineId));
             invoice.Current.Items.Current.SetUnitCost(6m);
+            Assert.Throws<ValidationException>(() => invoice.Current.Items.Current.SetItemTaxID(999));
             invoice.Current.Charges.Init(1);
             invoice.Current.Charges.Current.SetEntryType(OrderEntryType.Value);
             invoice.Current.Charges.Current.SetEntryCode("F34");

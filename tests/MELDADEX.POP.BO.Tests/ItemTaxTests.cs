@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using MELDADEX.APP.Core.Shared.Contracts;
 using MELDADEX.POP.Common;
 using MELDADEX.POP.DB;
+using MELDADEX.RMSPOP.Common;
 using Xunit;
 
 namespace MELDADEX.POP.BO.Tests {
@@ -141,6 +142,8 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(6.40m, calc[1].Amount);
             Assert.Equal(1.90m, calc[2].Amount);
             Assert.Equal(38m, calc[2].BaseAmt);
+            // An item tax ID that names no item tax is refused.
+            Assert.Throws<ValidationException>(() => ten.SetItemTaxID(999));
             // A line taken out takes its taxes out with it.
             var extra = AddLine(order, ItemId("T3"), 1);
             Assert.Equal(8.70m, order.Current.TotalTax);

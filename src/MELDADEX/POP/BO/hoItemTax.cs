@@ -47,7 +47,7 @@ namespace MELDADEX.POP.BO
 				if ( index == 0 )
 					return m_ItemTax;
 				
-				// An unknown ID gives a new uncached group with no taxes, reported as valid.
+				// An unknown ID gives a new uncached group with no taxes, reported as not valid.
 				horItemTax tempTax = m_ItemTaxes[ index ] as horItemTax;
 
 				if ( tempTax == null )

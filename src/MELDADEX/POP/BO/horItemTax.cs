@@ -30,8 +30,8 @@ namespace MELDADEX.POP.BO
 		}
 
 		/// <summary>
-		/// Placeholder group with no taxes. ID 0 is "&lt;None&gt;" and invalid. Any other ID uses
-		/// its number as code and counts as valid.
+		/// Placeholder group with no taxes, never valid. ID 0 is "&lt;None&gt;". Any other ID uses
+		/// its number as code.
 		/// </summary>
 		internal horItemTax( int id )
 		{
@@ -39,7 +39,7 @@ namespace MELDADEX.POP.BO
 			TaxCode			=	( id == 0 ) ? "<None>" : id.ToString();
 			TaxDescription	=	string.Empty;
 			TaxOptions		=	0;
-			m_Valid			=	( id != 0 );
+			m_Valid			=	false;
 			m_Taxes			=	new horSalesTax[ 0 ];
 		}
 
