@@ -168,6 +168,9 @@ namespace MELDADEX.POP.BO.Tests {
             // The line a receipt import leaves on the invoice: 10 received at 5.00.
             int lineId = Insert("INSERT INTO POD_InvoiceEntry (InvoiceID, LineType, LineNumber, EntryType, EntryID, Description, Quantity, UnitCost, " +
                 $"ItemTaxID, ReceiptID, ReceiptEntryID) VALUES ({id}, 0, 1, 1, {itemId}, 'Hammer', 10, 5, {itemTaxId}, {receiptId}, {receiptEntryId})");
+            // A service line of 20.00: a purchase, not stock.
+            Insert("INSERT INTO POD_InvoiceEntry (InvoiceID, LineType, LineNumber, EntryType, EntryID, ItemType, Description, Quantity, UnitCost, ItemTaxID) " +
+                $"SELECT {id}, 0, 2, 1, ID, ItemType, Description, 1, 20, TaxID FROM Item WHERE ItemLookupCode = 'SRV34'");
 
             Assert.True(invoice.Load(id));
             Assert.True(invoice.Current.Items.Load(lineId));
@@ -178,7 +181,7 @@ namespace MELDADEX.POP.BO.Tests {
             invoice.Current.Charges.Current.SetEntryCode("F34");
             invoice.Current.Charges.Current.SetUnitCost(10m);
             invoice.Current.Charges.Save();
-            Assert.Equal(84m, invoice.Current.TotalAmtTax);
+            Assert.Equal(108m, invoice.Current.TotalAmtTax);
             string asked = string.Empty;
             DialogResult answer = DialogResult.Cancel;
             invoice.ConfirmAction += (s, e) => { asked += e.Number; e.Result = answer; };
@@ -190,8 +193,8 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.True(invoice.Load(id));
             Assert.True(invoice.Post(false));
             Assert.Equal(1, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Invoice WHERE ID = {id}")));
-            Assert.Equal(70m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Invoice WHERE ID = {id}")));
-            Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT TaxAmount FROM POD_InvoiceTax WHERE InvoiceID = {id}")));
+            Assert.Equal(90m, Convert.ToDecimal(Scalar($"SELECT TotalAmount FROM POD_Invoice WHERE ID = {id}")));
+            Assert.Equal(18m, Convert.ToDecimal(Scalar($"SELECT TaxAmount FROM POD_InvoiceTax WHERE InvoiceID = {id}")));
             Assert.Equal(10d, Convert.ToDouble(Scalar($"SELECT QtyInvoiced FROM POD_ReceiptEntry WHERE ID = {receiptEntryId}")));
             Assert.Equal(2, Convert.ToInt32(Scalar($"SELECT Status FROM POD_Receipt WHERE ID = {receiptId}")));
             // The line costs 6.00 plus 1.00 of freight a unit: 2.00 over the receipt, spread over the 10 on hand.
@@ -199,12 +202,13 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT Cost FROM Item WHERE ID = {itemId}")));
             Assert.Equal(7m, Convert.ToDecimal(Scalar($"SELECT LastCost FROM Item WHERE ID = {itemId}")));
             Assert.Equal(6m, Convert.ToDecimal(Scalar($"SELECT Cost FROM SupplierList WHERE ItemID = {itemId}")));
-            Assert.Equal(84m, Convert.ToDecimal(Scalar($"SELECT SupplierAmount FROM POE_Invoice WHERE ID = {id}")));
-            Assert.Equal(84m, Convert.ToDecimal(Scalar($"SELECT CreditAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 0")));
+            Assert.Equal(108m, Convert.ToDecimal(Scalar($"SELECT SupplierAmount FROM POE_Invoice WHERE ID = {id}")));
+            Assert.Equal(108m, Convert.ToDecimal(Scalar($"SELECT CreditAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 0")));
+            Assert.Equal(20m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 1")));
             Assert.Equal(60m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 2")));
             Assert.Equal(10m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 4")));
-            Assert.Equal(14m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 6")));
-            Assert.Equal(4L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POE_InvoiceDetail WHERE ID = {id}")));
+            Assert.Equal(18m, Convert.ToDecimal(Scalar($"SELECT DebitAmount FROM POE_InvoiceDetail WHERE ID = {id} AND DetailID = 6")));
+            Assert.Equal(5L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM POE_InvoiceDetail WHERE ID = {id}")));
             Assert.Throws<ValidationException>(() => invoice.Post(false));
             br.CloseConnection();
         }

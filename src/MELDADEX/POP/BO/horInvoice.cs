@@ -105,7 +105,7 @@ namespace MELDADEX.POP.BO
                 if (tax == null) continue;
 
                 // exclude service based positions -> 2012.071013
-                if ((item.EntryType == MELDADEX.APP.Core.Shared.Contracts.OrderEntryType.Item) || (item.ItemType == MELDADEX.APP.Core.Shared.Contracts.ItemType.ServiceCharge))
+                if ((item.EntryType == MELDADEX.APP.Core.Shared.Contracts.OrderEntryType.Item) && (item.ItemType != MELDADEX.APP.Core.Shared.Contracts.ItemType.ServiceCharge))
                     this.materialPurAmt += (lc ? tax.LineAmount : this.ToLC(tax.LineAmount));
             }
 
