@@ -177,6 +177,9 @@ namespace MELDADEX.POP.BO.Tests {
             editor.Save(calc);
             order.Current.CalcTotalV2();
             Assert.Equal(7.50m, order.Current.TotalTax);
+            // 10 % off the line as well: 3 x (0.81 + 5 % of 3.91) + 2.70 + 1.00 + 0.36, as a full recalculation gives it.
+            ten.SetLineDiscRate(10);
+            Assert.Equal(7.08m, order.Current.TotalTax);
         }
 
         [Fact]

@@ -237,14 +237,14 @@ namespace MELDADEX.POP.BO
         if (inv_disc)
         {
           // The inclusive path discounts the amount given to SetInputsWithAmount. The unit
-          // discount is still measured from unitcost.
+          // discount is measured from that amount too.
           unitamount = Math.Round(_unitamount*(1.0m-calculator.discountRate),CurrencyDecimals.CostDigits);
         }
         else
         {
           unitamount = _unitamount;
         }
-        _unitdiscount = unitcost-unitamount;
+        _unitdiscount = _unitamount-unitamount;
         _lineamount = Math.Round(unitamount*_qty,CurrencyDecimals.DisplayDigits);
 
         if (_lineamount==0) return;
@@ -273,7 +273,7 @@ namespace MELDADEX.POP.BO
           if (inv_disc)
           {
             amounts[ii].lineDiscount = _unitdiscount*_qty;
-            amounts[ii].lineBase = unitcost*_qty;
+            amounts[ii].lineBase = _unitamount*_qty;
           }
           else
           {
