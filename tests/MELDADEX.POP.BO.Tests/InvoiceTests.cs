@@ -132,6 +132,11 @@ namespace MELDADEX.POP.BO.Tests {
             invoice.Current.SetNumber("cn-7");
             Assert.True(invoice.Save());
             Assert.Equal(4, Convert.ToInt32(Scalar("SELECT DocType FROM POD_Invoice WHERE Number = 'CN-7'")));
+            // Saved and then emptied of its one line, it takes another supplier.
+            Assert.True(invoice.Current.Charges.Load(invoice.Current.Charges.Cast<boInvoice.borInvoiceChargeEntry>().Single().ID));
+            Assert.True(invoice.Current.Charges.Delete());
+            Assert.True(invoice.Current.IsEmpty);
+            invoice.Current.SetSupplierCode("OTHER");
 
             invoice.Init(InvoiceType.Credit);
             invoice.Current.SetSupplierCode("OTHER");

@@ -21,8 +21,8 @@ namespace MELDADEX.POP.BO
             boInvoice.bocInvoiceTaxes _taxes;
             horCurrency _currency;
             /// <summary>
-            /// Counts entry lines. Save adds one, Delete removes one, and each ApplyTaxes pass adds
-            /// one for every existing line. IsEmpty reads it.
+            /// Counts entry lines. Save adds one, Delete removes one, and RecalculateTaxes counts
+            /// every existing line again from 0. IsEmpty reads it.
             /// </summary>
             internal int entryCount;
             recSupplierPO _supplier;
@@ -410,6 +410,7 @@ namespace MELDADEX.POP.BO
             internal void RecalculateTaxes()
             {
                 TaxCalc.ResetTotals();
+                this.entryCount = 0;
                 this._items.ApplyTaxesToItems();
                 this._charges.ApplyTaxesToCharges();
                 this._taxes.ApplyTaxTotals();
