@@ -266,6 +266,10 @@ namespace MELDADEX.POP.BO.Tests {
             int receiptId = Insert($"INSERT INTO POD_Receipt (Number, Status, SupplierID) VALUES ('RC36', 1, {supplierId})");
             int cheap = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 5, 10, 9)");
             int dear = Insert($"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {itemId}, 5, 12, 12)");
+            // A36 came 1 at 10.00 and 2 at 11.00, both lines already costed at the average, 10.6667: not listed.
+            int even = Insert("INSERT INTO Item (ItemLookupCode, Description, Cost, Price, Quantity) VALUES ('A36', 'File', 10.6667, 19, 3)");
+            SqlServerFixture.Exec(cs, $"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {even}, 1, 10, 10.6667);" +
+                $"INSERT INTO POD_ReceiptEntry (ReceiptID, EntryType, EntryID, Quantity, UnitCostRMS, UnitCostInv) VALUES ({receiptId}, 1, {even}, 2, 11, 10.6667)");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boInvoiceWksh worksheet = br.Activator.CreateInvoiceWksh();
             joInvWksh job = br.JobMngt.CreateInvWksh(worksheet);

@@ -537,12 +537,13 @@ namespace MELDADEX.POP.BO
 				this._Quantity += _qty;
 			}
 			/// <summary>
-			/// Only the quantity is rounded here, to RoundingSettings.QuantityDigits. AvgCost is
-			/// left unrounded.
+			/// The quantity is rounded to RoundingSettings.QuantityDigits and AvgCost to
+			/// CurrencyDecimals.CostDigits, the digits of the stored costs it is compared with.
 			/// </summary>
 			internal void RoundAvgCost()
 			{
 				this._Quantity = Math.Round(this._Quantity, RoundingSettings.QuantityDigits);
+				this._AvgCost = Math.Round(this._AvgCost, CurrencyDecimals.CostDigits);
 			}
 			/// <summary>
 			/// Sets every entry to one state and rebuilds both counters from scratch. It sets
