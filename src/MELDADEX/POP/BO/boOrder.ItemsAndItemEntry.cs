@@ -132,18 +132,16 @@ namespace MELDADEX.POP.BO {
                         }
                     }
                 }
-            } else {
+            } else if ((order.BO.Current.Supplier != null) && (order.BO.Current.Supplier.ID > 0)) {
                 // The question is asked, or the non-interactive branch throws, only when a supplier
                 // is chosen, so with no supplier the quantity passes unchanged.
                 if (confirm) {
-                    if ((order.BO.Current.Supplier != null) && (order.BO.Current.Supplier.ID > 0)) {
-                        boConfirmActionEventArgs args = new boConfirmActionEventArgs("OH-SI",
-                                                                                    string.Format("The selected supplier does not carry item {0}. Continue?", item.ItemLookupCode),
-                                                                                    System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.DialogResult.OK);
-                        order.BO.RaiseConfirmAction(args);
-                        if (args.Result != DialogResult.OK) throw new CancellException(null);
-                    }
-                } else if ((order.BO.Current.Supplier != null) && (order.BO.Current.Supplier.ID > 0)) {
+                    boConfirmActionEventArgs args = new boConfirmActionEventArgs("OH-SI",
+                                                                                string.Format("The selected supplier does not carry item {0}. Continue?", item.ItemLookupCode),
+                                                                                System.Windows.Forms.MessageBoxButtons.OKCancel, System.Windows.Forms.DialogResult.OK);
+                    order.BO.RaiseConfirmAction(args);
+                    if (args.Result != DialogResult.OK) throw new CancellException(null);
+                } else {
                     throw new ValidationException(string.Format("The selected supplier does not carry item {0}.", item.ItemLookupCode));
                 }
             }
