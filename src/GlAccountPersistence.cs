@@ -39,7 +39,7 @@ internal class GlAccountPersistence
 
     /// <summary>
     /// Updates first and inserts when no row was updated, inside the caller's transaction. Storage
-    /// changes are accepted before the caller commits.
+    /// changes stay pending, for the caller to accept once it has committed.
     /// </summary>
     public static void SaveGlAccount(boGlAccount bo, SqlTransaction ts)
     {
@@ -51,7 +51,6 @@ internal class GlAccountPersistence
             {
                 bo.DataAccess.InsertGLAccount(ts, bo.Storage);
             }
-            bo.Storage.AcceptChanges();
 
         }
         catch (Exception e)

@@ -203,6 +203,17 @@ namespace MELDADEX.POP.BO.Tests {
             }
             Assert.Equal("5001", Value($"SELECT AccountNo FROM POE_Accounting WHERE ID = {id}"));
             Assert.Equal("1200", Value("SELECT AccountNo FROM POE_Accounting WHERE AccountType = 3"));
+            // The caller's transaction rolled back: the edit stays pending, and a later save writes it.
+            Assert.True(bo.Load(id));
+            bo.Current.AccountNo = "5002";
+            using (SqlConnection cn = new SqlConnection(cs)) {
+                cn.Open();
+                SqlTransaction tr = cn.BeginTransaction();
+                Assert.True(bo.SaveGLAcc(tr));
+                tr.Rollback();
+            }
+            Assert.True(bo.Save());
+            Assert.Equal("5002", Value($"SELECT AccountNo FROM POE_Accounting WHERE ID = {id}"));
 
             Assert.True(bo.LoadData());
             Assert.Equal(bo.dsSelectGLAcc.Tables[0].Rows.Count, bo.RecordCount);

@@ -50,6 +50,7 @@ namespace MELDADEX.POP.BO
 		#region Saving GL Account details
 		/// <summary>
 		/// Upserts within the caller's transaction, inserting only when the update changes no row.
+		/// Storage changes stay pending, for the caller to accept once it has committed.
 		/// </summary>
 		public static void SaveGLAcc(boGlAccount bo, SqlTransaction tran)
 		{
@@ -57,8 +58,6 @@ namespace MELDADEX.POP.BO
 			{
 				if(bo.DataAccess.UpdateGLAccount(tran, bo.Storage) == 0)
 					bo.DataAccess.InsertGLAccount(tran, bo.Storage);
-
-				bo.Storage.AcceptChanges();
 			}
 			catch(Exception ex)
 			{
