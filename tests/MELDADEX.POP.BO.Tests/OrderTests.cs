@@ -463,6 +463,12 @@ namespace MELDADEX.POP.BO.Tests {
             // Closed from the order opened for delivery.
             order = br.Activator.CreateOrder();
             Assert.True(order.Load(id, boOrderEditMode.Delivery));
+            // Saved while open for delivery, which totals it in Order mode for a moment: 4 to receive is then taxed once.
+            Assert.True(order.Save());
+            var line = order.Current.Items.Cast<boOrder.borOrderItemEntry>().Single();
+            line.SetQtyToReceive(4);
+            Assert.Equal(1.52m, order.Current.TotalTax);
+            line.SetQtyToReceive(0);
             order.ConfirmAction += (s, e) => { if (e.Number == "OP-QU") e.Result = DialogResult.Yes; };
             Assert.True(order.Complete(boOrderPostMode.Delivery, true));
 

@@ -151,8 +151,9 @@ namespace MELDADEX.POP.BO
         _unitdiscount = unitcost-_unitamount;
         _lineamount = Math.Round(_unitamount*_qty,CurrencyDecimals.DisplayDigits);
 
-        // A zero line amount adds nothing to the tax entries.
-        if (_lineamount==0) return;
+        // A zero line amount adds nothing to the tax entries, and keeps no older amounts that a
+        // later release would take out of them again.
+        if (_lineamount==0) { for (int ii=0; ii<amounts.Length; ii++) amounts[ii] = new LineTaxAmounts(amounts[ii].salesTaxEntry); return; }
         _taxrate = 0;
         decimal total = _unitamount;
         // Total entry 0 gets the unit amount as base only when the item has no taxes, because the
@@ -247,7 +248,7 @@ namespace MELDADEX.POP.BO
         _unitdiscount = _unitamount-unitamount;
         _lineamount = Math.Round(unitamount*_qty,CurrencyDecimals.DisplayDigits);
 
-        if (_lineamount==0) return;
+        if (_lineamount==0) { for (int ii=0; ii<amounts.Length; ii++) amounts[ii] = new LineTaxAmounts(amounts[ii].salesTaxEntry); return; }
         _taxrate = 0;
         decimal total = unitamount;
         decimal nonitemstax = unitamount;
