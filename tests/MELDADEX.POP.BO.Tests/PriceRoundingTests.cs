@@ -69,6 +69,10 @@ namespace MELDADEX.POP.BO.Tests {
             rounding.Load("110;5:99.99:0.05:0:10");
             Assert.Equal(0m, rounding.Calculate(2.37m, true));
             Assert.Equal(12.35m, rounding.Calculate(12.37m, true));
+
+            // A machine that writes a decimal comma rounds the same.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Assert.Equal(12.35m, rounding.Calculate(12.37m, true));
         }
 
         [Fact]

@@ -106,7 +106,7 @@ namespace MELDADEX.POP.BO
 				decPart = RDec.Match(a.ToString()).Value;
 
 			var cul = FormHelper.MachinCultureInfo;
-			return Convert.ToDecimal(Conversion.Fix(a) + "." + decPart.PadRight(cul.NumberFormat.CurrencyDecimalDigits, '0'));
+			return Convert.ToDecimal(Conversion.Fix(a) + "." + decPart.PadRight(cul.NumberFormat.CurrencyDecimalDigits, '0'), CultureInfo.InvariantCulture);
 		}
 
 		public decimal CalculateByRule(decimal cVal, RoundEntry oEntry)
