@@ -58,6 +58,13 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(2, newPrice.Index);
             Assert.False(newPrice.ReadOnly);
             Assert.Equal("Currency", newPrice.ColFormat);
+
+            // A layout text that opens with a declaration, with a field whose Visible is left empty.
+            Assert.True(layout.LoadXMLLayout("<?xml version=\"1.0\"?><Layout><Fields>" +
+                "<Field><Key>0</Key><ColName>Price</ColName><Visible></Visible><Width>80</Width><ColFormat></ColFormat><Index>0</Index></Field>" +
+                "</Fields></Layout>"));
+            Assert.Equal(80, layout.LayoutFields.Search("Price").Width);
+            Assert.False(layout.LayoutFields.Search("Price").Visible);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace MELDADEX.POP.BO {
 			set { NewDoc = value; }
 		}
 		public XmlNode DocumentElement {
-			get { return NewDoc.ChildNodes[0]; }
+			get { return NewDoc.DocumentElement; }
 			set { NewDoc.AppendChild(value); }
 		}
 		/// <summary>
@@ -142,7 +142,7 @@ namespace MELDADEX.POP.BO {
 			NewNode = objCurrentNode.SelectSingleNode(Tag);
 			bISNode = NewNode != null;
 			if (bISNode) {
-				ISBoolean =Convert.ToBoolean(NewNode.InnerText);
+				Boolean.TryParse(NewNode.InnerText, out ISBoolean);
 				if (ISBoolean) {
 					val = true;
 				}
