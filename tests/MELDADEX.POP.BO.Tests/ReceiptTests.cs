@@ -183,6 +183,7 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(0, receipt.CurrentIndex);
             Assert.Equal("LP", receipt.Current.SupplierCode);
             Assert.Equal(ReceiptType.PurchaseOrder, receipt.Current.DocType);
+            Assert.Equal(0m, receipt.Current.ExtendedCost);
             boReceipt.borReceiptItemEntry line = null;
             foreach (boReceipt.borReceiptItemEntry entry in receipt.Current.Items) line = entry;
             Assert.True(receipt.Current.Items.Load(line.ID));

@@ -205,6 +205,7 @@ namespace MELDADEX.POP.BO
 			m = new DataColumn("SupplierDelDate", typeof(DateTime)); n.Columns.Add ( m );
 			m = new DataColumn("PostingComment", typeof(string)); m.AllowDBNull = false; m.DefaultValue = string.Empty; n.Columns.Add ( m );
 			m = new DataColumn("TotalAmount", typeof(decimal)); m.AllowDBNull = false; m.DefaultValue = 0; n.Columns.Add ( m );
+			m = new DataColumn("ExtendedCost", typeof(decimal)); m.AllowDBNull = false; m.DefaultValue = 0; n.Columns.Add ( m );
 			m = new DataColumn("Comment", typeof(string)); m.AllowDBNull = false; m.DefaultValue = string.Empty; n.Columns.Add ( m );
 			m = new DataColumn("TotalTax", typeof(decimal)); m.AllowDBNull = false; m.DefaultValue = 0; n.Columns.Add ( m );
 			j = new DataTable("ReceiptEntry");
