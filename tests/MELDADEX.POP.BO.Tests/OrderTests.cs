@@ -283,6 +283,7 @@ namespace MELDADEX.POP.BO.Tests {
         [Fact]
         public void HeaderEditsDiscountAndCopy() {
             Item("A100");
+            Item("B200");
             int customerId = Insert("INSERT INTO Customer (AccountNumber, Company, Address, City) VALUES ('C-7', 'Corner Shop', '7 High St', 'York')");
             BusinessRule br = SqlServerFixture.LogOn(cs);
             boOrder order = NewOrder(br);
@@ -307,6 +308,14 @@ namespace MELDADEX.POP.BO.Tests {
             Assert.Equal(3.8m, order.Current.InvDiscAmount);
             Assert.Equal(34.2m, order.Current.TotalAmount);
             Assert.Equal(3.42m, order.Current.TotalTax);
+            // A screen that follows ExtAmount shows the landed cost: a line of 5 deleted leaves 10% of 40 spread over 10 units.
+            var first = order.Current.Items.Current;
+            decimal landed = 0;
+            order.ColumnChanged += (s, e) => { if (e.Column == "ExtAmount") landed = order.Current.GetLandedCost(first, 10); };
+            AddItem(order, "B200", 5);
+            Assert.Equal(3.58m, order.Current.GetLandedCost(first, 10));
+            order.Current.Items.Delete(true);
+            Assert.Equal(3.78m, landed);
             order.Current.SetInvDiscMode(InvoiceDiscountMode.Amount);
             order.Current.SetInvDiscValue(5);
             Assert.Equal(33m, order.Current.TotalAmount);

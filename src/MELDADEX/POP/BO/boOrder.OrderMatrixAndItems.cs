@@ -90,10 +90,11 @@ namespace MELDADEX.POP.BO
 
             internal void RefreshFields(params string[] a)
             {
-                BO.RaiseColumnChanges(TableName, a);
-                
-                // Clears the cached items total so the next read recomputes it after the change.
+                // Clears the cached items total first, so a listener that reads it recomputes it
+                // after the change.
                 cachedItemsTotal = null;
+                
+                BO.RaiseColumnChanges(TableName, a);
             }
 
             #endregion
