@@ -121,7 +121,7 @@ namespace MELDADEX.POP.BO
 			Storage.Merge(source.Storage);
 			// Merged rows are marked Unchanged.
 			Storage.AcceptChanges();
-			SetMode(editMode);
+			SetMode(source.EditMode);
 		}
 
 		public void SetMode(boReqWkshEditMode mode)
